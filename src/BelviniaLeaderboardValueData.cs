@@ -1,0 +1,83 @@
+using System;
+using System.Text;
+
+/// <summary>
+/// Score payload stored as text: fourteen newline-separated values in a fixed order.
+/// </summary>
+public class BelviniaLeaderboardValueData
+{
+    public int Score;
+
+    public float TeamValue;
+
+    public int JerseyId;
+
+    public int NationalityId;
+
+    public int[] TeamCyclistsIds;
+
+    public int[] BikeLevels;
+
+    public BelviniaLeaderboardValueData(int _score, float _teamValue, int _jerseyId, int _nationalityId, int[] _teamCyclistsIds, int[] _bikeLevels)
+    {
+        this.Score = _score;
+        this.TeamValue = _teamValue;
+        this.JerseyId = _jerseyId;
+        this.NationalityId = _nationalityId;
+        this.TeamCyclistsIds = _teamCyclistsIds;
+        this.BikeLevels = _bikeLevels;
+    }
+
+    /// <summary>
+    /// Order is score, team value, jersey, nationality, five cyclist ids, five bike levels, and
+    /// LoadFromString reads by these positions. Both arrays need at least five entries or this
+    /// throws; extra entries are dropped.
+    /// </summary>
+    public string SaveToString()
+    {
+        StringBuilder stringBuilder = new StringBuilder(100);
+        stringBuilder.AppendLine(this.Score.ToString());
+        // Float ToString uses the current culture, so a decimal comma can be written; the load
+        // side reads it through Helpers.StringToFloat.
+        stringBuilder.AppendLine(this.TeamValue.ToString());
+        stringBuilder.AppendLine(this.JerseyId.ToString());
+        stringBuilder.AppendLine(this.NationalityId.ToString());
+        stringBuilder.AppendLine(this.TeamCyclistsIds[0].ToString());
+        stringBuilder.AppendLine(this.TeamCyclistsIds[1].ToString());
+        stringBuilder.AppendLine(this.TeamCyclistsIds[2].ToString());
+        stringBuilder.AppendLine(this.TeamCyclistsIds[3].ToString());
+        stringBuilder.AppendLine(this.TeamCyclistsIds[4].ToString());
+        stringBuilder.AppendLine(this.BikeLevels[0].ToString());
+        stringBuilder.AppendLine(this.BikeLevels[1].ToString());
+        stringBuilder.AppendLine(this.BikeLevels[2].ToString());
+        stringBuilder.AppendLine(this.BikeLevels[3].ToString());
+        stringBuilder.AppendLine(this.BikeLevels[4].ToString());
+        return stringBuilder.ToString();
+    }
+
+    public static BelviniaLeaderboardValueData LoadFromString(string value)
+    {
+        // Splits on Environment.NewLine, which must match what AppendLine wrote. Every line ends
+        // with a newline, so the split leaves a trailing empty string at index 14 that is never
+        // read.
+        string[] strArrays = value.Split(new string[] { Environment.NewLine }, StringSplitOptions.None);
+        // Fewer than 14 fields throws IndexOutOfRangeException, and a non-numeric field throws
+        // FormatException; nothing here catches either.
+        int num = int.Parse(strArrays[0]);
+        float single = Helpers.StringToFloat(strArrays[1]);
+        int num1 = int.Parse(strArrays[2]);
+        int num2 = int.Parse(strArrays[3]);
+        int[] numArray = new int[] { int.Parse(strArrays[4]), int.Parse(strArrays[5]), int.Parse(strArrays[6]), int.Parse(strArrays[7]), int.Parse(strArrays[8]) };
+        int[] numArray1 = new int[] { int.Parse(strArrays[9]), int.Parse(strArrays[10]), int.Parse(strArrays[11]), int.Parse(strArrays[12]), int.Parse(strArrays[13]) };
+        return new BelviniaLeaderboardValueData(num, single, num1, num2, numArray, numArray1);
+    }
+
+    /// <summary>
+    /// Shallow copy: both arrays are shared with the original, so changing one clone's cyclists
+    /// changes the other.
+    /// </summary>
+    public BelviniaLeaderboardValueData Clone()
+    {
+        return new BelviniaLeaderboardValueData(this.Score, this.TeamValue, this.JerseyId, this.NationalityId, this.TeamCyclistsIds, this.BikeLevels);
+    }
+}

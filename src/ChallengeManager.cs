@@ -1,0 +1,15 @@
+using com.adjust.sdk;
+using Belvinia;
+using Belvinia.Entities;
+using Belvinia.Services;
+using UnityEngine;
+using FenvaLin.FileManagement;
+
+/// <summary>
+/// Declared without members here.
+/// </summary>
+public class ChallengeManager
+{
+
+
+}

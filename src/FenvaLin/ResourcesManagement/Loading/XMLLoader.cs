@@ -1,0 +1,9 @@
+namespace FenvaLin.ResourcesManagement.Loading
+{
+    public class XMLLoader
+    {
+        public XMLLoader()
+        {
+        }
+    }
+}

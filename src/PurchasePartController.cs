@@ -1,0 +1,18 @@
+using FenvaLin.ResourcesManagement;
+using UnityEngine;
+
+/// <summary>
+/// Start and Update are empty, so this component does nothing at runtime.
+/// </summary>
+public class PurchasePartController : MonoBehaviour
+{
+    private void Start()
+    {
+        
+    }
+
+    private void Update()
+    {
+
+    }
+}

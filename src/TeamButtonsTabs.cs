@@ -1,0 +1,42 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// Tab button that swaps between active and inactive visuals.
+/// </summary>
+public class TeamButtonsTabs : SliderButton
+{
+    public RectTransform activeState;
+    public RectTransform unactiveState;
+
+    public override void Reset()
+    {
+        currentState = SliderState.NONE;
+        activeState.gameObject.SetActive(false);
+        unactiveState.gameObject.SetActive(true);
+    }
+
+    public override void Enable()
+    {
+        // Does nothing from NONE, so a tab that was Reset stays inactive until it is disabled
+        // first.
+        if (currentState != SliderState.NONE)
+        {
+            activeState.gameObject.SetActive(true);
+            unactiveState.gameObject.SetActive(false);
+
+            currentState = SliderState.ENABLED;
+        }
+    }
+
+    public override void Disable()
+    {
+        if (currentState != SliderState.DISABLED)
+        {
+            activeState.gameObject.SetActive(false);
+            unactiveState.gameObject.SetActive(true);
+
+            currentState = SliderState.DISABLED;
+        }
+    }
+}

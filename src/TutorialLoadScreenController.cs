@@ -1,0 +1,10 @@
+using UnityEngine;
+
+/// <summary>
+/// Uses the base tutorial behaviour unchanged, for the loading screen.
+/// </summary>
+public class TutorialLoadScreenController : TutorialMainScreenController
+{
+
+
+}
