@@ -113,7 +113,8 @@ public class BelviniaLeaguesManager
 		properties.Add("Jersey");
 
 		// Only the first 100 global scores are fetched, with the team properties the list shows.
-		BelviniaLeaderboardManager.GetScores(bestPlayersGlobalLeaderboard, BestPlayersGlobalsLeaderboardScoresFetched, BestPlayersGlobalsLeaderboardScoresFetchError, 100, 0, properties);
+		LeaderboardsService.Instance.CurrentLeaderboard = bestPlayersGlobalLeaderboard;
+		LeaderboardsService.Instance.GetScores(BestPlayersGlobalsLeaderboardScoresFetched, BestPlayersGlobalsLeaderboardScoresFetchError, 100, 0, properties.ToArray());
 	}
 
 	private void BestPlayersGlobalsLeaderboardFetchError(Exception ex)

@@ -172,7 +172,7 @@ public class BikeManagementController : MonoBehaviour {
 		// the previous panel's values carry over. A zero maximum gives an infinite or NaN ratio.
 		for(int i=0;i<statsPanelList.Count;i++)
 		{
-            statsPanelList[i].UpdateTempBar(0);
+            statsPanelList[i].UpdateTempBar(0, 0);
             switch (i)
 			{
 				case 0:
@@ -214,7 +214,7 @@ public class BikeManagementController : MonoBehaviour {
 					break;
 			}		
 
-			statsPanelList[i].UpdateTempBar(0);
+			statsPanelList[i].UpdateTempBar(0, 0);
             // Staggered delay: panel 0 waits 0.2s, panel 3 waits 0.5s.
             statsPanelList[i].UpdateStats(bikeParam, maxBikepParam, normalizedValue, 0.2f + 0.1f * i);
         }
@@ -432,7 +432,7 @@ public class BikeManagementController : MonoBehaviour {
 
 		for(int i=0;i<statsPanelList.Count;i++)
         {
-            statsPanelList[i].UpdateTempBar(0);
+            statsPanelList[i].UpdateTempBar(0, 0);
 
 			// At level 10 the temp bars stay at the zero set above.
 			if(currentBikePartItem.Level == 10)

@@ -36,7 +36,7 @@ public class BuyJerseyModal : AbstractModalController
     {
         costLabel.text = jerseyData.Cost.ToString();
         // The card is built against the player's team jersey setting, with no selection callback.
-        toBuy.BuildCard(jerseyData, GameDataManager.Instance.PlayerStateData.PlayerDefinedTeamJersey, null);
+        toBuy.BuildCard(jerseyData, GameDataManager.Instance.PlayerStateData.PlayerDefinedTeamJersey, null, false, true);
     }
 
     public override void Open(UnityEngine.Object param = null)

@@ -1,4 +1,3 @@
-using com.adjust.sdk;
 using Belvinia;
 using Belvinia.Entities;
 using Belvinia.Services;

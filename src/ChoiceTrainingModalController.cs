@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 
 using FenvaLin.Player;
-using FenvaLin.DesignPatterns;
 
 /// <summary>
 /// Modal that shows the cost, duration and stat gains of a rider's next training level, and swaps

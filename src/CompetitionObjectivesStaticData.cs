@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using FenvaLin.Competition;
 using FenvaLin.Localization;
 using Random = System.Random;
 

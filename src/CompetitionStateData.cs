@@ -1,11 +1,9 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-using FenvaLin.Data;
 
 using FenvaLin.Player;
 
-using Modules.General;
 
 
 

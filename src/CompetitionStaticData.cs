@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using FenvaLin.CommonObjects;
 using FenvaLin.Localization;
 using UnityEngine;
 

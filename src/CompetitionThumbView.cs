@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using TMPro;
-using FenvaLin.EventProcessing;
 
 /// <summary>
 /// Thumbnail that shows how many stages of one subtype a competition has, greyed out when the count

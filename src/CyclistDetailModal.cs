@@ -4,7 +4,6 @@ using UnityEngine.UI;
 using TMPro;
 using FenvaLin.ResourcesManagement.Loading;
 using UnityEngine.EventSystems;
-using Stores.Scripts.Stores;
 using FenvaLin.Localization;
 
 public class CyclistDetailModal : AbstractModalController

@@ -2,7 +2,6 @@ using UnityEngine;
 using TMPro;
 using UnityEngine.UI;
 using FenvaLin.Localization;
-using Stores.Scripts.Stores;
 
 /// <summary>
 /// One row of the morale sources table. Placeholder rows are added bare and never call Setup.

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 using FenvaLin.Localization;
-using Stores.Scripts.Stores;
 using FenvaLin.ResourcesManagement.Loading;
 
 /// <summary>

@@ -1,12 +1,14 @@
-using FenvaLin.Time;
 using Belvinia.Entities.Inventory;
 using System;
 
 public enum JerseyType
 {
-    JERSEY_YELLOW,
-    JERSEY_GREEN,
-    JERSEY_SPOTTED
+    TIME_RANKING_JERSEY,
+    SPRINT_RANKING_JERSEY,
+    MOUNTAIN_RANKING_JERSEY,
+    ADDITIONAL_RANKING_JERSEY,
+    TEAM_JERSEY,
+    UNKNOWN_JERSEY
 }
 
 public class DailyChallengeStaticData

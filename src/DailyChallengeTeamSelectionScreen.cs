@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using FenvaLin;
-using FenvaLin.Audio;
-using FenvaLin.Data;
 using FenvaLin.Localization;
 using FenvaLin.Player;
 using UnityEngine;

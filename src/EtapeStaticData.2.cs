@@ -1,4 +1,4 @@
-public class EtapeStaticData
+public partial class EtapeStaticData
 {
 	#region Properties
 	public int					CompetitionId;
@@ -97,5 +97,6 @@ public class EtapeStaticData
             .Replace("{1}", competition.Name)                                                                       //Competition name inside, put it there
             .Replace("{2}", Singleton<FenvaLin.Localization.LocalizationManager>.Instance.GetLocalizedString("ID_ETAPE_DETAILS_STAGE"))              //Stage string
             .Replace("{3}",  EtapeNumber.ToString() );                                                  //Etape number
+        ParentCompetitionReference = competition;
     }
 }

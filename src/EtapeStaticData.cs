@@ -4,7 +4,7 @@ using UnityEngine;
 /// <summary>
 /// Holds the static data related to a EtapeStage.
 /// </summary>
-public class EtapeStaticData
+public partial class EtapeStaticData
 {
     /// <summary>
     /// A stage of a competition. The parent reference and Name are set only by
@@ -13,9 +13,6 @@ public class EtapeStaticData
     public int ParentCompetitionCareerPageId;
     public int ParentCompetitionId;
     public int CompetitionStageNumber;
-    public string NameLocalizationId;
-
-    public string Name { get; private set; }
 
     public bool IsRestDay;
 
@@ -44,10 +41,8 @@ public class EtapeStaticData
     public int TimeBonus;
 
     public int TypeRawValue;
-    public EtapeType Type;
 
     public int SubTypeRawValue;
-    public EtapeSubType SubType;
 
     public string HelpId;
 
@@ -57,14 +52,4 @@ public class EtapeStaticData
     /// Throws if TerrainData is null.
     /// </summary>
     public SegmentStaticData[] Segments => TerrainData.Segments;
-
-    /// <summary>
-    /// Called from CompetitionStaticData.InitializeDependencies, which passes the owning
-    /// competition.
-    /// </summary>
-    public void InitializeDependencies(CompetitionStaticData parentCompetition)
-    {
-        Name = LocalizationManager.Instance.GetLocalizedString(NameLocalizationId);
-        ParentCompetitionReference = parentCompetition;
-    }
 }

@@ -151,7 +151,7 @@ public class EventsScreen : AbstractScreen
             CompetitionModel competitionModel = carrerStepModel.competitionList[i] as CompetitionModel;
             // Group competitions share one group card per page; all others each get their own
             // card.
-            if (competitionModel.type == CompetitionModel.CompetitionType.GROUP)
+            if (competitionModel.type == CompetitionModel.CompetitionType.GROUPS)
             {
                 buildGroup(competitionModel);
             }

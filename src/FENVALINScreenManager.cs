@@ -1,5 +1,4 @@
 using System.Xml.Schema;
-using Stores;
 using FenvaLin.UI;
 using UnityEngine;
 using UnityEngine.UI;

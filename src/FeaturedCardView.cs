@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using FENVALIN;
 using FenvaLin.Localization;
 using FenvaLin.ResourcesManagement;
 using FenvaLin.ResourcesManagement.Loading;

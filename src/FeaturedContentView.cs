@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using UnityEngine.UI;
 
-using FENVALIN;
 using FenvaLin.Localization;
 using FenvaLin.ResourcesManagement;
 using FenvaLin.ResourcesManagement.Loading;

@@ -1,4 +1,3 @@
-using FENVALIN;
 using Belvinia.Entities;
 using System.Collections.Generic;
 using FenvaLin.Localization;

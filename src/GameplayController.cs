@@ -1,12 +1,9 @@
 using System;
 using UnityEngine;
 using System.Collections.Generic;
-using BelviNia.DI;
 using Vectrosity;
-using FenvaLin.Clothing;
 using FenvaLin.ResourcesManagement;
-using FenvaLin.GUI;
-using FenvaLin.Menus;
+using FenvaLin.Player;
 using System.Linq;
 using System.Text;
 using FenvaLin.ResourcesManagement.Loading;

@@ -4,7 +4,6 @@ using System.Linq;
 using FenvaLin.Localization; 
 using FenvaLin.Player;
 using FenvaLin.ResourcesManagement;
-using ES2Types;
 
 /// <summary> 
 /// Generic gameplay handler to sub-class as best fits. At runtime we cannot instantiate GameplayController as needed. <br/> 

@@ -29,7 +29,7 @@ public class GameplayControllerHandlerTutorial : GameplayControllerHandlerNormal
         List<TeamData> teams = new List<TeamData>();
         for (int i = 0; i < Singleton<GameDataManager>.Instance.TeamsStaticDataList.Count && i < 20; i++)
         {
-            teams.Add(new TeamData(Singleton<GameDataManager>.Instance.TeamsStaticDataList[i]));
+            teams.Add(new TeamData(Singleton<GameDataManager>.Instance.TeamsStaticDataList[i], false, false));
         }
         // The player team is added last, so its cyclists get the highest ids.
         teams.Add(Singleton<GameDataManager>.Instance.PlayerStateData.TeamDataList[0]);
@@ -217,7 +217,7 @@ public class GameplayControllerHandlerTutorial : GameplayControllerHandlerNormal
                 // first cyclist, because the sort is stable.
                 Cyclist playerSelectedCyclist = GameplayController.Instance.PlayerCyclists.OrderByDescending(c => c.Data.StaticData.Type == CyclistType.SPRINTER ? 1000 : 0).ToList()[0];
                 GameplayUI.Instance.TopUI.DisplayPossibleActions(playerSelectedCyclist, CyclistExecutorStrategyHandler.GetPossibleActions(playerSelectedCyclist));
-                GameplayController.Instance.GameCamera.SetCameraFollowedCyclist(playerSelectedCyclist);
+                GameplayController.Instance.GameCamera.SetCameraFollowedCyclist(playerSelectedCyclist, true);
                 break;
             case IngameTutorialStep.WAITING_FOR_RIVAL_TO_ESCAPE:
                 Time.timeScale = 1f;

@@ -271,7 +271,7 @@ public class Group
     {
         for (int i = 0; i < Cyclists.Count; i++)
         {
-            if (Cyclists[i].Data.JerseyType != JerseyType.NONE && Cyclists[i].Data.JerseyType != JerseyType.UNKNOWN_JERSEY)
+            if (Cyclists[i].Data.JerseyType != JerseyType.TEAM_JERSEY && Cyclists[i].Data.JerseyType != JerseyType.UNKNOWN_JERSEY)
                 return true;
         }
 

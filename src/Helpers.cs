@@ -178,7 +178,7 @@ public static class Helpers
     /// If the exception or its message is null, the callback receives a generic text. Without a
     /// callback, nothing is reported.
     /// </summary>
-    public static void DefaultBelviniaErrorHandling(string methodName, Exception error, ErrorCallback errorCallback = null)
+    public static void DefaultBelviniaErrorHandling(string methodName, Exception error, FacebookManager.ErrorCallback errorCallback = null)
     {
         var message = error != null && error.Message != null ? error.Message.ToString() : "Server generic error";
 
@@ -619,7 +619,7 @@ public static class Helpers
             // use the flat or the mountain bonus.
             if (cyclist.State.GetActionType() != CyclistActionType.OFFENSIVE_GIVE_ALL_YOU_HAVE)
             {
-                if (roadType == MapRoadType.Flat)
+                if (roadType == MapRoadType.FLAT)
                 {
                     equipmentEffect = cyclist.BikeFlatEffectInfluenceCache;
                 }
@@ -633,7 +633,7 @@ public static class Helpers
                 equipmentEffect = cyclist.BikeFinishingEffectInfluenceCache;
             }
 
-            if (roadType == MapRoadType.Flat)
+            if (roadType == MapRoadType.FLAT)
             {
                 energyModificator = skillSet.GetEnergyModificatorOnFlatWithTraining(equipmentEffect);
             }
@@ -668,7 +668,7 @@ public static class Helpers
             var equipmentEffect = 0f;
             if (cyclist.State.GetActionType() != CyclistActionType.OFFENSIVE_GIVE_ALL_YOU_HAVE)
             {
-                if (roadType == MapRoadType.Flat)
+                if (roadType == MapRoadType.FLAT)
                 {
                     equipmentEffect = cyclist.BikeFlatEffectInfluenceCache;
                 }
@@ -682,7 +682,7 @@ public static class Helpers
                 equipmentEffect = cyclist.BikeFinishingEffectInfluenceCache;
             }
 
-            if (roadType == MapRoadType.Flat)
+            if (roadType == MapRoadType.FLAT)
             {
                 speedModificator = skillSet.GetSpeedModificatorOnFlatWithTraining(equipmentEffect);
             }
@@ -790,7 +790,7 @@ public static class Helpers
         // checks static data again.
         PlayerPrefs.SetString("NEED_TO_CHECK_FOR_DOWNLOAD_STATIC_DATA_KEY", "0");
         Globals.NEED_TO_CHECK_FOR_DOWNLOAD_STATIC_DATA = true;
-        SceneRedirector.LoadScene("StartScene");
+        SceneRedirector.LoadScene("StartScene", null);
     }
 
     public static ulong GetAvailableDiskSpace()

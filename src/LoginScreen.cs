@@ -3,15 +3,10 @@ using System;
 using FenvaLin.Account;
 using FenvaLin.Player;
 using UnityEngine;
-using UnityEngine.Advertisements;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using PlayFab.ClientModels;
 using FenvaLin.Localization;
 using FenvaLin.ResourcesManagement.Loading;
-using FenvaLin.Api.Models;
-using FenvaLin.Providers;
-using Assets;
 
 public class LoginScreen : MonoBehaviour {
 
@@ -144,7 +139,7 @@ public class LoginScreen : MonoBehaviour {
 				if (isFBAccountCreated) {
 					// The device session is dropped before switching to the existing social
 					// account, so the two accounts are not both active.
-					DeviceLogin.Instance.Logout();
+					DeviceLogin.Instance.Logout(null, null);
 					AccountFlowManager.Instance.LoginFacebook(false, RunLoader, (ex) => {
 						Loading.SetActive(false);
 						Debug.Log("[LoginScreen] Couldn't log in to fb acc: " + ex.Message);
@@ -193,7 +188,7 @@ public class LoginScreen : MonoBehaviour {
 		} else {
 			// Declining the merge discards the device account and logs into the social account,
 			// passing true instead of the false used by the other social login calls.
-			DeviceLogin.Instance.Logout();
+			DeviceLogin.Instance.Logout(null, null);
 			AccountFlowManager.Instance.LoginFacebook(true, () => {
 				PlayerProfile.Instance.LoadPlayerProfile(() => {
 					PlayerProfile.Instance.SetUniqueTeamName(false, lastName, (isunique) => {
@@ -265,7 +260,7 @@ public class LoginScreen : MonoBehaviour {
 
 	public void OnContinueClick() {
 		SoundManager.Instance.PlaySound("MENU_SELECT");
-		PlayerProfile.Instance.SetUniqueTeamName(false, lastName);
+		PlayerProfile.Instance.SetUniqueTeamName(false, lastName, null);
 		RunLoader();
 	}
 

@@ -2,9 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 using System;
-using FenvaLin.Api.Models;
 using FenvaLin.Localization;
-using FenvaLin.Singleton;
 
 /// <summary>
 /// Script for operating daily challenges button in the MainHub screen.

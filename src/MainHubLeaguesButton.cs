@@ -1,6 +1,5 @@
 using System;
 using FenvaLin.Localization;
-using FenvaLin.Singleton;
 using UnityEngine;
 using TMPro;
 using UnityEngine.UI;

@@ -4,7 +4,6 @@ using UnityEngine;
 using TMPro;
 using UnityEngine.UI;
 using FenvaLin.ResourcesManagement.Loading;
-using FenvaLin.Utilities;
 
 /// <summary>
 /// Rotates between available tournament types on a fixed period, flipping the card and swapping its

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 using System.Collections.Generic;
-using Tayx.Graphy.Utils.NumString;
 using FenvaLin;
 using System.Linq;
 using FenvaLin.Localization;
@@ -159,10 +158,10 @@ public class MatchmakingTableFiller : MonoBehaviour
     {
         SoundManager.Instance.PlaySound("MENU_SELECT");
         gameObject.transform.parent.gameObject.SetActive(false);
-        GameplayUI.Instance.ShowGameplayUI();
+        GameplayUI.Instance.ShowGameplayUI(true);
         // The game is paused right after the gameplay UI is shown; StartGame runs only if the game
         // has not already started.
-        GameplayController.Instance.Pause();
+        GameplayController.Instance.Pause(true);
 
         if (!GameplayController.Instance.Started)
             GameplayController.Instance.StartGame();

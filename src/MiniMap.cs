@@ -1,5 +1,4 @@
 using System.Linq;
-using Common.Extentions;
 using UnityEngine;
 using Vectrosity;
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using FENVALIN;
 
 /// <summary>
 /// Has no behaviour: both Unity callbacks are empty.

@@ -70,7 +70,7 @@ public class MoraleItemsReceivedModal : AbstractModalController
                 cardInstance.transform.localScale = Vector3.one;
                 cardInstance.transform.localPosition = Vector3.zero;
                 MoraleItemCardView card = cardInstance.GetComponent<MoraleItemCardView>();
-                card.BuildCard(receivedItems[i]);
+                card.BuildCard(receivedItems[i], null);
                 cards.Add(card);
             }
             Open();

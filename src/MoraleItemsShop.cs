@@ -215,7 +215,7 @@ public class MoraleItemsShop : MonoBehaviour
         if (cardList == null) return;
         for (int i = 0; i < cardList.Count; i++)
         {
-            cardList[i].Refresh();
+            cardList[i].Refresh(null);
         }
     }
 }

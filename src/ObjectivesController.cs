@@ -45,7 +45,7 @@ public class ObjectivesController : MonoBehaviour
     public void LeaveCompetition()
     {
         // Passes 3 to SkipToNextCompetition.
-        CompetitionStateData.SkipToNextCompetition(3);
+        CompetitionStateData.SkipToNextCompetition(3, null);
     }
     public void ContinueToNextCompetitionClicked()
     {

@@ -94,7 +94,7 @@ public class OptionsScreen : AbstractScreen {
     FacebookLogin.Instance.IsFacebookAccountCreated(isFBAccountCreated => {
       if (isFBAccountCreated) {
         // login with facebook
-        DeviceLogin.Instance.Logout();
+        DeviceLogin.Instance.Logout(null, null);
         AccountFlowManager.Instance.LoginFacebook(false, ReloadGame, ex => {
           updateLogged();
           Debug.Log(string.Format("[OptionScreen] Couldn't log in to fb acc: {0}", ex.Message));
@@ -166,7 +166,7 @@ public class OptionsScreen : AbstractScreen {
     } else {
       // log in without profile
 
-      DeviceLogin.Instance.Logout();
+      DeviceLogin.Instance.Logout(null, null);
       // This failure callback leaves the loading overlay on and does not reload.
       AccountFlowManager.Instance.LoginFacebook(true, () => {
         PlayerProfile.Instance.LoadPlayerProfile(() => {

@@ -1,11 +1,8 @@
 using UnityEngine;
 using System.Collections.Generic;
 using FenvaLin.ResourcesManagement.Loading;
-using FenvaLin.Career;
-using FenvaLin.Team;
 using FenvaLin.Localization;
 using FenvaLin.Player;
-using FenvaLin.Rankings;
 
 /// <summary>
 /// One podium slot: the winner's name, team name, jersey sprite and colour, with a separate

@@ -5,8 +5,6 @@ using FenvaLin.Player;
 using System.Linq;
 using FenvaLin.UI;
 using FenvaLin;
-using FenvaLin.Managers;
-using FenvaLin.Tutorial;
 
 public class ReplacementController : UnityEngine.MonoBehaviour {
     private System.Collections.Generic.List<CyclistData> cyclistsData;
@@ -51,37 +49,37 @@ public class ReplacementController : UnityEngine.MonoBehaviour {
     {
         get
         {
-            if (_BuyCardModal == null && FenvaLin.UI.ModalManager.Instance != null)
+            if (_BuyCardModal == null && ModalManager.Instance != null)
             {
-                _BuyCardModal = FenvaLin.UI.ModalManager.Instance.GetModal<FenvaLin.UI.BuyCardModalController>("BuyCardModal");
+                _BuyCardModal = ModalManager.Instance.GetModal<BuyCardModalController>("BuyCardModal");
             }
             return _BuyCardModal;
         }
     }
 
-    private FenvaLin.UI.ChoiceTrainingModalController _ChoiceTrainingModal;
+    private ChoiceTrainingModalController _ChoiceTrainingModal;
 
-    private FenvaLin.UI.ChoiceTrainingModalController ChoiceTrainingModal
+    private ChoiceTrainingModalController ChoiceTrainingModal
     {
         get
         {
-            if (_ChoiceTrainingModal == null && FenvaLin.UI.ModalManager.Instance != null)
+            if (_ChoiceTrainingModal == null && ModalManager.Instance != null)
             {
-                _ChoiceTrainingModal = FenvaLin.UI.ModalManager.Instance.GetModal<FenvaLin.UI.ChoiceTrainingModalController>("ChoiceTrainingModal");
+                _ChoiceTrainingModal = ModalManager.Instance.GetModal<ChoiceTrainingModalController>("ChoiceTrainingModal");
             }
             return _ChoiceTrainingModal;
         }
     }
 
-    private FenvaLin.UI.NotEnoughCashModalController _NotEnoughCashModal;
+    private NotEnoughCashModalController _NotEnoughCashModal;
 
-    private FenvaLin.UI.NotEnoughCashModalController NotEnoughCashModal
+    private NotEnoughCashModalController NotEnoughCashModal
     {
         get
         {
-            if (_NotEnoughCashModal == null && FenvaLin.UI.ModalManager.Instance != null)
+            if (_NotEnoughCashModal == null && ModalManager.Instance != null)
             {
-                _NotEnoughCashModal = FenvaLin.UI.ModalManager.Instance.GetModal<FenvaLin.UI.NotEnoughCashModalController>("NotEnoughCashModal");
+                _NotEnoughCashModal = ModalManager.Instance.GetModal<NotEnoughCashModalController>("NotEnoughCashModal");
             }
             return _NotEnoughCashModal;
         }
@@ -138,9 +136,9 @@ public class ReplacementController : UnityEngine.MonoBehaviour {
     {
         cyclistsData = new List<CyclistData>();
 
-        for (int j = 0; j < FenvaLin.Managers.Singleton<FenvaLin.Managers.GameDataManager>.Instance.CyclistsStaticDataList.Count; j++)
+        for (int j = 0; j < Singleton<GameDataManager>.Instance.CyclistsStaticDataList.Count; j++)
         {
-            cyclistsData.Add(new CyclistData(FenvaLin.Managers.Singleton<FenvaLin.Managers.GameDataManager>.Instance.CyclistsStaticDataList[j], null));
+            cyclistsData.Add(new CyclistData(Singleton<GameDataManager>.Instance.CyclistsStaticDataList[j], null));
         }
         currentCyclistsData = cyclistsData;
     }
@@ -152,12 +150,12 @@ public class ReplacementController : UnityEngine.MonoBehaviour {
 
         // The cyclist list is rebuilt from static data each time, so any per-cyclist state held by
         // an earlier list is dropped.
-        FenvaLin.Managers.Singleton<Controller>.Instance.InitCheck();
+        Singleton<Controller>.Instance.InitCheck();
         cyclistsData = new List<CyclistData>();
 
-        for (int j = 0; j < FenvaLin.Managers.Singleton<FenvaLin.Managers.GameDataManager>.Instance.CyclistsStaticDataList.Count; j++)
+        for (int j = 0; j < Singleton<GameDataManager>.Instance.CyclistsStaticDataList.Count; j++)
         {
-            cyclistsData.Add(new CyclistData(FenvaLin.Managers.Singleton<FenvaLin.Managers.GameDataManager>.Instance.CyclistsStaticDataList[j], null));
+            cyclistsData.Add(new CyclistData(Singleton<GameDataManager>.Instance.CyclistsStaticDataList[j], null));
         }
 
         currentCyclistsData = cyclistsData;
@@ -166,12 +164,12 @@ public class ReplacementController : UnityEngine.MonoBehaviour {
         scroller.changePageCallback = updateCardPage;
 
         if(aquireFilterButton != null) 
-            aquireFilterButton.button.onClick.AddListener(() => { FenvaLin.Managers.Singleton<FenvaLin.Managers.SoundManager>.Instance.PlaySound("MENU_SELECT"); UpdateFilter(ShopFilteringType.OWNED); UpdateRarityFilter(ShopFilteringType.ALL); });
+            aquireFilterButton.button.onClick.AddListener(() => { Singleton<SoundManager>.Instance.PlaySound("MENU_SELECT"); UpdateFilter(ShopFilteringType.OWNED); UpdateRarityFilter(ShopFilteringType.ALL); });
         if(allFilterButton != null)
-            allFilterButton.button.onClick.AddListener(() => { FenvaLin.Managers.Singleton<FenvaLin.Managers.SoundManager>.Instance.PlaySound("MENU_SELECT"); UpdateFilter(ShopFilteringType.ALL); UpdateRarityFilter(ShopFilteringType.ALL); });
+            allFilterButton.button.onClick.AddListener(() => { Singleton<SoundManager>.Instance.PlaySound("MENU_SELECT"); UpdateFilter(ShopFilteringType.ALL); UpdateRarityFilter(ShopFilteringType.ALL); });
         
         if(goldFilterButton != null)
-            goldFilterButton.button.onClick.AddListener(()=> { FenvaLin.Managers.Singleton<FenvaLin.Managers.SoundManager>.Instance.PlaySound("MENU_SELECT");
+            goldFilterButton.button.onClick.AddListener(()=> { Singleton<SoundManager>.Instance.PlaySound("MENU_SELECT");
                 // The rarity buttons do nothing while disableFilters is set, though the select
                 // sound still plays.
                 if (disableFilters) return;
@@ -183,21 +181,21 @@ public class ReplacementController : UnityEngine.MonoBehaviour {
             });
         
         if(silverFilterButton != null)
-            silverFilterButton.button.onClick.AddListener(()=> { FenvaLin.Managers.Singleton<FenvaLin.Managers.SoundManager>.Instance.PlaySound("MENU_SELECT");
+            silverFilterButton.button.onClick.AddListener(()=> { Singleton<SoundManager>.Instance.PlaySound("MENU_SELECT");
                 if (disableFilters) return;
                 UpdateFilter( currentFilter, true);
                 UpdateRarityFilter(ShopFilteringType.SILVER);
             });
         
         if(bronzeFilterButton != null) 
-            bronzeFilterButton.button.onClick.AddListener(()=> { FenvaLin.Managers.Singleton<FenvaLin.Managers.SoundManager>.Instance.PlaySound("MENU_SELECT");
+            bronzeFilterButton.button.onClick.AddListener(()=> { Singleton<SoundManager>.Instance.PlaySound("MENU_SELECT");
                 if (disableFilters) return;
                 UpdateFilter( currentFilter, true);
                 UpdateRarityFilter(ShopFilteringType.BRONZE);
             });
         
         if(avaliableFilterButton != null)
-            avaliableFilterButton.button.onClick.AddListener(()=> { FenvaLin.Managers.Singleton<FenvaLin.Managers.SoundManager>.Instance.PlaySound("MENU_SELECT");  UpdateFilter(ShopFilteringType.AVALIABLE); UpdateRarityFilter(ShopFilteringType.ALL); });
+            avaliableFilterButton.button.onClick.AddListener(()=> { Singleton<SoundManager>.Instance.PlaySound("MENU_SELECT");  UpdateFilter(ShopFilteringType.AVALIABLE); UpdateRarityFilter(ShopFilteringType.ALL); });
 
         // These two calls run while firstEntry is still true, so updateCardPage returns early and
         // no cards are laid out yet; cardList does not exist at this point.
@@ -280,7 +278,7 @@ public class ReplacementController : UnityEngine.MonoBehaviour {
     internal void setCardsToTrainingMode(bool trainingStat,bool moraleSelect = false)
     {
 
-        var trainingList = FenvaLin.Managers.Singleton<TrainingManager>.Instance.GetCurrentTrainings();
+        var trainingList = Singleton<TrainingManager>.Instance.GetCurrentTrainings();
 
         MoraleSelect = moraleSelect;
 
@@ -703,7 +701,7 @@ public class ReplacementController : UnityEngine.MonoBehaviour {
         // modal is already closed at this point.
         if (!Singleton<TrainingManager>.Instance.CanTrainCyclist(currentCyclist.StaticData))
         {
-            NotEnoughCashModal.SetModalType(FenvaLin.UI.NotEnoughCashModalController.CashModalType.COIN);
+            NotEnoughCashModal.SetModalType(NotEnoughCashModalController.CashModalType.COIN);
             screenManager.OpenInteractiveElement(NotEnoughCashModal);
         }
         else
@@ -734,7 +732,7 @@ public class ReplacementController : UnityEngine.MonoBehaviour {
         if (MoraleSelect)
         {
             teamManagementScreen.moraleController.SetCyclist(currentCyclist);
-            FenvaLin.Managers.Singleton<FenvaLin.Managers.SoundManager>.Instance.PlaySound("REPLACE_CYCLIST");
+            Singleton<SoundManager>.Instance.PlaySound("REPLACE_CYCLIST");
             teamController.ToTeamManagment(false);
             return;
         }
@@ -798,7 +796,7 @@ public class ReplacementController : UnityEngine.MonoBehaviour {
             else
             {
                 BuyCardModal.Close(null);
-                NotEnoughCashModal.SetModalType(FenvaLin.UI.NotEnoughCashModalController.CashModalType.COIN);
+                NotEnoughCashModal.SetModalType(NotEnoughCashModalController.CashModalType.COIN);
                 screenManager.OpenInteractiveElement(NotEnoughCashModal);
             }
         }

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using TMPro;
 using UnityEngine.UI;
-using FENVALIN;
 using Belvinia;
 using Belvinia.Entities;
 using Belvinia.Rest.Controllers;

@@ -4,7 +4,6 @@ using System;
 using TMPro;
 using UnityEngine.UI;
 using FenvaLin.Localization;
-using FENVALIN;
 
 
 /// <summary>

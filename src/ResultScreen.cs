@@ -1,4 +1,3 @@
-using FENVALIN;
 using FenvaLin.Localization;
 using UnityEngine;
 using UnityEngine.UI;

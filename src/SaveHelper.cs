@@ -1018,12 +1018,12 @@ public static class SaveHelper
 			challengeStaticData.OpponentCount = int.Parse(currDescription["opponent_teams"].ToString());
 
 			string opStrategy = currDescription["opponents_strat"].ToString();
-			// Any strategy other than final_sprint or escape becomes MOUNTAINS.
-			challengeStaticData.OpponentStrategy = opStrategy.Equals("final_sprint") ? CyclistAIObjectiveType.FINAL_SPRINT : opStrategy.Equals("escape") ? CyclistAIObjectiveType.ESCAPE : CyclistAIObjectiveType.MOUNTAINS;
+			// Any strategy other than final_sprint or escape becomes FOCUS_ON_POINTS.
+			challengeStaticData.OpponentStrategy = opStrategy.Equals("final_sprint") ? CyclistAIObjectiveType.WIN_BY_FINAL_SPRINT : opStrategy.Equals("escape") ? CyclistAIObjectiveType.WIN_BY_ESCAPE : CyclistAIObjectiveType.FOCUS_ON_POINTS;
 
 			string jrType = currDescription["jersey"].ToString();
-			// Any jersey value other than sprint, mountain or team becomes OVERALL.
-			challengeStaticData.JerseyType = jrType.Equals("sprint") ? JerseyType.SPRINT : jrType.Equals("mountain") ? JerseyType.MOUNTAIN : jrType.Equals("team") ? JerseyType.TEAM : JerseyType.OVERALL;
+			// Any jersey value other than sprint, mountain or team becomes the time-ranking jersey.
+			challengeStaticData.JerseyType = jrType.Equals("sprint") ? JerseyType.SPRINT_RANKING_JERSEY : jrType.Equals("mountain") ? JerseyType.MOUNTAIN_RANKING_JERSEY : jrType.Equals("team") ? JerseyType.TEAM_JERSEY : JerseyType.TIME_RANKING_JERSEY;
 
 			challengeStaticData.ParticipationPlaypassCost = int.Parse(currDescription["playpass_cost"].ToString());
 			challengeStaticData.MaxParticipations = int.Parse(currDescription["max_participations"].ToString());
@@ -1239,8 +1239,8 @@ public static class SaveHelper
 			
 			TicketsStaticData plpTicket = new TicketsStaticData();
 			// Only the exact name "playpass" gives a playpass ticket; any other name is treated as
-			// playpoints.
-			plpTicket.TicketType = currDescription["name"].ToString() == "playpass" ? TicketType.PLAYPASS : TicketType.PLAYPOINTS;
+			// a tour ticket.
+			plpTicket.TicketType = currDescription["name"].ToString() == "playpass" ? TicketType.PlayPass : TicketType.TourTicket;
 			plpTicket.MaxTickets = int.Parse(currDescription["max_num"].ToString());
 			plpTicket.MinutesToRefill = int.Parse(currDescription["refill_time"].ToString());
 			plpTicket.RefillPrice = uint.Parse(currDescription["refill_price"].ToString());

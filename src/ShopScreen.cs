@@ -1,12 +1,10 @@
 using UnityEngine;
 using System.Collections;
 using System;
-using FENVALIN;
 using FenvaLin.ResourcesManagement;
 using FenvaLin.Shop;
 using FenvaLin.Player;
 using Belvinia.Entities;
-using FENVALIN.InternetHelper;
 
 /// <summary>
 /// Shop screen that controls the loading overlay and refreshes the purchase pages after buying or

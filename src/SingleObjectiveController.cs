@@ -1,4 +1,3 @@
-using FenvaLin.Base;
 using FenvaLin.Localization;
 using FenvaLin.ResourcesManagement.Loading;
 using TMPro;

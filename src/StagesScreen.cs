@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine.UI;
 using DG.Tweening;
 using FenvaLin;
-using FenvaLin.Race;
 
 public class StagesScreen : AbstractScreen
 {
@@ -113,11 +112,11 @@ public class StagesScreen : AbstractScreen
     public override AbstractScreen CustomPrevScreen()
     {
         if(InReplace){
-            currentTeamController.ToTeamManagment();
+            currentTeamController.ToTeamManagment(false);
             return this;
         }
         if(this.EnergyFillController.ShowingMoraleScreen){
-            this.EnergyFillController.CloseMoraleAssigmentScreen();
+            this.EnergyFillController.CloseMoraleAssigmentScreen(false);
             return this;
         }
         controllersContainer.gameObject.SetActive(false);
@@ -288,7 +287,7 @@ public class StagesScreen : AbstractScreen
 
     #region TUTORIAL
 
-    public Tutorial.TutorialMainScreenController Tutorial;
+    public TutorialMainScreenController Tutorial;
 
     private void TutorialTriggerCallback() {
         print(Tutorial.CurrentStep);
@@ -726,7 +725,7 @@ public class StagesScreen : AbstractScreen
         }
         // Binds the selected team set to the competition before moving to the next page.
         // changeBehaviour then switches to free stage browsing once page 3 or later is reached.
-        competitionModel.InitializeWithTeam(Singleton<GameDataManager>.Instance.PlayerStateData.TeamDataList[teamController.currentTeamID], forceGC:true);
+        competitionModel.InitializeWithTeam(Singleton<GameDataManager>.Instance.PlayerStateData.TeamDataList[teamController.currentTeamID]);
         int i = draggedPanel.GetCurrentID() + 1;
         print("CONFIRM TEAM" + i);
         draggedPanel.GoTo(i,0F,false);

@@ -1,5 +1,4 @@
 using FenvaLin;
-using FenvaLin.Conditions;
 using FenvaLin.Player;
 using TMPro;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using FenvaLin;
-using FenvaLin.Conditions;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Purchasing;

@@ -4,12 +4,7 @@ using System.Collections.Generic;
 using FenvaLin.Player;
 using TMPro;
 using DG.Tweening;
-using FenvaLin.Controller;
-using FenvaLin.Configuration.Cyclist;
 using FenvaLin.ResourcesManagement.Loading;
-using FenvaLin.Race;
-using FenvaLin.CareerStateData;
-using FenvaLin.Config;
 using System;
 
 public class TeamController : MonoBehaviour {
@@ -417,7 +412,7 @@ public class TeamController : MonoBehaviour {
 		}
 
 		currenteSelectedCyclist = cyclistModel;
-		ToReplaceCards(FenvaLin.Configuration.Cyclist.ShopFilteringType.NONE);
+		ToReplaceCards(ShopFilteringType.NONE);
 
 	}
 

@@ -74,7 +74,7 @@ public class TeamManagmentScreen : AbstractScreen
         // Back closes an open replace, flag or jersey view first and stays on this screen.
         if (teamController.inReplace || teamController.FlagSelectionOpened || teamController.JerseyShopOpened)
         {
-            teamController.ToTeamManagment();
+            teamController.ToTeamManagment(false);
             return this;
         }
         return base.CustomPrevScreen();
@@ -124,13 +124,13 @@ public class TeamManagmentScreen : AbstractScreen
 
     internal void ToTeamManagment()
     {
-        teamController.ToTeamManagment();
+        teamController.ToTeamManagment(false);
         replacmentController.HideCyclistsInBusy();
     }
 
     internal void ToTraining()
     {
-        teamController.ToTeamManagment();
+        teamController.ToTeamManagment(false);
         replacmentController.ShowCyclistsInBusy();
     }
 

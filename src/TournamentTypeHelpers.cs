@@ -6,7 +6,7 @@ public static class TournamentTypeHelpers
     /// Cycles STANDARD, BRONZE, SILVER, GOLD and back to STANDARD; an unlisted type goes to
     /// BRONZE_ONLY.
     /// </summary>
-    public static TournamentType GetNext(TournamentType type)
+    public static TournamentType GetNext(this TournamentType type)
     {
         switch (type)
         {

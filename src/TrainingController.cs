@@ -142,7 +142,7 @@ public class TrainingController : MonoBehaviour {
 			var cyclist = GameDataManager.Instance.CyclistsStaticDataList.Find(c => c.CyclistId == trainingList[i].CyclistId);
 			// A Slot value outside 0 to 4 from the manager would throw here.
 			slotsList[trainingList[i].Slot].SetHardCurrency(trainingList[i].CurrentSpeedUpPrice);
-			slotsList [trainingList [i].Slot].build(new CyclistData(cyclist));
+			slotsList [trainingList [i].Slot].build(new CyclistData(cyclist, null));
 			slotsList[trainingList[i].Slot].currentTrainingState = trainingList[i];
 		}
 	}

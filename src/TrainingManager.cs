@@ -7,8 +7,6 @@ using Belvinia.Entities.Inventory;
 using Belvinia.Protocol.Inventory;
 using Belvinia.Unity.Platform;
 using FenvaLin.Player;
-using FenvaLin.Player.Events;
-using FenvaLin.Analytics;
 
 public class TrainingBenefits
 {

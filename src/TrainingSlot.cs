@@ -190,7 +190,7 @@ public class TrainingSlot : MonoBehaviour {
 			return c.CyclistId == card.cyclistModel.StaticData.CyclistId; } );
 
 
-		var cyclist = new CyclistData ( data);
+		var cyclist = new CyclistData ( data, null);
 		BenefitsTrainingModal.setData (cyclist);
 		seeBenefitsCallback ();
 		// The confirm callback is set on each open because the modal is shared between all slots.

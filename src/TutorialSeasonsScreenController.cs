@@ -6,8 +6,6 @@ using FenvaLin.Localization;
 
 using TMPro;
 
-using FenvaLin.NativeAPI;
-using FenvaLin.Async;
 
 
 using System;
@@ -34,7 +32,7 @@ public class TutorialSeasonsScreenController : TutorialMainScreenController {
         CompetitionStaticData upcomingCareerStepData = GameDataManager.Instance.CareerStateData.FindCompetitionStaticData(PlayerProfile.Instance.GetSeasonCurrentCompetitionId());
         // Time trials and even competition ids lead to a mirrored text layout, e.g. id 4 mirrors
         // and id 3 keeps it unless it is a time trial.
-        bool invert = upcomingCareerStepData.Variant == (int)CareersCardView.CAREERS_CARD_VARIANTS.TIMETRIAL || (upcomingCareerStepData.CompetitionId % 2 == 0);
+        bool invert = upcomingCareerStepData.Variant == CompetitionVariant.TEAM_TIME_TRIAL || (upcomingCareerStepData.CompetitionId % 2 == 0);
 
         if (invert)
         {

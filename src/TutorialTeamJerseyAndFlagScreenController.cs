@@ -1,7 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Stores;
-using SimpleJSON;
 
 /// <summary>
 /// Tutorial that walks through the team page, the jersey shop and the flag selection.
@@ -25,7 +23,7 @@ public class TutorialTeamJerseyAndFlagScreenController : TutorialMainScreenContr
             // The team management screen must be made active before its team page is opened.
             ScreenManager.Instance.Change((ScreenManager.Instance as FENVALINScreenManager).TeamManagment);
             ((ScreenManager.Instance as FENVALINScreenManager).TeamManagment as TeamManagmentScreen).ToTeamManagment();
-            ((ScreenManager.Instance as FENVALINScreenManager).TeamManagment as TeamManagmentScreen).TeamPageView.GoTo((int)TeamManagmentScreen.TeamPageType.TEAM);
+            ((ScreenManager.Instance as FENVALINScreenManager).TeamManagment as TeamManagmentScreen).TeamPageView.GoTo(1);
 
 
         }
@@ -39,7 +37,7 @@ public class TutorialTeamJerseyAndFlagScreenController : TutorialMainScreenContr
             (ScreenManager.Instance as FENVALINScreenManager).CustomPrevScreen();
 
             ((ScreenManager.Instance as FENVALINScreenManager).TeamManagment as TeamManagmentScreen).ToTeamManagment();
-            ((ScreenManager.Instance as FENVALINScreenManager).TeamManagment as TeamManagmentScreen).TeamPageView.GoTo((int)TeamManagmentScreen.TeamPageType.TEAM);
+            ((ScreenManager.Instance as FENVALINScreenManager).TeamManagment as TeamManagmentScreen).TeamPageView.GoTo(1);
         }
         else if (CurrentStep == 4)
         {

@@ -1,7 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Stores.Purchase;
-using SimpleJSON;
 using TMPro;
 
 /// <summary>

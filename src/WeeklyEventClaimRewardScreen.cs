@@ -71,7 +71,7 @@ public class WeeklyEventClaimRewardScreen : MonoBehaviour
             if (multiplayerData != null && multiplayerData.MultiEventsData.ContainsKey(tournamentType) && multiplayerData.MultiEventsData[tournamentType] != null && multiplayerData.MultiEventsData[tournamentType].StaticData != null && !jerseySpritesLoadInitialized)
             {
                 jerseySpritesLoadInitialized = true;
-                string icon = multiplayerData.MultiEventsData[tournamentType].StaticData.Type == Tournament.TournamentType.FENVALIN ? "weekly-event-jerseys-fenvalin-gfx" : "weekly-event-jerseys-lv-gfx";
+                string icon = multiplayerData.MultiEventsData[tournamentType].StaticData.Type == CompetitionType.TOUR_DE_FRANCE_RULES_COMPETITION ? "weekly-event-jerseys-fenvalin-gfx" : "weekly-event-jerseys-lv-gfx";
                 if (TimeRankingRewardJerseyImage != null)
                     SpriteLoader.LoadSprite(TimeRankingRewardJerseyImage, icon, "yellowRanks");
                 if (MountainRankingRewardJerseyImage != null)

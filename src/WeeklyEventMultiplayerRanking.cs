@@ -143,9 +143,9 @@ public class WeeklyEventMultiplayerRanking : MonoBehaviour
         if (multiplayerData != null && multiplayerData.MultiEventsData.ContainsKey(TournamentType) && multiplayerData.MultiEventsData[TournamentType] != null && multiplayerData.MultiEventsData[TournamentType].StaticData != null && !jerseySpritesLoadInitialized)
         {
             jerseySpritesLoadInitialized = true;
-            // Tournaments of type FENVALIN use the "fenvalin" button sprites, and all other types use the
+            // Events with Tour de France rules use the "fenvalin" button sprites, and all other types use the
             // "lv" ones.
-            string jerseyCollection = multiplayerData.MultiEventsData[TournamentType].StaticData.Type == TournamentType.FENVALIN ? "rankings-buttons-fenvalin" : "rankings-buttons-lv";
+            string jerseyCollection = multiplayerData.MultiEventsData[TournamentType].StaticData.Type == CompetitionType.TOUR_DE_FRANCE_RULES_COMPETITION ? "rankings-buttons-fenvalin" : "rankings-buttons-lv";
 
             if(TimeRankingJerseyImage != null)
                 FenvaLin.ResourcesManagement.Loading.SpriteLoader.LoadSprite(TimeRankingJerseyImage, jerseyCollection, "time", false);

@@ -122,7 +122,7 @@ public class WeeklyEventMyRanksScreen : MonoBehaviour
                 // The guard is set before loading so that later Update calls do not request the
                 // same sprites again.
                 jerseySpritesLoadInitialized = true;
-                string prizesAtlasName = multiplayerData.MultiEventsData[TournamentType].StaticData.Type == EventMode.FENVALIN_EVENT ?
+                string prizesAtlasName = multiplayerData.MultiEventsData[TournamentType].StaticData.Type == CompetitionType.TOUR_DE_FRANCE_RULES_COMPETITION ?
                     "weekly-event-jerseys-fenvalin-gfx" : "weekly-event-jerseys-lv-gfx";
 
                 if (TimeRankingRewardJerseyImage != null)

@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using FenvaLin.Localization;
-using FenvaLin.Utilities;
 using System.Collections.Generic;
 
 public class WeeklyEventStartScreen : MonoBehaviour {

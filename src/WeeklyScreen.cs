@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using FenvaLin;
 using DG.Tweening;
-using FenvaLin.Bikes;
 using FenvaLin.Player;
 
 /// <summary>

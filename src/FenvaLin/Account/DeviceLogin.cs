@@ -5,7 +5,6 @@ using Belvinia;
 using Belvinia.Entities;
 using Belvinia.Services;
 
-using I2.Loc;
 
 namespace FenvaLin.Account
 {

@@ -5,10 +5,8 @@ using FenvaLin.Loaders.Behaviours;
 using FenvaLin.ResourcesManagement.Loading;
 using FenvaLin.Player;
 using FenvaLin.ResourcesManagement;
-using FenvaLin.CAD;
 using FenvaLin.Localization;
 using TMPro;
-using FenvaLin.Architecture;
 using Belvinia;
 
 namespace FenvaLin.Loaders

@@ -2,14 +2,10 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using Belvinia.Entities;
-using FenvaLin.Audio;
 using Belvinia.Entities.Inventory;
 using FenvaLin.ResourcesManagement;
 using FenvaLin.Shop;
-using FenvaLin.SimpleManagement;
-using FenvaLin.StaticReferences;
 using UnityEngine;
-using static General;
 
 namespace FenvaLin.Player
 {

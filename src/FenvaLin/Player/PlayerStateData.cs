@@ -5,7 +5,6 @@ using UnityEngine;
 using GameAnalyticsSDK;
 using Belvinia.AsyncWebDLL;
 using Belvinia.Entities.Inventory;
-using FenvaLin.Player.PlayerEnvironment;
 using FenvaLin.Shop;
 
 namespace FenvaLin.Player
@@ -424,7 +423,7 @@ namespace FenvaLin.Player
             TeamDataList = new List<TeamData>();
             for (int i = 0; i < 5; i++)
             {
-                TeamDataList.Add(new TeamData(null));
+                TeamDataList.Add(new TeamData(null, true, false));
             }
             BusyCyclistsList = new List<int>();
             BikeData = new BikeData();

@@ -1,5 +1,4 @@
 using UnityEngine;
-using FenvaLin.MainMenu;
 using System;
 using UnityEngine.UI;
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using FenvaLin.MainMenu;
 using System;
 using UnityEngine.UI;
 

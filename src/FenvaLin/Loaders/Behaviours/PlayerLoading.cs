@@ -7,7 +7,6 @@ using System.Collections;
 using FenvaLin.Account;
 using FenvaLin.Player;
 using FenvaLin.ResourcesManagement;
-using FenvaLin.Utilities.Singleton;
 using UnityEngine;
 
 namespace FenvaLin.Loaders.Behaviours

@@ -5,7 +5,6 @@
 using System;
 using System.Collections;
 using FenvaLin.ResourcesManagement;
-using FenvaLin.Utilities.Singleton;
 
 namespace FenvaLin.Loaders.Behaviours
 {

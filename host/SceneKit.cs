@@ -1,0 +1,176 @@
+// The host's tools for putting a scene together the way the engine's scene files would: root and child objects, components
+// of game types looked up by name in the Game assembly (so a scene fills in as the game's classes join the build), and
+// inspector values set by reflection.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+
+namespace Host
+{
+    public static class SceneKit
+    {
+        static Assembly s_Game;
+        static readonly Dictionary<string, Type> s_Types = new Dictionary<string, Type>();
+
+        /// <summary>Game types a scene asked for that are not in the build (reported once each).</summary>
+        public static readonly List<string> NotInBuild = new List<string>();
+
+        /// <summary>The game's assembly ("Game"), or null while it is not built.</summary>
+        public static Assembly Game
+        {
+            get
+            {
+                if (s_Game == null)
+                {
+                    s_Game = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => a.GetName().Name == "Game");
+                    if (s_Game == null)
+                    {
+                        try { s_Game = Assembly.Load("Game"); }
+                        catch (Exception) { }
+                    }
+                }
+                return s_Game;
+            }
+        }
+
+        /// <summary>A type by full name ("FenvaLin.Loaders.StartSceneLoader") or plain name, from the game first, then the stand-ins.</summary>
+        public static Type FindType(string name)
+        {
+            Type t;
+            if (s_Types.TryGetValue(name, out t)) return t;
+            foreach (Assembly a in new[] { Game, typeof(GameObject).Assembly })
+            {
+                if (a == null) continue;
+                t = a.GetType(name);
+                if (t != null) break;
+                Type[] types;
+                try { types = a.GetTypes(); }
+                catch (ReflectionTypeLoadException e) { types = e.Types.Where(x => x != null).ToArray(); }
+                t = types.FirstOrDefault(x => x.Name == name && x.Namespace == null) ?? types.FirstOrDefault(x => x.Name == name);
+                if (t != null) break;
+            }
+            s_Types[name] = t;
+            return t;
+        }
+
+        public static GameObject Root(string name, bool active = true)
+        {
+            GameObject go = new GameObject(name);
+            if (!active) go.SetActive(false);
+            return go;
+        }
+
+        public static GameObject Child(GameObject parent, string name, bool active = true)
+        {
+            GameObject go = new GameObject(name);
+            go.transform.SetParent(parent.transform, false);
+            if (!active) go.SetActive(false);
+            return go;
+        }
+
+        /// <summary>Adds the game component named typeName; null (reported as not in build) while the class is missing.</summary>
+        public static Component Add(GameObject go, string typeName)
+        {
+            Type t = FindType(typeName);
+            if (t == null || !typeof(Component).IsAssignableFrom(t) || t.IsAbstract)
+            {
+                if (!NotInBuild.Contains(typeName))
+                {
+                    NotInBuild.Add(typeName);
+                    Debug.LogWarning("[Host] " + typeName + " is not in build (scene object " + go.name + " stays without it)");
+                }
+                return null;
+            }
+            return go.AddComponent(t);
+        }
+
+        /// <summary>A child object carrying the component typeName (the child is made even when the class is missing).</summary>
+        public static Component AddChild(GameObject parent, string name, string typeName, bool active = true)
+        {
+            return Add(Child(parent, name, active), typeName);
+        }
+
+        static MemberInfo FindMember(Type type, string member)
+        {
+            for (Type t = type; t != null; t = t.BaseType)
+            {
+                FieldInfo f = t.GetField(member, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+                if (f != null) return f;
+                PropertyInfo p = t.GetProperty(member, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+                if (p != null) return p;
+            }
+            return null;
+        }
+
+        /// <summary>Sets a field or property (any visibility, also of a base class) as the inspector would; nothing when target is null.</summary>
+        public static void Set(object target, string member, object value)
+        {
+            if (target == null) return;
+            MemberInfo m = FindMember(target.GetType(), member);
+            if (m == null)
+            {
+                Debug.LogWarning("[Host] " + target.GetType().Name + " has no member " + member);
+                return;
+            }
+            Type mt = m is FieldInfo ? ((FieldInfo)m).FieldType : ((PropertyInfo)m).PropertyType;
+            object v = Convert(value, mt);
+            if (m is FieldInfo) ((FieldInfo)m).SetValue(target, v);
+            else ((PropertyInfo)m).SetValue(target, v);
+        }
+
+        public static object Get(object target, string member)
+        {
+            if (target == null) return null;
+            MemberInfo m = FindMember(target.GetType(), member);
+            if (m is FieldInfo) return ((FieldInfo)m).GetValue(target);
+            if (m is PropertyInfo) return ((PropertyInfo)m).GetValue(target);
+            return null;
+        }
+
+        /// <summary>Sets a list or array field to the given items (nulls, i.e. classes not in build, left out).</summary>
+        public static void SetList(object target, string member, IEnumerable items)
+        {
+            if (target == null) return;
+            MemberInfo m = FindMember(target.GetType(), member);
+            if (m == null)
+            {
+                Debug.LogWarning("[Host] " + target.GetType().Name + " has no member " + member);
+                return;
+            }
+            Type mt = m is FieldInfo ? ((FieldInfo)m).FieldType : ((PropertyInfo)m).PropertyType;
+            Type et = mt.IsArray ? mt.GetElementType() : mt.GetGenericArguments()[0];
+            IList list = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(et));
+            foreach (object o in items)
+            {
+                if (o != null && et.IsInstanceOfType(o)) list.Add(o);
+                else if (o != null && !(o is Component)) list.Add(Convert(o, et));
+            }
+            object value = list;
+            if (mt.IsArray)
+            {
+                Array a = Array.CreateInstance(et, list.Count);
+                list.CopyTo(a, 0);
+                value = a;
+            }
+            if (m is FieldInfo) ((FieldInfo)m).SetValue(target, value);
+            else ((PropertyInfo)m).SetValue(target, value);
+        }
+
+        /// <summary>Converts a value (or a command's text) to a member or parameter type.</summary>
+        public static object Convert(object value, Type type)
+        {
+            if (value == null || type.IsInstanceOfType(value)) return value;
+            string s = value as string;
+            if (s != null)
+            {
+                if (type.IsEnum) return Enum.Parse(type, s, true);
+                if (type == typeof(bool)) return s == "1" || s.Equals("true", StringComparison.OrdinalIgnoreCase);
+                if (Nullable.GetUnderlyingType(type) != null) return Convert(value, Nullable.GetUnderlyingType(type));
+            }
+            return System.Convert.ChangeType(value, type, System.Globalization.CultureInfo.InvariantCulture);
+        }
+    }
+}

@@ -1,0 +1,249 @@
+// The host's scene registry: for each scene of the game, the root objects with their components and inspector values, as
+// the game's code shows the scene files held them (notes/jobs-scenes-data.md section 1). Game classes are looked up by name,
+// so a scene fills in as the classes join the build; references left unset here get the engine's placeholders.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using static Host.SceneKit;
+
+namespace Host
+{
+    public static class Scenes
+    {
+        /// <summary>Registers every scene with the engine; the SDK controller gets the backend address and application id.</summary>
+        public static void Register(string backend, string applicationId)
+        {
+            EngineHost.Scenes["StartScene"] = () => BuildStartScene(backend, applicationId);
+            EngineHost.Scenes["Load"] = BuildLoad;
+            EngineHost.Scenes["Login"] = BuildLogin;
+            EngineHost.Scenes["MainMenu"] = BuildMainMenu;
+            EngineHost.Scenes["Gameplay"] = BuildGameplay;
+        }
+
+        /// <summary>A root BelviniaBundleSceneLoader that loads levelName from bundle (roots only can outlive their scene).</summary>
+        static Component SceneLoader(string name, string bundle, string levelName)
+        {
+            Component loader = Add(Root(name), "FenvaLin.ResourcesManagement.Loading.BelviniaBundleSceneLoader");
+            Set(loader, "sceneAssetBundle", bundle);
+            Set(loader, "levelName", levelName);
+            Set(loader, "isAdditive", false);
+            Set(loader, "runAtStart", false);
+            Set(loader, "autoDestroy", true);
+            return loader;
+        }
+
+        /// <summary>A loading step of the start loader, on its own child object.</summary>
+        static Component Step(GameObject parent, string typeName, string processName, string descriptionId)
+        {
+            Component step = AddChild(parent, processName, "FenvaLin.Loaders.Behaviours." + typeName);
+            Set(step, "LoadingProcessName", processName);
+            Set(step, "DisplayableDescriptionLocalizationID", descriptionId);
+            return step;
+        }
+
+        /// <summary>A FilesLoading step whose group downloader (on the same object) runs the given downloaders at once.</summary>
+        static Component FilesStep(GameObject parent, string processName, string descriptionId, params Component[] downloaders)
+        {
+            Component step = Step(parent, "FilesLoading", processName, descriptionId);
+            if (step == null) return null;
+            Component group = Add(step.gameObject, "FenvaLin.ResourcesManagement.Loading.BelviniaFileGroupDownloader");
+            Set(group, "downloadAtStart", false);
+            SetList(group, "downloaders", downloaders);
+            foreach (Component d in downloaders)
+            {
+                if (d != null) d.transform.SetParent(step.transform, false);
+            }
+            Set(step, "groupDownloader", group);
+            return step;
+        }
+
+        static Component Downloader(string typeName, string name, params string[] files)
+        {
+            Component d = Add(new GameObject(name), "FenvaLin.ResourcesManagement.Loading." + typeName);
+            Set(d, "downloadAtStart", false);
+            SetList(d, "filesToLoad", files);
+            return d;
+        }
+
+        /// <summary>
+        /// StartScene: the SDK controller, the start loader with its steps in the order their dependencies force (version file,
+        /// platform manifest, start-files sheet, then sheets/AI networks/bundles at once, static data, account, items, player,
+        /// career, challenges, bundle data), and the two scene loaders (Login and MainMenu).
+        /// </summary>
+        public static void BuildStartScene(string backend, string applicationId)
+        {
+            Component sdk = Add(Root("BelviniaController"), "FenvaLin.Services.BelviniaController");
+            Set(sdk, "BaseUri", backend);
+            Set(sdk, "ApplicationID", applicationId);
+            Set(sdk, "IsLogEnabled", false);
+            Set(sdk, "IsLogPersisted", false);
+
+            GameObject canvas = Root("StartCanvas");
+            Component loader = Add(canvas, "FenvaLin.Loaders.StartSceneLoader");
+            Set(loader, "beginLoadingAtStart", true);
+            Child(canvas, "ServerErrorPopup", false);
+            Child(canvas, "NoInternetPopup", false);
+            if (loader != null)
+            {
+                Set(loader, "ServerErrorPopup", canvas.transform.Find("ServerErrorPopup").gameObject);
+                Set(loader, "NoInternetPopup", canvas.transform.Find("NoInternetPopup").gameObject);
+            }
+
+            GameObject steps = Root("LoadingSteps");
+            Component sheets = Downloader("BelviniaSheetDownloader", "SheetDownloader");
+            Component encog = Downloader("BelviniaEncogDownloader", "EncogDownloader");
+            Component bundles = Downloader("BelviniaBundleDownloader", "BundleDownloader");
+            if (bundles != null) EngineHost.LeaveNull(bundles, "Loader");
+            Component startFiles = Downloader("BelviniaStartFilesSheetDownloader", "StartFilesDownloader", "fenvalin2016_start_files");
+            Set(startFiles, "StaticDataDownloader", sheets);
+            Set(startFiles, "EncogDataDownloader", encog);
+            Set(startFiles, "AssetBundleDownloader", bundles);
+
+            List<Component> list = new List<Component>
+            {
+                FilesStep(steps, "FilesVersion", "ID_LOADING_STEP_FILES_VERSION",
+                    Downloader("BelviniaFileVersionCheckFileDownloader", "VersionDownloader", "FilesVersionNumber")),
+                FilesStep(steps, "PlatformManifest", "ID_LOADING_STEP_MANIFEST",
+                    Downloader("BelviniaPlatformManifestDownloader", "ManifestDownloader")),
+                FilesStep(steps, "StartFiles", "ID_LOADING_STEP_START_FILES", startFiles),
+                FilesStep(steps, "Files", "ID_LOADING_STEP_ASSET_BUNDLES", sheets, encog, bundles),
+                Step(steps, "StaticDataLoading", "StaticData", "ID_LOADING_STEP_STATIC_DATA"),
+                Step(steps, "AccountLoading", "Account", "ID_LOADING_STEP_ACCOUNT"),
+                Step(steps, "ItemDatabaseLoading", "ItemDatabase", "ID_LOADING_STEP_ITEMS"),
+                Step(steps, "PlayerLoading", "Player", "ID_LOADING_STEP_PLAYER"),
+                Step(steps, "CareerLoading", "Career", "ID_LOADING_STEP_CAREER"),
+                Step(steps, "ChallengesLoading", "Challenges", "ID_LOADING_STEP_CHALLENGES"),
+                Step(steps, "AdditionalStaticDataFromBundlesLoading", "AdditionalStaticData", "ID_LOADING_STEP_LAUNCHING"),
+            };
+            SetList(loader, "loadingBehaviours", list);
+            Set(loader, "loginSceneLoader", SceneLoader("LoginSceneLoader", "login-scene", "Login"));
+            Set(loader, "mainMenuSceneLoader", SceneLoader("MainMenuSceneLoader", "menu-scene", "MainMenu"));
+        }
+
+        /// <summary>Load: the SceneRedirector, whose scene loader loads the target scene from its bundle.</summary>
+        public static void BuildLoad()
+        {
+            Component redirector = Add(Root("SceneRedirector"), "SceneRedirector");
+            Component loader = SceneLoader("SceneLoader", "", "");
+            Set(redirector, "SceneLoader", loader);
+        }
+
+        /// <summary>A ModalManager holding one inactive modal object per name (class by name; "AbstractModalController" for plain ones).</summary>
+        static Component Modals(params string[] nameAndClass)
+        {
+            GameObject root = Root("ModalManager");
+            Component manager = Add(root, "ModalManager");
+            List<string> names = new List<string>();
+            List<Component> modals = new List<Component>();
+            for (int i = 0; i < nameAndClass.Length; i += 2)
+            {
+                Component modal = AddChild(root, nameAndClass[i], nameAndClass[i + 1], false);
+                if (modal == null) continue;
+                names.Add(nameAndClass[i]);
+                modals.Add(modal);
+            }
+            SetList(manager, "modalNames", names);
+            SetList(manager, "modals", modals);
+            return manager;
+        }
+
+        /// <summary>Login: the LoginScreen (team name entry) whose loader opens MainMenu, and the modals it uses.</summary>
+        public static void BuildLogin()
+        {
+            GameObject canvas = Root("LoginCanvas");
+            Component login = Add(canvas, "LoginScreen");
+            Child(canvas, "MergePopup", false);
+            Child(canvas, "NoAccountPopup", false);
+            Set(login, "MergePopup", canvas.transform.Find("MergePopup").gameObject);
+            Set(login, "NoAccountPopup", canvas.transform.Find("NoAccountPopup").gameObject);
+            Set(login, "Loader", SceneLoader("MainMenuSceneLoader", "menu-scene", "MainMenu"));
+            Modals("ServerErrorModal", "AbstractModalController", "NoInternetModal", "AbstractModalController");
+        }
+
+        static readonly string[] MainMenuModals =
+        {
+            "BenefitsTrainingModal", "BenefitsTrainingModalController",
+            "BikePartUpgradeModal", "BikePartUpgradeModalController",
+            "BuyCardModal", "BuyCardModalController",
+            "BuyCashModal", "BuyCashModalController",
+            "BuyJerseyModal", "BuyJerseyModal",
+            "ChangeCardsModal", "ChangeCardsModalController",
+            "ChoiceTrainingModal", "ChoiceTrainingModalController",
+            "ConfirmTeamModal", "ConfirmTeamModalController",
+            "CyclistCardRewardGivenModal", "CyclistCardRewardGivenModal",
+            "CyclistCardRewardInfoModal", "CyclistCardRewardInfoModal",
+            "DownloadAssetsModal", "DownloadAssetsModalController",
+            "EnergyAlertModal", "EnergyAlertModalController",
+            "FatalErrorModal", "AbstractModalController",
+            "LeagueRewardsModal", "LeagueRewardsModal",
+            "LevelUpModal", "FenvaLin.UI.LevelUpModalController",
+            "MergeModal", "AbstractModalController",
+            "NoInternetModal", "AbstractModalController",
+            "NoSpaceAvailableModal", "NoSpaceAvailableModalController",
+            "NotEnoughCashModal", "NotEnoughCashModalController",
+            "NotEnoughStaminaModal", "NotEnoughStaminaModalController",
+            "QuitModal", "QuitModalController",
+            "RateAppModal", "RateAppModalController",
+            "ServerBusyModal", "AbstractModalController",
+            "ServerErrorModal", "AbstractModalController",
+            "SessionExpiredModal", "AbstractModalController",
+            "SpecialRewardModal", "SpecialRewardModalController",
+            "StandardPurchaseModal", "StandardPurchaseModalController",
+            "SurveyQuestionModal", "SurveyQuestionModal",
+            "SurveyRewardModal", "SurveyRewardModal",
+            "SyncProgressModal", "AbstractModalController",
+            "WaitingModal", "AbstractModalController",
+        };
+
+        /// <summary>
+        /// MainMenu: the FENVALINScreenManager with its screens (inactive until its Awake turns them on), the HUD, the tutorial
+        /// controller, the survey handler and the ModalManager with the named modals.
+        /// </summary>
+        public static void BuildMainMenu()
+        {
+            Modals(MainMenuModals);
+            GameObject canvas = Root("MainMenuCanvas");
+            Component manager = Add(canvas, "FENVALINScreenManager");
+            string[] screens =
+            {
+                "ShowTeamScreen", "ShowTeamScreen",
+                "StageScreen", "StagesScreen",
+                "MainScreen", "MainScreen",
+                "TeamManagment", "TeamManagmentScreen",
+                "BikeScreen", "BikeScreen",
+                "WeeklyEventScreen", "WeeklyScreen",
+                "DailyChallengeScreen", "DailyChallengeScreen",
+                "LeaguesScreen", "LeaguesScreen",
+                "ShopScreen", "ShopScreen",
+                "EventsScreen", "EventsScreen",
+                "OptionsScreen", "OptionsScreen",
+            };
+            List<Component> screenList = new List<Component>();
+            for (int i = 0; i < screens.Length; i += 2)
+            {
+                Component screen = AddChild(canvas, screens[i], screens[i + 1], false);
+                screenList.Add(screen);
+                if (screen != null && i < 18) Set(manager, screens[i], screen);
+            }
+            if (manager != null) SetList(manager, "screenList", screenList);
+            Set(manager, "topUI", Add(Root("MainHUD"), "MainHUD"));
+            Set(manager, "PlayerSurveyHandler", Add(Root("PlayerSurveyHandler"), "PlayerSurveyHandler"));
+            Set(manager, "TutorialController", Add(Root("TutorialController"), "TutorialController"));
+        }
+
+        /// <summary>
+        /// Gameplay: the GameplayController (its prefabs, cameras and UI prefab as placeholders), the pre-race GameLoaderScreen
+        /// under a plain ScreenManager, and the TutorialUI.
+        /// </summary>
+        public static void BuildGameplay()
+        {
+            GameObject gameplay = Root("GameplayController");
+            Add(gameplay, "GameplayController");
+            GameObject canvas = Root("GameplayCanvas");
+            Component screens = Add(canvas, "ScreenManager");
+            Component loaderScreen = AddChild(canvas, "GameLoaderScreen", "GameLoaderScreen");
+            if (screens != null && loaderScreen != null) SetList(screens, "screenList", new[] { loaderScreen });
+            Add(Root("TutorialUI"), "TutorialUI");
+        }
+    }
+}

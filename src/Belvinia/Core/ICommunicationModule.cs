@@ -1,0 +1,9 @@
+namespace Belvinia.Core
+{
+    /// <summary>
+    /// Something that talks to the platform through CommunicationModule.
+    /// </summary>
+    public interface ICommunicationModule
+    {
+    }
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// A mountain-points gate of a stage.
+/// </summary>
+public class MountainPoint
+{
+}

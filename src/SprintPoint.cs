@@ -1,0 +1,6 @@
+/// <summary>
+/// A sprint-points gate of a stage.
+/// </summary>
+public class SprintPoint
+{
+}

@@ -1,0 +1,260 @@
+// Stand-in for the Facebook SDK for Unity (Facebook.Unity; outside library, not rebuilt): no Facebook here. FB signs in a
+// local user of this machine (id and name kept in PlayerPrefs, a new access token at each sign-in, the session kept until
+// LogOut as the SDK keeps its token), so the game's own OAuth flow against its server runs. The Graph API answers the
+// paths the game asks for that user: "/me" (id, name), "/me/friends" (no friends) and "/{id}/picture" (an address where
+// no picture is served). AppRequest records the invitation and reports it sent. Callbacks run at once.
+using System;
+using System.Collections.Generic;
+using Newtonsoft.Json;
+using UnityEngine;
+
+namespace Facebook.Unity
+{
+    public delegate void InitDelegate();
+
+    public delegate void HideUnityDelegate(bool isUnityShown);
+
+    public delegate void FacebookDelegate<T>(T result) where T : IResult;
+
+    public enum HttpMethod
+    {
+        GET,
+        POST,
+        DELETE
+    }
+
+    public interface IResult
+    {
+        string Error { get; }
+        string RawResult { get; }
+        bool Cancelled { get; }
+    }
+
+    public interface ILoginResult : IResult
+    {
+        AccessToken AccessToken { get; }
+    }
+
+    public interface IGraphResult : IResult
+    {
+    }
+
+    public interface IAppRequestResult : IResult
+    {
+        string RequestID { get; }
+        IEnumerable<string> To { get; }
+    }
+
+    public class AccessToken
+    {
+        public static AccessToken CurrentAccessToken { get; internal set; }
+
+        public string TokenString { get; private set; }
+        public string UserId { get; private set; }
+        public IEnumerable<string> Permissions { get; private set; }
+
+        internal AccessToken(string tokenString, string userId, IEnumerable<string> permissions)
+        {
+            TokenString = tokenString;
+            UserId = userId;
+            Permissions = permissions;
+        }
+    }
+
+    internal class Result : ILoginResult, IGraphResult, IAppRequestResult
+    {
+        public string Error { get; internal set; }
+        public string RawResult { get; internal set; }
+        public bool Cancelled { get; internal set; }
+        public AccessToken AccessToken { get; internal set; }
+        public string RequestID { get; internal set; }
+        public IEnumerable<string> To { get; internal set; }
+    }
+
+    /// <summary>An invitation the game sent (see FB.SentAppRequests).</summary>
+    public class AppRequestRecord
+    {
+        public string Message;
+        public string Title;
+        public string Data;
+        public string[] To;
+        public string[] ExcludeIds;
+    }
+
+    public static class FB
+    {
+        private const string USER_ID_KEY = "FB_STANDIN_USER_ID";
+        private const string USER_NAME_KEY = "FB_STANDIN_USER_NAME";
+        private const string TOKEN_KEY = "FB_STANDIN_TOKEN";
+        private const string PERMISSIONS_KEY = "FB_STANDIN_PERMISSIONS";
+
+        /// <summary>Address of the local user's picture: nothing answers there, the game gets a blank picture.</summary>
+        private const string PICTURE_ADDRESS = "http://127.0.0.1:9/facebook/{0}.png";
+
+        private static readonly List<AppRequestRecord> sentAppRequests = new List<AppRequestRecord>();
+
+        public static bool IsInitialized { get; private set; }
+
+        public static string AppId { get; private set; } = "local-facebook-app";
+
+        public static bool IsLoggedIn
+        {
+            get { return AccessToken.CurrentAccessToken != null; }
+        }
+
+        /// <summary>The invitations sent with AppRequest.</summary>
+        public static IList<AppRequestRecord> SentAppRequests
+        {
+            get { return sentAppRequests; }
+        }
+
+        /// <summary>Starts the SDK; a session left open by an earlier run is taken up again.</summary>
+        public static void Init(InitDelegate onInitComplete = null, HideUnityDelegate onHideUnity = null, string authResponse = null)
+        {
+            IsInitialized = true;
+            string token = PlayerPrefs.GetString(TOKEN_KEY, string.Empty);
+            if (token.Length > 0)
+            {
+                AccessToken.CurrentAccessToken = new AccessToken(token, LocalUserId(), PlayerPrefs.GetString(PERMISSIONS_KEY, string.Empty).Split(','));
+            }
+            if (onInitComplete != null)
+            {
+                onInitComplete();
+            }
+        }
+
+        /// <summary>Signs in the local user with the asked permissions and a new access token.</summary>
+        public static void LogInWithReadPermissions(IEnumerable<string> permissions = null, FacebookDelegate<ILoginResult> callback = null)
+        {
+            Result result = new Result();
+            if (!IsInitialized)
+            {
+                result.Error = "FB.Init has not been called";
+            }
+            else
+            {
+                List<string> granted = permissions != null ? new List<string>(permissions) : new List<string>();
+                string token = Guid.NewGuid().ToString("N");
+                PlayerPrefs.SetString(TOKEN_KEY, token);
+                PlayerPrefs.SetString(PERMISSIONS_KEY, string.Join(",", granted));
+                PlayerPrefs.Save();
+                AccessToken.CurrentAccessToken = new AccessToken(token, LocalUserId(), granted);
+                result.AccessToken = AccessToken.CurrentAccessToken;
+                result.RawResult = JsonConvert.SerializeObject(new Dictionary<string, object>
+                {
+                    { "user_id", LocalUserId() }, { "access_token", token }, { "granted_permissions", granted }
+                });
+            }
+            if (callback != null)
+            {
+                callback(result);
+            }
+        }
+
+        public static void LogOut()
+        {
+            AccessToken.CurrentAccessToken = null;
+            PlayerPrefs.DeleteKey(TOKEN_KEY);
+            PlayerPrefs.DeleteKey(PERMISSIONS_KEY);
+            PlayerPrefs.Save();
+        }
+
+        /// <summary>Answers a Graph API path about the signed-in local user.</summary>
+        public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback = null, IDictionary<string, string> formData = null)
+        {
+            Result result = new Result();
+            if (!IsLoggedIn)
+            {
+                result.Error = "No active session";
+            }
+            else
+            {
+                string path = query.Split('?')[0].TrimStart('/');
+                string[] parts = path.Split('/');
+                string id = parts[0] == "me" ? LocalUserId() : parts[0];
+                if (method != HttpMethod.GET)
+                {
+                    result.Error = "Unsupported method " + method;
+                }
+                else if (parts.Length == 1 && id == LocalUserId())
+                {
+                    result.RawResult = JsonConvert.SerializeObject(new Dictionary<string, object> { { "id", id }, { "name", LocalUserName() } });
+                }
+                else if (parts.Length == 2 && parts[1] == "friends")
+                {
+                    result.RawResult = JsonConvert.SerializeObject(new Dictionary<string, object> { { "data", new object[0] } });
+                }
+                else if (parts.Length == 2 && parts[1] == "picture")
+                {
+                    result.RawResult = JsonConvert.SerializeObject(new Dictionary<string, object>
+                    {
+                        { "data", new Dictionary<string, object> { { "url", string.Format(PICTURE_ADDRESS, id) }, { "is_silhouette", true } } }
+                    });
+                }
+                else
+                {
+                    result.Error = "Unknown path " + query;
+                }
+            }
+            if (callback != null)
+            {
+                callback(result);
+            }
+        }
+
+        /// <summary>Records an invitation to play and reports it sent.</summary>
+        public static void AppRequest(string message, string[] to = null, IEnumerable<object> filters = null, IEnumerable<string> excludeIds = null,
+            int? maxRecipients = null, string data = "", string title = "", FacebookDelegate<IAppRequestResult> callback = null)
+        {
+            Result result = new Result();
+            if (!IsLoggedIn)
+            {
+                result.Error = "No active session";
+            }
+            else
+            {
+                AppRequestRecord record = new AppRequestRecord
+                {
+                    Message = message,
+                    Title = title,
+                    Data = data,
+                    To = to ?? new string[0],
+                    ExcludeIds = excludeIds != null ? new List<string>(excludeIds).ToArray() : new string[0]
+                };
+                sentAppRequests.Add(record);
+                result.RequestID = sentAppRequests.Count.ToString();
+                result.To = record.To;
+                result.RawResult = JsonConvert.SerializeObject(new Dictionary<string, object> { { "request", result.RequestID }, { "to", record.To } });
+            }
+            if (callback != null)
+            {
+                callback(result);
+            }
+        }
+
+        /// <summary>The local user's id: a number made once and kept on this machine.</summary>
+        private static string LocalUserId()
+        {
+            string id = PlayerPrefs.GetString(USER_ID_KEY, string.Empty);
+            if (id.Length == 0)
+            {
+                id = ((long)(BitConverter.ToUInt64(Guid.NewGuid().ToByteArray(), 0) % 900000000000000UL) + 100000000000000L).ToString();
+                PlayerPrefs.SetString(USER_ID_KEY, id);
+                PlayerPrefs.Save();
+            }
+            return id;
+        }
+
+        private static string LocalUserName()
+        {
+            string name = PlayerPrefs.GetString(USER_NAME_KEY, string.Empty);
+            if (name.Length == 0)
+            {
+                name = string.IsNullOrEmpty(Environment.UserName) ? "Local Player" : Environment.UserName;
+                PlayerPrefs.SetString(USER_NAME_KEY, name);
+                PlayerPrefs.Save();
+            }
+            return name;
+        }
+    }
+}

@@ -1,0 +1,172 @@
+// Stand-in for UniWebView 2 (an in-game web view; outside library, not rebuilt): no page is fetched or drawn. The component
+// records what it is asked to show (url, currentUrl, shown, its settings) and raises its events as the view would: Load
+// completes at once on the url, and the page's user is played by NavigateTo (a page the user reached, e.g. a form's
+// answer page), ReceiveMessage (a "uniwebview://" link tapped) and PressBack (the back button).
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+public enum UniWebViewOrientation
+{
+    Portrait,
+    LandScape
+}
+
+public class UniWebViewEdgeInsets
+{
+    public int top;
+    public int left;
+    public int bottom;
+    public int right;
+
+    public UniWebViewEdgeInsets(int aTop, int aLeft, int aBottom, int aRight)
+    {
+        top = aTop;
+        left = aLeft;
+        bottom = aBottom;
+        right = aRight;
+    }
+}
+
+/// <summary>A message a page sends with a "scheme://path?key=value" link.</summary>
+public struct UniWebViewMessage
+{
+    public string rawMessage { get; private set; }
+    public string scheme { get; private set; }
+    public string path { get; private set; }
+    public Dictionary<string, string> args { get; private set; }
+
+    public UniWebViewMessage(string rawMessage) : this()
+    {
+        this.rawMessage = rawMessage;
+        args = new Dictionary<string, string>();
+        int schemeEnd = rawMessage.IndexOf("://", StringComparison.Ordinal);
+        scheme = schemeEnd >= 0 ? rawMessage.Substring(0, schemeEnd) : string.Empty;
+        string rest = schemeEnd >= 0 ? rawMessage.Substring(schemeEnd + 3) : rawMessage;
+        int queryStart = rest.IndexOf('?');
+        path = Uri.UnescapeDataString(queryStart >= 0 ? rest.Substring(0, queryStart) : rest);
+        if (queryStart >= 0)
+        {
+            foreach (string pair in rest.Substring(queryStart + 1).Split('&'))
+            {
+                string[] kv = pair.Split(new[] { '=' }, 2);
+                args[Uri.UnescapeDataString(kv[0])] = kv.Length > 1 ? Uri.UnescapeDataString(kv[1]) : string.Empty;
+            }
+        }
+    }
+}
+
+public static class UniWebViewHelper
+{
+    public static int screenWidth
+    {
+        get { return Screen.width; }
+    }
+
+    public static int screenHeight
+    {
+        get { return Screen.height; }
+    }
+}
+
+public class UniWebView : MonoBehaviour
+{
+    public delegate void LoadCompleteDelegate(UniWebView webView, bool success, string errorMessage);
+    public delegate void ReceivedMessageDelegate(UniWebView webView, UniWebViewMessage message);
+    public delegate bool WebViewShouldCloseDelegate(UniWebView webView);
+    public delegate UniWebViewEdgeInsets InsetsForScreenOreitationDelegate(UniWebView webView, UniWebViewOrientation orientation);
+
+    public event LoadCompleteDelegate OnLoadComplete;
+    public event ReceivedMessageDelegate OnReceivedMessage;
+    public event WebViewShouldCloseDelegate OnWebViewShouldClose;
+    public event InsetsForScreenOreitationDelegate InsetsForScreenOreitation;
+
+    public string url;
+    public bool backButtonEnable = true;
+    public bool autoShowWhenLoadComplete;
+    public bool toolBarShow;
+    public bool zoomEnable;
+
+    /// <summary>The page shown now (null before the first load).</summary>
+    public string currentUrl { get; private set; }
+
+    /// <summary>True while the view is on screen.</summary>
+    public bool Shown { get; private set; }
+
+    /// <summary>Insets of the view on the screen, as the game gave them when it was shown.</summary>
+    public UniWebViewEdgeInsets insets { get; private set; }
+
+    public Color BackgroundColor { get; private set; }
+    public bool HorizontalScrollBarShown { get; private set; }
+    public bool VerticalScrollBarShown { get; private set; }
+    public bool SpinnerShownWhenLoading { get; private set; }
+
+    public void SetBackgroundColor(Color color) { BackgroundColor = color; }
+    public void SetHorizontalScrollBarShow(bool show) { HorizontalScrollBarShown = show; }
+    public void SetVerticalScrollBarShow(bool show) { VerticalScrollBarShown = show; }
+    public void SetShowSpinnerWhenLoading(bool show) { SpinnerShownWhenLoading = show; }
+
+    /// <summary>Loads url: the page is the one asked for.</summary>
+    public void Load()
+    {
+        NavigateTo(url);
+    }
+
+    public void Reload()
+    {
+        NavigateTo(currentUrl ?? url);
+    }
+
+    public void Show()
+    {
+        Shown = true;
+        if (InsetsForScreenOreitation != null)
+        {
+            insets = InsetsForScreenOreitation(this, Screen.width > Screen.height ? UniWebViewOrientation.LandScape : UniWebViewOrientation.Portrait);
+        }
+    }
+
+    public void Hide()
+    {
+        Shown = false;
+    }
+
+    /// <summary>The view has reached this page (the user followed a link or sent a form).</summary>
+    public void NavigateTo(string pageUrl)
+    {
+        currentUrl = pageUrl;
+        bool success = !string.IsNullOrEmpty(pageUrl);
+        if (success && autoShowWhenLoadComplete)
+        {
+            Show();
+        }
+        if (OnLoadComplete != null)
+        {
+            OnLoadComplete(this, success, success ? null : "No url to load");
+        }
+    }
+
+    /// <summary>The page sent a message link (e.g. "uniwebview://close").</summary>
+    public void ReceiveMessage(string rawMessage)
+    {
+        if (OnReceivedMessage != null)
+        {
+            OnReceivedMessage(this, new UniWebViewMessage(rawMessage));
+        }
+    }
+
+    /// <summary>The user pressed the back button: the view closes unless the game's handler says no.</summary>
+    public void PressBack()
+    {
+        if (!backButtonEnable)
+        {
+            return;
+        }
+        bool close = OnWebViewShouldClose == null || OnWebViewShouldClose(this);
+        if (close)
+        {
+            Hide();
+            Destroy(this);
+        }
+    }
+}
