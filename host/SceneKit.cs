@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace Host
 {
@@ -157,6 +158,43 @@ namespace Host
             }
             if (m is FieldInfo) ((FieldInfo)m).SetValue(target, value);
             else ((PropertyInfo)m).SetValue(target, value);
+        }
+
+        /// <summary>
+        /// A Button on the object whose onClick runs target.method(args), as a listener set in the inspector would (nothing
+        /// wired while target's class is missing). An exception in the listener is logged, as the engine's event system does.
+        /// </summary>
+        public static Button OnClick(GameObject buttonObject, Component target, string method, params object[] args)
+        {
+            Button button = buttonObject.GetComponent<Button>() ?? buttonObject.AddComponent<Button>();
+            if (target != null) button.onClick.AddListener(() => Invoke(target, method, args));
+            return button;
+        }
+
+        /// <summary>An InputField on the object whose onEndEdit runs target.method() (a listener without the text, as set in the inspector).</summary>
+        public static InputField OnEndEdit(GameObject fieldObject, Component target, string method)
+        {
+            InputField field = fieldObject.GetComponent<InputField>() ?? fieldObject.AddComponent<InputField>();
+            if (target != null) field.onEndEdit.AddListener(text => Invoke(target, method, new object[0]));
+            return field;
+        }
+
+        static void Invoke(Component target, string method, object[] args)
+        {
+            MethodInfo m = target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public).FirstOrDefault(x => x.Name == method && x.GetParameters().Length == args.Length);
+            if (m == null)
+            {
+                Debug.LogError("[Host] " + target.GetType().Name + " has no public method " + method);
+                return;
+            }
+            try
+            {
+                m.Invoke(target, args);
+            }
+            catch (TargetInvocationException e)
+            {
+                Debug.LogException(e.InnerException ?? e);
+            }
         }
 
         /// <summary>Converts a value (or a command's text) to a member or parameter type.</summary>

@@ -4,11 +4,12 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.UI;
 using static Host.SceneKit;
 
 namespace Host
 {
-    public static class Scenes
+    public static partial class Scenes
     {
         /// <summary>Registers every scene with the engine; the SDK controller gets the backend address and application id.</summary>
         public static void Register(string backend, string applicationId)
@@ -147,103 +148,49 @@ namespace Host
             return manager;
         }
 
-        /// <summary>Login: the LoginScreen (team name entry) whose loader opens MainMenu, and the modals it uses.</summary>
+        /// <summary>
+        /// Login: the LoginScreen with its team-name screen (name field, confirm button, ticks), the social screen, the loading
+        /// mark and the two popups, their buttons wired to the screen's public methods; its loader opens MainMenu; the modals it uses.
+        /// </summary>
         public static void BuildLogin()
         {
             GameObject canvas = Root("LoginCanvas");
             Component login = Add(canvas, "LoginScreen");
-            Child(canvas, "MergePopup", false);
-            Child(canvas, "NoAccountPopup", false);
-            Set(login, "MergePopup", canvas.transform.Find("MergePopup").gameObject);
-            Set(login, "NoAccountPopup", canvas.transform.Find("NoAccountPopup").gameObject);
+
+            GameObject teamName = Child(canvas, "TeamNameScreen");
+            GameObject input = Child(teamName, "InputField");
+            OnEndEdit(input, login, "ValidateTeamName");
+            Text inputText = Child(input, "InputFieldText").AddComponent<Text>();
+            Button confirm = OnClick(Child(teamName, "ConfirmButton"), login, "GoToFacebookScreen");
+            OnClick(Child(teamName, "FacebookLoginButton"), login, "OnFBConnectClick");
+            GameObject greenTick = Child(teamName, "GreenTick", false);
+            GameObject redTick = Child(teamName, "RedTick", false);
+
+            GameObject facebook = Child(canvas, "FacebookScreen", false);
+            OnClick(Child(facebook, "FacebookConnectButton"), login, "OnFBConnectClick");
+            OnClick(Child(facebook, "ContinueButton"), login, "OnContinueClick");
+
+            GameObject loading = Child(canvas, "Loading", false);
+            GameObject merge = Child(canvas, "MergePopup", false);
+            OnClick(Child(merge, "MergeYesButton"), login, "OnMergeAccounts", true);
+            OnClick(Child(merge, "MergeNoButton"), login, "OnMergeAccounts", false);
+            GameObject noAccount = Child(canvas, "NoAccountPopup", false);
+            OnClick(Child(noAccount, "NoAccountCloseButton"), login, "HidePopups");
+
+            Set(login, "TeamNameScreen", teamName);
+            Set(login, "FacebookScreen", facebook);
+            Set(login, "Loading", loading);
+            Set(login, "MergePopup", merge);
+            Set(login, "NoAccountPopup", noAccount);
+            Set(login, "ConfirmButton", confirm);
+            Set(login, "GreenTick", greenTick);
+            Set(login, "RedTick", redTick);
+            Set(login, "InputField", input.GetComponent<InputField>());
+            Set(login, "InputFieldText", inputText);
             Set(login, "Loader", SceneLoader("MainMenuSceneLoader", "menu-scene", "MainMenu"));
             Modals("ServerErrorModal", "AbstractModalController", "NoInternetModal", "AbstractModalController");
         }
 
-        static readonly string[] MainMenuModals =
-        {
-            "BenefitsTrainingModal", "BenefitsTrainingModalController",
-            "BikePartUpgradeModal", "BikePartUpgradeModalController",
-            "BuyCardModal", "BuyCardModalController",
-            "BuyCashModal", "BuyCashModalController",
-            "BuyJerseyModal", "BuyJerseyModal",
-            "ChangeCardsModal", "ChangeCardsModalController",
-            "ChoiceTrainingModal", "ChoiceTrainingModalController",
-            "ConfirmTeamModal", "ConfirmTeamModalController",
-            "CyclistCardRewardGivenModal", "CyclistCardRewardGivenModal",
-            "CyclistCardRewardInfoModal", "CyclistCardRewardInfoModal",
-            "DownloadAssetsModal", "DownloadAssetsModalController",
-            "EnergyAlertModal", "EnergyAlertModalController",
-            "FatalErrorModal", "AbstractModalController",
-            "LeagueRewardsModal", "LeagueRewardsModal",
-            "LevelUpModal", "FenvaLin.UI.LevelUpModalController",
-            "MergeModal", "AbstractModalController",
-            "NoInternetModal", "AbstractModalController",
-            "NoSpaceAvailableModal", "NoSpaceAvailableModalController",
-            "NotEnoughCashModal", "NotEnoughCashModalController",
-            "NotEnoughStaminaModal", "NotEnoughStaminaModalController",
-            "QuitModal", "QuitModalController",
-            "RateAppModal", "RateAppModalController",
-            "ServerBusyModal", "AbstractModalController",
-            "ServerErrorModal", "AbstractModalController",
-            "SessionExpiredModal", "AbstractModalController",
-            "SpecialRewardModal", "SpecialRewardModalController",
-            "StandardPurchaseModal", "StandardPurchaseModalController",
-            "SurveyQuestionModal", "SurveyQuestionModal",
-            "SurveyRewardModal", "SurveyRewardModal",
-            "SyncProgressModal", "AbstractModalController",
-            "WaitingModal", "AbstractModalController",
-        };
-
-        /// <summary>
-        /// MainMenu: the FENVALINScreenManager with its screens (inactive until its Awake turns them on), the HUD, the tutorial
-        /// controller, the survey handler and the ModalManager with the named modals.
-        /// </summary>
-        public static void BuildMainMenu()
-        {
-            Modals(MainMenuModals);
-            GameObject canvas = Root("MainMenuCanvas");
-            Component manager = Add(canvas, "FENVALINScreenManager");
-            string[] screens =
-            {
-                "ShowTeamScreen", "ShowTeamScreen",
-                "StageScreen", "StagesScreen",
-                "MainScreen", "MainScreen",
-                "TeamManagment", "TeamManagmentScreen",
-                "BikeScreen", "BikeScreen",
-                "WeeklyEventScreen", "WeeklyScreen",
-                "DailyChallengeScreen", "DailyChallengeScreen",
-                "LeaguesScreen", "LeaguesScreen",
-                "ShopScreen", "ShopScreen",
-                "EventsScreen", "EventsScreen",
-                "OptionsScreen", "OptionsScreen",
-            };
-            List<Component> screenList = new List<Component>();
-            for (int i = 0; i < screens.Length; i += 2)
-            {
-                Component screen = AddChild(canvas, screens[i], screens[i + 1], false);
-                screenList.Add(screen);
-                if (screen != null && i < 18) Set(manager, screens[i], screen);
-            }
-            if (manager != null) SetList(manager, "screenList", screenList);
-            Set(manager, "topUI", Add(Root("MainHUD"), "MainHUD"));
-            Set(manager, "PlayerSurveyHandler", Add(Root("PlayerSurveyHandler"), "PlayerSurveyHandler"));
-            Set(manager, "TutorialController", Add(Root("TutorialController"), "TutorialController"));
-        }
-
-        /// <summary>
-        /// Gameplay: the GameplayController (its prefabs, cameras and UI prefab as placeholders), the pre-race GameLoaderScreen
-        /// under a plain ScreenManager, and the TutorialUI.
-        /// </summary>
-        public static void BuildGameplay()
-        {
-            GameObject gameplay = Root("GameplayController");
-            Add(gameplay, "GameplayController");
-            GameObject canvas = Root("GameplayCanvas");
-            Component screens = Add(canvas, "ScreenManager");
-            Component loaderScreen = AddChild(canvas, "GameLoaderScreen", "GameLoaderScreen");
-            if (screens != null && loaderScreen != null) SetList(screens, "screenList", new[] { loaderScreen });
-            Add(Root("TutorialUI"), "TutorialUI");
-        }
     }
 }
+

@@ -25,7 +25,7 @@ namespace UnityEngine
 
         public static void LogException(Exception exception, Object context)
         {
-            EngineHost.Exceptions.Add(exception);
+            lock (EngineHost.Exceptions) EngineHost.Exceptions.Add(exception);
             Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message, context, exception.ToString());
         }
 

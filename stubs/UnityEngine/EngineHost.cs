@@ -1,6 +1,8 @@
 // The engine stand-in's host interface (no Unity counterpart): what the host program (host/) and the tests use to play the
 // engine's part: the data folder, the Resources folder, language/platform options, the speed factor, the scene registry,
 // building a scene, running frames, pausing/quitting, and the log. Everything here is plain public static members.
+// Typical use: set DataPath/ResourcesPath/Language/Platform/Speed, fill Scenes, LoadScene(first), then call Frame() in a loop;
+// game code reaches the same registry through SceneManager.LoadScene(Async).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -50,9 +52,6 @@ namespace UnityEngine
 
         /// <summary>The name of the scene loaded last.</summary>
         public static string ActiveScene { get { return Runtime.ActiveSceneName; } }
-
-        /// <summary>True while a scene load asked by the game waits for the next frame.</summary>
-        public static bool SceneLoadPending { get { return Runtime.PendingScene != null; } }
 
         /// <summary>Loads a scene now (replacing the current one), then runs Awake/OnEnable on its objects.</summary>
         public static void LoadScene(string name) { Runtime.LoadSceneNow(name); }
@@ -149,8 +148,5 @@ namespace UnityEngine
         {
             return g.transform.root.gameObject.m_IsAsset;
         }
-
-        /// <summary>True if the object was destroyed (it compares equal to null).</summary>
-        public static bool IsDestroyed(Object o) { return ReferenceEquals(o, null) || o.m_Destroyed; }
     }
 }

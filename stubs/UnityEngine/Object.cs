@@ -28,6 +28,9 @@ namespace UnityEngine
         internal bool m_Destroyed;
         internal int m_InstanceID = s_NextInstanceID++;
 
+        /// <summary>The id the next object will get (ids only grow: objects made after a point have larger ones).</summary>
+        internal static int NextInstanceID { get { return s_NextInstanceID; } }
+
         public HideFlags hideFlags { get; set; }
 
         public string name

@@ -149,14 +149,14 @@ namespace UnityEngine
         /// <summary>Holds Awake/OnEnable back while a scene (or prefab) is put together; the last EndBuild runs them.</summary>
         internal static void BeginBuild()
         {
-            if (s_Suspend++ == 0) s_BuildStart = s_All.Count;
+            if (s_Suspend++ == 0) s_BuildStart = Object.NextInstanceID;
         }
 
         internal static void EndBuild(bool fillSerializedFields)
         {
             if (s_Suspend == 1)
             {
-                List<GameObject> built = s_All.GetRange(s_BuildStart, s_All.Count - s_BuildStart);
+                List<GameObject> built = s_All.FindAll(g => g.m_InstanceID >= s_BuildStart);
                 if (fillSerializedFields) Placeholders.FillScene(built);
             }
             if (--s_Suspend > 0) return;
