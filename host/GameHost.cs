@@ -186,6 +186,26 @@ namespace Host
             return EngineHost.AllGameObjects().Where(g => g.activeInHierarchy && (g.name == name || (name.Contains("/") && PathOf(g).EndsWith("/" + name)))).ToList();
         }
 
+        /// <summary>
+        /// The active matches of "NAME" or "NAME#N" (the N-th match, 1-based, counted in the order `screen` prints).
+        /// </summary>
+        public static List<GameObject> Pick(string spec)
+        {
+            int hash = spec.LastIndexOf('#');
+            int n;
+            if (hash <= 0 || !int.TryParse(spec.Substring(hash + 1), out n)) return Active(spec);
+            HashSet<GameObject> matches = new HashSet<GameObject>(Active(spec.Substring(0, hash)));
+            List<GameObject> ordered = new List<GameObject>();
+            Action<GameObject> walk = null;
+            walk = g =>
+            {
+                if (matches.Contains(g)) ordered.Add(g);
+                foreach (Transform child in g.transform) walk(child.gameObject);
+            };
+            foreach (GameObject root in EngineHost.AllGameObjects().Where(g => g.transform.parent == null)) walk(root);
+            return n >= 1 && n <= ordered.Count ? new List<GameObject> { ordered[n - 1] } : new List<GameObject>();
+        }
+
         public static string PathOf(GameObject g)
         {
             string path = g.name;
@@ -252,10 +272,10 @@ namespace Host
             }
         }
 
-        /// <summary>Presses the active Button (its onClick listeners run) or Toggle whose GameObject is name.</summary>
+        /// <summary>Presses the active Button (its onClick listeners run) or Toggle whose GameObject is name ("name#N": the N-th such object).</summary>
         public string Tap(string name)
         {
-            foreach (GameObject g in Active(name))
+            foreach (GameObject g in Pick(name))
             {
                 Component w = WidgetOn(g, "Button", "Toggle");
                 if (w == null) continue;
@@ -325,7 +345,7 @@ namespace Host
         /// <summary>Types text into the active InputField whose GameObject is name (onValueChanged, then onEndEdit).</summary>
         public string TypeText(string name, string text)
         {
-            foreach (GameObject g in Active(name))
+            foreach (GameObject g in Pick(name))
             {
                 Component field = WidgetOn(g, "InputField", "TMP_InputField");
                 if (field == null) continue;

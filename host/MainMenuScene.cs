@@ -1,6 +1,7 @@
 // The MainMenu scene as the host builds it (its root components, screens, modals and the listeners the scene wires).
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using static Host.SceneKit;
@@ -24,6 +25,7 @@ namespace Host
             "DownloadAssetsModal", "DownloadAssetsModalController",
             "EnergyAlertModal", "EnergyAlertModalController",
             "FatalErrorModal", "AbstractModalController",
+            "InfoModal", "InfoModal",
             "LeagueRewardsModal", "LeagueRewardsModal",
             "LevelUpModal", "FenvaLin.UI.LevelUpModalController",
             "MergeModal", "AbstractModalController",
@@ -78,6 +80,1623 @@ namespace Host
             Set(manager, "topUI", Add(Root("MainHUD"), "MainHUD"));
             Set(manager, "PlayerSurveyHandler", Add(Root("PlayerSurveyHandler"), "PlayerSurveyHandler"));
             Set(manager, "TutorialController", Add(Root("TutorialController"), "TutorialController"));
+            WireBikeTrainingMorale(canvas);
+            WireLeaguesOptionsSurvey(canvas);
+            WireCareerShopAndLevelUp(canvas);
+            WireTeamScreens(canvas);
+            WireHub(canvas);
+            WireModalButtons();
+        }
+
+        // ---- j7: the hub (MainScreen), the HUD bars and their buttons, the quit modal (the modals' common buttons: Scenes.cs) ----
+
+        /// <summary>A prefab carrying the component typeName, its unset references filled with placeholders.</summary>
+        static GameObject HubPrefab(string name, params string[] typeNames)
+        {
+            GameObject prefab = EngineHost.CreatePrefab(name);
+            foreach (string typeName in typeNames) Add(prefab, typeName);
+            EngineHost.FillPlaceholders(prefab);
+            return prefab;
+        }
+
+        /// <summary>
+        /// A hub card of a weekly event or the daily challenge: its controller, the start page (three reward tiers: rank,
+        /// soft and hard amounts and icons) and the claim page (its ClaimButton holding the button text), the rest placeholders.
+        /// </summary>
+        static GameObject HubEventCardPrefab(string name, string controllerType, string startType, string claimType)
+        {
+            GameObject prefab = EngineHost.CreatePrefab(name);
+            Component controller = Add(prefab, controllerType);
+            Component start = AddChild(prefab, "StartScreen_LVL1", startType);
+            Component claim = AddChild(prefab, "ClaimRewards_LVL1", claimType, false);
+            Set(controller, "StartScreen_LVL1", start);
+            Set(controller, "ClaimRewards_LVL1", claim);
+            if (start != null)
+            {
+                GameObject tiers = Child(start.gameObject, "RewardTiers");
+                foreach (string list in new[] { "rewardsRanks", "rewardsQuantitySoft", "rewardsQuantityHard" })
+                {
+                    SetList(start, list, Enumerable.Range(1, 3).Select(i => Child(tiers, list + i).AddComponent<TMPro.TextMeshProUGUI>()).ToList());
+                }
+                if (start.GetType().GetField("rewardsSoftIcon", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic) != null)
+                {
+                    SetList(start, "rewardsSoftIcon", Enumerable.Range(1, 3).Select(i => Child(tiers, "rewardsSoftIcon" + i).AddComponent<Image>()).ToList());
+                    SetList(start, "rewardsHardIcon", Enumerable.Range(1, 3).Select(i => Child(tiers, "rewardsHardIcon" + i).AddComponent<Image>()).ToList());
+                }
+            }
+            if (claim != null)
+            {
+                Button button = PrefabButton(claim.gameObject, "ClaimButton", controller, "ClaimEventReward");
+                Set(claim, "ClaimButtonText", Child(button.gameObject, "ClaimButtonText").AddComponent<TMPro.TextMeshProUGUI>());
+            }
+            EngineHost.FillPlaceholders(prefab);
+            return prefab;
+        }
+
+        /// <summary>
+        /// The hub as the scene holds it: MainScreen is the screen set first (FENVALINScreenManager.Awake may change it); its
+        /// DraggedPanel pages (the hub card, then the career card with the CareersCardsList, weekly and daily cards made in
+        /// front of them from their prefabs) with one dot each; the hub's daily and multiplayer buttons, arrows and career label.
+        /// MainHUD: a top bar on every screen (currencies in a CurrencyController, level, Home and Back buttons: Back is the
+        /// device's back key) and the hub's bottom bar (Team, Bike and Shop buttons, the bike "!"; Options sits on the HUD
+        /// itself). QuitModal: its confirm button quits the game.
+        /// </summary>
+        static void WireHub(GameObject canvas)
+        {
+            Type managerType = FindType("FENVALINScreenManager");
+            Component manager = managerType == null ? null : canvas.GetComponent(managerType);
+            Component main = manager == null ? null : Get(manager, "MainScreen") as Component;
+            if (main == null) return;
+            Set(manager, "currentScreen", main);
+            GameObject hub = main.gameObject;
+
+            Component panel = AddChild(hub, "HubPages", "DraggedPanel");
+            GameObject pages = Child(panel.gameObject, "HubPagesContainer");
+            Set(panel, "RectDraggedContainer", pages.transform);
+            GameObject hubPage = Child(pages, "HubPage");
+            GameObject careerPage = Child(pages, "CareerPage");
+            SetList(panel, "starterContents", new[] { hubPage.transform, careerPage.transform });
+            GameObject dots = Child(hub, "HubDots");
+            GameObject edge = Child(dots, "HubDotsEdge");
+            Component hubDot = AddChild(dots, "HubDot", "SliderButton");
+            Component careerDot = AddChild(dots, "CareerDot", "SliderButton");
+            OnClick(hubDot.gameObject, panel, "GoTo", 0, 0f, false);
+            OnClick(careerDot.gameObject, panel, "GoTo", 1, 0f, false);
+            SetList(panel, "placedControllers", new[] { edge.transform, hubDot.transform, careerDot.transform });
+            Set(main, "DraggedPanel", panel);
+            Set(main, "panelMiddle", pages);
+            Set(main, "panelBottomButtons", dots);
+            Set(main, "sliderButtonPrefab", HubPrefab("HubCardDot", "SliderButton"));
+            Set(main, "multiEventPrefab", HubEventCardPrefab("MultiEventCard", "WeeklyEventController", "WeeklyEventStartScreen", "WeeklyEventClaimRewardScreen"));
+            Set(main, "dailyChallengePrefab", HubEventCardPrefab("DailyChallengeCard", "DailyChallengeController", "DailyChallengeStartScreen", "DailyChallengeClaimRewardScreen"));
+            Set(main, "CareerLabel", Child(hubPage, "CareerLabel").AddComponent<TMPro.TextMeshProUGUI>());
+            Set(main, "LeftArrow", OnClick(Child(hub, "LeftArrow"), main, "ArrowTapped", true).gameObject);
+            Set(main, "RightArrow", OnClick(Child(hub, "RightArrow"), main, "ArrowTapped", false).gameObject);
+            GameObject daily = Child(hubPage, "DailyChallengeButton");
+            daily.AddComponent<Button>();
+            Set(main, "dailyChallengeButton", Add(daily, "MainHubDailyChallengeButton"));
+            GameObject multi = Child(hubPage, "MultiplayerButton");
+            multi.AddComponent<Button>();
+            multi.AddComponent<Animator>();
+            Set(main, "multiplayerButton", Add(multi, "MainHubMultiplayerButton"));
+
+            Component cards = AddChild(careerPage, "CareerCards", "CareersCardsList");
+            GameObject cardPrefab = EngineHost.CreatePrefab("CareerStepCard");
+            Component card = Add(cardPrefab, "CompetitionStepCardView");
+            cardPrefab.AddComponent<LayoutElement>().preferredWidth = 1007f;
+            Set(card, "mainButton", Child(cardPrefab, "CareerStepButton").AddComponent<Button>());
+            EngineHost.FillPlaceholders(cardPrefab);
+            Set(cards, "cardPrefab", cardPrefab);
+            Set(cards, "contentPanel", cards.transform);
+            Set(cards, "parentTransform", cards.transform);
+            Set(cards, "targetScreen", Get(manager, "screenList") is Array all ? all.Cast<Component>().FirstOrDefault(c => c != null && c.GetType().Name == "EventsScreen") : null);
+            Set(cards, "draggedPanel", panel);
+            Set(main, "CareerCardList", cards);
+
+            Component hud = Get(manager, "topUI") as Component;
+            if (hud != null)
+            {
+                Type linkedType = hud.GetType().GetNestedType("LinkedHUD");
+                GameObject topBar = Child(hud.gameObject, "TopBar");
+                Component currency = AddChild(topBar, "Currencies", "CurrencyController");
+                Set(currency, "LabelSoftCurrency", Child(currency.gameObject, "SoftCurrency").AddComponent<TMPro.TextMeshProUGUI>());
+                Set(currency, "LabelHardCurrency", Child(currency.gameObject, "HardCurrency").AddComponent<TMPro.TextMeshProUGUI>());
+                Set(hud, "LabelLevel", Child(topBar, "Level").AddComponent<TMPro.TextMeshProUGUI>());
+                Set(hud, "profileIcon", Child(topBar, "LevelRing").AddComponent<Image>());
+                OnClick(Child(topBar, "HomeButton"), manager, "ToMainHub");
+                OnClick(Child(topBar, "BackButton"), manager, "CustomPrevScreen");
+                object top = Activator.CreateInstance(linkedType);
+                Set(top, "topPanelContainer", topBar.transform);
+                Set(top, "CurrencyController", currency);
+                SetList(top, "screens", (Array)Get(manager, "screenList"));
+
+                GameObject hubBar = Child(hud.gameObject, "HubBar");
+                OnClick(Child(hubBar, "TeamButton"), manager, "ToTeam", 1);
+                GameObject bike = OnClick(Child(hubBar, "BikeButton"), manager, "ToBike").gameObject;
+                OnClick(Child(hubBar, "ShopButton"), manager, "Change", Get(manager, "ShopScreen"));
+                Set(hud, "BikeUpgradePossibleRedExclamation", Child(bike, "BikeUpgradeMark", false));
+                object bottom = Activator.CreateInstance(linkedType);
+                Set(bottom, "topPanelContainer", hubBar.transform);
+                SetList(bottom, "screens", new[] { main });
+                SetList(hud, "linkedHUDTop", new[] { top });
+                SetList(hud, "linkedHUDBottom", new[] { bottom });
+            }
+
+            GameObject modals = EngineHost.AllGameObjects().LastOrDefault(g => g.name == "ModalManager" && g.transform.parent == null);
+            Transform quitObject = modals == null ? null : modals.transform.Find("QuitModal");
+            Component quit = quitObject == null ? null : quitObject.GetComponent(FindType("QuitModalController"));
+            if (quit != null) Set(quit, "confirmButton", OnClick(Child(quit.gameObject, "QuitYesButton"), manager, "QuitGame"));
+        }
+
+        // ---- j8b: the bike screen, the training and morale pages of TeamManagment, the morale shop page of ShopScreen and
+        // their modals (BikePartUpgradeModal, ChoiceTrainingModal, BenefitsTrainingModal, MoraleItemsReceivedModal,
+        // MoraleItemBuyConfirmationPopup) ----
+
+        /// <summary>
+        /// A listener set in the inspector (a persistent call): when it wakes it adds target.method() to the Button of its object.
+        /// Being a serialized component it is copied by Instantiate with target pointing into the copy, as the engine does with
+        /// a prefab's listeners (listeners added in code are not copied).
+        /// </summary>
+        public sealed class PersistentCall : MonoBehaviour
+        {
+            public Component target;
+            public string method;
+
+            void Awake()
+            {
+                Button button = GetComponent<Button>() ?? gameObject.AddComponent<Button>();
+                Component t = target;
+                string m = method;
+                button.onClick.AddListener(() =>
+                {
+                    try
+                    {
+                        t.GetType().GetMethod(m, Type.EmptyTypes).Invoke(t, null);
+                    }
+                    catch (System.Reflection.TargetInvocationException e)
+                    {
+                        Debug.LogException(e.InnerException ?? e);
+                    }
+                });
+            }
+        }
+
+        /// <summary>A button on a new child of a prefab whose click runs target.method() in each copy.</summary>
+        static Button PrefabButton(GameObject parent, string name, Component target, string method)
+        {
+            GameObject go = Child(parent, name);
+            Button button = go.AddComponent<Button>();
+            PersistentCall call = go.AddComponent<PersistentCall>();
+            call.target = target;
+            call.method = method;
+            return button;
+        }
+
+        static T Ui<T>(GameObject parent, string name) where T : Component
+        {
+            return Child(parent, name).AddComponent<T>();
+        }
+
+        /// <summary>The child named name of parent, made when missing (pages shared with another helper's wiring).</summary>
+        static GameObject Node(GameObject parent, string name)
+        {
+            Transform t = parent.transform.Find(name);
+            return t != null ? t.gameObject : Child(parent, name);
+        }
+
+        /// <summary>
+        /// The MainMenu modal named name (made and added to the ModalManager when the list lacks it), active so that it wakes
+        /// with the scene and hides itself when it starts, as AbstractModalController expects.
+        /// </summary>
+        static Component J8bModal(string name, string typeName)
+        {
+            GameObject root = null;
+            foreach (GameObject g in EngineHost.AllGameObjects())
+            {
+                if (g.name == "ModalManager" && g.transform.parent == null) root = g;
+            }
+            if (root == null) return null;
+            Transform t = root.transform.Find(name);
+            Component modal = t != null ? t.GetComponent(FindType(typeName)) : AddChild(root, name, typeName);
+            if (t == null && modal != null)
+            {
+                Component manager = root.GetComponent(FindType("ModalManager"));
+                ((System.Collections.IList)Get(manager, "modalNames")).Add(name);
+                ((System.Collections.IList)Get(manager, "modals")).Add(modal);
+            }
+            if (modal != null) modal.gameObject.SetActive(true);
+            return modal;
+        }
+
+        /// <summary>The modal's confirm and close buttons wired to its methods, unless the ModalManager's builder made them.</summary>
+        static void ModalButtons(Component modal, string confirmMethod, string closeMethod)
+        {
+            if (modal == null) return;
+            if (Get(modal, "confirmButton") == null)
+            {
+                Button confirm = OnClick(Child(modal.gameObject, "confirmButton"), modal, confirmMethod);
+                Set(modal, "confirmButton", confirm);
+            }
+            if (Get(modal, "buttonClose") == null && closeMethod != null)
+            {
+                Set(modal, "buttonClose", OnClick(Child(modal.gameObject, "buttonClose"), modal, closeMethod));
+            }
+        }
+
+        /// <summary>
+        /// A rider card prefab (CyclistCardView): its action button, and the nine card backgrounds and text colours (bronze,
+        /// silver, gold at three levels each) and the two morale gauge emitters that buildCard indexes.
+        /// </summary>
+        static GameObject J8bCardPrefab()
+        {
+            GameObject prefab = EngineHost.CreatePrefab("CyclistCard");
+            Component card = Add(prefab, "CyclistCardView");
+            if (card == null) return prefab;
+            Set(card, "cardRect", prefab.transform);
+            Set(card, "canvasGroup", prefab.AddComponent<CanvasGroup>());
+            Set(card, "actionButton", Ui<Button>(prefab, "CardActionButton"));
+            Type background = card.GetType().GetNestedType("BackgroundData");
+            List<object> backgrounds = new List<object>();
+            List<object> colours = new List<object>();
+            for (int i = 0; i < 9; i++)
+            {
+                backgrounds.Add(Activator.CreateInstance(background));
+                colours.Add(Color.white);
+            }
+            SetList(card, "ListBackgroundData", backgrounds);
+            SetList(card, "colorList", colours);
+            GameObject emitters = Child(prefab, "MoraleEmitters");
+            SetList(card, "mentalIncreasingAnimationParticleEmitters", new[] { AddChild(emitters, "Emitter1", "CanvasParticleEmitter"), AddChild(emitters, "Emitter2", "CanvasParticleEmitter") });
+            return prefab;
+        }
+
+        /// <summary>
+        /// A morale item card prefab (MoraleItemCardView): its button runs Clicked; the assign and cost labels sit in their own
+        /// rows, which the card hides.
+        /// </summary>
+        static GameObject MoraleCardPrefab(string buttonName)
+        {
+            GameObject prefab = EngineHost.CreatePrefab("MoraleItemCard");
+            Component card = Add(prefab, "MoraleItemCardView");
+            if (card == null) return prefab;
+            Set(card, "cardRect", prefab.transform);
+            Set(card, "canvasGroup", prefab.AddComponent<CanvasGroup>());
+            Set(card, "actionButton", PrefabButton(prefab, buttonName, card, "Clicked"));
+            Set(card, "textLabel", Ui<TMPro.TextMeshProUGUI>(prefab, "ItemName"));
+            Set(card, "valueLabel", Ui<TMPro.TextMeshProUGUI>(prefab, "MoraleBonus"));
+            Set(card, "quantityLabel", Ui<TMPro.TextMeshProUGUI>(prefab, "Quantity"));
+            Set(card, "assignLabel", Ui<TMPro.TextMeshProUGUI>(Child(prefab, "AssignRow"), "AssignTo"));
+            Set(card, "costLabel", Ui<TMPro.TextMeshProUGUI>(Child(prefab, "CostRow"), "Cost"));
+            return prefab;
+        }
+
+        /// <summary>A CardsScroller laying out rows x cols copies of cardPrefab (page buttons held still: snap on).</summary>
+        static Component Scroller(GameObject parent, GameObject cardPrefab, int rows, int cols)
+        {
+            Component scroller = AddChild(parent, "Scroller", "CardsScroller");
+            Set(scroller, "cardPrefab", cardPrefab);
+            Set(scroller, "rows", rows);
+            Set(scroller, "cols", cols);
+            Set(scroller, "cardsOnScreenHorizontal", cols);
+            Set(scroller, "cardsOnScreenVertical", rows);
+            Set(scroller, "snap", true);
+            if (scroller != null) Set(scroller, "parentPanel", Child(scroller.gameObject, "Cards").transform);
+            return scroller;
+        }
+
+        /// <summary>
+        /// A screen's tutorial (inactive: tutorials are off) with one step of one animator, so that the Next() calls the screen's
+        /// code makes run through it and finish it, as with the real tutorial objects when tutorials are off.
+        /// </summary>
+        static Component OneStepTutorial(GameObject parent, string name, string typeName, string label, Component screen)
+        {
+            Component tutorial = AddChild(parent, name, typeName, false);
+            if (tutorial == null) return null;
+            Set(tutorial, "Label", label);
+            Set(tutorial, "Screen", screen);
+            Set(tutorial, "MainAnimator", tutorial.gameObject.AddComponent<Animator>());
+            object step = Activator.CreateInstance(FindType("TutorialMainScreenController").GetNestedType("TutorialStep"));
+            Set(step, "MainAnimationTrigger", "Show");
+            SetList(step, "ListAnimatorSteps", new[] { Ui<Animator>(tutorial.gameObject, "Step1") });
+            SetList(tutorial, "ListTutorialSteps", new[] { step });
+            return tutorial;
+        }
+
+        /// <summary>
+        /// BikeScreen: its BikeManagementController with the four stat bars, the five part panels (tap FramePanel ... WheelPanel),
+        /// the five parts on the bike drawing, the buy panel (part title, next level, price, UpgradeButton, ClosePurchaseButton),
+        /// the bike level; the screen's tutorial (one step, so the calls the controller makes run through it); the upgrade
+        /// modal's buttons (confirm buys the part, close).
+        /// </summary>
+        static void WireBikeScreen(GameObject canvas)
+        {
+            Transform screenObject = canvas.transform.Find("BikeScreen");
+            Component screen = screenObject == null ? null : screenObject.GetComponent(FindType("BikeScreen"));
+            if (screen == null) return;
+            GameObject go = screen.gameObject;
+            Component bike = AddChild(go, "BikeManagement", "BikeManagementController");
+            if (bike == null) return;
+            GameObject b = bike.gameObject;
+            Set(screen, "bikeManagementController", bike);
+            Set(screen, "parentCanvasGroup", go.GetComponent<CanvasGroup>() ?? go.AddComponent<CanvasGroup>());
+            Set(bike, "screenManager", canvas.GetComponent(FindType("FENVALINScreenManager")));
+            Set(bike, "BikeScreen", screen);
+
+            string[] stats = { "FlatStat", "MountainStat", "FinishingStat", "AerodynamicsStat" };
+            List<Component> statViews = new List<Component>();
+            GameObject statsPanel = Child(b, "Stats");
+            foreach (string s in stats) statViews.Add(AddChild(statsPanel, s, "StatsPanelView"));
+            SetList(bike, "statsPanelList", statViews);
+
+            string[] parts = { "Frame", "Handlebar", "Pedal", "Shifter", "Wheel" };
+            List<Component> panels = new List<Component>();
+            List<Component> onBike = new List<Component>();
+            GameObject panelList = Child(b, "Parts");
+            GameObject drawing = Child(b, "BikeDrawing");
+            for (int i = 0; i < parts.Length; i++)
+            {
+                Component panel = AddChild(panelList, parts[i] + "Panel", "BikePartPanelView");
+                Set(panel, "canvasGroup", panel.gameObject.AddComponent<CanvasGroup>());
+                Set(panel, "rectTransform", panel.transform);
+                Set(panel, "button", panel.gameObject.AddComponent<Button>());
+                Set(panel, "title", Ui<TMPro.TextMeshProUGUI>(panel.gameObject, "PartName"));
+                Set(panel, "level", Ui<TMPro.TextMeshProUGUI>(panel.gameObject, "PartLevel"));
+                Set(panel, "warningContent", Child(panel.gameObject, "UpgradeAvailable"));
+                panels.Add(panel);
+                Component part = AddChild(drawing, parts[i] + "OnBike", "InBikePartView");
+                Set(part, "id", i);
+                Set(part, "button", part.gameObject.AddComponent<Button>());
+                Set(part, "activeObject", Child(part.gameObject, "Selected"));
+                Set(part, "deactiveObject", Child(part.gameObject, "NotSelected"));
+                onBike.Add(part);
+            }
+            SetList(bike, "partsPanelList", panels);
+            SetList(bike, "inBikePartList", onBike);
+            Set(bike, "bikeLevelLabel", Ui<TMPro.TextMeshProUGUI>(b, "BikeLevel"));
+
+            GameObject buyPanel = Child(b, "BuyPanel");
+            buyPanel.AddComponent<AspectRatioFitter>();
+            Set(bike, "buyPanel", buyPanel.transform);
+            Set(bike, "buyPanelCanvasGroup", buyPanel.AddComponent<CanvasGroup>());
+            Set(bike, "buyPanelContent", Child(buyPanel, "Content").transform);
+            Set(bike, "purchaseContainer", Child(buyPanel, "PurchaseContainer").transform);
+            Set(bike, "titleLabel", Ui<TMPro.TextMeshProUGUI>(buyPanel, "PartTitle"));
+            Set(bike, "partLevelLabel", Ui<TMPro.TextMeshProUGUI>(buyPanel, "NextLevel"));
+            Set(bike, "descriptionLabel", Ui<TMPro.TextMeshProUGUI>(buyPanel, "NextPartName"));
+            Set(bike, "purchaseImage", Ui<Image>(buyPanel, "NextPartImage"));
+            GameObject possible = Child(buyPanel, "PossibleBuy");
+            Set(bike, "possibleBuy", possible);
+            Button upgrade = Ui<Button>(possible, "UpgradeButton");
+            Set(bike, "purchaseUpgradeButton", upgrade);
+            Set(bike, "purchaseButtonLabel", Ui<TMPro.TextMeshProUGUI>(upgrade.gameObject, "UpgradePrice"));
+            Set(bike, "notPossibleBuy", Child(buyPanel, "MaxLevelReached"));
+            GameObject closer = Child(b, "ClosePurchase");
+            Set(bike, "closeModalCanvasGroup", closer.AddComponent<CanvasGroup>());
+            Set(bike, "closePurchaseButton", Ui<Button>(closer, "ClosePurchaseButton"));
+
+            Set(screen, "Tutorial", OneStepTutorial(go, "BikeTutorial", "TutorialBikeScreenController", "BIKE", screen));
+
+            Component modal = J8bModal("BikePartUpgradeModal", "BikePartUpgradeModalController");
+            ModalButtons(modal, "onConfirm", "Close");
+            if (modal != null)
+            {
+                Component confirm = (Component)Get(modal, "confirmButton");
+                Set(modal, "buttonLabel", Ui<TMPro.TextMeshProUGUI>(confirm.gameObject, "UpgradePrice"));
+                Set(modal, "titleLabel", Ui<TMPro.TextMeshProUGUI>(modal.gameObject, "NextPartName"));
+                Set(modal, "CurrentLevel", Ui<TMPro.TextMeshProUGUI>(modal.gameObject, "CurrentLevel"));
+                Set(modal, "NextLevel", Ui<TMPro.TextMeshProUGUI>(modal.gameObject, "NextLevel"));
+                Set(modal, "loader", Child(modal.gameObject, "Loader", false));
+            }
+        }
+
+        /// <summary>
+        /// The training page of TeamManagment ("TrainingPage"): the TrainingController laying out five TrainingSlot copies (add
+        /// a rider: AddButton; speed up: SpeedUpButton; see the benefits: BenefitsButton; unlock the next slot: UnlockSlotButton),
+        /// and the two training modals (ChoiceTrainingModal: confirm starts the training; BenefitsTrainingModal: confirm
+        /// finishes it).
+        /// </summary>
+        static void WireTraining(GameObject canvas, GameObject cardPrefab)
+        {
+            Transform teamObject = canvas.transform.Find("TeamManagment");
+            Component team = teamObject == null ? null : teamObject.GetComponent(FindType("TeamManagmentScreen"));
+            if (team == null) return;
+            GameObject page = Node(team.gameObject, "TrainingPage");
+            Component training = Add(page, "TrainingController");
+            if (training == null) return;
+            Set(team, "trainingController", training);
+            // TeamManagmentScreen.Build hands its tutorial to the TrainingController, whose Start and finishTraining read it
+            // without a null check.
+            if (Get(team, "Tutorial") == null) Set(team, "Tutorial", OneStepTutorial(team.gameObject, "TeamTutorial", "TutorialTeamScreenController", "TEAM", team));
+            Set(training, "teamManagmentScreen", team);
+            Set(training, "slotsPanel", Child(page, "Slots"));
+
+            GameObject prefab = EngineHost.CreatePrefab("TrainingSlot");
+            Component slot = Add(prefab, "TrainingSlot");
+            GameObject panelCard = Child(prefab, "PanelCard");
+            GameObject panelAdd = Child(prefab, "PanelAdd");
+            GameObject panelReach = Child(prefab, "PanelReach");
+            Set(slot, "panelCard", panelCard.transform);
+            Set(slot, "panelAdd", panelAdd.transform);
+            Set(slot, "panelReach", panelReach.transform);
+            Set(slot, "cardContainer", Child(panelCard, "CardContainer").transform);
+            // The slot's card is cleared (stopThinking -> updateState) before any rider is built into it: shown as part of a
+            // set (inTemSet) it needs no rider, where the default buy state reads the rider's cost.
+            GameObject slotCard = J8bCardPrefab();
+            Set(slotCard.GetComponent(FindType("CyclistCardView")), "inTemSet", true);
+            Set(slot, "cardPrefab", slotCard);
+            GameObject buttons = Child(panelCard, "SlotButtons");
+            Set(slot, "buttonsContainer", buttons);
+            Button speedUp = PrefabButton(buttons, "SpeedUpButton", slot, "SpeedUp");
+            Set(slot, "speedUpButton", speedUp);
+            Set(slot, "hardCurrency", Ui<TMPro.TextMeshProUGUI>(speedUp.gameObject, "SpeedUpPrice"));
+            Set(slot, "benefitsButton", PrefabButton(buttons, "BenefitsButton", slot, "SeeBenefits"));
+            Set(slot, "trainingButton", Ui<Button>(buttons, "TrainingButton"));
+            GameObject addView = Child(panelAdd, "AddButtonView");
+            Set(slot, "addButtonView", addView);
+            Set(slot, "addButton", Ui<Button>(addView, "AddButton"));
+            Set(slot, "reachButton", Ui<Button>(panelReach, "ReachButton"));
+            Set(slot, "reachLabel", Ui<TMPro.TextMeshProUGUI>(panelReach, "ReachLabel"));
+            Button unlock = PrefabButton(panelReach, "UnlockSlotButton", slot, "UnlockWithHardCurrencyClick");
+            Set(slot, "unlockWithHardCurrencyButton", unlock);
+            Set(slot, "unlockWithHardCurrencyLabel", Ui<TMPro.TextMeshProUGUI>(unlock.gameObject, "UnlockPrice"));
+            Set(slot, "loader", Child(prefab, "Loader"));
+            Set(training, "TrainingSlotPrefab", prefab);
+
+            Component choice = J8bModal("ChoiceTrainingModal", "ChoiceTrainingModalController");
+            ModalButtons(choice, "onConfirm", "Close");
+            if (choice != null)
+            {
+                GameObject m = choice.gameObject;
+                Set(choice, "titleLabel", Ui<TMPro.TextMeshProUGUI>(m, "RiderName"));
+                Set(choice, "levelLabel", Ui<TMPro.TextMeshProUGUI>(m, "TrainingLevel"));
+                Set(choice, "topLabel", Ui<TMPro.TextMeshProUGUI>(m, "ToLevel"));
+                Set(choice, "timerLabel", Ui<TMPro.TextMeshProUGUI>(m, "Duration"));
+                Set(choice, "softLabel", Ui<TMPro.TextMeshProUGUI>(((Component)Get(choice, "confirmButton")).gameObject, "TrainingPrice"));
+                Set(choice, "loader", Child(m, "Loader", false));
+                List<Component> views = new List<Component>();
+                foreach (string s in new[] { "Flat", "Mountain", "Determination", "Cooperation", "Finishing" })
+                {
+                    Component view = AddChild(m, s + "Gain", "StatsTrainingView");
+                    Set(view, "valueLabel", Ui<TMPro.TextMeshProUGUI>(view.gameObject, "Value"));
+                    views.Add(view);
+                }
+                SetList(choice, "statsTrainingList", views);
+            }
+
+            Component benefits = J8bModal("BenefitsTrainingModal", "BenefitsTrainingModalController");
+            ModalButtons(benefits, "onConfirm", "Close");
+            if (benefits != null)
+            {
+                GameObject m = benefits.gameObject;
+                Set(benefits, "PrefabCard", cardPrefab);
+                Set(benefits, "RectCardContainer", Child(m, "CardContainer").transform);
+                Set(benefits, "titleLabel", Ui<TMPro.TextMeshProUGUI>(m, "RiderAndLevel"));
+                Set(benefits, "loader", Child(m, "Loader", false));
+                foreach (string s in new[] { "Flat", "Mountain", "Cooperation", "Determination", "Finishing" })
+                {
+                    GameObject row = Child(m, s + "Benefit");
+                    Set(benefits, "plus" + s + "EffectContainer", row.AddComponent<CanvasGroup>());
+                    Set(benefits, "plus" + s + "Effect", Ui<TMPro.TextMeshProUGUI>(row, "Gain"));
+                }
+            }
+        }
+
+        /// <summary>
+        /// The morale page of TeamManagment ("MoralePage"): the MoraleController (the chosen rider's card, ChooseRiderButton /
+        /// ChangeRiderButton to pick one from the rider list, GoToShopButton when no items are left) and its list of owned
+        /// morale items (tap MoraleItemButton to give one); the morale shop page of ShopScreen ("MoraleShopPage", tap
+        /// MoraleOfferButton); the modals for buying (confirm, close) and for the items received (confirm takes them).
+        /// </summary>
+        static void WireMorale(GameObject canvas, GameObject cardPrefab)
+        {
+            Transform teamObject = canvas.transform.Find("TeamManagment");
+            Component team = teamObject == null ? null : teamObject.GetComponent(FindType("TeamManagmentScreen"));
+            if (team != null)
+            {
+                GameObject page = Node(team.gameObject, "MoralePage");
+                Component morale = Add(page, "MoraleController");
+                if (morale != null)
+                {
+                    Set(team, "moraleController", morale);
+                    Set(morale, "cyclistCardPrefab", cardPrefab);
+                    GameObject cardPanel = Child(page, "RiderPanel");
+                    Set(morale, "cyclistCardPanel", cardPanel);
+                    Set(morale, "cyclistCardContainer", Child(cardPanel, "RiderCard"));
+                    Set(morale, "cyclistCardReplaceButton", OnClick(Child(cardPanel, "ChangeRiderButton"), morale, "ReplaceCardThatIsBeingBoosted").gameObject);
+                    GameObject empty = Child(page, "NoRiderPanel");
+                    Set(morale, "emptyCardPanel", empty);
+                    OnClick(Child(empty, "ChooseRiderButton"), morale, "ReplaceCardThatIsBeingBoosted");
+                    GameObject toShop = Child(page, "NoMoraleItems");
+                    Set(morale, "noMoraleCardsGoToShopParent", toShop);
+                    OnClick(Child(toShop, "GoToShopButton"), morale, "GoToMoraleShopButtonClicked");
+                    Component list = AddChild(page, "MoraleItems", "MoraleItemsListController");
+                    Set(morale, "moraleItemsList", list);
+                    Set(list, "moraleController", morale);
+                    Set(list, "teamManagementScreen", team);
+                    Set(list, "scroller", Scroller(list.gameObject, MoraleCardPrefab("MoraleItemButton"), 2, 2));
+                }
+            }
+
+            Transform shopObject = canvas.transform.Find("ShopScreen");
+            if (shopObject != null)
+            {
+                GameObject page = Node(shopObject.gameObject, "MoraleShopPage");
+                Component shop = Add(page, "MoraleItemsShop");
+                Set(shop, "teamManagementScreen", team);
+                Set(shop, "scroller", Scroller(page, MoraleCardPrefab("MoraleOfferButton"), 2, 2));
+            }
+
+            Component buy = J8bModal("MoraleItemBuyConfirmationPopup", "MoraleItemBuyConfirmationPopup");
+            ModalButtons(buy, "CustomConfirm", "CustomClose");
+            if (buy != null)
+            {
+                Set(buy, "moraleItemsCardPrefab", MoraleCardPrefab("MoraleCardButton"));
+                Set(buy, "cardsParent", Child(buy.gameObject, "Offer").transform);
+                Set(buy, "costLabel", Ui<TMPro.TextMeshProUGUI>(((Component)Get(buy, "confirmButton")).gameObject, "Price"));
+            }
+
+            Component received = J8bModal("MoraleItemsReceivedModal", "MoraleItemsReceivedModal");
+            ModalButtons(received, "CustomConfirm", null);
+            if (received != null)
+            {
+                Set(received, "moraleItemsCardPrefab", MoraleCardPrefab("MoraleCardButton"));
+                Set(received, "cardsParent", Child(received.gameObject, "ItemsReceived").transform);
+            }
+        }
+
+        /// <summary>j8b's part of the MainMenu scene: bike, training and morale (one rider card prefab shared by the last two).</summary>
+        static void WireBikeTrainingMorale(GameObject canvas)
+        {
+            GameObject cardPrefab = J8bCardPrefab();
+            WireBikeScreen(canvas);
+            WireTraining(canvas, cardPrefab);
+            WireMorale(canvas, cardPrefab);
+        }
+
+        // ---- j9b: leagues, options, survey and their modals ----
+
+        /// <summary>The (inactive) modal object named name under this scene's ModalManager.</summary>
+        static Component J9bModal(string name, string typeName)
+        {
+            Type t = FindType(typeName);
+            GameObject modal = EngineHost.AllGameObjects().LastOrDefault(g => g.name == name && g.transform.parent != null && g.transform.parent.name == "ModalManager");
+            return modal == null || t == null ? null : modal.GetComponent(t);
+        }
+
+        /// <summary>A text nested two levels under the modal (row/box/label): the modal hides the label's row when its amount is 0.</summary>
+        static TMPro.TextMeshProUGUI J9bRowLabel(Component modal, string row)
+        {
+            return Child(Child(modal.gameObject, row), row + "Box").AddComponent<TMPro.TextMeshProUGUI>();
+        }
+
+        /// <summary>A row prefab (outside the scene, copied by Instantiate) carrying the component typeName; its references get placeholders.</summary>
+        static GameObject J9bPrefab(string name, string typeName)
+        {
+            GameObject prefab = EngineHost.CreatePrefab(name);
+            Add(prefab, typeName);
+            return prefab;
+        }
+
+        /// <summary>
+        /// j9b: the leagues screen (group ranking, leagues info and global ranking pages in its dragged panel, ranking and league
+        /// rows from prefabs, tabs and back), the hub's leagues button, the options screen (sound, music and notification
+        /// switches, Facebook connect/log out, profile id, back) opened from the HUD's OptionsButton, the survey handler's web view,
+        /// and the buttons of the league rewards, survey question, survey reward and merge modals.
+        /// </summary>
+        static void WireLeaguesOptionsSurvey(GameObject canvas)
+        {
+            Type managerType = FindType("FENVALINScreenManager");
+            Component manager = managerType == null ? null : canvas.GetComponent(managerType);
+            if (manager == null) return;
+
+            Component leagues = Get(manager, "LeaguesScreen") as Component;
+            if (leagues != null)
+            {
+                GameObject screen = leagues.gameObject;
+                Component panel = AddChild(screen, "LeaguesPages", "DraggedPanel");
+                GameObject pages = Child(panel.gameObject, "LeaguesPagesContainer");
+                Set(panel, "RectDraggedContainer", pages.transform);
+                Component group = AddChild(pages, "GroupRankingPage", "LeaguesScreenGroupRanking");
+                Set(group, "rankingRowPrefab", J9bPrefab("GroupRankingRow", "RankingDetailContainer"));
+                Set(group, "rankingRowsParent", Child(group.gameObject, "GroupRankingRows"));
+                Component info = AddChild(pages, "LeaguesInfoPage", "LeaguesScreenLeaguesInfo");
+                Set(info, "leagueInfoPrefab", J9bPrefab("LeagueInfoRow", "LeagueInfoUI"));
+                Set(info, "leagueInfoParent", Child(info.gameObject, "LeagueInfoRows"));
+                Component global = AddChild(pages, "GlobalRankingPage", "LeaguesScreenGlobalsRanking");
+                Set(global, "rankingRowPrefab", J9bPrefab("GlobalRankingRow", "RankingDetailContainer"));
+                Set(global, "rankingRowsParent", Child(global.gameObject, "GlobalRankingRows"));
+                GameObject empty = Child(global.gameObject, "NoBestPlayersYet");
+                Set(global, "emptyRankingInfoParent", empty);
+                Component emptyText = Add(empty, "FenvaLin.Localization.LocalizedText");
+                Set(emptyText, "stringKey", "ID_LEAGUE_GLOBAL_RANKING_EMPTY");
+                Set(emptyText, "label", empty.AddComponent<Text>());
+                SetList(panel, "starterContents", new[] { group.transform, info.transform, global.transform });
+                Set(leagues, "draggedPanel", panel);
+                Set(leagues, "leaguesScreenGroupRanking", group);
+                Set(leagues, "leaguesScreenLeaguesInfo", info);
+                Set(leagues, "leaguesScreenGlobalsRanking", global);
+                OnClick(Child(screen, "GroupRankingTab"), leagues, "FocusOnScreen", 0);
+                OnClick(Child(screen, "LeaguesInfoTab"), leagues, "FocusOnScreen", 1);
+                OnClick(Child(screen, "GlobalRankingTab"), leagues, "FocusOnScreen", 2);
+                OnClick(Child(screen, "LeaguesBackButton"), manager, "PrevScreen");
+            }
+
+            Component main = Get(manager, "MainScreen") as Component;
+            if (main != null)
+            {
+                Component button = AddChild(main.gameObject, "LeaguesButton", "MainHubLeaguesButton");
+                if (button != null) OnClick(button.gameObject, button, "Clicked");
+                Set(main, "leaguesButton", button);
+            }
+
+            Transform optionsObject = canvas.transform.Find("OptionsScreen");
+            Type optionsType = FindType("OptionsScreen");
+            Component options = optionsObject == null || optionsType == null ? null : optionsObject.GetComponent(optionsType);
+            if (options != null)
+            {
+                GameObject screen = options.gameObject;
+                foreach (string[] s in new[] { new[] { "ButtonSFX", "SoundSwitch" }, new[] { "ButtonMusic", "MusicSwitch" }, new[] { "ButtonNotifications", "NotificationsSwitch" } })
+                {
+                    Component slider = AddChild(screen, s[1], "SliderButton");
+                    if (slider == null) continue;
+                    Set(slider, "button", slider.gameObject.AddComponent<Button>());
+                    Set(options, s[0], slider);
+                }
+                GameObject logIn = Child(screen, "FacebookLogInPanel");
+                Set(options, "FBLogInContainer", logIn);
+                Set(options, "ButtonLogin", Child(logIn, "OptionsFacebookButton").AddComponent<Button>());
+                GameObject logged = Child(screen, "FacebookLoggedPanel", false);
+                Set(options, "FBLoggedContainer", logged);
+                Set(options, "AvatarImage", Child(logged, "FacebookAvatar").AddComponent<Image>());
+                Set(options, "LabelName", Child(logged, "FacebookName").AddComponent<TMPro.TextMeshProUGUI>());
+                Set(options, "ButtonLogOut", Child(logged, "OptionsLogoutButton").AddComponent<Button>());
+                Set(options, "LabelProfileId", Child(screen, "ProfileIdLabel").AddComponent<TMPro.TextMeshProUGUI>());
+                OnClick(Child(screen, "OptionsBackButton"), manager, "PrevScreen");
+
+                Component hud = Get(manager, "topUI") as Component;
+                if (hud != null) OnClick(Child(hud.gameObject, "OptionsButton"), manager, "Change", options);
+
+                Component merge = J9bModal("MergeModal", "AbstractModalController");
+                if (merge != null)
+                {
+                    Set(merge, "confirmButton", OnClick(Child(merge.gameObject, "MergeAccountsYesButton"), options, "OnMergeAccounts", true));
+                    OnClick(Child(merge.gameObject, "MergeAccountsNoButton"), options, "OnMergeAccounts", false);
+                }
+            }
+
+            Component survey = Get(manager, "PlayerSurveyHandler") as Component;
+            if (survey != null)
+            {
+                Set(survey, "webView", AddChild(survey.gameObject, "SurveyWebView", "UniWebView"));
+                GameObject under = Child(survey.gameObject, "SurveyPageBackground", false);
+                Set(survey, "underWebViewParent", under);
+                OnClick(Child(under, "SurveyCloseButton"), survey, "CancelSurvey");
+                Set(survey, "percentWidth", 90);
+                Set(survey, "percentHeight", 90);
+            }
+
+            Component rewards = J9bModal("LeagueRewardsModal", "LeagueRewardsModal");
+            if (rewards != null)
+            {
+                Set(rewards, "softCurrencyLabel", J9bRowLabel(rewards, "LeagueSoftReward"));
+                Set(rewards, "hardCurrencyLabel", J9bRowLabel(rewards, "LeagueHardReward"));
+                Set(rewards, "confirmButton", OnClick(Child(rewards.gameObject, "ClaimLeagueRewardButton"), rewards, "CustomConfirm"));
+            }
+
+            Component question = J9bModal("SurveyQuestionModal", "SurveyQuestionModal");
+            if (question != null)
+            {
+                Set(question, "confirmButton", OnClick(Child(question.gameObject, "SurveyYesButton"), question, "CustomConfirm"));
+                OnClick(Child(question.gameObject, "SurveyLaterButton"), question, "CustomIgnore");
+                Set(question, "buttonClose", OnClick(Child(question.gameObject, "SurveyNoButton"), question, "CustomCancel"));
+            }
+
+            Component reward = J9bModal("SurveyRewardModal", "SurveyRewardModal");
+            if (reward != null)
+            {
+                Set(reward, "softCurrencyLabel", Child(reward.gameObject, "SurveySoftReward").AddComponent<TMPro.TextMeshProUGUI>());
+                Set(reward, "hardCurrencyLabel", Child(reward.gameObject, "SurveyHardReward").AddComponent<TMPro.TextMeshProUGUI>());
+                Set(reward, "confirmButton", OnClick(Child(reward.gameObject, "SurveyRewardClaimButton"), reward, "CustomConfirm"));
+            }
+        }
+
+        // ---- j9a: career (events, stages, objectives, rest days), energy points, stamina, shop and level-up ----
+
+        /// <summary>
+        /// The career screens (EventsScreen's competition and group cards, StagesScreen's pages: objectives, bike, team with
+        /// its energy page, one page per stage and rest day, the bottom stage buttons, next/previous and leave), the shop's
+        /// pages (featured offers, soft and hard currency packs, packs, restore) and the labels of the energy-alert,
+        /// not-enough-stamina and level-up modals, as the MainMenu scene and its prefabs hold them.
+        /// </summary>
+        static void WireCareerShopAndLevelUp(GameObject canvas)
+        {
+            Component stages = ScreenOn(canvas, "StageScreen");
+            Component events = ScreenOn(canvas, "EventsScreen");
+            if (stages != null) WireStagesScreen(stages);
+            if (events != null)
+            {
+                Set(events, "stagesScreen", stages);
+                WireEventsScreen(events);
+            }
+            Component shop = ScreenOn(canvas, "ShopScreen");
+            if (shop != null) WireShopScreen(shop);
+            WireStamina(canvas);
+            WireCareerModals();
+        }
+
+        static Component ScreenOn(GameObject canvas, string name)
+        {
+            Transform t = canvas.transform.Find(name);
+            if (t == null) return null;
+            foreach (Component c in t.gameObject.GetComponents<Component>())
+            {
+                if (!(c is Transform)) return c;
+            }
+            return null;
+        }
+
+        static TMPro.TextMeshProUGUI Label(GameObject parent, string name)
+        {
+            return Child(parent, name).AddComponent<TMPro.TextMeshProUGUI>();
+        }
+
+        /// <summary>count children name1..nameN of parent, each carrying typeName.</summary>
+        static List<Component> Several(GameObject parent, string name, string typeName, int count)
+        {
+            List<Component> list = new List<Component>();
+            for (int i = 1; i <= count; i++) list.Add(AddChild(parent, name + i, typeName));
+            return list;
+        }
+
+        static List<GameObject> Plain(GameObject parent, string name, int count)
+        {
+            List<GameObject> list = new List<GameObject>();
+            for (int i = 0; i < count; i++) list.Add(Child(parent, name + i));
+            return list;
+        }
+
+        /// <summary>A new instance of a [Serializable] class field of target, set on it and returned.</summary>
+        static object Nested(Component target, string field)
+        {
+            if (target == null) return null;
+            System.Reflection.FieldInfo f = target.GetType().GetField(field);
+            object value = Activator.CreateInstance(f.FieldType);
+            f.SetValue(target, value);
+            return value;
+        }
+
+        /// <summary>Five stars whose filled part shows "*".</summary>
+        static List<Component> Stars(GameObject parent, string name)
+        {
+            GameObject row = Child(parent, name);
+            List<Component> stars = Several(row, "Star", "StarView", 5);
+            foreach (Component star in stars)
+            {
+                if (star == null) continue;
+                GameObject filled = Child(star.gameObject, "Filled", false);
+                filled.AddComponent<Text>().text = "*";
+                Set(star, "filledStar", filled);
+            }
+            return stars;
+        }
+
+        /// <summary>A PageView whose pages are the given containers (shown one at a time).</summary>
+        static Component Pages(GameObject go, params GameObject[] containers)
+        {
+            Component view = Add(go, "PageView");
+            Type contentType = FindType("PageView+Content");
+            if (view == null || contentType == null) return view;
+            List<object> list = new List<object>();
+            foreach (GameObject container in containers)
+            {
+                object content = Activator.CreateInstance(contentType);
+                contentType.GetField("container").SetValue(content, container.transform);
+                contentType.GetField("label").SetValue(content, container.name);
+                list.Add(content);
+            }
+            SetList(view, "contentList", list);
+            return view;
+        }
+
+        /// <summary>A DraggedPanel on a child, its pages laid out in a child "Pages".</summary>
+        static Component Dragged(GameObject parent, string name)
+        {
+            Component panel = AddChild(parent, name, "DraggedPanel");
+            if (panel != null) Set(panel, "RectDraggedContainer", Child(panel.gameObject, "Pages").transform);
+            return panel;
+        }
+
+        /// <summary>
+        /// A TeamController on a child: the team list (five CyclistCardView cards made from PrefabCard at Build), the team-set
+        /// buttons (three levels under the panel that ShowTeamSets toggles) and the slot unlock button.
+        /// </summary>
+        static Component CareerTeamController(GameObject parent, string name)
+        {
+            Component team = AddChild(parent, name, "TeamController");
+            if (team == null) return null;
+            GameObject go = team.gameObject;
+            Set(team, "teamListPanel", Child(go, "TeamList"));
+            GameObject sets = Child(Child(Child(go, "TeamSets"), "Frame"), "Buttons");
+            Several(sets, "TeamSetButton", "TeamsetButton", 3);
+            Set(team, "buttonListPanel", sets);
+            Set(team, "PrefabCard", J8bCardPrefab());
+            Set(team, "purchaseUnlockButton", Child(go, "UnlockTeamSlotButton").AddComponent<Button>());
+            return team;
+        }
+
+        static void WireStagesScreen(Component stages)
+        {
+            GameObject screen = stages.gameObject;
+            Component panel = Dragged(screen, "StagePages");
+            Set(stages, "draggedPanel", panel);
+            GameObject pages = panel != null ? Get(panel, "RectDraggedContainer") is Transform p ? p.gameObject : screen : screen;
+
+            // page 0: the competition's objectives and rewards
+            GameObject objectivesPage = Child(pages, "ObjectivesPage");
+            Component objectives = Add(objectivesPage, "ObjectivesController");
+            Set(stages, "objectivesController", objectives);
+            Set(objectives, "stagesScreen", stages);
+            Set(objectives, "title", Label(objectivesPage, "CompetitionName"));
+            GameObject standard = Child(objectivesPage, "Objectives");
+            Set(objectives, "standardContainer", standard);
+            SetList(objectives, "singleObjectiveList", Several(standard, "Objective", "SingleObjectiveController", 3));
+            SetList(objectives, "starsToAchieve", Stars(standard, "StarsToAchieve"));
+            SetList(objectives, "starsPerformance", Stars(objectivesPage, "StarsPerformance"));
+            Set(objectives, "allDoneContainer", Child(objectivesPage, "AllDone"));
+            GameObject rewards = Child(objectivesPage, "NextRewards");
+            foreach (string reward in new[] { "softCurrency", "hardCurrency", "xp" })
+            {
+                GameObject row = Child(rewards, reward + "Reward");
+                Set(objectives, reward + "Container", row);
+                Set(objectives, reward, Label(row, reward == "xp" ? "XP" : reward == "softCurrency" ? "Soft" : "Hard"));
+            }
+            Set(objectives, "clainButton", Child(objectivesPage, "ClaimButton").AddComponent<Button>());
+            Set(objectives, "ContinueToNextCompetitionButton", OnClick(Child(objectivesPage, "ContinueToNextCompetitionButton"), objectives, "ContinueToNextCompetitionClicked").gameObject);
+            // the first-run tutorials of this screen: STAGE (objectives, team, first stage) and OBJECTIVE (claim after the race)
+            Component stageTutorial = CareerTutorial(screen, "StageTutorial", "STAGE", stages, new[] { false, true, true, false, false }, new[] { 1, 2, 1, 1, 1 });
+            Set(stages, "Tutorial", stageTutorial);
+            Set(objectives, "ClaimTutorial", CareerTutorial(screen, "ObjectiveTutorial", "OBJECTIVE", stages, new[] { false, false }, new[] { 1, 1 }));
+            GameObject leave = Child(objectivesPage, "LeaveCompetition");
+            OnClick(Child(leave, "LeaveCompetitionButton"), objectives, "LeaveCompetition");
+            Set(stages, "LeaveCompetitionContainer", leave);
+
+            // page 1: the bike; page 2: the team (before the start) and the energy points (once it runs)
+            GameObject bike = Child(pages, "BikePage");
+            Set(stages, "BikeContainer", bike.transform);
+            GameObject teamPage = Child(pages, "TeamPage");
+            GameObject teamSelection = Child(teamPage, "TeamSelection");
+            GameObject energyPage = Child(teamPage, "EnergyPoints");
+            Set(stages, "TeamPageController", Pages(teamPage, teamSelection, energyPage));
+            Set(stages, "teamController", CareerTeamController(teamSelection, "TeamController"));
+            Component energy = Add(energyPage, "EnergyFillController");
+            Set(stages, "EnergyFillController", energy);
+            if (energy != null)
+            {
+                Set(energy, "teamListPanel", Child(energyPage, "EnergyCards"));
+                Set(energy, "PrefabCard", J8bCardPrefab());
+                GameObject fill = Child(energyPage, "FillButtons");
+                SetList(energy, "Buttons", Several(fill, "FillButton", "TwoStatesButton", 5));
+                List<Button> morale = new List<Button>();
+                foreach (GameObject m in Plain(Child(energyPage, "MoraleButtons"), "MoraleButton", 5)) morale.Add(m.AddComponent<Button>());
+                SetList(energy, "MoraleButtons", morale);
+                Set(energy, "LabelAmountEnergy", Label(energyPage, "EnergyPointsLeft"));
+                Set(energy, "AssingAll", Child(energyPage, "AssignAllButton").AddComponent<Button>());
+            }
+            if (panel != null) SetList(panel, "starterContents", new[] { objectivesPage.transform, bike.transform, teamPage.transform });
+
+            // the breadcrumb tabs, next/previous and the bottom stage buttons
+            GameObject tabs = Child(screen, "Tabs");
+            Set(stages, "tabsContainer", tabs);
+            SetList(stages, "tabsList", Several(tabs, "Tab", "TwoStatesButton", 3));
+            Set(stages, "nextButton", Child(screen, "NextButton").AddComponent<Button>());
+            Set(stages, "prevButton", Child(screen, "PrevButton").AddComponent<Button>());
+            GameObject bottom = Child(screen, "StageButtons");
+            Set(stages, "controllersContainer", bottom.transform);
+            Set(stages, "BottomButtonsContainer", bottom);
+
+            // prefabs: a stage page, a bottom button, a rest-day page
+            Component stage = CareerPrefab("StagePrefab", "StageContainerController");
+            if (stage != null)
+            {
+                GameObject s = stage.gameObject;
+                Set(stage, "labelTitle", Label(s, "StageTitle"));
+                Set(stage, "startCity", Label(s, "StartCity"));
+                Set(stage, "endCity", Label(s, "EndCity"));
+                Set(stage, "startButton", Child(s, "PlayStageButton").AddComponent<Button>());
+                Set(stage, "lockButton", Child(s, "Locked"));
+                GameObject done = Child(s, "Completed");
+                done.AddComponent<Text>().text = "completed";
+                Set(stage, "completeState", done);
+                Component detail = CareerPrefab("StageDetailPrefab", "StageDetailController");
+                Set(stage, "detailPrefab", detail != null ? detail.gameObject : null);
+                Set(stages, "stageContentPrefab", s);
+            }
+            Component button = CareerPrefab("StageButtonPrefab", "StageButtonController");
+            if (button != null)
+            {
+                GameObject b = button.gameObject;
+                Set(button, "button", b.AddComponent<Button>());
+                SetList(button, "standardList", Plain(Child(b, "Standards"), "Standard", 4));
+                SetList(button, "iconList", Plain(Child(b, "Icons"), "Icon", 6));
+                SetList(button, "statesList", Plain(Child(b, "States"), "State", 5));
+                Set(stages, "stageButtonsPrefab", b);
+            }
+            GameObject restPrefab = EngineHost.CreatePrefab("RestDayPrefab");
+            Component rest = AddChild(restPrefab, "RestDay", "RestDaysController");
+            if (rest != null)
+            {
+                Set(rest, "TeamController", CareerTeamController(rest.gameObject, "RestDayTeam"));
+                Set(rest, "PointsAvaliable1", Label(rest.gameObject, "ReplacementsLeft"));
+                Set(rest, "ConfirmButton", Child(rest.gameObject, "RestDayConfirmButton").AddComponent<Button>());
+                Set(rest, "ConfirmLabel", Label(rest.gameObject, "RestDayConfirmLabel"));
+                Set(rest, "ToAvaliableDescription", Label(rest.gameObject, "RestDayInfo"));
+            }
+            Set(stages, "PrefabRestDays", restPrefab);
+        }
+
+        /// <summary>
+        /// EventsScreen: the pages of the selected career step: a CompetitionCardView card for an agenda competition, a group
+        /// of EventCardView cards per page for the others.
+        /// </summary>
+        static void WireEventsScreen(Component events)
+        {
+            Set(events, "draggedPanel", Dragged(events.gameObject, "EventPages"));
+
+            Component card = AddChild(EngineHost.CreatePrefab("CompetitionPrefab"), "CompetitionCard", "CompetitionCardView");
+            if (card != null)
+            {
+                GameObject c = card.gameObject;
+                SetList(card, "ColorList", new[] { Color.green, Color.yellow, Color.red });
+                Set(card, "labelCompetitionName", Label(c, "CompetitionName"));
+                Set(card, "SeasonLabel", Label(c, "Season"));
+                PrefabButton(c, "SkipCompetitionButton", card, "SkipClicked");
+                string[] views = { "lockedCompetitionView", "Locked", "newCompetitionView", "New", "inProgressCompetitionView", "InProgress", "completeCompetitionView", "Completed" };
+                for (int i = 0; i < views.Length; i += 2)
+                {
+                    object view = Nested(card, views[i]);
+                    GameObject container = Child(c, views[i + 1]);
+                    Set(view, "container", container.transform);
+                    Set(view, "confirmButton", Child(container, views[i + 1] == "Locked" ? "LockedButton" : "LetsGoButton").AddComponent<Button>());
+                    if (view.GetType().GetField("BuyToUnlockPanel") != null) Set(view, "BuyToUnlockPanel", Child(container, "BuyToUnlock", false));
+                    foreach (string label in new[] { "description", "descriptionLabel", "numberOfEtapes", "bikeLevelRecomended", "cyclistLevelRecomended", "buttonLabel" })
+                    {
+                        if (view.GetType().GetField(label) != null) Set(view, label, Label(container, label));
+                    }
+                    if (view.GetType().GetField("competitionThumbPrefab") != null)
+                    {
+                        Set(view, "competitionThumbPrefab", ThumbPrefab());
+                        Set(view, "stagesContainer", Child(container, "Stages").transform);
+                    }
+                    if (view.GetType().GetField("performanceStarsList") != null) SetList(view, "performanceStarsList", Stars(container, "Stars"));
+                }
+                Set(events, "eventCompetitionPrefab", card.transform.parent.gameObject);
+            }
+
+            Component group = CareerPrefab("EventGroupPrefab", "EventGroupView");
+            if (group != null)
+            {
+                GameObject g = group.gameObject;
+                Set(group, "labelTitle", Label(g, "PageName"));
+                Set(group, "cardContainer", Child(g, "Cards").transform);
+                Component eventCard = CareerPrefab("EventCardPrefab", "EventCardView");
+                if (eventCard != null)
+                {
+                    GameObject e = eventCard.gameObject;
+                    Set(eventCard, "ColorList", new[] { Color.green, Color.yellow, Color.red });
+                    Set(eventCard, "labelTitle", Label(e, "CompetitionName"));
+                    Set(eventCard, "entryButton", Child(e, "EntryButton").AddComponent<Button>());
+                    PrefabButton(e, "SkipCompetitionButton", eventCard, "SkipClicked");
+                    GameObject locked = Child(e, "Locked");
+                    Set(eventCard, "lockPanel", locked);
+                    Set(eventCard, "unlockText", Label(locked, "UnlockText"));
+                    Set(eventCard, "bikeLevelRecomended", Label(e, "BikeLevel"));
+                    Set(eventCard, "cyclistLevelRecomended", Label(e, "TeamRating"));
+                    SetList(eventCard, "performanceStarsList", Stars(e, "Stars"));
+                    Set(group, "eventCardPrefab", e);
+                }
+                Set(events, "eventGroupContentPrefab", g);
+            }
+        }
+
+
+        /// <summary>
+        /// A screen's tutorial panel (inactive until the TutorialController turns it on for its screen): one step per entry of
+        /// triggers (whether the step's start calls the screen back) with animators[i] animated hints each, and a
+        /// TutorialNextButton (the panel's "tap to go on"); listed in the scene's TutorialController.
+        /// </summary>
+        static Component CareerTutorial(GameObject parent, string name, string label, Component screen, bool[] triggers, int[] animators)
+        {
+            Component tutorial = AddChild(parent, name, "TutorialMainScreenController", false);
+            if (tutorial == null) return null;
+            GameObject go = tutorial.gameObject;
+            Set(tutorial, "Label", label);
+            Set(tutorial, "Screen", screen);
+            Set(tutorial, "MainAnimator", go.AddComponent<Animator>());
+            Type stepType = tutorial.GetType().GetNestedType("TutorialStep");
+            List<object> steps = new List<object>();
+            for (int i = 0; i < triggers.Length; i++)
+            {
+                object step = Activator.CreateInstance(stepType);
+                Set(step, "trigger", triggers[i]);
+                Set(step, "MainAnimationTrigger", "Show");
+                List<Animator> hints = new List<Animator>();
+                for (int j = 0; j < animators[i]; j++) hints.Add(Child(go, "Hint" + (i + 1) + "_" + (j + 1), false).AddComponent<Animator>());
+                SetList(step, "ListAnimatorSteps", hints);
+                steps.Add(step);
+            }
+            SetList(tutorial, "ListTutorialSteps", steps);
+            OnClick(Child(go, "TutorialNextButton"), tutorial, "Next");
+            GameObject controllerObject = EngineHost.AllGameObjects().Find(g => g.name == "TutorialController" && g.transform.parent == null);
+            Component controller = controllerObject == null ? null : controllerObject.GetComponent(FindType("TutorialController"));
+            if (controller != null)
+            {
+                System.Collections.IList list = Get(controller, "ListTutorial") as System.Collections.IList;
+                if (list == null) SetList(controller, "ListTutorial", new[] { tutorial });
+                else list.Add(tutorial);
+            }
+            return tutorial;
+        }
+
+        /// <summary>A stage-type thumb of a competition card: one icon per stage type, the count, the with/without marks.</summary>
+        static GameObject ThumbPrefab()
+        {
+            Component thumb = CareerPrefab("CompetitionThumbPrefab", "CompetitionThumbView");
+            if (thumb == null) return null;
+            GameObject t = thumb.gameObject;
+            Set(thumb, "type", "NORMAL_FLAT");
+            List<GameObject> icons = new List<GameObject>();
+            foreach (string type in new[] { "Flat", "Hilly", "Mountain", "Cobbles", "TimeTrial", "TeamTimeTrial" })
+            {
+                GameObject icon = Child(t, type, false);
+                icon.AddComponent<Text>().text = type;
+                icons.Add(icon);
+            }
+            SetList(thumb, "iconList", icons);
+            Set(thumb, "totalLabel", Label(t, "Count"));
+            Set(thumb, "activeWarning", Child(t, "Some", false));
+            Set(thumb, "unactiveWarning", Child(t, "None", false));
+            return t;
+        }
+
+        /// <summary>A prefab with the component typeName on its root.</summary>
+        static Component CareerPrefab(string name, string typeName)
+        {
+            return Add(EngineHost.CreatePrefab(name), typeName);
+        }
+
+        /// <summary>
+        /// The tour-ticket counter of the stages screen (count/max, the refill timer while below the maximum) and the
+        /// playpass slots of the weekly-event screen.
+        /// </summary>
+        static void WireStamina(GameObject canvas)
+        {
+            Transform stageScreen = canvas.transform.Find("StageScreen");
+            if (stageScreen != null)
+            {
+                Component stamina = AddChild(stageScreen.gameObject, "Stamina", "StaminaController");
+                if (stamina != null)
+                {
+                    Set(stamina, "LabelCounter", Label(stamina.gameObject, "TourTickets"));
+                    GameObject timer = Child(stamina.gameObject, "RefillTimer");
+                    Set(stamina, "LabelContainer", timer);
+                    Set(stamina, "LabelTimer", Label(timer, "NextTicketIn"));
+                }
+            }
+            Transform weekly = canvas.transform.Find("WeeklyEventScreen");
+            if (weekly != null)
+            {
+                Component playpass = AddChild(weekly.gameObject, "Playpasses", "PlaypassController");
+                if (playpass != null)
+                {
+                    Component slot = CareerPrefab("PlaypassPrefab", "PlaypassView");
+                    if (slot != null)
+                    {
+                        GameObject lit = Child(slot.gameObject, "Active");
+                        lit.AddComponent<Text>().text = "pass";
+                        Set(slot, "Active", lit);
+                    }
+                    Set(playpass, "PrefabPlaypass", slot != null ? slot.gameObject : null);
+                    Set(playpass, "PassContainer", Child(playpass.gameObject, "Passes").transform);
+                    GameObject timer = Child(playpass.gameObject, "RefillTimer");
+                    Set(playpass, "LabelContainer", timer);
+                    Set(playpass, "LabelTimer", Label(timer, "NextPassIn"));
+                }
+            }
+        }
+
+        /// <summary>
+        /// ShopScreen: a PageView of four pages with their tabs (featured offers, soft currency, hard currency, packs), a
+        /// PurchasePageController per pack page (cards made from a PurchaseCardView prefab) and the FeaturedController with its
+        /// snapping scroller; the restore button.
+        /// </summary>
+        static void WireShopScreen(Component shop)
+        {
+            GameObject s = shop.gameObject;
+            GameObject pages = Child(s, "ShopPages");
+            string[] names = { "Featured", "SoftCurrency", "HardCurrency", "Packs" };
+            List<GameObject> containers = new List<GameObject>();
+            foreach (string name in names) containers.Add(Child(pages, name));
+            // pages 4 and 5 are plain; page 6 is the morale items shop (MoraleController opens the shop on it; j8b fills it)
+            List<GameObject> all = new List<GameObject>(containers) { Child(pages, "ShopPage4", false), Child(pages, "ShopPage5", false), Node(s, "MoraleShopPage") };
+            Component view = Pages(pages, all.ToArray());
+            GameObject tabs = Child(s, "ShopTabs");
+            System.Collections.IList contents = Get(view, "contentList") as System.Collections.IList;
+            for (int i = 0; contents != null && i < names.Length; i++)
+            {
+                Component tab = AddChild(tabs, names[i] + "Tab", "TwoStatesButton");
+                Set(tab, "button", tab.gameObject.AddComponent<Button>());
+                Set(contents[i], "twoStatesButton", tab);
+            }
+            Set(shop, "pageView", view);
+            OnClick(Child(s, "RestoreButton"), shop, "Restore");
+
+            Component featured = Add(containers[0], "FeaturedController");
+            Set(featured, "shopScreen", shop);
+            NotInitializedInfo(featured);
+            Component scroller = AddChild(containers[0], "FeaturedScroller", "InfinityScroller");
+            if (scroller != null)
+            {
+                Set(scroller, "snap", true);
+                Set(scroller, "rows", 1);
+                Set(scroller, "cardsOnScreenHorizontal", 1);
+                Set(scroller, "cardsOnScreenVertical", 1);
+                GameObject strip = Child(scroller.gameObject, "Offers");
+                Set(scroller, "parentPanel", strip.transform);
+                Set(scroller, "parentRectTransform", scroller.transform);
+                Component offer = CareerPrefab("FeaturedOfferPrefab", "FeaturedContentView");
+                if (offer != null)
+                {
+                    GameObject o = offer.gameObject;
+                    Set(offer, "labelDescription", Label(o, "OfferTitle"));
+                    Set(offer, "labelPrice", Child(o, "OfferPrice").AddComponent<Text>());
+                    Set(offer, "labelPriceReduction", Label(o, "OfferReduction"));
+                    Set(offer, "labelGold", Label(Child(o, "SoftRow"), "Soft"));
+                    Set(offer, "labelCash", Label(Child(o, "HardRow"), "Hard"));
+                    Set(offer, "confirmButton", Child(o, "BuyOfferButton").AddComponent<Button>());
+                    GameObject owned = Child(o, "Acquired", false);
+                    owned.AddComponent<Text>().text = "acquired";
+                    Set(offer, "AquiredButton", owned);
+                    Set(scroller, "cardPrefab", o);
+                }
+                Set(featured, "featuredScroller", scroller);
+            }
+            List<Component> cards = Several(Child(containers[0], "OfferTabs"), "OfferTab", "FeaturedCardView", 3);
+            foreach (Component card in cards)
+            {
+                if (card == null) continue;
+                Set(card, "contentButton", card.gameObject.AddComponent<Button>());
+                Set(card, "labelPrice", Child(card.gameObject, "Price").AddComponent<Text>());
+                Set(card, "labelDescription", Label(card.gameObject, "Title"));
+            }
+            SetList(featured, "featuredCards", cards);
+
+            string[] states = { "GOLD", "MONEY", "PACK" };
+            for (int i = 0; i < states.Length; i++)
+            {
+                Component page = Add(containers[i + 1], "PurchasePageController");
+                if (page == null) continue;
+                Set(page, "shopScreen", shop);
+                NotInitializedInfo(page);
+                Set(page, "pageStateCards", states[i]);
+                Set(page, "cardsContainer", Child(containers[i + 1], "Cards").transform);
+                Set(page, "cardPrefab", PurchaseCardPrefab(names[i + 1] + "CardPrefab"));
+            }
+        }
+
+        /// <summary>The "shop not initialized" notice of a shop page, its label inside it.</summary>
+        static void NotInitializedInfo(Component page)
+        {
+            if (page == null) return;
+            GameObject info = Child(page.gameObject, "ShopNotInitialized", false);
+            Set(page, "ShopNotInitializedCorrectlyInfoParent", info);
+            Set(page, "ShopNotInitializedLabel", Label(info, "Notice"));
+        }
+
+        /// <summary>A shop card: the gold, money and pack panels, each with its labels, buy button and owned blocker.</summary>
+        static GameObject PurchaseCardPrefab(string name)
+        {
+            Component card = CareerPrefab(name, "PurchaseCardView");
+            if (card == null) return null;
+            EngineHost.LeaveNull(card, "currentContent");
+            string[] panels = { "panelGold", "goldContent", "panelMoney", "moneyContent", "panelPack", "packContent" };
+            for (int i = 0; i < panels.Length; i += 2)
+            {
+                GameObject panel = Child(card.gameObject, panels[i]);
+                Set(card, panels[i], panel.transform);
+                object content = Nested(card, panels[i + 1]);
+                Set(content, "titleLabel", Label(panel, "Title"));
+                Set(content, "descriptionLabel", Label(panel, "Description"));
+                Set(content, "SoftCurrencyLabel", Label(panel, "Soft"));
+                Set(content, "HardCurrencyLabel", Label(panel, "Hard"));
+                Set(content, "ReductionLabel", Label(panel, "Reduction"));
+                GameObject buy = Child(panel, "BuyButton");
+                Set(content, "confirmButton", buy.AddComponent<Button>());
+                Set(content, "buttonLabel", Child(buy, "Price").AddComponent<Text>());
+                GameObject owned = Child(panel, "Owned", false);
+                owned.AddComponent<Text>().text = "owned";
+                Set(content, "blocker", owned);
+            }
+            return card.gameObject;
+        }
+
+        /// <summary>The labels of the energy-alert, not-enough-stamina and level-up modals.</summary>
+        static void WireCareerModals()
+        {
+            Component alert = J8bModal("EnergyAlertModal", "EnergyAlertModalController");
+            if (alert != null) Set(alert, "LabelAvaliablePoints", Label(alert.gameObject, "EnergyPointsLeft"));
+            ModalButtons(alert, "onConfirm", "Close");
+            Component stamina = J8bModal("NotEnoughStaminaModal", "NotEnoughStaminaModalController");
+            if (stamina != null)
+            {
+                foreach (string label in new[] { "titleLabel", "contentLabel", "buttonLabel", "refilValue" }) Set(stamina, label, Label(stamina.gameObject, label));
+                Set(stamina, "StaminaImage", Child(stamina.gameObject, "TourTicketImage", false));
+                Set(stamina, "PlaypassImage", Child(stamina.gameObject, "PlaypassImage", false));
+            }
+            ModalButtons(stamina, "onConfirm", "Close");
+            Component levelUp = J8bModal("LevelUpModal", "FenvaLin.UI.LevelUpModalController");
+            if (levelUp != null) Set(levelUp, "LabelLevel", Label(levelUp.gameObject, "LevelReached"));
+            ModalButtons(levelUp, "onConfirm", "Close");
+            Component confirm = J8bModal("ConfirmModal", "ConfirmModal");
+            if (confirm != null)
+            {
+                foreach (string label in new[] { "titleLabel", "descriptionLabel", "confirmLabel", "cancelLabel" }) Set(confirm, label, Label(confirm.gameObject, label));
+            }
+            ModalButtons(confirm, "onConfirm", "Close");
+            Component seasonOver = J8bModal("SeasonOverModal", "SeasonOverModal");
+            if (seasonOver != null) Child(seasonOver.gameObject, "Message").AddComponent<Text>().text = "The season is over";
+            ModalButtons(seasonOver, "onConfirm", "Close");
+            Component team = J8bModal("ConfirmTeamModal", "ConfirmTeamModalController");
+            if (team != null)
+            {
+                GameObject correct = Child(team.gameObject, "TeamAccepted");
+                Label(correct, "Question").text = "Race with this team?";
+                Set(team, "correct", correct);
+                GameObject wrong = Child(team.gameObject, "TeamRefused");
+                Label(wrong, "Reason").text = "This team cannot race here";
+                Set(team, "wrong", wrong);
+                Set(team, "aceptableContainer", Child(team.gameObject, "AllowedLeagues"));
+                Set(team, "confirmButton", OnClick(Child(correct, "ConfirmTeamButton"), team, "onConfirm"));
+                Set(team, "buttonClose", OnClick(Child(team.gameObject, "CloseConfirmTeamButton"), team, "Close"));
+            }
+        }
+
+        // ---- j8a: the starting team (ShowTeamScreen), the team and riders pages of TeamManagment with the rider market, the
+        // flag and jersey choosers, and their modals (BuyCardModal, ChangeCardsModal, PurchaseTeamsetModal, BuyJerseyModal,
+        // CyclistDetailModal, NotEnoughCashModal) ----
+
+        /// <summary>The screen component typeName on the canvas child name, or null.</summary>
+        static Component J8aScreen(GameObject canvas, string name, string typeName)
+        {
+            Transform t = canvas.transform.Find(name);
+            return t == null ? null : t.GetComponent(FindType(typeName));
+        }
+
+        /// <summary>A button object whose Button runs target.method(args) (as an inspector listener).</summary>
+        static Button J8aButton(GameObject parent, string name, Component target, string method, params object[] args)
+        {
+            return OnClick(Child(parent, name), target, method, args);
+        }
+
+        /// <summary>A page switch of a PageView (Button and TwoStatesButton on one object).</summary>
+        static Component J8aTab(GameObject parent, string name)
+        {
+            GameObject go = Child(parent, name);
+            Component tab = Add(go, "TwoStatesButton");
+            Set(tab, "button", go.AddComponent<Button>());
+            return tab;
+        }
+
+        /// <summary>A CardsScroller of two rows of perRow copies of cardPrefab, paged by the buttons name+"Next"/name+"Prev".</summary>
+        static Component J8aScroller(GameObject parent, string name, GameObject cardPrefab, int perRow)
+        {
+            GameObject go = Child(parent, name);
+            Component scroller = Add(go, "CardsScroller");
+            Set(scroller, "cardPrefab", cardPrefab);
+            Set(scroller, "rows", 2);
+            Set(scroller, "cols", perRow);
+            Set(scroller, "cardsOnScreenHorizontal", perRow);
+            Set(scroller, "cardsOnScreenVertical", 2);
+            Set(scroller, "snap", true);
+            Set(scroller, "parentPanel", Child(go, "Cards").transform);
+            Set(scroller, "parentRectTransform", go.transform);
+            Set(scroller, "nextButton", Ui<Button>(go, name + "Next"));
+            Set(scroller, "prevButton", Ui<Button>(go, name + "Prev"));
+            return scroller;
+        }
+
+        /// <summary>A card prefab of viewType (FlagCardView, JerseyCardView) whose whole card is its action button.</summary>
+        static GameObject J8aCardPrefab(string name, string viewType)
+        {
+            GameObject prefab = EngineHost.CreatePrefab(name);
+            Component card = Add(prefab, viewType);
+            Set(card, "cardRect", prefab.transform);
+            Set(card, "canvasGroup", prefab.AddComponent<CanvasGroup>());
+            Set(card, "actionButton", Ui<Button>(prefab, "CardActionButton"));
+            return prefab;
+        }
+
+        /// <summary>A state mark of a team set button: an image whose sprite names the state.</summary>
+        static GameObject J8aMark(GameObject parent, string name, string sprite, bool active)
+        {
+            GameObject go = Child(parent, name, active);
+            go.AddComponent<Image>().sprite = (Sprite)EngineHost.CreatePlaceholderAsset(typeof(Sprite), sprite);
+            return go;
+        }
+
+        /// <summary>
+        /// ShowTeamScreen (the five starting riders, Average, StartButton); TeamManagment's team page (TeamName, FlagButton,
+        /// JerseyButton, team set buttons TeamSet1..5, TeamRating/Average, TeamList of five rider cards, UnlockPanel with
+        /// UnlockButton) and riders page (MyRiders: owned riders, a card opens the detail modal); the page tabs TrainingTab,
+        /// TeamTab, MoraleTab, RidersTab; the rider market (ReplacePanel: filters Owned/All/Gold/Silver/Bronze/Available,
+        /// MarketCards with MarketCardsNext/Prev, MarketBack); FlagSelection and JerseyShop (cards, FlagBack, JerseyBack); the
+        /// modals of these jobs.
+        /// </summary>
+        static void WireTeamScreens(GameObject canvas)
+        {
+            GameObject cardPrefab = J8bCardPrefab();
+
+            Component show = J8aScreen(canvas, "ShowTeamScreen", "ShowTeamScreen");
+            if (show != null)
+            {
+                GameObject go = show.gameObject;
+                Set(show, "PrefabCard", cardPrefab);
+                Set(show, "CardsParent", Child(go, "Cards").transform);
+                Set(show, "averageLabel", Ui<TMPro.TextMeshProUGUI>(go, "Average"));
+                Set(show, "infoText", Ui<TMPro.TextMeshProUGUI>(go, "Info"));
+                Set(show, "StartButton", J8aButton(go, "StartButton", show, "ButtonAction"));
+            }
+
+            Component team = J8aScreen(canvas, "TeamManagment", "TeamManagmentScreen");
+            if (team != null)
+            {
+                GameObject tm = team.gameObject;
+                EngineHost.LeaveNull(team, "currentSlot");
+
+                // The screen's tutorial (label TEAM; one step, so the Next calls of the screen and controllers run through it).
+                Component tutorial = AddChild(tm, "TeamTutorial", "TutorialTeamScreenController", false);
+                if (tutorial != null)
+                {
+                    Set(tutorial, "Label", "TEAM");
+                    Set(tutorial, "Screen", team);
+                    Set(tutorial, "MainAnimator", tutorial.gameObject.AddComponent<Animator>());
+                    object step = Activator.CreateInstance(FindType("TutorialMainScreenController").GetNestedType("TutorialStep"));
+                    Set(step, "MainAnimationTrigger", "Show");
+                    SetList(step, "ListAnimatorSteps", new[] { Ui<Animator>(tutorial.gameObject, "Step1") });
+                    SetList(tutorial, "ListTutorialSteps", new[] { step });
+                    Set(team, "Tutorial", tutorial);
+                }
+
+                // The pages (training and morale are filled by j8b's wiring) and their tabs.
+                string[] pageNames = { "TrainingPage", "TeamPage", "MoralePage", "RidersPage" };
+                string[] tabNames = { "TrainingTab", "TeamTab", "MoraleTab", "RidersTab" };
+                GameObject tabs = Child(tm, "Tabs");
+                Component pageView = Add(tm, "PageView");
+                Type contentType = FindType("PageView").GetNestedType("Content");
+                List<object> contents = new List<object>();
+                for (int i = 0; i < pageNames.Length; i++)
+                {
+                    object content = Activator.CreateInstance(contentType);
+                    Set(content, "container", Node(tm, pageNames[i]).transform);
+                    Set(content, "twoStatesButton", J8aTab(tabs, tabNames[i]));
+                    Set(content, "label", pageNames[i]);
+                    contents.Add(content);
+                }
+                SetList(pageView, "contentList", contents);
+                Set(pageView, "currentContent", contents[0]);
+                Set(team, "TeamPageView", pageView);
+
+                GameObject teamPage = Node(tm, "TeamPage");
+                GameObject replacePanel = Child(tm, "ReplacePanel");
+                CanvasGroup teamGroup = teamPage.AddComponent<CanvasGroup>();
+                Set(team, "middlePanel", teamPage.transform);
+                Set(team, "replacePanel", replacePanel.transform);
+                Set(team, "parentCanvasGroup", teamGroup);
+
+                // The team page: its TeamController.
+                GameObject panel = Child(teamPage, "TeamPanel");
+                Component controller = Add(panel, "TeamController");
+                Set(team, "teamController", controller);
+                Set(controller, "Tutorial", tutorial);
+                Set(controller, "PrefabCard", cardPrefab);
+                Set(controller, "middlePanel", teamPage.transform);
+                Set(controller, "replacePanel", replacePanel.transform);
+                Set(controller, "parentCanvasGroup", teamGroup);
+                Set(controller, "LabelTeamName", Ui<TMPro.TextMeshProUGUI>(panel, "TeamName"));
+                Button flagButton = J8aButton(panel, "FlagButton", controller, "ToFlagSelection");
+                Set(controller, "currentNationalityFlag", Ui<Image>(flagButton.gameObject, "Flag"));
+                Button jerseyButton = J8aButton(panel, "JerseyButton", controller, "ToJerseyShop");
+                Set(controller, "currentJersey", Ui<Image>(jerseyButton.gameObject, "Jersey"));
+                GameObject setButtons = Child(Child(Child(panel, "TeamSets"), "TeamSetsScroll"), "TeamSetButtons");
+                Set(controller, "buttonListPanel", setButtons);
+                for (int i = 1; i <= 5; i++)
+                {
+                    GameObject b = Child(setButtons, "TeamSet" + i);
+                    Component setButton = Add(b, "TeamsetButton");
+                    Set(setButton, "button", b.AddComponent<Button>());
+                    Set(setButton, "label", Ui<TMPro.TextMeshProUGUI>(b, "Number"));
+                    Set(setButton, "lockedState", J8aMark(b, "Locked", "lock", false));
+                    Set(setButton, "possibleUnlockState", J8aMark(b, "Unlockable", "unlock", false));
+                    Set(setButton, "highlightState", J8aMark(b, "Selected", "selected", false));
+                }
+                GameObject rating = Child(panel, "TeamRating");
+                Set(controller, "teamRatingPanel", rating);
+                Set(controller, "averageLabel", Ui<TMPro.TextMeshProUGUI>(rating, "Average"));
+                GameObject bar = Child(rating, "AverageBar");
+                Set(controller, "averageBackground", bar.transform);
+                Set(controller, "averageFill", Child(bar, "Fill").transform);
+                Set(controller, "averageCanvasGroup", bar.AddComponent<CanvasGroup>());
+                Set(controller, "teamListPanel", Child(panel, "TeamList"));
+                GameObject unlock = Child(panel, "UnlockPanel", false);
+                Set(controller, "unlockPanel", unlock);
+                Set(controller, "reachLevelLabel", Ui<TMPro.TextMeshProUGUI>(unlock, "ReachLevel"));
+                Button unlockButton = Ui<Button>(unlock, "UnlockButton");
+                Set(controller, "purchaseUnlockButton", unlockButton);
+                GameObject soft = Child(unlockButton.gameObject, "SoftPrice");
+                GameObject hard = Child(unlockButton.gameObject, "HardPrice");
+                Set(controller, "buttonSoft", soft);
+                Set(controller, "buttonHard", hard);
+                Set(controller, "unlockSoftPriceLabel", Ui<TMPro.TextMeshProUGUI>(soft, "Coins"));
+                Set(controller, "unlockPriceLabel", Ui<TMPro.TextMeshProUGUI>(hard, "Cash"));
+
+                // The rider market (also the training page's rider list).
+                Component market = AddChild(replacePanel, "Market", "ReplacementController");
+                Set(team, "replacmentController", market);
+                Set(controller, "replacmentController", market);
+                Set(market, "Tutorial", tutorial);
+                Set(market, "teamManagementScreen", team);
+                Set(market, "teamController", controller);
+                Set(market, "initialFilter", "ALL");
+                if (market != null)
+                {
+                    GameObject m = market.gameObject;
+                    GameObject filters = Child(m, "Filters");
+                    Set(market, "filtersContainer", filters);
+                    foreach (string[] f in new[] { new[] { "aquireFilterButton", "OwnedFilter" }, new[] { "allFilterButton", "AllFilter" }, new[] { "goldFilterButton", "GoldFilter" }, new[] { "silverFilterButton", "SilverFilter" }, new[] { "bronzeFilterButton", "BronzeFilter" }, new[] { "avaliableFilterButton", "AvailableFilter" } })
+                    {
+                        Set(market, f[0], J8aTab(filters, f[1]));
+                    }
+                    GameObject title = Child(m, "TrainingTitle", false);
+                    Ui<TMPro.TextMeshProUGUI>(title, "Title").text = "ID_CHOOSE_CYCLIST";
+                    Set(market, "trainingTitleContainer", title);
+                    Set(market, "scroller", J8aScroller(m, "MarketCards", cardPrefab, 4));
+                    J8aButton(m, "MarketBack", controller, "ToTeamManagment", false);
+                }
+
+                // The riders page: the owned riders, each card opening the detail modal.
+                Component riders = AddChild(Node(tm, "RidersPage"), "MyRiders", "ReplacementController");
+                Set(team, "myRidersController", riders);
+                Set(riders, "Tutorial", tutorial);
+                foreach (string f in new[] { "filtersContainer", "trainingTitleContainer", "aquireFilterButton", "allFilterButton", "goldFilterButton", "silverFilterButton", "bronzeFilterButton", "avaliableFilterButton" })
+                {
+                    if (riders != null) EngineHost.LeaveNull(riders, f);
+                }
+                Set(riders, "SellingCyclistsEnabled", true);
+                Set(riders, "initialFilter", "OWNED");
+                Set(riders, "teamManagementScreen", team);
+                Set(riders, "teamController", controller);
+                if (riders != null) Set(riders, "scroller", J8aScroller(riders.gameObject, "RiderCards", cardPrefab, 4));
+
+                // The flag and jersey choosers.
+                Component flags = AddChild(tm, "FlagSelection", "FlagSelectionScreen");
+                Set(controller, "flagSelectionScreen", flags);
+                Set(flags, "teamController", controller);
+                Set(flags, "teamManagementScreen", team);
+                if (flags != null)
+                {
+                    Set(controller, "flagSelectionScreenRectTransform", flags.transform);
+                    Set(flags, "scroller", J8aScroller(flags.gameObject, "FlagCards", J8aCardPrefab("FlagCard", "FlagCardView"), 4));
+                    J8aButton(flags.gameObject, "FlagBack", controller, "ToTeamManagment", false);
+                }
+                Component jerseys = AddChild(tm, "JerseyShop", "JerseyShop");
+                Set(controller, "jerseyShop", jerseys);
+                Set(jerseys, "teamController", controller);
+                Set(jerseys, "teamManagementScreen", team);
+                if (jerseys != null)
+                {
+                    Set(controller, "jerseyShopRectTransform", jerseys.transform);
+                    Set(jerseys, "scroller", J8aScroller(jerseys.gameObject, "JerseyCards", J8aCardPrefab("JerseyCard", "JerseyCardView"), 4));
+                    J8aButton(jerseys.gameObject, "JerseyBack", controller, "ToTeamManagment", false);
+                }
+            }
+
+            // The modals.
+            // Confirm buttons carry the price; the close buttons are the generic ones (WireModalButtons).
+            Component buyCard = J8bModal("BuyCardModal", "BuyCardModalController");
+            if (buyCard != null)
+            {
+                GameObject m = buyCard.gameObject;
+                Set(buyCard, "confirmButton", J8aButton(m, "confirmButton", buyCard, "onConfirm"));
+                Set(buyCard, "PrefabCard", cardPrefab);
+                Set(buyCard, "RectCardContainer", Child(m, "CardContainer").transform);
+                Set(buyCard, "coinsLabel", Ui<TMPro.TextMeshProUGUI>(((Component)Get(buyCard, "confirmButton")).gameObject, "Price"));
+                Set(buyCard, "loader", Child(m, "Loader", false));
+            }
+
+            Component change = J8bModal("ChangeCardsModal", "ChangeCardsModalController");
+            if (change != null)
+            {
+                // Its Start adds onConfirm to the confirm button itself.
+                GameObject m = change.gameObject;
+                Set(change, "confirmButton", Ui<Button>(m, "confirmButton"));
+                Set(change, "PrefabCard", cardPrefab);
+                Set(change, "RectCardContainer", Child(m, "CurrentRider").transform);
+                Set(change, "RectCurrentCardContainer", Child(m, "NewRider").transform);
+                Set(change, "averageLabel", Ui<TMPro.TextMeshProUGUI>(m, "NewAverage"));
+                Set(change, "averageLabelDiff", Ui<TMPro.TextMeshProUGUI>(m, "AverageChange"));
+            }
+
+            J8bModal("PurchaseTeamsetModal", "PurchaseTeamsetModalController");
+
+            Component buyJersey = J8bModal("BuyJerseyModal", "BuyJerseyModal");
+            if (buyJersey != null)
+            {
+                GameObject m = buyJersey.gameObject;
+                Set(buyJersey, "confirmButton", J8aButton(m, "confirmButton", buyJersey, "onConfirm"));
+                Set(buyJersey, "PrefabCard", J8aCardPrefab("JerseyCard", "JerseyCardView"));
+                Set(buyJersey, "RectCardContainer", Child(m, "CardContainer").transform);
+                Set(buyJersey, "costLabel", Ui<TMPro.TextMeshProUGUI>(((Component)Get(buyJersey, "confirmButton")).gameObject, "Price"));
+                Set(buyJersey, "loader", Child(m, "Loader", false));
+            }
+
+            Component cash = J8bModal("NotEnoughCashModal", "NotEnoughCashModalController");
+            if (cash != null && Get(cash, "titleLabel") == null)
+            {
+                GameObject m = cash.gameObject;
+                if (Get(cash, "confirmButton") == null) Set(cash, "confirmButton", J8aButton(m, "confirmButton", cash, "onConfirm"));
+                Set(cash, "titleLabel", Ui<TMPro.TextMeshProUGUI>(m, "Title"));
+                Set(cash, "contentLabel", Ui<TMPro.TextMeshProUGUI>(m, "Content"));
+                Set(cash, "buttonLabel", Ui<TMPro.TextMeshProUGUI>(((Component)Get(cash, "confirmButton")).gameObject, "Label"));
+            }
+
+            Component detail = J8bModal("CyclistDetailModal", "CyclistDetailModal");
+            if (detail != null)
+            {
+                GameObject m = detail.gameObject;
+                Set(detail, "buttonClose", J8aButton(m, "buttonClose", detail, "CustomClose"));
+                Set(detail, "cyclistNameTitleLabel", Ui<TMPro.TextMeshProUGUI>(m, "RiderName"));
+                foreach (string[] tab in new[] { new[] { "Info", "InfoClicked", "info" }, new[] { "Morale", "MoraleClicked", "morale" }, new[] { "Statistics", "StatisticsClicked", "statistics" } })
+                {
+                    Button b = J8aButton(m, tab[0] + "PageButton", detail, tab[1]);
+                    Set(detail, tab[2] + "ButtonActive", J8aMark(b.gameObject, "Active", "tab-active", false));
+                    Set(detail, tab[2] + "ButtonUnactive", J8aMark(b.gameObject, "Inactive", "tab-inactive", true));
+                    Set(detail, tab[2] + "Parent", Child(m, tab[0] + "Page", false));
+                }
+                GameObject info = ((GameObject)Get(detail, "infoParent"));
+                foreach (string f in new[] { "specialityLabel", "rarityLabel", "ageLabel", "weightLabel", "heightLabel", "teamLabel", "nationalityLabel", "skillNameLabel", "skillTrainingLabel", "moraleLabel" })
+                {
+                    Set(detail, f, Ui<TMPro.TextMeshProUGUI>(info, f));
+                }
+                List<Component> gauges = new List<Component>();
+                for (int i = 1; i <= 7; i++)
+                {
+                    Component gauge = AddChild(info, "Skill" + i, "CyclistDetailsPopupSkillGauge");
+                    if (gauge == null) continue;
+                    Set(gauge, "skillLabel", Ui<TMPro.TextMeshProUGUI>(gauge.gameObject, "Name"));
+                    Set(gauge, "skillValueLabel", Ui<TMPro.TextMeshProUGUI>(gauge.gameObject, "Value"));
+                    gauges.Add(gauge);
+                }
+                SetList(detail, "skillGauges", gauges);
+                GameObject morale = ((GameObject)Get(detail, "moraleParent"));
+                Set(detail, "moraleValueLabel", Ui<TMPro.TextMeshProUGUI>(morale, "MoraleValue"));
+                Set(detail, "moraleValueLabelShadow", Ui<TMPro.TextMeshProUGUI>(morale, "MoraleValueShadow"));
+                Set(detail, "moraleZeroLabel", Ui<TMPro.TextMeshProUGUI>(morale, "NoMoraleInfluences"));
+                GameObject moraleTable = Child(morale, "MoraleTable");
+                moraleTable.AddComponent<GridLayoutGroup>();
+                Set(detail, "moraleTable", moraleTable.transform);
+                GameObject moraleCell = EngineHost.CreatePrefab("MoraleCell");
+                Add(moraleCell, "CyclistDetailsMoraleTableCell");
+                Set(detail, "moraleTextPrefab", moraleCell);
+                GameObject statistics = ((GameObject)Get(detail, "statisticsParent"));
+                Set(detail, "victoriesLabel", Ui<TMPro.TextMeshProUGUI>(statistics, "Victories"));
+                Set(detail, "podiumsLabel", Ui<TMPro.TextMeshProUGUI>(statistics, "Podiums"));
+                Set(detail, "statisticsNoDataLabel", Ui<TMPro.TextMeshProUGUI>(statistics, "NoData"));
+                GameObject table = Child(statistics, "CompetitionsTable");
+                table.AddComponent<GridLayoutGroup>();
+                Set(detail, "table", table.transform);
+                GameObject statCell = EngineHost.CreatePrefab("CompetitionCell");
+                Add(statCell, "CyclistDetailsStatistisTableCell");
+                Set(detail, "competitionsStatsPrefab", statCell);
+            }
         }
     }
 }

@@ -2,7 +2,9 @@
 // the game's code shows the scene files held them (notes/jobs-scenes-data.md section 1). Game classes are looked up by name,
 // so a scene fills in as the classes join the build; references left unset here get the engine's placeholders.
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using static Host.SceneKit;
@@ -149,6 +151,23 @@ namespace Host
         }
 
         /// <summary>
+        /// The buttons every modal of the scene's ModalManager has, as the modal prefabs hold them: a "confirmButton" running
+        /// onConfirm and a "buttonClose" running Close, each made only where the scene's own wiring set none (run last).
+        /// </summary>
+        static void WireModalButtons()
+        {
+            GameObject root = EngineHost.AllGameObjects().LastOrDefault(g => g.name == "ModalManager" && g.transform.parent == null);
+            Type baseType = FindType("AbstractModalController");
+            Component manager = root == null ? null : root.GetComponent(FindType("ModalManager"));
+            if (manager == null || baseType == null) return;
+            foreach (Component modal in ((IEnumerable)Get(manager, "modals")).OfType<Component>().Where(m => baseType.IsInstanceOfType(m)))
+            {
+                if (Get(modal, "confirmButton") == null) Set(modal, "confirmButton", OnClick(Child(modal.gameObject, "confirmButton"), modal, "onConfirm"));
+                if (Get(modal, "buttonClose") == null) Set(modal, "buttonClose", OnClick(Child(modal.gameObject, "buttonClose"), modal, "Close", (object)null));
+            }
+        }
+
+        /// <summary>
         /// Login: the LoginScreen with its team-name screen (name field, confirm button, ticks), the social screen, the loading
         /// mark and the two popups, their buttons wired to the screen's public methods; its loader opens MainMenu; the modals it uses.
         /// </summary>
@@ -189,6 +208,7 @@ namespace Host
             Set(login, "InputFieldText", inputText);
             Set(login, "Loader", SceneLoader("MainMenuSceneLoader", "menu-scene", "MainMenu"));
             Modals("ServerErrorModal", "AbstractModalController", "NoInternetModal", "AbstractModalController");
+            WireModalButtons();
         }
 
     }

@@ -33,6 +33,14 @@ public class CareerStateData
     {
         foreach (CompetitionStateData competition in AllCompetitions())
         {
+            // A stage's gates and messages come from its map (Resources/Data/Maps) before its state is built.
+            foreach (EtapeStaticData etape in competition.StaticData.EtapeStaticDataList)
+            {
+                if (etape.EtapeGatesStaticData == null)
+                {
+                    SaveHelper.LoadStaticEtapeGatesAndMessages(etape);
+                }
+            }
             competition.Init();
         }
         selectedCareerStep = null;

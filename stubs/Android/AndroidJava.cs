@@ -2,7 +2,9 @@
 // here. The calls the game makes to read the free disk space answer from this machine: android.os.Environment
 // .getDataDirectory() is the data folder (Application.persistentDataPath), java.io.File.getAbsolutePath() its path,
 // android.os.StatFs the free space of that drive in 4096-byte blocks, and android.os.Build$VERSION.SDK_INT the API level
-// of the devices the game was made for (28). Any other class or method is plain: the call is logged and answers the
+// of the devices the game was made for (28). The local-notification plugin (com.zeljkosassets.notifications.Notifier) keeps
+// the device's pending notices: sendNotification(title, message, delay seconds, id) adds one to ScheduledNotifications and
+// cancelAllNotifications removes them all. Any other class or method is plain: the call is logged and answers the
 // default value.
 using System;
 using System.IO;
@@ -13,6 +15,11 @@ namespace UnityEngine
     {
         private const int BLOCK_SIZE = 4096;
         private const int SDK_INT = 28;
+
+        private const string NOTIFIER = "com.zeljkosassets.notifications.Notifier";
+
+        /// <summary>The notices scheduled through the notification plugin and not cancelled (the device's pending notifications).</summary>
+        public static readonly System.Collections.Generic.List<AndroidScheduledNotification> ScheduledNotifications = new System.Collections.Generic.List<AndroidScheduledNotification>();
 
         private readonly string className;
         private readonly object[] constructorArgs;
@@ -59,6 +66,20 @@ namespace UnityEngine
         public void CallStatic(string methodName, params object[] args)
         {
             Plain<object>(methodName, args);
+            if (className == NOTIFIER && methodName == "sendNotification")
+            {
+                ScheduledNotifications.Add(new AndroidScheduledNotification
+                {
+                    Title = Convert.ToString(args[0]),
+                    Message = Convert.ToString(args[1]),
+                    DelaySeconds = double.Parse(Convert.ToString(args[2])),
+                    Id = Convert.ToString(args[3])
+                });
+            }
+            else if (className == NOTIFIER && methodName == "cancelAllNotifications")
+            {
+                ScheduledNotifications.Clear();
+            }
         }
 
         public T GetStatic<T>(string fieldName)
@@ -108,5 +129,14 @@ namespace UnityEngine
         public AndroidJavaClass(string className) : base(className)
         {
         }
+    }
+
+    /// <summary>A notice the game scheduled on the device: shown DelaySeconds after it was sent.</summary>
+    public sealed class AndroidScheduledNotification
+    {
+        public string Title;
+        public string Message;
+        public double DelaySeconds;
+        public string Id;
     }
 }

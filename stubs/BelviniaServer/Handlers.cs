@@ -44,7 +44,7 @@ namespace BelviniaServer
                     break;
                 case "relations":
                     RequireSession(c);
-                    if (m == "GET" && c.Path.Count == 2) return Reply.Json(new JArray(Query.Apply(Store.All("relation_elements"), c.Query)));
+                    if (m == "GET" && c.Path.Count == 2) return RelationElements(c);
                     if (m == "GET" && c.Path.Count == 3) return Reply.Json(new JArray(Query.Apply(Relation(c.Seg(2)), c.Query)));
                     if (m == "POST" && (c.Path.Count == 1 || (c.Path.Count == 2 && c.Seg(1) == "multiple"))) return CreateRelationElements(c);
                     if (m == "PUT" && c.Path.Count == 3) return UpdateRelationElement(c, c.Seg(1), c.Seg(2));
@@ -426,6 +426,17 @@ namespace BelviniaServer
             foreach (var p in c.BodyObject.Properties())
                 if (p.Name != "id" && p.Name != "relation_id" && p.Name != "element_id") element[p.Name] = p.Value;
             return Reply.Json(element);
+        }
+
+        /// <summary>
+        /// The relation elements matching the query; none is "not found" (404), which the game reads as "no record yet" (a
+        /// first morale or statistics save then creates the relation and loads it back; no training benefits yet).
+        /// </summary>
+        Reply RelationElements(Call c)
+        {
+            var elements = Query.Apply(Store.All("relation_elements"), c.Query).ToList();
+            if (elements.Count == 0) throw NotFound("Relation elements");
+            return Reply.Json(new JArray(elements));
         }
 
         Reply DeleteRelation(string relationId, string elementId)

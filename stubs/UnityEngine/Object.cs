@@ -278,6 +278,9 @@ namespace UnityEngine
 
         public Component GetComponentInChildren(Type type, bool includeInactive)
         {
+            // The object itself is always searched, active or not (as the engine documents); children as CollectInChildren says.
+            Component own = m_Destroyed ? null : GetComponent(type);
+            if (own != null) return own;
             List<Component> list = new List<Component>();
             Runtime.CollectInChildren(this, type, includeInactive, list, true);
             return list.Count > 0 ? list[0] : null;

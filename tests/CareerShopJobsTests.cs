@@ -1,0 +1,209 @@
+using System.Linq;
+using FenvaLin.Player;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>Issue 10 menu jobs of j9a: career, energy and rest days, stamina, shop, level-up.</summary>
+    [Collection("engine")]
+    public class CareerShopJobsTests
+    {
+        static string Text(string objectName)
+        {
+            GameObject g = Play.Find(objectName);
+            Component c = g == null ? null : g.GetComponents<Component>().FirstOrDefault(x => x.GetType().GetProperty("text") != null);
+            return c == null ? null : (string)Host.SceneKit.Get(c, "text");
+        }
+
+        static void Tap(Play p, string name)
+        {
+            Assert.True(p.UntilActive(name, 30f), name + " not shown; " + p.Trouble());
+            Assert.Equal("tapped " + name, p.Do("tap " + name));
+        }
+
+        /// <summary>From a new team's first screen: the first stage of the first race through the stages screen's tutorial.</summary>
+        static void StartFirstRace(Play p)
+        {
+            Tap(p, "StartButton");
+            Tap(p, "TutorialNextButton");
+            Tap(p, "NextButton");
+            p.Wait(1f);
+            Tap(p, "NextButton");
+            Tap(p, "ConfirmTeamButton");
+            Tap(p, "PlayStageButton");
+            Assert.True(p.UntilScene("Gameplay", 60f), p.Trouble());
+        }
+
+        static int Tickets { get { return GameDataManager.Instance.PlayerStateData.TourTickets; } }
+
+        /// <summary>From the hub: the first career step, its race, the stages screen, on to the stage page and its start.</summary>
+        static void StartRaceFromHub(Play p)
+        {
+            Tap(p, "HomeButton");
+            Tap(p, "CareerStepButton");
+            Tap(p, "EntryButton");
+            Assert.True(p.UntilActive("ObjectivesPage", 30f), p.Trouble());
+            p.Wait(2.5f);
+            if (Play.IsActive("NextButton"))
+            {
+                Tap(p, "NextButton");
+                p.Wait(1f);
+                Tap(p, "NextButton");
+                p.Wait(1f);
+                Tap(p, "NextButton");
+                Tap(p, "ConfirmTeamButton");
+            }
+            else
+            {
+                // the player swipes the stages screen's pages to the stage
+                p.Do("call DraggedPanel.GoTo 3");
+            }
+            p.Wait(1f);
+            Tap(p, "PlayStageButton");
+        }
+
+        [Fact]
+        public void CareerStepCompetitionAndStageShowTheObjectivesAndSkippingTheLastRaceEndsTheSeason()
+        {
+            using (Play p = Play.NewGame("CAREER CATS"))
+            {
+                Tap(p, "HomeButton");
+                Tap(p, "CareerStepButton");
+                Tap(p, "EntryButton");
+                Assert.True(p.Until(() => Text("ObjectivesPage/CompetitionName") == "Varnholm Criterium", 30f), p.Trouble());
+                Assert.False(string.IsNullOrEmpty(Text("Objective1/description")));
+                Assert.Equal("100", Text("softCurrencyReward/Soft"));
+
+                // Leaving asks first; closing the question keeps the race.
+                Tap(p, "LeaveCompetitionButton");
+                Assert.True(p.UntilActive("ConfirmModal", 5f), p.Trouble());
+                Assert.Equal("Skip to Tour of Castrane?", Text("ConfirmModal/descriptionLabel"));
+                Tap(p, "ConfirmModal/buttonClose");
+                p.Wait(1f);
+                Assert.Equal(708, PlayerProfile.Instance.GetSeasonCurrentCompetitionId());
+
+                Tap(p, "LeaveCompetitionButton");
+                Tap(p, "ConfirmModal/confirmButton");
+                Assert.True(p.Until(() => PlayerProfile.Instance.GetSeasonCurrentCompetitionId() == 102, 10f), p.Trouble());
+
+                // The next career step's races: skip both; the last one ends the season.
+                p.Wait(1.5f);
+                Assert.StartsWith("called", p.Do("call CareersCardsList.Redirect 1"));
+                Assert.True(p.Until(() => Text("CompetitionCard/CompetitionName") == "Tour of Castrane", 30f), p.Trouble());
+                Tap(p, "SkipCompetitionButton");
+                Tap(p, "ConfirmModal/confirmButton");
+                Assert.True(p.Until(() => PlayerProfile.Instance.GetSeasonCurrentCompetitionId() == 103, 10f), p.Trouble());
+                p.Wait(1f);
+                Tap(p, "SkipCompetitionButton");
+                Tap(p, "ConfirmModal/confirmButton");
+                Assert.True(p.UntilActive("SeasonOverModal", 10f), p.Trouble());
+                Assert.Equal(2, PlayerProfile.Instance.GetSeasonNumber());
+                Assert.Equal(708, PlayerProfile.Instance.GetSeasonCurrentCompetitionId());
+            }
+        }
+
+        [Fact]
+        public void ShopShowsTheCataloguePacksAndAnUnpaidPurchaseCreditsNothing()
+        {
+            using (Play p = Play.NewGame("SHOP SHREWS"))
+            {
+                Tap(p, "HomeButton");
+                Tap(p, "ShopButton");
+                Assert.True(p.Until(() => Host.GameHost.Active("FeaturedOfferPrefab(Clone)").Count == 3, 30f), p.Trouble());
+
+                Tap(p, "SoftCurrencyTab");
+                Assert.True(p.Until(() => Host.GameHost.Active("SoftCurrencyCardPrefab(Clone)").Count == 2, 10f), p.Trouble());
+                Assert.Equal(new[] { "30000", "5000" }, Host.GameHost.Active("SoftCurrencyCardPrefab(Clone)/panelGold/Soft").Select(g => g.GetComponent<TMPro.TextMeshProUGUI>().text).OrderBy(t => t).ToArray());
+                Tap(p, "PacksTab");
+                Assert.True(p.UntilActive("PacksCardPrefab(Clone)", 10f), p.Trouble());
+                Assert.Equal("com.example.belvinia.starter1", Text("PacksCardPrefab(Clone)/panelPack/Title"));
+
+                // The store stand-in answers unpaid: the purchase goes through the game's flow and nothing is credited.
+                int soft = PlayerInventory.Instance.SoftCurrencyAmount;
+                int hard = PlayerInventory.Instance.HardCurrencyAmount;
+                Tap(p, "HardCurrencyTab");
+                Tap(p, "BuyButton");
+                Assert.True(p.Until(() => p.Server.Store.All("iap_transactions").Any(), 10f), p.Trouble());
+                p.Wait(2f);
+                Assert.Equal(soft, PlayerInventory.Instance.SoftCurrencyAmount);
+                Assert.Equal(hard, PlayerInventory.Instance.HardCurrencyAmount);
+                Assert.False(Play.IsActive("LoadingScreen"));
+
+                // Restore runs and clears the waiting overlay.
+                Tap(p, "RestoreButton");
+                Assert.True(p.Until(() => !Play.IsActive("LoadingScreen"), 10f), p.Trouble());
+                Assert.Equal(hard, PlayerInventory.Instance.HardCurrencyAmount);
+            }
+        }
+
+        [Fact]
+        public void ClaimingTheFirstRaceRewardRaisesTheLevelShowsItAndGrantsTheLevelReward()
+        {
+            using (Play p = Play.NewGame("LEVEL LYNXES"))
+            {
+                StartFirstRace(p);
+                // Back in the menu (here: the game launched again) the stages screen offers the first race's reward.
+                p.Restart();
+                Assert.True(p.UntilScene("MainMenu"), p.Trouble());
+                int soft = PlayerInventory.Instance.SoftCurrencyAmount;
+                Assert.Equal(1, GameDataManager.Instance.PlayerStateData.Level);
+                Tap(p, "ClaimButton");
+                Assert.True(p.UntilActive("LevelUpModal", 10f), p.Trouble());
+                Assert.Equal("2", Text("LevelUpModal/LevelReached"));
+                Assert.Equal(2, GameDataManager.Instance.PlayerStateData.Level);
+                Assert.True(p.Until(() => PlayerInventory.Instance.SoftCurrencyAmount == soft + 100, 10f), p.Trouble());
+                Assert.Equal(soft + 100, (int)p.Server.Store.All("inventories").Single()["items"]["C_SOFT"]);
+            }
+        }
+        [Fact]
+        public void RaceStartsSpendTourTicketsWhichRefillWithTimeAndCanBeBoughtWhenNoneAreLeft()
+        {
+            using (Play p = Play.NewGame("TICKET TOADS"))
+            {
+                Assert.Equal(3, Tickets);
+                StartFirstRace(p);
+                Assert.Equal(2, Tickets);
+
+                // The stages screen shows the tickets and the time to the next one.
+                p.Restart();
+                Assert.True(p.Until(() => Text("Stamina/TourTickets") == "2/3", 60f), p.Trouble());
+                Assert.StartsWith("01:5", Text("RefillTimer/NextTicketIn"));
+                Tap(p, "ClaimButton");
+                Tap(p, "LevelUpModal/confirmButton");
+                Tap(p, "TutorialNextButton");
+
+                StartRaceFromHub(p);
+                Assert.True(p.UntilScene("Gameplay", 60f), p.Trouble());
+                Assert.Equal(1, Tickets);
+                p.Restart();
+                Assert.True(p.UntilScene("MainMenu"), p.Trouble());
+                StartRaceFromHub(p);
+                Assert.True(p.UntilScene("Gameplay", 60f), p.Trouble());
+                Assert.Equal(0, Tickets);
+
+                // None left: the start opens the not-enough-stamina modal instead of the race; a refill costs 20 hard currency.
+                p.Restart();
+                Assert.True(p.UntilScene("MainMenu"), p.Trouble());
+                int hard = PlayerInventory.Instance.HardCurrencyAmount;
+                StartRaceFromHub(p);
+                Assert.True(p.UntilActive("NotEnoughStaminaModal", 10f), p.Trouble());
+                Assert.Equal("MainMenu", EngineHost.ActiveScene);
+                Assert.Equal("20", Text("NotEnoughStaminaModal/refilValue"));
+                Tap(p, "NotEnoughStaminaModal/confirmButton");
+                Assert.True(p.Until(() => PlayerInventory.Instance.HardCurrencyAmount == hard - 20, 10f), p.Trouble());
+                Assert.Equal(3, Tickets);
+                Assert.Equal(hard - 20, (int)p.Server.Store.All("inventories").Single()["items"]["C_HARD"]);
+
+                // A spent ticket comes back once its refill time (120 minutes) has passed on the server's clock.
+                Tap(p, "PlayStageButton");
+                Assert.True(p.UntilScene("Gameplay", 60f), p.Trouble());
+                Assert.Equal(2, Tickets);
+                p.Server.Clock = () => System.DateTime.UtcNow.AddMinutes(121);
+                p.Restart();
+                Assert.True(p.UntilScene("MainMenu"), p.Trouble());
+                Assert.True(p.Until(() => { GameDataManager.Instance.PlayerStateData.CheckTourTicketRefill(); return Tickets == 3; }, 30f), p.Trouble());
+            }
+        }
+    }
+}

@@ -1,0 +1,261 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Host;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// Issue 9 jobs of j8a: the starting team, team sets (swap, unlock), rider details, the rider market (filters, buy,
+    /// replace) and the team flag and jersey.
+    /// </summary>
+    [Collection("engine")]
+    public class TeamJobsTests
+    {
+        const string TeamCards = "TeamList/CyclistCard(Clone)";
+        const string MarketCards = "MarketCards/Cards/CyclistCard(Clone)";
+
+        static string Text(string objectName)
+        {
+            GameObject g = GameHost.Pick(objectName).FirstOrDefault();
+            Component c = g == null ? null : g.GetComponents<Component>().FirstOrDefault(x => x.GetType().GetProperty("text") != null);
+            return c == null ? null : (string)SceneKit.Get(c, "text");
+        }
+
+        static string Sprite(string objectName)
+        {
+            GameObject g = GameHost.Pick(objectName).FirstOrDefault();
+            UnityEngine.UI.Image image = g == null ? null : g.GetComponent<UnityEngine.UI.Image>();
+            return image == null || image.sprite == null ? null : image.sprite.name;
+        }
+
+        /// <summary>The rider names shown by the active cards under cards (in screen order).</summary>
+        static List<string> Names(string cards)
+        {
+            List<string> names = new List<string>();
+            for (int i = 1; GameHost.Pick(cards + "/labelName#" + i).Count > 0; i++) names.Add(Text(cards + "/labelName#" + i));
+            return names;
+        }
+
+        /// <summary>Taps the card under cards that shows name.</summary>
+        static string TapCard(Play p, string cards, string name)
+        {
+            int i = Names(cards).IndexOf(name);
+            Assert.True(i >= 0, name + " not shown; " + p.Trouble());
+            return p.Do("tap " + cards + "/CardActionButton#" + (i + 1));
+        }
+
+        static int Count(Play p, string label)
+        {
+            JToken n = ((JObject)p.Server.Store.All("inventories").Single()["items"])[label];
+            return n == null ? 0 : (int)n;
+        }
+
+        static string ProfileProperty(Play p, string name)
+        {
+            return (string)p.Server.Store.All("profiles").Single()["properties"][name];
+        }
+
+        /// <summary>The ids of the jerseys the profile owns (the default club jersey included).</summary>
+        static string[] Bought(Play p)
+        {
+            return (ProfileProperty(p, "BoughtJerseysIds") ?? "").Split(',');
+        }
+
+        static List<string> TeamNames(int team)
+        {
+            return GameDataManager.Instance.PlayerStateData.TeamDataList[team].Cyclists.Select(c => c.StaticData.Name).ToList();
+        }
+
+        static void OpenTeamPage(Play p)
+        {
+            Assert.StartsWith("called", p.Do("call FENVALINScreenManager.ToTeam 1"));
+            Assert.True(p.UntilActive(TeamCards + "/CardActionButton"), p.Trouble());
+            p.Wait(1f);
+        }
+
+        /// <summary>Taps the team card at index slot and waits for the rider list (the market).</summary>
+        static void ToMarket(Play p, int slot)
+        {
+            Assert.StartsWith("tapped", p.Do("tap " + TeamCards + "/CardActionButton#" + (slot + 1)));
+            Assert.True(p.Until(() => Names(MarketCards).Count > 0), p.Trouble());
+            p.Wait(1f);
+        }
+
+        [Fact]
+        public void StartingTeamShowsFiveRidersAndTheirAverageAndStartGoesToTheStages()
+        {
+            using (Play p = Play.NewGame("STARTERS"))
+            {
+                Assert.True(p.UntilActive("ShowTeamScreen/StartButton"), p.Trouble());
+                List<CyclistData> team = GameDataManager.Instance.PlayerStateData.TeamDataList[0].Cyclists;
+                Assert.Equal(team.Take(5).Select(c => c.StaticData.Name), Names("ShowTeamScreen/Cards/CyclistCard(Clone)"));
+                Assert.Equal(Math.Floor(team.Take(5).Sum(c => c.GetOverallValue()) / 5).ToString(), Text("ShowTeamScreen/Average"));
+
+                Assert.Equal("tapped StartButton", p.Do("tap StartButton"));
+                Assert.True(p.Until(() => Play.Component("StagesScreen") != null && !Play.IsActive("ShowTeamScreen")), p.Trouble());
+            }
+        }
+
+        [Fact]
+        public void TeamSetsSwapRidersAndUnlockTheNextSetUntilTheCurrencyRunsOut()
+        {
+            using (Play p = Play.NewGame("SWAPPERS"))
+            {
+                OpenTeamPage(p);
+                List<string> before = Names(TeamCards);
+                Assert.Equal(TeamNames(0), before);
+
+                // The first card, then a rider of the same team in the list: the two change places.
+                ToMarket(p, 0);
+                Assert.StartsWith("tapped", TapCard(p, MarketCards, before[2]));
+                List<string> swapped = new List<string>(before);
+                swapped[0] = before[2];
+                swapped[2] = before[0];
+                Assert.True(p.Until(() => Names(TeamCards).SequenceEqual(swapped)), p.Trouble());
+                Assert.Equal(swapped, TeamNames(0));
+
+                // Set 2 is offered for 50 hard currency (all the player has): bought, it shows its riders.
+                p.Wait(1f);
+                Assert.Equal("tapped TeamSet2", p.Do("tap TeamSet2"));
+                Assert.True(p.UntilActive("UnlockButton"), p.Trouble());
+                Assert.Equal("50", Text("UnlockButton/HardPrice/Cash"));
+                Assert.Equal("tapped UnlockButton", p.Do("tap UnlockButton"));
+                Assert.True(p.Until(() => Count(p, "TeamSlot_2") == 1 && Play.IsActive("TeamSet2/Selected") && !Play.IsActive("UnlockPanel")), p.Trouble());
+                Assert.Equal(0, Count(p, "C_HARD"));
+                Assert.True(p.Until(() => Names(TeamCards).Count == 5), p.Trouble());
+
+                // Set 3 costs 100: refused with the not-enough-cash modal, nothing bought.
+                p.Wait(1f);
+                p.Do("tap TeamSet3");
+                Assert.True(p.UntilActive("UnlockButton"), p.Trouble());
+                Assert.Equal("100", Text("UnlockButton/HardPrice/Cash"));
+                p.Do("tap UnlockButton");
+                Assert.True(p.UntilActive("NotEnoughCashModal"), p.Trouble());
+                Assert.Equal("Not enough coins", Text("NotEnoughCashModal/Title"));
+                Assert.Equal(0, Count(p, "TeamSlot_3"));
+            }
+        }
+
+        [Fact]
+        public void RiderDetailsShowInfoMoraleAndStatisticsPages()
+        {
+            using (Play p = Play.NewGame("DETAILS"))
+            {
+                Assert.StartsWith("called", p.Do("call FENVALINScreenManager.ToTeam 1"));
+                p.Wait(1f);
+                Assert.Equal("tapped RidersTab", p.Do("tap RidersTab"));
+                string cards = "RiderCards/Cards/CyclistCard(Clone)";
+                Assert.True(p.Until(() => Names(cards).Count == 5), p.Trouble());
+                string rider = Names(cards)[0];
+                CyclistStaticData data = GameDataManager.Instance.CyclistsStaticDataList.Single(c => c.Name == rider);
+
+                p.Do("tap " + cards + "/CardActionButton#1");
+                Assert.True(p.UntilActive("CyclistDetailModal/InfoPage"), p.Trouble());
+                Assert.Equal(rider, Text("CyclistDetailModal/RiderName"));
+                Assert.Equal(data.Age.ToString("0"), Text("InfoPage/ageLabel"));
+                Assert.Equal("Escaping", Text("InfoPage/Skill1/Name"));
+
+                p.Do("tap MoralePageButton");
+                Assert.True(Play.IsActive("CyclistDetailModal/MoralePage") && !Play.IsActive("CyclistDetailModal/InfoPage"), p.Trouble());
+                Assert.Equal("0/" + GameDataManager.Instance.MoraleMaxValue[data.LeagueLevel], Text("MoralePage/MoraleValue"));
+
+                p.Do("tap StatisticsPageButton");
+                Assert.True(Play.IsActive("CyclistDetailModal/StatisticsPage") && !Play.IsActive("CyclistDetailModal/MoralePage"), p.Trouble());
+                Assert.Equal("Victories: 0", Text("StatisticsPage/Victories"));
+                Assert.Equal(rider + " has not raced yet.", Text("StatisticsPage/NoData"));
+
+                p.Do("tap CyclistDetailModal/buttonClose");
+                Assert.True(p.Until(() => !Play.IsActive("CyclistDetailModal")), p.Trouble());
+            }
+        }
+
+        [Fact]
+        public void MarketFiltersBuysARiderWhoReplacesOneAndRefusesWhenShort()
+        {
+            using (Play p = Play.NewGame("BUYERS"))
+            {
+                OpenTeamPage(p);
+                List<string> team = Names(TeamCards);
+                ToMarket(p, 1);
+
+                // Filters: gold riders switched off; then only the riders still to buy (gold still off); gold back on.
+                p.Do("tap GoldFilter");
+                Assert.True(p.Until(() => Names(MarketCards).Count == 8 && !Names(MarketCards).Contains("Ivo Palenk")), p.Trouble());
+                p.Do("tap AvailableFilter");
+                Assert.True(p.Until(() => Names(MarketCards).Count == 3), p.Trouble());
+                Assert.Equal(new[] { "Fabio Rennet", "Gus Marlow", "Hugo Tesser" }, Names(MarketCards).OrderBy(n => n));
+                p.Do("tap GoldFilter");
+                Assert.True(p.Until(() => Names(MarketCards).Count == 5 && Names(MarketCards).Contains("Ivo Palenk")), p.Trouble());
+                Assert.Empty(Names(MarketCards).Intersect(team));
+
+                // Fabio Rennet for 1000 coins: bought on the server, then he replaces the selected second rider.
+                TapCard(p, MarketCards, "Fabio Rennet");
+                Assert.True(p.UntilActive("BuyCardModal"), p.Trouble());
+                Assert.Equal("1000", Text("BuyCardModal/confirmButton/Price"));
+                p.Do("tap BuyCardModal/confirmButton");
+                Assert.True(p.UntilActive("ChangeCardsModal"), p.Trouble());
+                Assert.Equal(1, Count(p, "I_Cyclist_6"));
+                Assert.Equal(0, Count(p, "C_SOFT"));
+                p.Do("tap ChangeCardsModal/confirmButton");
+                Assert.True(p.Until(() => Names(TeamCards).ElementAtOrDefault(1) == "Fabio Rennet"), p.Trouble());
+                Assert.Equal("Fabio Rennet", TeamNames(0)[1]);
+
+                // Ivo Palenk (1500 coins or 60 cash) is more than is left: the not-enough-cash modal, nothing bought.
+                p.Wait(1f);
+                ToMarket(p, 0);
+                TapCard(p, MarketCards, "Ivo Palenk");
+                Assert.True(p.UntilActive("BuyCardModal"), p.Trouble());
+                p.Do("tap BuyCardModal/confirmButton");
+                Assert.True(p.UntilActive("NotEnoughCashModal"), p.Trouble());
+                Assert.Equal(0, Count(p, "I_Cyclist_9"));
+                Assert.Equal(50, Count(p, "C_HARD"));
+            }
+        }
+
+        [Fact]
+        public void FlagIsChosenAndAJerseyBoughtWithHardCurrencyThenWorn()
+        {
+            using (Play p = Play.NewGame("FLAGGERS"))
+            {
+                OpenTeamPage(p);
+                string flags = "FlagCards/Cards/FlagCard(Clone)";
+                p.Do("tap FlagButton");
+                Assert.True(p.Until(() => Names(flags).Count == GameDataManager.Instance.FlagsStaticDataList.Count), p.Trouble());
+                string nation = GameDataManager.Instance.FlagsStaticDataList.Single(f => Helpers.GetLocalizedNationality(f) == Names(flags)[1]);
+                p.Do("tap " + flags + "/CardActionButton#2");
+                Assert.True(p.Until(() => ProfileProperty(p, "Nationality") == nation), p.Trouble());
+                Assert.True(p.Until(() => Sprite("FlagButton/Flag") == nation), p.Trouble());
+
+                // A jersey not owned yet: bought for its price in hard currency (50 -> 30), then worn when chosen again.
+                string jerseys = "JerseyCards/Cards/JerseyCard(Clone)";
+                p.Do("tap JerseyButton");
+                Assert.True(p.Until(() => Names(jerseys).Contains("Tricolour")), p.Trouble());
+                TapCard(p, jerseys, "Tricolour");
+                Assert.True(p.UntilActive("BuyJerseyModal"), p.Trouble());
+                Assert.Equal("20", Text("BuyJerseyModal/confirmButton/Price"));
+                p.Do("tap BuyJerseyModal/confirmButton");
+                Assert.True(p.Until(() => Bought(p).Contains("8") && !Play.IsActive("BuyJerseyModal")), p.Trouble());
+                Assert.Equal(30, Count(p, "C_HARD"));
+                TapCard(p, jerseys, "Tricolour");
+                Assert.True(p.Until(() => Sprite("JerseyButton/Jersey") == "8"), p.Trouble());
+
+                // Night Gold (on the second page) costs 60 of the 30 left: refused with the not-enough-cash modal.
+                p.Wait(1f);
+                p.Do("tap JerseyButton");
+                Assert.Equal("tapped JerseyCardsNext", p.Do("tap JerseyCardsNext"));
+                Assert.True(p.Until(() => Names(jerseys).Contains("Night Gold")), p.Trouble());
+                TapCard(p, jerseys, "Night Gold");
+                Assert.True(p.UntilActive("BuyJerseyModal"), p.Trouble());
+                p.Do("tap BuyJerseyModal/confirmButton");
+                Assert.True(p.UntilActive("NotEnoughCashModal"), p.Trouble());
+                Assert.Equal("Not enough cash", Text("NotEnoughCashModal/Title"));
+                Assert.Equal(30, Count(p, "C_HARD"));
+                Assert.DoesNotContain("7", Bought(p));
+            }
+        }
+    }
+}
