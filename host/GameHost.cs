@@ -67,6 +67,9 @@ namespace Host
         /// <summary>The in-process server stand-in, or null when another one answered at the backend address.</summary>
         public BelviniaServer.Server Server { get; private set; }
 
+        /// <summary>The in-process server's store folder and content (null when another server answered).</summary>
+        string serverData, serverContent;
+
         public GameHost(HostOptions options)
         {
             Options = options;
@@ -123,7 +126,9 @@ namespace Host
 
             if (!BackendAnswers(Options.Backend))
             {
-                Server = BelviniaServer.Server.Start(Options.Backend, Path.Combine(EngineHost.DataPath, "server"), content);
+                serverData = Path.Combine(EngineHost.DataPath, "server");
+                serverContent = content;
+                Server = BelviniaServer.Server.Start(Options.Backend, serverData, content);
             }
 
             Scenes.Register(Options.Backend, ApplicationId(content));
@@ -259,10 +264,11 @@ namespace Host
                         Wait(float.Parse(rest, System.Globalization.CultureInfo.InvariantCulture));
                         return "";
                     case "screen": return Screen();
+                    case "server": return ServerCommand(rest);
                     case "quit":
                         EngineHost.QuitRequested = true;
                         return "";
-                    default: return "unknown command: " + command + " (tap, call, type, wait, screen, quit)";
+                    default: return "unknown command: " + command + " (tap, call, type, wait, screen, server, quit)";
                 }
             }
             catch (Exception e)
@@ -270,6 +276,32 @@ namespace Host
                 Exception inner = e is TargetInvocationException && e.InnerException != null ? e.InnerException : e;
                 return command + " failed: " + inner.GetType().Name + ": " + inner.Message;
             }
+        }
+
+        /// <summary>
+        /// The in-process server stand-in as the device sees the network: "stop" (no server answers), "start" (it answers again,
+        /// same store), "end-sessions" (it forgets every session token, as when sessions expire).
+        /// </summary>
+        public string ServerCommand(string what)
+        {
+            if (serverData == null) return "no in-process server (another one answers at " + Options.Backend + ")";
+            if (what == "stop" || what == "end-sessions")
+            {
+                if (Server != null) Server.Stop();
+                if (what == "end-sessions")
+                {
+                    BelviniaServer.Store store = BelviniaServer.Store.Open(Path.Combine(serverData, "entities.json"));
+                    foreach (Newtonsoft.Json.Linq.JObject session in store.All("sessions")) store.Remove("sessions", session);
+                    store.Save();
+                }
+                Server = null;
+            }
+            if (what == "start" || what == "end-sessions")
+            {
+                if (Server == null) Server = BelviniaServer.Server.Start(Options.Backend, serverData, serverContent);
+                return "server running";
+            }
+            return what == "stop" ? "server stopped" : "server stop|start|end-sessions";
         }
 
         /// <summary>Presses the active Button (its onClick listeners run) or Toggle whose GameObject is name ("name#N": the N-th such object).</summary>
@@ -421,7 +453,16 @@ namespace Host
             foreach (Component c in g.GetComponents<Component>())
             {
                 if (c is Behaviour && !((Behaviour)c).enabled) continue;
-                if (Is(c, "Button")) parts.Add(Interactable(c) ? "[button]" : "[button, not interactable]");
+                if (Is(c, "SliderButton"))
+                {
+                    object state = c.GetType().GetField("currentState") == null ? null : c.GetType().GetField("currentState").GetValue(c);
+                    parts.Add("[switch " + (state != null && state.ToString() == "ENABLED" ? "on" : state != null && state.ToString() == "DISABLED" ? "off" : "-") + "]");
+                }
+                else if (Is(c, "UniWebView"))
+                {
+                    if (true.Equals(Prop(c, "Shown"))) parts.Add("[web page " + Prop(c, "currentUrl") + "]");
+                }
+                else if (Is(c, "Button")) parts.Add(Interactable(c) ? "[button]" : "[button, not interactable]");
                 else if (Is(c, "Toggle")) parts.Add("[toggle " + (true.Equals(Prop(c, "isOn")) ? "on" : "off") + (Interactable(c) ? "" : ", not interactable") + "]");
                 else if (Is(c, "Slider")) parts.Add("[slider " + Prop(c, "value") + "]");
                 else if (Is(c, "InputField") || Is(c, "TMP_InputField")) parts.Add("[input \"" + Prop(c, "text") + "\"" + (Interactable(c) ? "" : ", not interactable") + "]");

@@ -85,7 +85,28 @@ namespace Host
             WireCareerShopAndLevelUp(canvas);
             WireTeamScreens(canvas);
             WireHub(canvas);
+            WireEvents(canvas);
+            WireTutorials(canvas);
+            WireDownloadAssetsModal();
             WireModalButtons();
+        }
+
+        // ---- j7b: the download-assets modal (its confirm/close buttons: WireModalButtons) ----
+
+        /// <summary>
+        /// DownloadAssetsModal: the progress bar and size label, and the "download all" panel its confirm button opens, holding
+        /// DownloadAllAssetsButton (-> DownloadAllAssets) and DownloadAllAssetsNoButton (-> CloseDownloadAllAssetsPanel).
+        /// </summary>
+        static void WireDownloadAssetsModal()
+        {
+            Component modal = J8bModal("DownloadAssetsModal", "DownloadAssetsModalController");
+            if (modal == null) return;
+            Set(modal, "ProgressSlider", Child(modal.gameObject, "ProgressBar").AddComponent<Slider>());
+            Set(modal, "DownloadSizeLabel", Child(modal.gameObject, "DownloadSize").AddComponent<TMPro.TextMeshProUGUI>());
+            GameObject panel = Child(modal.gameObject, "DownloadAllAssetsPanel", false);
+            Set(modal, "DownloadAllAssetsPanel", panel);
+            Set(modal, "DownloadAllAssetsButton", OnClick(Child(panel, "DownloadAllAssetsButton"), modal, "DownloadAllAssets").gameObject);
+            OnClick(Child(panel, "DownloadAllAssetsNoButton"), modal, "CloseDownloadAllAssetsPanel");
         }
 
         // ---- j7: the hub (MainScreen), the HUD bars and their buttons, the quit modal (the modals' common buttons: Scenes.cs) ----
@@ -100,8 +121,9 @@ namespace Host
         }
 
         /// <summary>
-        /// A hub card of a weekly event or the daily challenge: its controller, the start page (three reward tiers: rank,
-        /// soft and hard amounts and icons) and the claim page (its ClaimButton holding the button text), the rest placeholders.
+        /// A hub card of a weekly event or the daily challenge: its controller, the start page (OpenEventButton opens the event's
+        /// screen; three reward tiers: rank, soft and hard amounts and icons) and the claim page (its ClaimButton holding the
+        /// button text), the rest placeholders.
         /// </summary>
         static GameObject HubEventCardPrefab(string name, string controllerType, string startType, string claimType)
         {
@@ -113,6 +135,7 @@ namespace Host
             Set(controller, "ClaimRewards_LVL1", claim);
             if (start != null)
             {
+                PrefabButton(start.gameObject, "OpenEventButton", controller, "GoToLVL2");
                 GameObject tiers = Child(start.gameObject, "RewardTiers");
                 foreach (string list in new[] { "rewardsRanks", "rewardsQuantitySoft", "rewardsQuantityHard" })
                 {
@@ -504,9 +527,6 @@ namespace Host
             Component training = Add(page, "TrainingController");
             if (training == null) return;
             Set(team, "trainingController", training);
-            // TeamManagmentScreen.Build hands its tutorial to the TrainingController, whose Start and finishTraining read it
-            // without a null check.
-            if (Get(team, "Tutorial") == null) Set(team, "Tutorial", OneStepTutorial(team.gameObject, "TeamTutorial", "TutorialTeamScreenController", "TEAM", team));
             Set(training, "teamManagmentScreen", team);
             Set(training, "slotsPanel", Child(page, "Slots"));
 
@@ -644,7 +664,7 @@ namespace Host
             }
         }
 
-        /// <summary>j8b's part of the MainMenu scene: bike, training and morale (one rider card prefab shared by the last two).</summary>
+        /// <summary>j8b's part of the MainMenu scene: bike, training and morale (one rider card prefab for the benefits modal and the morale page).</summary>
         static void WireBikeTrainingMorale(GameObject canvas)
         {
             GameObject cardPrefab = J8bCardPrefab();
@@ -725,7 +745,14 @@ namespace Host
             if (main != null)
             {
                 Component button = AddChild(main.gameObject, "LeaguesButton", "MainHubLeaguesButton");
-                if (button != null) OnClick(button.gameObject, button, "Clicked");
+                if (button != null)
+                {
+                    OnClick(button.gameObject, button, "Clicked");
+                    GameObject state = Child(button.gameObject, "LeagueAndRank");
+                    Set(button, "defaultStateParent", state);
+                    Set(button, "leagueLabel", Child(state, "leagueLabel").AddComponent<TMPro.TextMeshProUGUI>());
+                    Set(button, "rankLabel", Child(state, "rankLabel").AddComponent<TMPro.TextMeshProUGUI>());
+                }
                 Set(main, "leaguesButton", button);
             }
 
@@ -840,7 +867,7 @@ namespace Host
             return Child(parent, name).AddComponent<TMPro.TextMeshProUGUI>();
         }
 
-        /// <summary>count children name1..nameN of parent, each carrying typeName.</summary>
+        /// <summary>Children name1..nameN of parent, each carrying typeName.</summary>
         static List<Component> Several(GameObject parent, string name, string typeName, int count)
         {
             List<Component> list = new List<Component>();
@@ -848,6 +875,7 @@ namespace Host
             return list;
         }
 
+        /// <summary>Plain children name0..name(count-1) of parent.</summary>
         static List<GameObject> Plain(GameObject parent, string name, int count)
         {
             List<GameObject> list = new List<GameObject>();
@@ -921,6 +949,9 @@ namespace Host
             Set(team, "buttonListPanel", sets);
             Set(team, "PrefabCard", J8bCardPrefab());
             Set(team, "purchaseUnlockButton", Child(go, "UnlockTeamSlotButton").AddComponent<Button>());
+            Set(team, "middlePanel", go.transform);
+            Set(team, "parentCanvasGroup", go.AddComponent<CanvasGroup>());
+            EngineHost.LeaveNull(team, "Tutorial");
             return team;
         }
 
@@ -929,7 +960,7 @@ namespace Host
             GameObject screen = stages.gameObject;
             Component panel = Dragged(screen, "StagePages");
             Set(stages, "draggedPanel", panel);
-            GameObject pages = panel != null ? Get(panel, "RectDraggedContainer") is Transform p ? p.gameObject : screen : screen;
+            GameObject pages = panel != null ? ((Transform)Get(panel, "RectDraggedContainer")).gameObject : screen;
 
             // page 0: the competition's objectives and rewards
             GameObject objectivesPage = Child(pages, "ObjectivesPage");
@@ -967,7 +998,31 @@ namespace Host
             GameObject teamSelection = Child(teamPage, "TeamSelection");
             GameObject energyPage = Child(teamPage, "EnergyPoints");
             Set(stages, "TeamPageController", Pages(teamPage, teamSelection, energyPage));
-            Set(stages, "teamController", CareerTeamController(teamSelection, "TeamController"));
+            Component team = CareerTeamController(teamSelection, "TeamController");
+            Set(stages, "teamController", team);
+            // the rider list the team and the rest days replace riders from (slides in over the team page)
+            GameObject replacePanel = Child(screen, "ReplacePanel");
+            Component market = AddChild(replacePanel, "StageMarket", "ReplacementController");
+            Set(stages, "replacementController", market);
+            Set(team, "replacmentController", market);
+            Set(team, "replacePanel", replacePanel.transform);
+            Set(market, "teamController", team);
+            Set(market, "initialFilter", "ALL");
+            EngineHost.LeaveNull(market, "Tutorial");
+            EngineHost.LeaveNull(market, "teamManagementScreen");
+            if (market != null)
+            {
+                GameObject m = market.gameObject;
+                GameObject filters = Child(m, "Filters");
+                Set(market, "filtersContainer", filters);
+                foreach (string[] f in new[] { new[] { "aquireFilterButton", "OwnedFilter" }, new[] { "allFilterButton", "AllFilter" }, new[] { "goldFilterButton", "GoldFilter" }, new[] { "silverFilterButton", "SilverFilter" }, new[] { "bronzeFilterButton", "BronzeFilter" }, new[] { "avaliableFilterButton", "AvailableFilter" } })
+                {
+                    Set(market, f[0], J8aTab(filters, f[1]));
+                }
+                Set(market, "trainingTitleContainer", Child(m, "TrainingTitle", false));
+                Set(market, "scroller", J8aScroller(m, "StageMarketCards", J8bCardPrefab(), 4));
+                J8aButton(m, "StageMarketBack", team, "ToTeamManagment", false);
+            }
             Component energy = Add(energyPage, "EnergyFillController");
             Set(stages, "EnergyFillController", energy);
             if (energy != null)
@@ -983,6 +1038,15 @@ namespace Host
                 Set(energy, "AssingAll", Child(energyPage, "AssignAllButton").AddComponent<Button>());
             }
             if (panel != null) SetList(panel, "starterContents", new[] { objectivesPage.transform, bike.transform, teamPage.transform });
+            // the standings page, put in once the race has begun (the race scene's standings prefab)
+            GameObject standingsPrefab = RankingPrefab("StageStandings");
+            if (standingsPrefab != null)
+            {
+                GameObject standings = (GameObject)UnityEngine.Object.Instantiate(standingsPrefab, pages.transform, false);
+                standings.name = "StandingsPage";
+                Set(stages, "rankingContainer", standings.transform);
+                Set(stages, "rankingController", standings.GetComponent(FindType("RankingController")));
+            }
 
             // the breadcrumb tabs, next/previous and the bottom stage buttons
             GameObject tabs = Child(screen, "Tabs");
@@ -1008,7 +1072,20 @@ namespace Host
                 done.AddComponent<Text>().text = "completed";
                 Set(stage, "completeState", done);
                 Component detail = CareerPrefab("StageDetailPrefab", "StageDetailController");
+                if (detail != null)
+                {
+                    Component pin = AddChild(detail.gameObject, "GatePin", "TopologyPinController");
+                    SetList(pin, "Colors", Enumerable.Repeat(Color.white, 9));
+                    Set(detail, "topologyPin", pin);
+                    Set(detail, "gate", Label(detail.gameObject, "Gate"));
+                    Set(detail, "distance", Label(detail.gameObject, "At"));
+                }
                 Set(stage, "detailPrefab", detail != null ? detail.gameObject : null);
+                Set(stage, "detailList", Child(s, "Gates").transform);
+                Component stagePin = CareerPrefab("StagePinPrefab", "TopologyPinController");
+                SetList(stagePin, "Colors", Enumerable.Repeat(Color.white, 9));
+                Set(stage, "topologyPin", stagePin != null ? stagePin.gameObject : null);
+                Set(stage, "pinsContainer", Child(s, "Pins").transform);
                 Set(stages, "stageContentPrefab", s);
             }
             Component button = CareerPrefab("StageButtonPrefab", "StageButtonController");
@@ -1442,7 +1519,6 @@ namespace Host
                 Set(show, "PrefabCard", cardPrefab);
                 Set(show, "CardsParent", Child(go, "Cards").transform);
                 Set(show, "averageLabel", Ui<TMPro.TextMeshProUGUI>(go, "Average"));
-                Set(show, "infoText", Ui<TMPro.TextMeshProUGUI>(go, "Info"));
                 Set(show, "StartButton", J8aButton(go, "StartButton", show, "ButtonAction"));
             }
 
@@ -1452,19 +1528,10 @@ namespace Host
                 GameObject tm = team.gameObject;
                 EngineHost.LeaveNull(team, "currentSlot");
 
-                // The screen's tutorial (label TEAM; one step, so the Next calls of the screen and controllers run through it).
-                Component tutorial = AddChild(tm, "TeamTutorial", "TutorialTeamScreenController", false);
-                if (tutorial != null)
-                {
-                    Set(tutorial, "Label", "TEAM");
-                    Set(tutorial, "Screen", team);
-                    Set(tutorial, "MainAnimator", tutorial.gameObject.AddComponent<Animator>());
-                    object step = Activator.CreateInstance(FindType("TutorialMainScreenController").GetNestedType("TutorialStep"));
-                    Set(step, "MainAnimationTrigger", "Show");
-                    SetList(step, "ListAnimatorSteps", new[] { Ui<Animator>(tutorial.gameObject, "Step1") });
-                    SetList(tutorial, "ListTutorialSteps", new[] { step });
-                    Set(team, "Tutorial", tutorial);
-                }
+                // The screen's tutorial (label TEAM; one step, so the Next calls of the screen and controllers run through it),
+                // shared with j8b's training page, whichever wiring makes it first.
+                Component tutorial = Get(team, "Tutorial") as Component ?? OneStepTutorial(tm, "TeamTutorial", "TutorialTeamScreenController", "TEAM", team);
+                Set(team, "Tutorial", tutorial);
 
                 // The pages (training and morale are filled by j8b's wiring) and their tabs.
                 string[] pageNames = { "TrainingPage", "TeamPage", "MoralePage", "RidersPage" };
@@ -1538,6 +1605,10 @@ namespace Host
                 Set(controller, "unlockSoftPriceLabel", Ui<TMPro.TextMeshProUGUI>(soft, "Coins"));
                 Set(controller, "unlockPriceLabel", Ui<TMPro.TextMeshProUGUI>(hard, "Cash"));
 
+                // The morale page's item list picks its rider through this screen's team controller (j8b's MoraleItems).
+                Transform moraleItems = Node(tm, "MoralePage").transform.Find("MoraleItems");
+                if (moraleItems != null) Set(moraleItems.GetComponent(FindType("MoraleItemsListController")), "teamController", controller);
+
                 // The rider market (also the training page's rider list).
                 Component market = AddChild(replacePanel, "Market", "ReplacementController");
                 Set(team, "replacmentController", market);
@@ -1556,7 +1627,7 @@ namespace Host
                         Set(market, f[0], J8aTab(filters, f[1]));
                     }
                     GameObject title = Child(m, "TrainingTitle", false);
-                    Ui<TMPro.TextMeshProUGUI>(title, "Title").text = "ID_CHOOSE_CYCLIST";
+                    Ui<TMPro.TextMeshProUGUI>(title, "Title").text = "Choose a rider to train";
                     Set(market, "trainingTitleContainer", title);
                     Set(market, "scroller", J8aScroller(m, "MarketCards", cardPrefab, 4));
                     J8aButton(m, "MarketBack", controller, "ToTeamManagment", false);
@@ -1584,7 +1655,9 @@ namespace Host
                 if (flags != null)
                 {
                     Set(controller, "flagSelectionScreenRectTransform", flags.transform);
-                    Set(flags, "scroller", J8aScroller(flags.gameObject, "FlagCards", J8aCardPrefab("FlagCard", "FlagCardView"), 4));
+                    // Three flags a row: every card gets a nationality of the (six-flag) sheet, as FlagSelectionScreen.updateCards
+                    // refreshes every card, built or not.
+                    Set(flags, "scroller", J8aScroller(flags.gameObject, "FlagCards", J8aCardPrefab("FlagCard", "FlagCardView"), 3));
                     J8aButton(flags.gameObject, "FlagBack", controller, "ToTeamManagment", false);
                 }
                 Component jerseys = AddChild(tm, "JerseyShop", "JerseyShop");
@@ -1698,5 +1771,237 @@ namespace Host
                 Set(detail, "competitionsStatsPrefab", statCell);
             }
         }
-    }
+    
+
+        // ---- j10: the multiplayer event and daily challenge screens (WeeklyScreen, DailyChallengeScreen) and the hub cards' entry buttons ----
+
+        /// <summary>A child object named after each field of target whose type is a TMP text or an Image, carrying that widget.</summary>
+        static void J10Labels(object target, GameObject parent)
+        {
+            foreach (System.Reflection.FieldInfo f in target.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public))
+            {
+                if (f.FieldType == typeof(TMPro.TextMeshProUGUI)) f.SetValue(target, Child(parent, f.Name).AddComponent<TMPro.TextMeshProUGUI>());
+                else if (f.FieldType == typeof(Image)) f.SetValue(target, Child(parent, f.Name).AddComponent<Image>());
+            }
+        }
+
+        /// <summary>Tabs (TeamButtonsTabs, each with its Button on the same object) under parent.</summary>
+        static List<Component> J10Tabs(GameObject parent, params string[] names)
+        {
+            List<Component> tabs = new List<Component>();
+            foreach (string name in names)
+            {
+                GameObject t = Child(parent, name);
+                Component tab = Add(t, "TeamButtonsTabs");
+                Set(tab, "button", t.AddComponent<Button>());
+                tabs.Add(tab);
+            }
+            return tabs;
+        }
+
+        /// <summary>
+        /// WeeklyScreen: its DraggedPanel pages in EWeeklyScreen order (my ranks: three jersey reward tables; leaderboards: jersey
+        /// tabs and an InfiniteVerticalScroll of RankingDetailContainer rows; team selection: a TeamController; stage selection:
+        /// WeeklyEventLaunchStage with the two stage buttons to OnLaunchStage(left), the participation bar and the three
+        /// participation-reward claim buttons to OnRewardClaim), Next/Prev buttons (their listeners come from TransitionIn) and
+        /// the three accepted-league marks. DailyChallengeScreen: its two pages (rank and leaderboard; team selection with the
+        /// start button to StartGame, the participation bar and claim buttons to OnRewardClaim) and Next/Prev. The hub's event
+        /// and challenge cards get their entry buttons (GoToLVL2 of their controller).
+        /// </summary>
+        static void WireEvents(GameObject canvas)
+        {
+            Transform weeklyObject = canvas.transform.Find("WeeklyEventScreen");
+            Component weekly = weeklyObject == null ? null : weeklyObject.GetComponent(FindType("WeeklyScreen"));
+            if (weekly != null)
+            {
+                GameObject w = weekly.gameObject;
+                Component panel = Dragged(w, "WeeklyPages");
+                GameObject pages = panel.transform.Find("Pages").gameObject;
+                GameObject ranksPage = Child(pages, "MyRanksPage");
+                GameObject boardPage = Child(pages, "LeaderboardsPage");
+                GameObject teamPage = Child(pages, "TeamSelectionPage");
+                GameObject stagePage = Child(pages, "StageSelectionPage");
+                SetList(panel, "starterContents", new[] { ranksPage.transform, boardPage.transform, teamPage.transform, stagePage.transform });
+                Set(weekly, "draggedPanel", panel);
+
+                Component ranks = Add(ranksPage, "WeeklyEventMyRanksScreen");
+                Type labelsType = FindType("WeeklyEventMyRanksScreen").GetNestedType("JerseyRankLabels");
+                List<object> tables = new List<object>();
+                foreach (string jersey in new[] { "GreenJersey", "YellowJersey", "PolkaJersey" })
+                {
+                    object labels = Activator.CreateInstance(labelsType);
+                    J10Labels(labels, Child(ranksPage, jersey));
+                    tables.Add(labels);
+                }
+                SetList(ranks, "JerseyRankLabelsList", tables);
+                Set(weekly, "WeeklyEventMyRanksScreen", ranks);
+
+                Component board = Add(boardPage, "WeeklyEventMultiplayerRanking");
+                Component rows = AddChild(Child(boardPage, "RowsView"), "Rows", "InfiniteVerticalScroll");
+                GameObject row = EngineHost.CreatePrefab("LeaderboardRow");
+                Add(row, "RankingDetailContainer");
+                EngineHost.FillPlaceholders(row);
+                Set(rows, "prefab", row);
+                Set(board, "rowContainer", rows);
+                Set(board, "PlayerRank", AddChild(boardPage, "PlayerRank", "RankingDetailContainer"));
+                SetList(board, "teamButtonList", J10Tabs(Child(boardPage, "JerseyTabs"), "YellowTab", "GreenTab", "PolkaTab"));
+                Set(weekly, "WeeklyEventMultiplayerRanking", board);
+
+                Set(weekly, "teamController", CareerTeamController(teamPage, "TeamController"));
+
+                Component launch = Add(stagePage, "WeeklyEventLaunchStage");
+                Set(launch, "weeklyScreen", weekly);
+                GameObject bar = Child(stagePage, "ParticipationBar");
+                bar.AddComponent<Image>();
+                Set(launch, "participationBar", Add(bar, "ParticipationBarManager"));
+                GameObject left = Child(stagePage, "LeftStage");
+                GameObject right = Child(stagePage, "RightStage");
+                OnClick(Child(left, "LeftStageButton"), launch, "OnLaunchStage", true);
+                OnClick(Child(right, "RightStageButton"), launch, "OnLaunchStage", false);
+                Set(launch, "LeftStageParent", left);
+                Set(launch, "RightStageParent", right);
+                Set(launch, "LeftStageLock", Child(left, "LeftStageLock", false));
+                Set(launch, "RightStageLock", Child(right, "RightStageLock", false));
+                List<GameObject> claims = new List<GameObject>();
+                for (int i = 1; i <= 3; i++) claims.Add(OnClick(Child(stagePage, "ClaimTier" + i, false), launch, "OnRewardClaim").gameObject);
+                SetList(launch, "ClaimButtons", claims);
+                Set(weekly, "WeeklyEventLaunchStage", launch);
+
+                Set(weekly, "nextButton", Child(w, "NextButton").AddComponent<Button>());
+                Set(weekly, "prevButton", Child(w, "PrevButton").AddComponent<Button>());
+                GameObject leagues = Child(w, "AcceptedLeagues");
+                SetList(weekly, "AcceptedLeaguesNotifications", new[] { Child(leagues, "Bronze"), Child(leagues, "Silver"), Child(leagues, "Gold") });
+            }
+
+            Transform dailyObject = canvas.transform.Find("DailyChallengeScreen");
+            Component daily = dailyObject == null ? null : dailyObject.GetComponent(FindType("DailyChallengeScreen"));
+            if (daily != null)
+            {
+                GameObject d = daily.gameObject;
+                Component panel = Dragged(d, "DailyPages");
+                GameObject pages = panel.transform.Find("Pages").gameObject;
+                GameObject rankPage = Child(pages, "RankPage");
+                GameObject teamPage = Child(pages, "TeamPage");
+                SetList(panel, "starterContents", new[] { rankPage.transform, teamPage.transform });
+                Set(daily, "draggedPanel", panel);
+
+                Component rank = Add(rankPage, "DailyChallengeMyRankScreen");
+                Component rows = AddChild(Child(rankPage, "RowsView"), "Rows", "InfiniteVerticalScroll");
+                GameObject row = EngineHost.CreatePrefab("DailyLeaderboardRow");
+                Add(row, "RankingDetailContainer");
+                EngineHost.FillPlaceholders(row);
+                Set(rows, "prefab", row);
+                Set(rank, "rowContainer", rows);
+                Set(rank, "playerRank", AddChild(rankPage, "PlayerRank", "RankingDetailContainer"));
+                Set(daily, "myRanksAndLeaderboards", rank);
+
+                Component team = Add(teamPage, "DailyChallengeTeamSelectionScreen");
+                Set(team, "dailyChallengeScreenReference", daily);
+                Set(team, "teamController", CareerTeamController(teamPage, "TeamController"));
+                GameObject bar = Child(teamPage, "ParticipationBar");
+                bar.AddComponent<Image>();
+                Set(team, "participationBar", Add(bar, "ParticipationBarManager"));
+                OnClick(Child(teamPage, "StartChallengeButton"), team, "StartGame");
+                Set(team, "startStageLock", Child(teamPage, "StartStageLock", false));
+                List<GameObject> claims = new List<GameObject>();
+                for (int i = 1; i <= 3; i++) claims.Add(OnClick(Child(teamPage, "ClaimTier" + i, false), team, "OnRewardClaim").gameObject);
+                SetList(team, "claimButtons", claims);
+                GameObject leagues = Child(teamPage, "AcceptedLeagues");
+                SetList(team, "acceptedLeaguesNotifications", new[] { Child(leagues, "Bronze"), Child(leagues, "Silver"), Child(leagues, "Gold") });
+                Set(daily, "teamSelectionWithParticipationRewards", team);
+
+                Set(daily, "nextButton", Child(d, "NextButton").AddComponent<Button>());
+                Set(daily, "prevButton", Child(d, "PrevButton").AddComponent<Button>());
+            }
+
+            Type managerType = FindType("FENVALINScreenManager");
+            Component manager = managerType == null ? null : canvas.GetComponent(managerType);
+            Component main = manager == null ? null : Get(manager, "MainScreen") as Component;
+            foreach (string[] hubCard in new[] { new[] { "multiEventPrefab", "WeeklyEventController", "EnterEventButton" }, new[] { "dailyChallengePrefab", "DailyChallengeController", "EnterChallengeButton" } })
+            {
+                GameObject card = main == null ? null : Get(main, hubCard[0]) as GameObject;
+                Component controller = card == null ? null : card.GetComponent(FindType(hubCard[1]));
+                Component start = controller == null ? null : Get(controller, "StartScreen_LVL1") as Component;
+                if (start != null) PrefabButton(start.gameObject, hubCard[2], controller, "GoToLVL2");
+            }
+        }
+
+        /// <summary>
+        /// A step-by-step menu tutorial (one of the Tutorial*ScreenController classes with its own list of step panels):
+        /// inactive under parent, label and screen set, `steps` panels each a button to the class's Tapped.
+        /// </summary>
+        static Component J10StepTutorial(GameObject parent, string name, string typeName, string label, Component screen, string stepsField, int steps)
+        {
+            Component tutorial = AddChild(parent, name, typeName, false);
+            if (tutorial == null) return null;
+            Set(tutorial, "Label", label);
+            Set(tutorial, "Screen", screen);
+            Set(tutorial, "MainAnimator", tutorial.gameObject.AddComponent<Animator>());
+            List<GameObject> panels = new List<GameObject>();
+            for (int i = 1; i <= steps; i++) panels.Add(OnClick(Child(tutorial.gameObject, name + "Step" + i, false), tutorial, "Tapped").gameObject);
+            SetList(tutorial, stepsField, panels);
+            return tutorial;
+        }
+
+        /// <summary>
+        /// The menu tutorials that follow the tutorial race, started on the hub (their Screen; each one's taps lead to the
+        /// screen it explains) and held by the TutorialController's overlay object: the main tutorial (one step of two panels), then seasons (5 steps), leagues (5), jersey and flag (5) and
+        /// morale (10, with its two blocker buttons); the TutorialController's list then holds every tutorial the scene has
+        /// (the stage, objective, team and bike ones are placed by their screens' wiring). Runs after the other Wire methods.
+        /// </summary>
+        static void WireTutorials(GameObject canvas)
+        {
+            Type managerType = FindType("FENVALINScreenManager");
+            Component manager = managerType == null ? null : canvas.GetComponent(managerType);
+            Component main = manager == null ? null : Get(manager, "MainScreen") as Component;
+            Component controller = manager == null ? null : Get(manager, "TutorialController") as Component;
+            if (main == null || controller == null) return;
+            // The panels sit on the TutorialController's object (the overlay it switches on), not on a screen: their taps
+            // change screens.
+            GameObject hub = controller.gameObject;
+
+            Component mainTutorial = AddChild(hub, "MainTutorial", "TutorialMainScreenController", false);
+            if (mainTutorial != null)
+            {
+                Set(mainTutorial, "Label", "MAIN");
+                Set(mainTutorial, "Screen", main);
+                Set(mainTutorial, "MainAnimator", mainTutorial.gameObject.AddComponent<Animator>());
+                object step = Activator.CreateInstance(FindType("TutorialMainScreenController").GetNestedType("TutorialStep"));
+                Set(step, "MainAnimationTrigger", "Show");
+                List<Animator> panels = new List<Animator>();
+                for (int i = 1; i <= 2; i++)
+                {
+                    GameObject panel = OnClick(Child(mainTutorial.gameObject, "MainTutorialStep" + i, false), mainTutorial, "Next").gameObject;
+                    panels.Add(panel.AddComponent<Animator>());
+                }
+                SetList(step, "ListAnimatorSteps", panels);
+                SetList(mainTutorial, "ListTutorialSteps", new[] { step });
+            }
+            Component seasons = J10StepTutorial(hub, "SeasonsTutorial", "TutorialSeasonsScreenController", "SEASONS", main, "TutorialSteps", 5);
+            if (seasons != null)
+            {
+                Set(seasons, "SeasonsCustomTextLabel", Child(seasons.gameObject, "SeasonsText").AddComponent<TMPro.TextMeshProUGUI>());
+                Set(seasons, "CareersCardsListReference", Get(main, "CareerCardList"));
+            }
+            J10StepTutorial(hub, "LeaguesTutorial", "TutorialLeaguesScreenController", "LEAGUES", main, "tutorialSteps", 5);
+            J10StepTutorial(hub, "JerseyAndFlagTutorial", "TutorialTeamJerseyAndFlagScreenController", "JERSEY_AND_FLAG", main, "tutorialSteps", 5);
+            Component morale = J10StepTutorial(hub, "MoraleTutorial", "TutorialMoraleScreenController", "MORALE", main, "tutorialSteps", 10);
+            if (morale != null)
+            {
+                Set(morale, "blockerButton", OnClick(Child(morale.gameObject, "MoraleTutorialBlocker"), morale, "Tapped"));
+                Set(morale, "blockerButtonSelectCyclistVersion", Child(morale.gameObject, "MoraleTutorialSelectCyclist").AddComponent<Button>());
+            }
+
+            Type tutorialType = FindType("TutorialMainScreenController");
+            System.Collections.IList list = Get(controller, "ListTutorial") as System.Collections.IList;
+            List<Component> all = new List<Component>();
+            if (list != null) foreach (object o in list) if (o != null) all.Add((Component)o);
+            foreach (Component t in canvas.GetComponentsInChildren(typeof(Transform), true).Concat(hub.GetComponentsInChildren(typeof(Transform), true)))
+            {
+                Component c = t.GetComponent(tutorialType);
+                if (c != null && !all.Contains(c) && Get(c, "Screen") != null) all.Add(c);
+            }
+            SetList(controller, "ListTutorial", all);
+        }
+}
 }

@@ -181,15 +181,20 @@ namespace Host
 
         static void Invoke(Component target, string method, object[] args)
         {
-            MethodInfo m = target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public).FirstOrDefault(x => x.Name == method && x.GetParameters().Length == args.Length);
+            // A method whose parameters past the given arguments are optional takes their defaults (a zero-argument listener
+            // on Close(Object param = null)).
+            MethodInfo m = target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public)
+                .Where(x => x.Name == method && x.GetParameters().Length >= args.Length && x.GetParameters().Skip(args.Length).All(p => p.IsOptional))
+                .OrderBy(x => x.GetParameters().Length).FirstOrDefault();
             if (m == null)
             {
                 Debug.LogError("[Host] " + target.GetType().Name + " has no public method " + method);
                 return;
             }
+            object[] values = args.Concat(m.GetParameters().Skip(args.Length).Select(p => p.DefaultValue)).ToArray();
             try
             {
-                m.Invoke(target, args);
+                m.Invoke(target, values);
             }
             catch (TargetInvocationException e)
             {

@@ -160,10 +160,12 @@ namespace Host
             Type baseType = FindType("AbstractModalController");
             Component manager = root == null ? null : root.GetComponent(FindType("ModalManager"));
             if (manager == null || baseType == null) return;
-            foreach (Component modal in ((IEnumerable)Get(manager, "modals")).OfType<Component>().Where(m => baseType.IsInstanceOfType(m)))
+            // The morale popups' buttons run their own Custom* methods (wired with the morale screens).
+            string[] own = { "MoraleItemBuyConfirmationPopup", "MoraleItemsReceivedModal" };
+            foreach (Component modal in ((IEnumerable)Get(manager, "modals")).OfType<Component>().Where(m => baseType.IsInstanceOfType(m) && !own.Contains(m.name)))
             {
                 if (Get(modal, "confirmButton") == null) Set(modal, "confirmButton", OnClick(Child(modal.gameObject, "confirmButton"), modal, "onConfirm"));
-                if (Get(modal, "buttonClose") == null) Set(modal, "buttonClose", OnClick(Child(modal.gameObject, "buttonClose"), modal, "Close", (object)null));
+                if (Get(modal, "buttonClose") == null) Set(modal, "buttonClose", OnClick(Child(modal.gameObject, "buttonClose"), modal, "Close"));
             }
         }
 

@@ -589,6 +589,10 @@ public class FENVALINScreenManager : ScreenManager {
 		BelviniaManager.Instance.OnSessionExpiredException = OnSessionExpired;
 		BelviniaManager.Instance.OnInternetConnectionLost = OnInternetConnectionLost;
 		BelviniaManager.Instance.OnInternetConnectionRestored = OnInternetConnectionRestored;
+		// The no-internet modal's button asks the server again: an answer raises
+		// OnInternetConnectionRestored, no answer opens the modal again.
+		if(NoInternetModal != null)
+			NoInternetModal.confirmCallback = () => BelviniaManager.Instance.GetVersion(null, (ex) => { if(ex is Belvinia.ServerUnreachableException) OnInternetConnectionLost(); });
 		BelviniaManager.Instance.OnServerErrorException = OnServerError;
 		BelviniaManager.Instance.OnServerBusyErrorException = OnServerBusyError;
 		BelviniaManager.Instance.OnDownloadStarted = OnDownloadStarted;

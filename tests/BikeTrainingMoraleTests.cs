@@ -90,26 +90,60 @@ namespace Tests
         }
 
         [Fact]
-        public void MoraleItemsWonInARaceAreReceivedOnce()
+        public void MoraleItemsWonInACareerStageAreReceivedOnce()
         {
             using (Play p = Play.NewGame("LUCKY WINNERS"))
             {
-                // What the end of a race queues (GameplayControllerHandlerNormal), then the menu opens again as after the race.
-                MoraleItemsReceivedModal.MoraleItemsToGive.AddRange(new[] { MoraleItemType.SPA, MoraleItemType.SPA, MoraleItemType.SPONSOR });
-                EngineHost.LoadScene("MainMenu");
-                // Two cards (spa x2, sponsor x1) on the received-items modal.
-                Assert.True(p.Until(() => GameHost.Active("ItemsReceived/MoraleItemCard(Clone)").Count == 2), p.Trouble());
-                Assert.Equal("x2", Text("ItemsReceived/MoraleItemCard(Clone)/Quantity"));
-                p.Do("tap MoraleItemsReceivedModal/confirmButton");
-                Assert.True(p.Until(() => Count(p, "Morale_Spa") == 2 && Count(p, "Morale_Sponsor") == 1), p.Trouble());
-                Assert.True(p.Until(() => !Play.IsActive("MoraleItemsReceivedModal")), p.Trouble());
-                Assert.Equal(3, (int)p.Server.Store.All("profiles").Single()["properties"]["MoraleItemsReceived"]);
+                // A player past the tutorials (the last menu tutorial records step 7), back on the hub.
+                p.StopServer();
+                BelviniaServer.Store store = BelviniaServer.Store.Open(System.IO.Path.Combine(p.Root, "server", "entities.json"));
+                store.All("profiles").Single()["properties"]["TUTORIAL_STEP"] = "7";
+                store.Save();
+                p.StartServer();
+                p.Restart();
+                Assert.True(p.UntilActive("CareerStepButton", 60f), p.Trouble());
 
-                // The next time the menu opens there is nothing more to receive.
+                // The season's first competition (one stage), raced to the end and back to the menu.
+                p.Do("tap CareerStepButton");
+                Assert.True(p.UntilActive("EntryButton", 10f), p.Trouble());
+                p.Do("tap EntryButton");
+                Assert.True(p.UntilActive("StageScreen", 10f), p.Trouble());
+                p.Wait(1f);
+                for (int i = 0; i < 3; i++)
+                {
+                    p.Do("tap NextButton");
+                    p.Wait(1f);
+                }
+                p.Do("tap ConfirmTeamButton");
+                p.Wait(1f);
+                p.Do("tap PlayStageButton");
+                Assert.True(p.UntilScene("Gameplay", 60f), p.Trouble());
+                Assert.True(p.Until(() => Text("GameLoaderScreen/LabelLoader") == "Start", 60f), p.Trouble());
+                p.Do("tap StartButton");
+                p.Wait(1f);
+                p.Do("tap FastForwardButton");
+                Assert.True(p.UntilActive("ContinueButton", 600f), p.Trouble());
+                p.Do("tap ContinueButton");
+                Assert.True(p.UntilActive("EndTourButton", 10f), p.Trouble());
+                p.Do("tap EndTourButton");
+                Assert.True(p.UntilScene("MainMenu", 60f), p.Trouble());
+
+                // The morale items the stage earned wait in the received-items modal; confirming adds them to the inventory.
+                Assert.True(p.Until(() => GameHost.Active("ItemsReceived/MoraleItemCard(Clone)").Count > 0, 20f), p.Trouble());
+                int shown = GameHost.Active("ItemsReceived/MoraleItemCard(Clone)/Quantity")
+                    .Sum(g => int.Parse(((TMPro.TextMeshProUGUI)g.GetComponent(typeof(TMPro.TextMeshProUGUI))).text.Substring(1)));
+                string[] labels = { "Morale_DirectorAttention", "Morale_Spa", "Morale_Sponsor", "Morale_PressConference" };
+                Assert.Equal(0, labels.Sum(l => Count(p, l)));
+                p.Do("tap MoraleItemsReceivedModal/confirmButton");
+                Assert.True(p.Until(() => labels.Sum(l => Count(p, l)) == shown && !Play.IsActive("MoraleItemsReceivedModal")), p.Trouble());
+                Assert.Equal(shown, (int)p.Server.Store.All("profiles").Single()["properties"]["MoraleItemsReceived"]);
+
+                // They are received once: the next time the menu opens (same run) there is nothing more to take.
                 EngineHost.LoadScene("MainMenu");
+                Assert.True(p.UntilActive("StageScreen", 60f), p.Trouble());
                 p.Wait(3f);
                 Assert.False(Play.IsActive("MoraleItemsReceivedModal"));
-                Assert.Equal(2, Count(p, "Morale_Spa"));
+                Assert.Equal(shown, labels.Sum(l => Count(p, l)));
             }
         }
 

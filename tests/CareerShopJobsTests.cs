@@ -35,9 +35,17 @@ namespace Tests
             Assert.True(p.UntilScene("Gameplay", 60f), p.Trouble());
         }
 
+        /// <summary>The rider names shown by the active cards under cards (in screen order).</summary>
+        static System.Collections.Generic.List<string> Names(string cards)
+        {
+            System.Collections.Generic.List<string> names = new System.Collections.Generic.List<string>();
+            for (int i = 1; Host.GameHost.Pick(cards + "/labelName#" + i).Count > 0; i++) names.Add(Host.GameHost.Pick(cards + "/labelName#" + i)[0].GetComponent<TMPro.TextMeshProUGUI>().text);
+            return names;
+        }
+
         static int Tickets { get { return GameDataManager.Instance.PlayerStateData.TourTickets; } }
 
-        /// <summary>From the hub: the first career step, its race, the stages screen, on to the stage page and its start.</summary>
+        /// <summary>From the hub: the first career step, its race, the stages screen (objectives, bike, team confirmed), the stage's start.</summary>
         static void StartRaceFromHub(Play p)
         {
             Tap(p, "HomeButton");
@@ -45,20 +53,12 @@ namespace Tests
             Tap(p, "EntryButton");
             Assert.True(p.UntilActive("ObjectivesPage", 30f), p.Trouble());
             p.Wait(2.5f);
-            if (Play.IsActive("NextButton"))
-            {
-                Tap(p, "NextButton");
-                p.Wait(1f);
-                Tap(p, "NextButton");
-                p.Wait(1f);
-                Tap(p, "NextButton");
-                Tap(p, "ConfirmTeamButton");
-            }
-            else
-            {
-                // the player swipes the stages screen's pages to the stage
-                p.Do("call DraggedPanel.GoTo 3");
-            }
+            Tap(p, "NextButton");
+            p.Wait(1f);
+            Tap(p, "NextButton");
+            p.Wait(1f);
+            Tap(p, "NextButton");
+            Tap(p, "ConfirmTeamButton");
             p.Wait(1f);
             Tap(p, "PlayStageButton");
         }
@@ -172,6 +172,7 @@ namespace Tests
                 Tap(p, "ClaimButton");
                 Tap(p, "LevelUpModal/confirmButton");
                 Tap(p, "TutorialNextButton");
+                Assert.Equal("called FENVALINScreenManager.ToMainHub", p.Do("call FENVALINScreenManager.ToMainHub"));
 
                 StartRaceFromHub(p);
                 Assert.True(p.UntilScene("Gameplay", 60f), p.Trouble());
@@ -203,6 +204,108 @@ namespace Tests
                 p.Restart();
                 Assert.True(p.UntilScene("MainMenu"), p.Trouble());
                 Assert.True(p.Until(() => { GameDataManager.Instance.PlayerStateData.CheckTourTicketRefill(); return Tickets == 3; }, 30f), p.Trouble());
+            }
+        }
+        /// <summary>
+        /// A player past the tutorials (the last menu tutorial records step 7) leaves the season's first race and starts the
+        /// next one, Tour of Castrane, whose opening time trial the menu simulates; back on its stages screen.
+        /// </summary>
+        static void ToTourAfterItsTimeTrial(Play p)
+        {
+                p.Server.Store.All("profiles").Single()["properties"]["TUTORIAL_STEP"] = "7";
+                p.Server.Store.Save();
+                p.Restart();
+                Assert.True(p.UntilScene("MainMenu"), p.Trouble());
+
+                // The season's first race is left; the next one opens with a time trial, simulated in the menu.
+                Tap(p, "CareerStepButton");
+                Tap(p, "EntryButton");
+                Tap(p, "LeaveCompetitionButton");
+                Tap(p, "ConfirmModal/confirmButton");
+                Assert.True(p.Until(() => PlayerProfile.Instance.GetSeasonCurrentCompetitionId() == 102, 10f), p.Trouble());
+                p.Wait(1.5f);
+                p.Do("call CareersCardsList.Redirect 1");
+                Tap(p, "LetsGoButton");
+                Assert.True(p.Until(() => Text("ObjectivesPage/CompetitionName") == "Tour of Castrane", 30f), p.Trouble());
+                p.Wait(2.5f);
+                Tap(p, "NextButton");
+                p.Wait(1f);
+                Tap(p, "NextButton");
+                p.Wait(1f);
+                Tap(p, "NextButton");
+                Tap(p, "ConfirmTeamButton");
+                p.Wait(1f);
+                Tap(p, "PlayStageButton");
+        }
+
+        [Fact]
+        public void AfterTheOpeningTimeTrialTheRestDayLetsRidersBeReplaced()
+        {
+            using (Play p = Play.NewGame("REST RAVENS"))
+            {
+                ToTourAfterItsTimeTrial(p);
+                Assert.True(p.Until(() => Text("RestDay/ReplacementsLeft") == "2", 60f), p.Trouble());
+                CompetitionStateData race = GameDataManager.Instance.CareerStateData.FindCompetition(102);
+                Assert.Equal(2, race.CurrentEtapeNumber);
+                Assert.True(race.CanReplaceCyclists());
+                Assert.Equal("Keep your team", Text("RestDay/RestDayConfirmLabel"));
+
+                // A rider of the race team is replaced by a new one bought from the rider list (one replacement used).
+                const string restCards = "RestDayTeam/TeamList/CyclistCard(Clone)";
+                const string marketCards = "StageMarketCards/Cards/CyclistCard(Clone)";
+                Assert.True(p.Until(() => Host.GameHost.Pick(restCards + "/CardActionButton#1").Count > 0, 10f), p.Trouble());
+                Assert.StartsWith("tapped", p.Do("tap " + restCards + "/CardActionButton#1"));
+                Assert.True(p.Until(() => Names(marketCards).Contains("Fabio Rennet"), 10f), p.Trouble());
+                Assert.StartsWith("tapped", p.Do("tap " + marketCards + "/CardActionButton#" + (Names(marketCards).IndexOf("Fabio Rennet") + 1)));
+                Tap(p, "BuyCardModal/confirmButton");
+                Tap(p, "ChangeCardsModal/confirmButton");
+                Assert.True(p.Until(() => race.ReplacementsLeft == 1, 10f), p.Trouble());
+                Assert.Contains(race.PlayerTeam.Cyclists, c => c.StaticData.Name == "Fabio Rennet");
+                Assert.True(p.Until(() => Text("RestDay/ReplacementsLeft") == "1", 10f), p.Trouble());
+
+                // Keeping the team ends the rest day: no more replacements until the next one.
+                Tap(p, "RestDayConfirmButton");
+                Assert.True(p.Until(() => !race.CanReplaceCyclists(), 5f), p.Trouble());
+                Assert.True(Play.IsActive("RestDay/Blocker"));
+            }
+        }
+        [Fact]
+        public void AfterARaceStageTheEnergyPointsAreOfferedBeforeTheNextStageAndSpentOnARider()
+        {
+            using (Play p = Play.NewGame("ENERGY EELS"))
+            {
+                ToTourAfterItsTimeTrial(p);
+                Tap(p, "RestDayConfirmButton");
+                CompetitionStateData race = GameDataManager.Instance.CareerStateData.FindCompetition(102);
+                Assert.Equal(0, race.EnergyPointsAvailable);
+
+                // Stage 2 is raced (no energy points yet: no alert); its end gives the team 12 energy points.
+                p.Wait(1f);
+                Tap(p, "PlayStageButton");
+                Assert.True(p.UntilScene("Gameplay", 60f), p.Trouble());
+                Assert.True(p.Until(() => Text("GameLoaderScreen/LabelLoader") == "Start", 60f), p.Trouble());
+                p.Do("tap StartButton");
+                Assert.True(p.UntilActive("FastForwardButton", 30f), p.Trouble());
+                p.Do("tap FastForwardButton");
+                Assert.True(p.UntilActive("ContinueButton", 600f), p.Trouble());
+                p.Do("tap ContinueButton");
+                Assert.True(p.UntilScene("MainMenu", 60f), p.Trouble());
+                race = GameDataManager.Instance.CareerStateData.FindCompetition(102);
+                Assert.Equal(12, race.EnergyPointsAvailable);
+                Assert.True(race.IsAnyCyclistNotFullEnergy());
+
+                // Starting stage 3 with points left: the alert instead of the race; its confirm leads to the energy page.
+                Assert.True(p.UntilActive("PlayStageButton", 30f), p.Trouble());
+                p.Wait(1f);
+                Tap(p, "PlayStageButton");
+                Assert.True(p.UntilActive("EnergyAlertModal", 10f), p.Trouble());
+                Assert.Equal("12", Text("EnergyAlertModal/EnergyPointsLeft"));
+                Assert.Equal("MainMenu", EngineHost.ActiveScene);
+                Tap(p, "EnergyAlertModal/confirmButton");
+                float before = race.PlayerTeam.Cyclists[0].Energy;
+                Tap(p, "FillButton1/button");
+                Assert.True(p.Until(() => race.EnergyPointsAvailable == 11, 10f), p.Trouble());
+                Assert.True(race.PlayerTeam.Cyclists[0].Energy > before);
             }
         }
     }

@@ -65,7 +65,7 @@ namespace Tests
                 p.Restart();
                 Assert.True(p.UntilScene("MainMenu"), p.Trouble());
                 p.Do("call FENVALINScreenManager.ToMainHub");
-                Assert.True(p.Until(() => Text("LeaguesButton/leagueLabel") == "Gold league", 30f), p.Trouble());
+                Assert.True(p.Until(() => Text("LeaguesButton/LeagueAndRank/leagueLabel") == "Gold league", 30f), p.Trouble());
                 // Promotion from no league to gold pays the level-up rewards of silver and gold.
                 Assert.True(p.UntilActive("ClaimLeagueRewardButton", 10f), p.Trouble());
                 Assert.Equal("New league!", Text("LeagueRewardsModal/titleLabel"));

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Host;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
@@ -71,20 +72,153 @@ namespace Tests
                 // The menu tutorials go on: back on the stage screen, the objective tutorial runs (profile step 3).
                 Assert.True(p.UntilActive("StageScreen", 20f), p.Trouble());
                 Assert.Equal("3", (string)Profile(p)["properties"]["TUTORIAL_STEP"]);
+
+                // The next launch opens on the hub with the seasons tutorial; tapping it through leads on to the leagues one.
+                p.Restart();
+                Assert.True(p.UntilActive("SeasonsTutorialStep1", 60f), p.Trouble());
+                Assert.Equal("4", (string)Profile(p)["properties"]["TUTORIAL_STEP"]);
+                for (int i = 1; i <= 5; i++)
+                {
+                    Assert.Equal("tapped SeasonsTutorialStep" + i, p.Do("tap SeasonsTutorialStep" + i));
+                    p.Wait(1.5f);
+                }
+                p.Do("tap HomeButton");
+                Assert.True(p.UntilActive("LeaguesTutorialStep1", 20f), p.Trouble());
+                Assert.Equal("5", (string)Profile(p)["properties"]["TUTORIAL_STEP"]);
+            }
+        }
+
+        /// <summary>A new player past the tutorials (the last menu tutorial records step 7), back on the hub.</summary>
+        static Play Veteran(string teamName)
+        {
+            Play p = Play.NewGame(teamName, 20f);
+            PastTheTutorials(p, teamName);
+            return p;
+        }
+
+        static void PastTheTutorials(Play p, string teamName)
+        {
+            p.StopServer();
+            BelviniaServer.Store store = BelviniaServer.Store.Open(System.IO.Path.Combine(p.Root, "server", "entities.json"));
+            store.All("profiles").Single(x => string.Equals((string)x["properties"]?["UniqueTeamName"], teamName, StringComparison.OrdinalIgnoreCase))["properties"]["TUTORIAL_STEP"] = "7";
+            store.Save();
+            p.StartServer();
+            p.Restart();
+            Assert.True(p.UntilScene("MainMenu"), p.Trouble());
+            Assert.True(p.UntilActive("CareerStepButton", 30f), p.Trouble());
+        }
+
+        static void OpenWeeklyStages(Play p)
+        {
+            Assert.True(p.UntilActive("WeeklyEventScreen/NextButton", 20f), p.Trouble());
+            p.Wait(1f);
+            for (int i = 0; i < 3; i++)
+            {
+                p.Do("tap NextButton");
+                p.Wait(1f);
+            }
+        }
+
+        /// <summary>An event race: the opponents' list (the player's row first), start, unpause (it starts paused), to the results.</summary>
+        static int RaceEventStage(Play p)
+        {
+            Assert.True(p.UntilScene("Gameplay", 60f), "race scene not reached; " + p.Trouble());
+            Assert.True(p.Until(() => Text("MatchmakingTable/LabelLoader") == "Start", 60f), "opponents not found; " + p.Trouble());
+            int rows = GameHost.Active("PlayerRow(Clone)").Count;
+            Assert.Equal("tapped StartButton", p.Do("tap StartButton"));
+            p.Wait(1f);
+            Assert.Equal("tapped PauseButton", p.Do("tap PauseButton"));
+            p.Do("tap FastForwardButton");
+            Assert.True(p.Until(() => !string.IsNullOrEmpty(Text("ResultPagePrefab(Clone)/Rider1/pos")), 600f), "race not finished; " + p.Trouble());
+            Assert.True(int.Parse(Text("Rider1/pos")) >= 1);
+            Assert.True(p.UntilActive("ContinueButton", 10f), p.Trouble());
+            p.Do("tap ContinueButton");
+            Assert.True(p.UntilScene("MainMenu", 60f), p.Trouble());
+            return rows;
+        }
+
+        static long Soft(Play p)
+        {
+            JObject inventory = p.Server.Store.Find("inventories", (string)Profile(p)["properties"]["inventory_id"]);
+            return (long?)inventory["items"]?["C_SOFT"] ?? 0;
+        }
+
+        [Fact]
+        public void WeeklyEventRacesBothStagesThenClaimsTheParticipationReward()
+        {
+            using (Play p = Veteran("Weeklies"))
+            {
+                for (int stage = 0; stage < 2; stage++)
+                {
+                    // The hub's first event card (the weekly cup), then my ranks, leaderboards, team, stages.
+                    if (stage == 0) Assert.Equal("tapped EnterEventButton", p.Do("tap EnterEventButton"));
+                    OpenWeeklyStages(p);
+                    Assert.Equal("tapped " + (stage == 0 ? "LeftStageButton" : "RightStageButton"), p.Do("tap " + (stage == 0 ? "LeftStageButton" : "RightStageButton")));
+                    Assert.True(RaceEventStage(p) >= 3, "opponents expected in the list");
+                }
+
+                // Back on the event screen: the ranks the server gives, both stages counted, the first reward claimable.
+                Assert.True(p.UntilActive("WeeklyEventScreen", 20f), p.Trouble());
+                Assert.True(p.Until(() => Text("YellowJersey/RankLabel") != null && Text("YellowJersey/RankLabel").StartsWith("1"), 20f), p.Trouble());
+                Assert.True(p.Server.Store.All("scores").Any(), "no event score on the server");
+                Assert.Equal("Races: 2", Text("TotalPartsLabel"));
+                for (int i = 0; i < 3; i++)
+                {
+                    p.Do("tap NextButton");
+                    p.Wait(1f);
+                }
+                long soft = Soft(p);
+                Assert.Equal("tapped ClaimTier1", p.Do("tap ClaimTier1"));
+                Assert.True(p.Until(() => Soft(p) == soft + 100, 20f), "participation reward not credited; " + p.Trouble());
+
+                // Another player (another device, same server) meets this team among the opponents the server gives.
+                p.NewDevice();
+                p.LogIn("Rivals");
+                PastTheTutorials(p, "Rivals");
+                p.Do("tap EnterEventButton");
+                OpenWeeklyStages(p);
+                p.Do("tap LeftStageButton");
+                Assert.True(p.UntilScene("Gameplay", 60f), p.Trouble());
+                Assert.True(p.Until(() => Text("MatchmakingTable/LabelLoader") == "Start", 60f), "opponents not found; " + p.Trouble());
+                Assert.Contains(GameHost.Active("PlayerRow(Clone)"), row => Text(GameHost.PathOf(row).Substring(1) + "/teamName") == "WEEKLIES");
+            }
+        }
+
+        [Fact]
+        public void DailyChallengeRacesItsRandomFlatStageAndGivesItsReward()
+        {
+            using (Play p = Veteran("Dailies"))
+            {
+                Assert.Equal("tapped EnterChallengeButton", p.Do("tap EnterChallengeButton"));
+                Assert.True(p.UntilActive("DailyChallengeScreen/NextButton", 20f), p.Trouble());
+                p.Wait(1f);
+                p.Do("tap NextButton");
+                p.Wait(1f);
+                Assert.Equal("tapped StartChallengeButton", p.Do("tap StartChallengeButton"));
+                Assert.True(p.UntilScene("Gameplay", 60f), p.Trouble());
+                Assert.True(p.Until(() => GameplayController.Instance != null && GameplayController.Instance.Map != null, 60f), p.Trouble());
+                EtapeStaticData stage = GameplayController.Instance.Map.EtapeData.StaticData;
+                Assert.Equal(EtapeSubType.NORMAL_FLAT, stage.SubType);
+                Assert.InRange(stage.DistanceKM, 2f, 5f);
+                Assert.True(RaceEventStage(p) >= 1, "an opponent expected in the list");
+
+                // Back on the challenge: the rank from the server's leaderboard, one race counted, the first reward claimed.
+                Assert.True(p.UntilActive("DailyChallengeScreen", 20f), p.Trouble());
+                Assert.True(p.Until(() => Text("RankPage/rankLabel") != null && Text("RankPage/rankLabel").StartsWith("1"), 20f), p.Trouble());
+                p.Do("tap NextButton");
+                p.Wait(1f);
+                Assert.Equal("1/5", Text("totalPartsLabel"));
+                long soft = Soft(p);
+                Assert.Equal("tapped ClaimTier1", p.Do("tap ClaimTier1"));
+                Assert.True(p.Until(() => Soft(p) == soft + 50, 20f), "participation reward not credited; " + p.Trouble());
             }
         }
 
         [Fact]
         public void CareerStageRacesToTheResultsAndThePodium()
         {
-            using (Play p = Play.NewGame("Racers", 20f))
+            using (Play p = Veteran("Racers"))
             {
-                // A player past the tutorials (the last menu tutorial records step 7).
-                Profile(p)["properties"]["TUTORIAL_STEP"] = "7";
-                p.Server.Store.Save();
-                p.Restart();
-                Assert.True(p.UntilScene("MainMenu"), p.Trouble());
-                Assert.True(p.UntilActive("CareerStepButton", 30f), p.Trouble());
 
                 // The season's first competition (one stage): its card, the stage screen, the team, the stage.
                 Assert.Equal("tapped CareerStepButton", p.Do("tap CareerStepButton"));
@@ -92,9 +226,12 @@ namespace Tests
                 p.Do("tap EntryButton");
                 Assert.True(p.UntilActive("StageScreen", 10f), p.Trouble());
                 p.Wait(1f);
-                p.Do("tap NextButton");
-                p.Wait(1f);
-                p.Do("tap NextButton");
+                for (int i = 0; i < 3; i++)
+                {
+                    p.Do("tap NextButton");
+                    p.Wait(1f);
+                }
+                Assert.Equal("tapped ConfirmTeamButton", p.Do("tap ConfirmTeamButton"));
                 p.Wait(1f);
                 Assert.Equal("tapped PlayStageButton", p.Do("tap PlayStageButton"));
                 StartRace(p);
@@ -117,7 +254,7 @@ namespace Tests
                 p.Do("tap FastForwardButton");
 
                 // The finish: results with the player's riders and their places, the standings, the objectives.
-                Assert.True(p.UntilActive("ResultPagePrefab(Clone)/Rider1", 600f), "race not finished; " + p.Trouble());
+                Assert.True(p.Until(() => !string.IsNullOrEmpty(Text("ResultPagePrefab(Clone)/Rider1/pos")), 600f), "race not finished; " + p.Trouble());
                 Assert.True(int.Parse(Text("Rider1/pos")) >= 1);
                 Assert.True(p.UntilActive("ContinueButton", 10f), p.Trouble());
                 Assert.Equal("1", Text("RankingRow(Clone)/labelRanking"));

@@ -120,7 +120,7 @@ namespace Tests
                 foreach (string[] pair in new[]
                 {
                     new[] { "TeamButton", "TeamManagment" }, new[] { "BikeButton", "BikeScreen" }, new[] { "ShopButton", "ShopScreen" },
-                    new[] { "OptionsButton", "OptionsScreen" }, new[] { "LeaguesButton", "LeaguesScreen" },
+                    new[] { "OptionsButton", "OptionsScreen" }, new[] { "LeaguesButton", "LeaguesScreen" }, new[] { "CareerStepButton", "EventsScreen" },
                 })
                 {
                     Assert.Equal("tapped " + pair[0], p.Do("tap " + pair[0]));

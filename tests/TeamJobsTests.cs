@@ -15,7 +15,7 @@ namespace Tests
     [Collection("engine")]
     public class TeamJobsTests
     {
-        const string TeamCards = "TeamList/CyclistCard(Clone)";
+        const string TeamCards = "TeamPanel/TeamList/CyclistCard(Clone)";
         const string MarketCards = "MarketCards/Cards/CyclistCard(Clone)";
 
         static string Text(string objectName)
@@ -45,7 +45,9 @@ namespace Tests
         {
             int i = Names(cards).IndexOf(name);
             Assert.True(i >= 0, name + " not shown; " + p.Trouble());
-            return p.Do("tap " + cards + "/CardActionButton#" + (i + 1));
+            string done = p.Do("tap " + cards + "/CardActionButton#" + (i + 1));
+            Assert.StartsWith("tapped", done);
+            return done;
         }
 
         static int Count(Play p, string label)
@@ -63,6 +65,15 @@ namespace Tests
         static string[] Bought(Play p)
         {
             return (ProfileProperty(p, "BoughtJerseysIds") ?? "").Split(',');
+        }
+
+        /// <summary>The rider id in a slot of a team set as saved on the server (profile property PlayerStateData, nested JSON).</summary>
+        static int SavedRiderId(Play p, int team, int slot)
+        {
+            string state = ProfileProperty(p, "PlayerStateData");
+            if (state == null) return -1;
+            JObject teamData = JObject.Parse((string)JObject.Parse(state)["PlayerTeamData_" + team]);
+            return (int)JObject.Parse((string)teamData["C_" + slot])["D"];
         }
 
         static List<string> TeamNames(int team)
@@ -117,6 +128,8 @@ namespace Tests
                 swapped[2] = before[0];
                 Assert.True(p.Until(() => Names(TeamCards).SequenceEqual(swapped)), p.Trouble());
                 Assert.Equal(swapped, TeamNames(0));
+                int firstId = GameDataManager.Instance.CyclistsStaticDataList.Single(c => c.Name == before[2]).CyclistId;
+                Assert.True(p.Until(() => SavedRiderId(p, 0, 0) == firstId, 30f), p.Trouble());
 
                 // Set 2 is offered for 50 hard currency (all the player has): bought, it shows its riders.
                 p.Wait(1f);
@@ -145,17 +158,31 @@ namespace Tests
         {
             using (Play p = Play.NewGame("DETAILS"))
             {
+                // The statistics relation as the game writes it after races: two victories, two competitions ridden.
+                CyclistStaticData data = GameDataManager.Instance.PlayerStateData.TeamDataList[0].Cyclists[0].StaticData;
+                JObject stats = new JObject
+                {
+                    ["cyclistId"] = data.CyclistId.ToString(), ["victories"] = "2", ["podiums"] = "3",
+                    ["participations"] = "708:4,102:1,", ["bestRanks"] = "708:1,102:5,",
+                };
+                p.Server.Store.Add("relation_elements", new JObject
+                {
+                    ["relation_id"] = BelviniaServer.Store.NewId(), ["relation_type"] = "CyclistsStatistics", ["ord"] = 0,
+                    ["element_id"] = (string)p.Server.Store.All("profiles").Single()["id"],
+                    ["properties"] = new JObject { ["CyclistStats_" + data.CyclistId] = stats },
+                });
+                p.Restart();
+                Assert.True(p.UntilScene("MainMenu"), p.Trouble());
+                p.Wait(1f);
+
                 Assert.StartsWith("called", p.Do("call FENVALINScreenManager.ToTeam 1"));
                 p.Wait(1f);
                 Assert.Equal("tapped RidersTab", p.Do("tap RidersTab"));
                 string cards = "RiderCards/Cards/CyclistCard(Clone)";
                 Assert.True(p.Until(() => Names(cards).Count == 5), p.Trouble());
-                string rider = Names(cards)[0];
-                CyclistStaticData data = GameDataManager.Instance.CyclistsStaticDataList.Single(c => c.Name == rider);
-
-                p.Do("tap " + cards + "/CardActionButton#1");
+                TapCard(p, cards, data.Name);
                 Assert.True(p.UntilActive("CyclistDetailModal/InfoPage"), p.Trouble());
-                Assert.Equal(rider, Text("CyclistDetailModal/RiderName"));
+                Assert.Equal(data.Name, Text("CyclistDetailModal/RiderName"));
                 Assert.Equal(data.Age.ToString("0"), Text("InfoPage/ageLabel"));
                 Assert.Equal("Escaping", Text("InfoPage/Skill1/Name"));
 
@@ -165,8 +192,14 @@ namespace Tests
 
                 p.Do("tap StatisticsPageButton");
                 Assert.True(Play.IsActive("CyclistDetailModal/StatisticsPage") && !Play.IsActive("CyclistDetailModal/MoralePage"), p.Trouble());
-                Assert.Equal("Victories: 0", Text("StatisticsPage/Victories"));
-                Assert.Equal(rider + " has not raced yet.", Text("StatisticsPage/NoData"));
+                Assert.Equal("Victories: 2", Text("StatisticsPage/Victories"));
+                Assert.Equal("Podiums: 3", Text("StatisticsPage/Podiums"));
+                Assert.False(Play.IsActive("StatisticsPage/NoData"));
+                string cell = "CompetitionsTable/CompetitionCell(Clone)/";
+                Assert.StartsWith(GameDataManager.Instance.CareerStateData.FindCompetitionStaticData(708).Name + "\n", Text(cell + "competitionNameLabel#1"));
+                Assert.Contains("Races: 4", Text(cell + "competitionNameLabel#1"));
+                Assert.Contains("1st", Text(cell + "bestRankLabel#1"));
+                Assert.Equal("5th", Text(cell + "bestRankLabel#2"));
 
                 p.Do("tap CyclistDetailModal/buttonClose");
                 Assert.True(p.Until(() => !Play.IsActive("CyclistDetailModal")), p.Trouble());
@@ -226,7 +259,7 @@ namespace Tests
                 p.Do("tap FlagButton");
                 Assert.True(p.Until(() => Names(flags).Count == GameDataManager.Instance.FlagsStaticDataList.Count), p.Trouble());
                 string nation = GameDataManager.Instance.FlagsStaticDataList.Single(f => Helpers.GetLocalizedNationality(f) == Names(flags)[1]);
-                p.Do("tap " + flags + "/CardActionButton#2");
+                Assert.Equal("tapped " + flags + "/CardActionButton#2", p.Do("tap " + flags + "/CardActionButton#2"));
                 Assert.True(p.Until(() => ProfileProperty(p, "Nationality") == nation), p.Trouble());
                 Assert.True(p.Until(() => Sprite("FlagButton/Flag") == nation), p.Trouble());
 
