@@ -264,7 +264,6 @@ namespace Host
                         Wait(float.Parse(rest, System.Globalization.CultureInfo.InvariantCulture));
                         return "";
                     case "screen": return Screen();
-                    case "server": return ServerCommand(rest);
                     case "quit":
                         EngineHost.QuitRequested = true;
                         return "";
@@ -276,32 +275,6 @@ namespace Host
                 Exception inner = e is TargetInvocationException && e.InnerException != null ? e.InnerException : e;
                 return command + " failed: " + inner.GetType().Name + ": " + inner.Message;
             }
-        }
-
-        /// <summary>
-        /// The in-process server stand-in as the device sees the network: "stop" (no server answers), "start" (it answers again,
-        /// same store), "end-sessions" (it forgets every session token, as when sessions expire).
-        /// </summary>
-        public string ServerCommand(string what)
-        {
-            if (serverData == null) return "no in-process server (another one answers at " + Options.Backend + ")";
-            if (what == "stop" || what == "end-sessions")
-            {
-                if (Server != null) Server.Stop();
-                if (what == "end-sessions")
-                {
-                    BelviniaServer.Store store = BelviniaServer.Store.Open(Path.Combine(serverData, "entities.json"));
-                    foreach (Newtonsoft.Json.Linq.JObject session in store.All("sessions")) store.Remove("sessions", session);
-                    store.Save();
-                }
-                Server = null;
-            }
-            if (what == "start" || what == "end-sessions")
-            {
-                if (Server == null) Server = BelviniaServer.Server.Start(Options.Backend, serverData, serverContent);
-                return "server running";
-            }
-            return what == "stop" ? "server stopped" : "server stop|start|end-sessions";
         }
 
         /// <summary>Presses the active Button (its onClick listeners run) or Toggle whose GameObject is name ("name#N": the N-th such object).</summary>

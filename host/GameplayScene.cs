@@ -55,8 +55,8 @@ namespace Host
 
         /// <summary>
         /// Gameplay: the GameplayController with its rider prefab and UI prefab (cameras and gate prefabs are the engine's
-        /// placeholders), the pre-race GameLoaderScreen with the weekly-event
-        /// loader prefab, and the TutorialUI with one tappable overlay per tutorial step.
+        /// placeholders), the pre-race GameLoaderScreen (objectives, loader tutorial, start button, the weekly-event loader
+        /// prefab), and the TutorialUI with one tappable overlay per in-race tutorial step.
         /// </summary>
         public static void BuildGameplay()
         {
@@ -138,7 +138,9 @@ namespace Host
             GameObject selection = PathChild(c, "SelectionIndicator/Sprite");
             selection.AddComponent<SpriteRenderer>();
             selection.AddComponent<Animation>();
-            Add(PathChild(c, "PointsAquiredAnimation"), "CyclistPointsAquiredAnimation");
+            GameObject points = PathChild(c, "PointsAquiredAnimation");
+            Add(points, "CyclistPointsAquiredAnimation");
+            points.SetActive(false); // shown by its Show when the rider scores at a gate
             PathChild(c, "MoraleParticles").AddComponent<ParticleSystem>();
             PathChild(c, "EnergySpendingParticleAnimation").AddComponent<ParticleSystem>();
             return prefab;

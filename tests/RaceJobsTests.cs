@@ -71,12 +71,12 @@ namespace Tests
 
                 // The menu tutorials go on: back on the stage screen, the objective tutorial runs (profile step 3).
                 Assert.True(p.UntilActive("StageScreen", 20f), p.Trouble());
-                Assert.Equal("3", (string)Profile(p)["properties"]["TUTORIAL_STEP"]);
+                Assert.True(p.Until(() => (string)Profile(p)["properties"]["TUTORIAL_STEP"] == "3", 10f), "profile tutorial step " + (string)Profile(p)["properties"]["TUTORIAL_STEP"]);
 
                 // The next launch opens on the hub with the seasons tutorial; tapping it through leads on to the leagues one.
                 p.Restart();
                 Assert.True(p.UntilActive("SeasonsTutorialStep1", 60f), p.Trouble());
-                Assert.Equal("4", (string)Profile(p)["properties"]["TUTORIAL_STEP"]);
+                Assert.True(p.Until(() => (string)Profile(p)["properties"]["TUTORIAL_STEP"] == "4", 10f), "profile tutorial step " + (string)Profile(p)["properties"]["TUTORIAL_STEP"]);
                 for (int i = 1; i <= 5; i++)
                 {
                     Assert.Equal("tapped SeasonsTutorialStep" + i, p.Do("tap SeasonsTutorialStep" + i));
@@ -84,7 +84,7 @@ namespace Tests
                 }
                 p.Do("tap HomeButton");
                 Assert.True(p.UntilActive("LeaguesTutorialStep1", 20f), p.Trouble());
-                Assert.Equal("5", (string)Profile(p)["properties"]["TUTORIAL_STEP"]);
+                Assert.True(p.Until(() => (string)Profile(p)["properties"]["TUTORIAL_STEP"] == "5", 10f), "profile tutorial step " + (string)Profile(p)["properties"]["TUTORIAL_STEP"]);
             }
         }
 
@@ -180,7 +180,8 @@ namespace Tests
                 p.Do("tap LeftStageButton");
                 Assert.True(p.UntilScene("Gameplay", 60f), p.Trouble());
                 Assert.True(p.Until(() => Text("MatchmakingTable/LabelLoader") == "Start", 60f), "opponents not found; " + p.Trouble());
-                Assert.Contains(GameHost.Active("PlayerRow(Clone)"), row => Text(GameHost.PathOf(row).Substring(1) + "/teamName") == "WEEKLIES");
+                Assert.Equal("RIVALS", Text("PlayerRow/teamName"));
+                Assert.Equal("WEEKLIES", Text("PlayerRow(Clone)/teamName")); // the server's players come before the bots
             }
         }
 
