@@ -91,7 +91,7 @@ namespace Host
             WireModalButtons();
         }
 
-        // ---- j7b: the download-assets modal (its confirm/close buttons: WireModalButtons) ----
+        // ---- The download-assets modal (its confirm/close buttons: WireModalButtons) ----
 
         /// <summary>
         /// DownloadAssetsModal: the progress bar and size label, and the "download all" panel its confirm button opens, holding
@@ -99,23 +99,22 @@ namespace Host
         /// </summary>
         static void WireDownloadAssetsModal()
         {
-            Component modal = J8bModal("DownloadAssetsModal", "DownloadAssetsModalController");
+            Component modal = ActiveModal("DownloadAssetsModal", "DownloadAssetsModalController");
             if (modal == null) return;
-            Set(modal, "ProgressSlider", Child(modal.gameObject, "ProgressBar").AddComponent<Slider>());
-            Set(modal, "DownloadSizeLabel", Child(modal.gameObject, "DownloadSize").AddComponent<TMPro.TextMeshProUGUI>());
+            Set(modal, "ProgressSlider", AddChild<Slider>(modal.gameObject, "ProgressBar"));
+            Set(modal, "DownloadSizeLabel", Label(modal.gameObject, "DownloadSize"));
             GameObject panel = Child(modal.gameObject, "DownloadAllAssetsPanel", false);
             Set(modal, "DownloadAllAssetsPanel", panel);
             Set(modal, "DownloadAllAssetsButton", OnClick(Child(panel, "DownloadAllAssetsButton"), modal, "DownloadAllAssets").gameObject);
             OnClick(Child(panel, "DownloadAllAssetsNoButton"), modal, "CloseDownloadAllAssetsPanel");
         }
 
-        // ---- j7: the hub (MainScreen), the HUD bars and their buttons, the quit modal (the modals' common buttons: Scenes.cs) ----
+        // ---- The hub (MainScreen), the HUD bars and their buttons, the quit modal (the modals' common buttons: Scenes.cs) ----
 
         /// <summary>A prefab carrying the component typeName, its unset references filled with placeholders.</summary>
-        static GameObject HubPrefab(string name, params string[] typeNames)
+        static GameObject FilledPrefab(string name, string typeName)
         {
-            GameObject prefab = EngineHost.CreatePrefab(name);
-            foreach (string typeName in typeNames) Add(prefab, typeName);
+            GameObject prefab = Prefab(name, typeName);
             EngineHost.FillPlaceholders(prefab);
             return prefab;
         }
@@ -135,22 +134,22 @@ namespace Host
             Set(controller, "ClaimRewards_LVL1", claim);
             if (start != null)
             {
-                PrefabButton(start.gameObject, "OpenEventButton", controller, "GoToLVL2");
+                PrefabOnClick(Child(start.gameObject, "OpenEventButton"), controller, "GoToLVL2");
                 GameObject tiers = Child(start.gameObject, "RewardTiers");
                 foreach (string list in new[] { "rewardsRanks", "rewardsQuantitySoft", "rewardsQuantityHard" })
                 {
-                    SetList(start, list, Enumerable.Range(1, 3).Select(i => Child(tiers, list + i).AddComponent<TMPro.TextMeshProUGUI>()).ToList());
+                    SetList(start, list, Enumerable.Range(1, 3).Select(i => Label(tiers, list + i)).ToList());
                 }
                 if (start.GetType().GetField("rewardsSoftIcon", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic) != null)
                 {
-                    SetList(start, "rewardsSoftIcon", Enumerable.Range(1, 3).Select(i => Child(tiers, "rewardsSoftIcon" + i).AddComponent<Image>()).ToList());
-                    SetList(start, "rewardsHardIcon", Enumerable.Range(1, 3).Select(i => Child(tiers, "rewardsHardIcon" + i).AddComponent<Image>()).ToList());
+                    SetList(start, "rewardsSoftIcon", Enumerable.Range(1, 3).Select(i => AddChild<Image>(tiers, "rewardsSoftIcon" + i)).ToList());
+                    SetList(start, "rewardsHardIcon", Enumerable.Range(1, 3).Select(i => AddChild<Image>(tiers, "rewardsHardIcon" + i)).ToList());
                 }
             }
             if (claim != null)
             {
-                Button button = PrefabButton(claim.gameObject, "ClaimButton", controller, "ClaimEventReward");
-                Set(claim, "ClaimButtonText", Child(button.gameObject, "ClaimButtonText").AddComponent<TMPro.TextMeshProUGUI>());
+                Button button = PrefabOnClick(Child(claim.gameObject, "ClaimButton"), controller, "ClaimEventReward");
+                Set(claim, "ClaimButtonText", Label(button.gameObject, "ClaimButtonText"));
             }
             EngineHost.FillPlaceholders(prefab);
             return prefab;
@@ -166,16 +165,14 @@ namespace Host
         /// </summary>
         static void WireHub(GameObject canvas)
         {
-            Type managerType = FindType("FENVALINScreenManager");
-            Component manager = managerType == null ? null : canvas.GetComponent(managerType);
-            Component main = manager == null ? null : Get(manager, "MainScreen") as Component;
+            Component manager = ComponentOf(canvas, "FENVALINScreenManager");
+            Component main = Get(manager, "MainScreen") as Component;
             if (main == null) return;
             Set(manager, "currentScreen", main);
             GameObject hub = main.gameObject;
 
-            Component panel = AddChild(hub, "HubPages", "DraggedPanel");
-            GameObject pages = Child(panel.gameObject, "HubPagesContainer");
-            Set(panel, "RectDraggedContainer", pages.transform);
+            GameObject pages;
+            Component panel = Dragged(hub, "HubPages", out pages, "HubPagesContainer");
             GameObject hubPage = Child(pages, "HubPage");
             GameObject careerPage = Child(pages, "CareerPage");
             SetList(panel, "starterContents", new[] { hubPage.transform, careerPage.transform });
@@ -189,10 +186,10 @@ namespace Host
             Set(main, "DraggedPanel", panel);
             Set(main, "panelMiddle", pages);
             Set(main, "panelBottomButtons", dots);
-            Set(main, "sliderButtonPrefab", HubPrefab("HubCardDot", "SliderButton"));
+            Set(main, "sliderButtonPrefab", FilledPrefab("HubCardDot", "SliderButton"));
             Set(main, "multiEventPrefab", HubEventCardPrefab("MultiEventCard", "WeeklyEventController", "WeeklyEventStartScreen", "WeeklyEventClaimRewardScreen"));
             Set(main, "dailyChallengePrefab", HubEventCardPrefab("DailyChallengeCard", "DailyChallengeController", "DailyChallengeStartScreen", "DailyChallengeClaimRewardScreen"));
-            Set(main, "CareerLabel", Child(hubPage, "CareerLabel").AddComponent<TMPro.TextMeshProUGUI>());
+            Set(main, "CareerLabel", Label(hubPage, "CareerLabel"));
             Set(main, "LeftArrow", OnClick(Child(hub, "LeftArrow"), main, "ArrowTapped", true).gameObject);
             Set(main, "RightArrow", OnClick(Child(hub, "RightArrow"), main, "ArrowTapped", false).gameObject);
             GameObject daily = Child(hubPage, "DailyChallengeButton");
@@ -207,7 +204,7 @@ namespace Host
             GameObject cardPrefab = EngineHost.CreatePrefab("CareerStepCard");
             Component card = Add(cardPrefab, "CompetitionStepCardView");
             cardPrefab.AddComponent<LayoutElement>().preferredWidth = 1007f;
-            Set(card, "mainButton", Child(cardPrefab, "CareerStepButton").AddComponent<Button>());
+            Set(card, "mainButton", AddChild<Button>(cardPrefab, "CareerStepButton"));
             EngineHost.FillPlaceholders(cardPrefab);
             Set(cards, "cardPrefab", cardPrefab);
             Set(cards, "contentPanel", cards.transform);
@@ -222,10 +219,10 @@ namespace Host
                 Type linkedType = hud.GetType().GetNestedType("LinkedHUD");
                 GameObject topBar = Child(hud.gameObject, "TopBar");
                 Component currency = AddChild(topBar, "Currencies", "CurrencyController");
-                Set(currency, "LabelSoftCurrency", Child(currency.gameObject, "SoftCurrency").AddComponent<TMPro.TextMeshProUGUI>());
-                Set(currency, "LabelHardCurrency", Child(currency.gameObject, "HardCurrency").AddComponent<TMPro.TextMeshProUGUI>());
-                Set(hud, "LabelLevel", Child(topBar, "Level").AddComponent<TMPro.TextMeshProUGUI>());
-                Set(hud, "profileIcon", Child(topBar, "LevelRing").AddComponent<Image>());
+                Set(currency, "LabelSoftCurrency", Label(currency.gameObject, "SoftCurrency"));
+                Set(currency, "LabelHardCurrency", Label(currency.gameObject, "HardCurrency"));
+                Set(hud, "LabelLevel", Label(topBar, "Level"));
+                Set(hud, "profileIcon", AddChild<Image>(topBar, "LevelRing"));
                 OnClick(Child(topBar, "HomeButton"), manager, "ToMainHub");
                 OnClick(Child(topBar, "BackButton"), manager, "CustomPrevScreen");
                 object top = Activator.CreateInstance(linkedType);
@@ -245,119 +242,38 @@ namespace Host
                 SetList(hud, "linkedHUDBottom", new[] { bottom });
             }
 
-            GameObject modals = EngineHost.AllGameObjects().LastOrDefault(g => g.name == "ModalManager" && g.transform.parent == null);
-            Transform quitObject = modals == null ? null : modals.transform.Find("QuitModal");
-            Component quit = quitObject == null ? null : quitObject.GetComponent(FindType("QuitModalController"));
+            Component quit = FindModal("QuitModal", "QuitModalController");
             if (quit != null) Set(quit, "confirmButton", OnClick(Child(quit.gameObject, "QuitYesButton"), manager, "QuitGame"));
         }
 
-        // ---- j8b: the bike screen, the training and morale pages of TeamManagment, the morale shop page of ShopScreen and
+        // ---- The bike screen, the training and morale pages of TeamManagment, the morale shop page of ShopScreen and
         // their modals (BikePartUpgradeModal, ChoiceTrainingModal, BenefitsTrainingModal, MoraleItemsReceivedModal,
         // MoraleItemBuyConfirmationPopup) ----
 
         /// <summary>
-        /// A listener set in the inspector (a persistent call): when it wakes it adds target.method() to the Button of its object.
-        /// Being a serialized component it is copied by Instantiate with target pointing into the copy, as the engine does with
-        /// a prefab's listeners (listeners added in code are not copied).
+        /// A card prefab carrying viewType: cardRect, canvasGroup and its action button (a prefab listener to the card's
+        /// clickMethod when given).
         /// </summary>
-        public sealed class PersistentCall : MonoBehaviour
+        static GameObject CardPrefab(string name, string viewType, string buttonName = "CardActionButton", string clickMethod = null)
         {
-            public Component target;
-            public string method;
-
-            void Awake()
-            {
-                Button button = GetComponent<Button>() ?? gameObject.AddComponent<Button>();
-                Component t = target;
-                string m = method;
-                button.onClick.AddListener(() =>
-                {
-                    try
-                    {
-                        t.GetType().GetMethod(m, Type.EmptyTypes).Invoke(t, null);
-                    }
-                    catch (System.Reflection.TargetInvocationException e)
-                    {
-                        Debug.LogException(e.InnerException ?? e);
-                    }
-                });
-            }
-        }
-
-        /// <summary>A button on a new child of a prefab whose click runs target.method() in each copy.</summary>
-        static Button PrefabButton(GameObject parent, string name, Component target, string method)
-        {
-            GameObject go = Child(parent, name);
-            Button button = go.AddComponent<Button>();
-            PersistentCall call = go.AddComponent<PersistentCall>();
-            call.target = target;
-            call.method = method;
-            return button;
-        }
-
-        static T Ui<T>(GameObject parent, string name) where T : Component
-        {
-            return Child(parent, name).AddComponent<T>();
-        }
-
-        /// <summary>The child named name of parent, made when missing (pages shared with another helper's wiring).</summary>
-        static GameObject Node(GameObject parent, string name)
-        {
-            Transform t = parent.transform.Find(name);
-            return t != null ? t.gameObject : Child(parent, name);
-        }
-
-        /// <summary>
-        /// The MainMenu modal named name (made and added to the ModalManager when the list lacks it), active so that it wakes
-        /// with the scene and hides itself when it starts, as AbstractModalController expects.
-        /// </summary>
-        static Component J8bModal(string name, string typeName)
-        {
-            GameObject root = null;
-            foreach (GameObject g in EngineHost.AllGameObjects())
-            {
-                if (g.name == "ModalManager" && g.transform.parent == null) root = g;
-            }
-            if (root == null) return null;
-            Transform t = root.transform.Find(name);
-            Component modal = t != null ? t.GetComponent(FindType(typeName)) : AddChild(root, name, typeName);
-            if (t == null && modal != null)
-            {
-                Component manager = root.GetComponent(FindType("ModalManager"));
-                ((System.Collections.IList)Get(manager, "modalNames")).Add(name);
-                ((System.Collections.IList)Get(manager, "modals")).Add(modal);
-            }
-            if (modal != null) modal.gameObject.SetActive(true);
-            return modal;
-        }
-
-        /// <summary>The modal's confirm and close buttons wired to its methods, unless the ModalManager's builder made them.</summary>
-        static void ModalButtons(Component modal, string confirmMethod, string closeMethod)
-        {
-            if (modal == null) return;
-            if (Get(modal, "confirmButton") == null)
-            {
-                Button confirm = OnClick(Child(modal.gameObject, "confirmButton"), modal, confirmMethod);
-                Set(modal, "confirmButton", confirm);
-            }
-            if (Get(modal, "buttonClose") == null && closeMethod != null)
-            {
-                Set(modal, "buttonClose", OnClick(Child(modal.gameObject, "buttonClose"), modal, closeMethod));
-            }
+            GameObject prefab = EngineHost.CreatePrefab(name);
+            Component card = Add(prefab, viewType);
+            if (card == null) return prefab;
+            Set(card, "cardRect", prefab.transform);
+            Set(card, "canvasGroup", prefab.AddComponent<CanvasGroup>());
+            Set(card, "actionButton", clickMethod == null ? AddChild<Button>(prefab, buttonName) : PrefabOnClick(Child(prefab, buttonName), card, clickMethod));
+            return prefab;
         }
 
         /// <summary>
         /// A rider card prefab (CyclistCardView): its action button, and the nine card backgrounds and text colours (bronze,
         /// silver, gold at three levels each) and the two morale gauge emitters that buildCard indexes.
         /// </summary>
-        static GameObject J8bCardPrefab()
+        static GameObject CyclistCardPrefab()
         {
-            GameObject prefab = EngineHost.CreatePrefab("CyclistCard");
-            Component card = Add(prefab, "CyclistCardView");
+            GameObject prefab = CardPrefab("CyclistCard", "CyclistCardView");
+            Component card = ComponentOf(prefab, "CyclistCardView");
             if (card == null) return prefab;
-            Set(card, "cardRect", prefab.transform);
-            Set(card, "canvasGroup", prefab.AddComponent<CanvasGroup>());
-            Set(card, "actionButton", Ui<Button>(prefab, "CardActionButton"));
             Type background = card.GetType().GetNestedType("BackgroundData");
             List<object> backgrounds = new List<object>();
             List<object> colours = new List<object>();
@@ -379,31 +295,39 @@ namespace Host
         /// </summary>
         static GameObject MoraleCardPrefab(string buttonName)
         {
-            GameObject prefab = EngineHost.CreatePrefab("MoraleItemCard");
-            Component card = Add(prefab, "MoraleItemCardView");
+            GameObject prefab = CardPrefab("MoraleItemCard", "MoraleItemCardView", buttonName, "Clicked");
+            Component card = ComponentOf(prefab, "MoraleItemCardView");
             if (card == null) return prefab;
-            Set(card, "cardRect", prefab.transform);
-            Set(card, "canvasGroup", prefab.AddComponent<CanvasGroup>());
-            Set(card, "actionButton", PrefabButton(prefab, buttonName, card, "Clicked"));
-            Set(card, "textLabel", Ui<TMPro.TextMeshProUGUI>(prefab, "ItemName"));
-            Set(card, "valueLabel", Ui<TMPro.TextMeshProUGUI>(prefab, "MoraleBonus"));
-            Set(card, "quantityLabel", Ui<TMPro.TextMeshProUGUI>(prefab, "Quantity"));
-            Set(card, "assignLabel", Ui<TMPro.TextMeshProUGUI>(Child(prefab, "AssignRow"), "AssignTo"));
-            Set(card, "costLabel", Ui<TMPro.TextMeshProUGUI>(Child(prefab, "CostRow"), "Cost"));
+            Set(card, "textLabel", Label(prefab, "ItemName"));
+            Set(card, "valueLabel", Label(prefab, "MoraleBonus"));
+            Set(card, "quantityLabel", Label(prefab, "Quantity"));
+            Set(card, "assignLabel", Label(Child(prefab, "AssignRow"), "AssignTo"));
+            Set(card, "costLabel", Label(Child(prefab, "CostRow"), "Cost"));
             return prefab;
         }
 
-        /// <summary>A CardsScroller laying out rows x cols copies of cardPrefab (page buttons held still: snap on).</summary>
-        static Component Scroller(GameObject parent, GameObject cardPrefab, int rows, int cols)
+        /// <summary>
+        /// A CardsScroller on the child name laying out rows x cols copies of cardPrefab in its child "Cards" (snap on); with
+        /// pageButtons, paged by the buttons name+"Next"/name+"Prev".
+        /// </summary>
+        static Component CardsScroller(GameObject parent, string name, GameObject cardPrefab, int rows, int cols, bool pageButtons)
         {
-            Component scroller = AddChild(parent, "Scroller", "CardsScroller");
+            Component scroller = AddChild(parent, name, "CardsScroller");
+            if (scroller == null) return null;
+            GameObject go = scroller.gameObject;
             Set(scroller, "cardPrefab", cardPrefab);
             Set(scroller, "rows", rows);
             Set(scroller, "cols", cols);
             Set(scroller, "cardsOnScreenHorizontal", cols);
             Set(scroller, "cardsOnScreenVertical", rows);
             Set(scroller, "snap", true);
-            if (scroller != null) Set(scroller, "parentPanel", Child(scroller.gameObject, "Cards").transform);
+            Set(scroller, "parentPanel", Child(go, "Cards").transform);
+            if (pageButtons)
+            {
+                Set(scroller, "parentRectTransform", go.transform);
+                Set(scroller, "nextButton", AddChild<Button>(go, name + "Next"));
+                Set(scroller, "prevButton", AddChild<Button>(go, name + "Prev"));
+            }
             return scroller;
         }
 
@@ -413,15 +337,9 @@ namespace Host
         /// </summary>
         static Component OneStepTutorial(GameObject parent, string name, string typeName, string label, Component screen)
         {
-            Component tutorial = AddChild(parent, name, typeName, false);
+            Component tutorial = TutorialPanel(parent, name, typeName, label, screen);
             if (tutorial == null) return null;
-            Set(tutorial, "Label", label);
-            Set(tutorial, "Screen", screen);
-            Set(tutorial, "MainAnimator", tutorial.gameObject.AddComponent<Animator>());
-            object step = Activator.CreateInstance(FindType("TutorialMainScreenController").GetNestedType("TutorialStep"));
-            Set(step, "MainAnimationTrigger", "Show");
-            SetList(step, "ListAnimatorSteps", new[] { Ui<Animator>(tutorial.gameObject, "Step1") });
-            SetList(tutorial, "ListTutorialSteps", new[] { step });
+            SetList(tutorial, "ListTutorialSteps", new[] { TutorialStep(new[] { AddChild<Animator>(tutorial.gameObject, "Step1") }) });
             return tutorial;
         }
 
@@ -433,8 +351,7 @@ namespace Host
         /// </summary>
         static void WireBikeScreen(GameObject canvas)
         {
-            Transform screenObject = canvas.transform.Find("BikeScreen");
-            Component screen = screenObject == null ? null : screenObject.GetComponent(FindType("BikeScreen"));
+            Component screen = ScreenOn(canvas, "BikeScreen", "BikeScreen");
             if (screen == null) return;
             GameObject go = screen.gameObject;
             Component bike = AddChild(go, "BikeManagement", "BikeManagementController");
@@ -442,7 +359,7 @@ namespace Host
             GameObject b = bike.gameObject;
             Set(screen, "bikeManagementController", bike);
             Set(screen, "parentCanvasGroup", go.GetComponent<CanvasGroup>() ?? go.AddComponent<CanvasGroup>());
-            Set(bike, "screenManager", canvas.GetComponent(FindType("FENVALINScreenManager")));
+            Set(bike, "screenManager", ComponentOf(canvas, "FENVALINScreenManager"));
             Set(bike, "BikeScreen", screen);
 
             string[] stats = { "FlatStat", "MountainStat", "FinishingStat", "AerodynamicsStat" };
@@ -462,8 +379,8 @@ namespace Host
                 Set(panel, "canvasGroup", panel.gameObject.AddComponent<CanvasGroup>());
                 Set(panel, "rectTransform", panel.transform);
                 Set(panel, "button", panel.gameObject.AddComponent<Button>());
-                Set(panel, "title", Ui<TMPro.TextMeshProUGUI>(panel.gameObject, "PartName"));
-                Set(panel, "level", Ui<TMPro.TextMeshProUGUI>(panel.gameObject, "PartLevel"));
+                Set(panel, "title", Label(panel.gameObject, "PartName"));
+                Set(panel, "level", Label(panel.gameObject, "PartLevel"));
                 Set(panel, "warningContent", Child(panel.gameObject, "UpgradeAvailable"));
                 panels.Add(panel);
                 Component part = AddChild(drawing, parts[i] + "OnBike", "InBikePartView");
@@ -475,7 +392,7 @@ namespace Host
             }
             SetList(bike, "partsPanelList", panels);
             SetList(bike, "inBikePartList", onBike);
-            Set(bike, "bikeLevelLabel", Ui<TMPro.TextMeshProUGUI>(b, "BikeLevel"));
+            Set(bike, "bikeLevelLabel", Label(b, "BikeLevel"));
 
             GameObject buyPanel = Child(b, "BuyPanel");
             buyPanel.AddComponent<AspectRatioFitter>();
@@ -483,31 +400,31 @@ namespace Host
             Set(bike, "buyPanelCanvasGroup", buyPanel.AddComponent<CanvasGroup>());
             Set(bike, "buyPanelContent", Child(buyPanel, "Content").transform);
             Set(bike, "purchaseContainer", Child(buyPanel, "PurchaseContainer").transform);
-            Set(bike, "titleLabel", Ui<TMPro.TextMeshProUGUI>(buyPanel, "PartTitle"));
-            Set(bike, "partLevelLabel", Ui<TMPro.TextMeshProUGUI>(buyPanel, "NextLevel"));
-            Set(bike, "descriptionLabel", Ui<TMPro.TextMeshProUGUI>(buyPanel, "NextPartName"));
-            Set(bike, "purchaseImage", Ui<Image>(buyPanel, "NextPartImage"));
+            Set(bike, "titleLabel", Label(buyPanel, "PartTitle"));
+            Set(bike, "partLevelLabel", Label(buyPanel, "NextLevel"));
+            Set(bike, "descriptionLabel", Label(buyPanel, "NextPartName"));
+            Set(bike, "purchaseImage", AddChild<Image>(buyPanel, "NextPartImage"));
             GameObject possible = Child(buyPanel, "PossibleBuy");
             Set(bike, "possibleBuy", possible);
-            Button upgrade = Ui<Button>(possible, "UpgradeButton");
+            Button upgrade = AddChild<Button>(possible, "UpgradeButton");
             Set(bike, "purchaseUpgradeButton", upgrade);
-            Set(bike, "purchaseButtonLabel", Ui<TMPro.TextMeshProUGUI>(upgrade.gameObject, "UpgradePrice"));
+            Set(bike, "purchaseButtonLabel", Label(upgrade.gameObject, "UpgradePrice"));
             Set(bike, "notPossibleBuy", Child(buyPanel, "MaxLevelReached"));
             GameObject closer = Child(b, "ClosePurchase");
             Set(bike, "closeModalCanvasGroup", closer.AddComponent<CanvasGroup>());
-            Set(bike, "closePurchaseButton", Ui<Button>(closer, "ClosePurchaseButton"));
+            Set(bike, "closePurchaseButton", AddChild<Button>(closer, "ClosePurchaseButton"));
 
             Set(screen, "Tutorial", OneStepTutorial(go, "BikeTutorial", "TutorialBikeScreenController", "BIKE", screen));
 
-            Component modal = J8bModal("BikePartUpgradeModal", "BikePartUpgradeModalController");
+            Component modal = ActiveModal("BikePartUpgradeModal", "BikePartUpgradeModalController");
             ModalButtons(modal, "onConfirm", "Close");
             if (modal != null)
             {
                 Component confirm = (Component)Get(modal, "confirmButton");
-                Set(modal, "buttonLabel", Ui<TMPro.TextMeshProUGUI>(confirm.gameObject, "UpgradePrice"));
-                Set(modal, "titleLabel", Ui<TMPro.TextMeshProUGUI>(modal.gameObject, "NextPartName"));
-                Set(modal, "CurrentLevel", Ui<TMPro.TextMeshProUGUI>(modal.gameObject, "CurrentLevel"));
-                Set(modal, "NextLevel", Ui<TMPro.TextMeshProUGUI>(modal.gameObject, "NextLevel"));
+                Set(modal, "buttonLabel", Label(confirm.gameObject, "UpgradePrice"));
+                Set(modal, "titleLabel", Label(modal.gameObject, "NextPartName"));
+                Set(modal, "CurrentLevel", Label(modal.gameObject, "CurrentLevel"));
+                Set(modal, "NextLevel", Label(modal.gameObject, "NextLevel"));
                 Set(modal, "loader", Child(modal.gameObject, "Loader", false));
             }
         }
@@ -520,10 +437,9 @@ namespace Host
         /// </summary>
         static void WireTraining(GameObject canvas, GameObject cardPrefab)
         {
-            Transform teamObject = canvas.transform.Find("TeamManagment");
-            Component team = teamObject == null ? null : teamObject.GetComponent(FindType("TeamManagmentScreen"));
+            Component team = ScreenOn(canvas, "TeamManagment", "TeamManagmentScreen");
             if (team == null) return;
-            GameObject page = Node(team.gameObject, "TrainingPage");
+            GameObject page = ChildAt(team.gameObject, "TrainingPage");
             Component training = Add(page, "TrainingController");
             if (training == null) return;
             Set(team, "trainingController", training);
@@ -541,62 +457,62 @@ namespace Host
             Set(slot, "cardContainer", Child(panelCard, "CardContainer").transform);
             // The slot's card is cleared (stopThinking -> updateState) before any rider is built into it: shown as part of a
             // set (inTemSet) it needs no rider, where the default buy state reads the rider's cost.
-            GameObject slotCard = J8bCardPrefab();
+            GameObject slotCard = CyclistCardPrefab();
             Set(slotCard.GetComponent(FindType("CyclistCardView")), "inTemSet", true);
             Set(slot, "cardPrefab", slotCard);
             GameObject buttons = Child(panelCard, "SlotButtons");
             Set(slot, "buttonsContainer", buttons);
-            Button speedUp = PrefabButton(buttons, "SpeedUpButton", slot, "SpeedUp");
+            Button speedUp = PrefabOnClick(Child(buttons, "SpeedUpButton"), slot, "SpeedUp");
             Set(slot, "speedUpButton", speedUp);
-            Set(slot, "hardCurrency", Ui<TMPro.TextMeshProUGUI>(speedUp.gameObject, "SpeedUpPrice"));
-            Set(slot, "benefitsButton", PrefabButton(buttons, "BenefitsButton", slot, "SeeBenefits"));
-            Set(slot, "trainingButton", Ui<Button>(buttons, "TrainingButton"));
+            Set(slot, "hardCurrency", Label(speedUp.gameObject, "SpeedUpPrice"));
+            Set(slot, "benefitsButton", PrefabOnClick(Child(buttons, "BenefitsButton"), slot, "SeeBenefits"));
+            Set(slot, "trainingButton", AddChild<Button>(buttons, "TrainingButton"));
             GameObject addView = Child(panelAdd, "AddButtonView");
             Set(slot, "addButtonView", addView);
-            Set(slot, "addButton", Ui<Button>(addView, "AddButton"));
-            Set(slot, "reachButton", Ui<Button>(panelReach, "ReachButton"));
-            Set(slot, "reachLabel", Ui<TMPro.TextMeshProUGUI>(panelReach, "ReachLabel"));
-            Button unlock = PrefabButton(panelReach, "UnlockSlotButton", slot, "UnlockWithHardCurrencyClick");
+            Set(slot, "addButton", AddChild<Button>(addView, "AddButton"));
+            Set(slot, "reachButton", AddChild<Button>(panelReach, "ReachButton"));
+            Set(slot, "reachLabel", Label(panelReach, "ReachLabel"));
+            Button unlock = PrefabOnClick(Child(panelReach, "UnlockSlotButton"), slot, "UnlockWithHardCurrencyClick");
             Set(slot, "unlockWithHardCurrencyButton", unlock);
-            Set(slot, "unlockWithHardCurrencyLabel", Ui<TMPro.TextMeshProUGUI>(unlock.gameObject, "UnlockPrice"));
+            Set(slot, "unlockWithHardCurrencyLabel", Label(unlock.gameObject, "UnlockPrice"));
             Set(slot, "loader", Child(prefab, "Loader"));
             Set(training, "TrainingSlotPrefab", prefab);
 
-            Component choice = J8bModal("ChoiceTrainingModal", "ChoiceTrainingModalController");
+            Component choice = ActiveModal("ChoiceTrainingModal", "ChoiceTrainingModalController");
             ModalButtons(choice, "onConfirm", "Close");
             if (choice != null)
             {
                 GameObject m = choice.gameObject;
-                Set(choice, "titleLabel", Ui<TMPro.TextMeshProUGUI>(m, "RiderName"));
-                Set(choice, "levelLabel", Ui<TMPro.TextMeshProUGUI>(m, "TrainingLevel"));
-                Set(choice, "topLabel", Ui<TMPro.TextMeshProUGUI>(m, "ToLevel"));
-                Set(choice, "timerLabel", Ui<TMPro.TextMeshProUGUI>(m, "Duration"));
-                Set(choice, "softLabel", Ui<TMPro.TextMeshProUGUI>(((Component)Get(choice, "confirmButton")).gameObject, "TrainingPrice"));
+                Set(choice, "titleLabel", Label(m, "RiderName"));
+                Set(choice, "levelLabel", Label(m, "TrainingLevel"));
+                Set(choice, "topLabel", Label(m, "ToLevel"));
+                Set(choice, "timerLabel", Label(m, "Duration"));
+                Set(choice, "softLabel", Label(((Component)Get(choice, "confirmButton")).gameObject, "TrainingPrice"));
                 Set(choice, "loader", Child(m, "Loader", false));
                 List<Component> views = new List<Component>();
                 foreach (string s in new[] { "Flat", "Mountain", "Determination", "Cooperation", "Finishing" })
                 {
                     Component view = AddChild(m, s + "Gain", "StatsTrainingView");
-                    Set(view, "valueLabel", Ui<TMPro.TextMeshProUGUI>(view.gameObject, "Value"));
+                    Set(view, "valueLabel", Label(view.gameObject, "Value"));
                     views.Add(view);
                 }
                 SetList(choice, "statsTrainingList", views);
             }
 
-            Component benefits = J8bModal("BenefitsTrainingModal", "BenefitsTrainingModalController");
+            Component benefits = ActiveModal("BenefitsTrainingModal", "BenefitsTrainingModalController");
             ModalButtons(benefits, "onConfirm", "Close");
             if (benefits != null)
             {
                 GameObject m = benefits.gameObject;
                 Set(benefits, "PrefabCard", cardPrefab);
                 Set(benefits, "RectCardContainer", Child(m, "CardContainer").transform);
-                Set(benefits, "titleLabel", Ui<TMPro.TextMeshProUGUI>(m, "RiderAndLevel"));
+                Set(benefits, "titleLabel", Label(m, "RiderAndLevel"));
                 Set(benefits, "loader", Child(m, "Loader", false));
                 foreach (string s in new[] { "Flat", "Mountain", "Cooperation", "Determination", "Finishing" })
                 {
                     GameObject row = Child(m, s + "Benefit");
                     Set(benefits, "plus" + s + "EffectContainer", row.AddComponent<CanvasGroup>());
-                    Set(benefits, "plus" + s + "Effect", Ui<TMPro.TextMeshProUGUI>(row, "Gain"));
+                    Set(benefits, "plus" + s + "Effect", Label(row, "Gain"));
                 }
             }
         }
@@ -609,11 +525,10 @@ namespace Host
         /// </summary>
         static void WireMorale(GameObject canvas, GameObject cardPrefab)
         {
-            Transform teamObject = canvas.transform.Find("TeamManagment");
-            Component team = teamObject == null ? null : teamObject.GetComponent(FindType("TeamManagmentScreen"));
+            Component team = ScreenOn(canvas, "TeamManagment", "TeamManagmentScreen");
             if (team != null)
             {
-                GameObject page = Node(team.gameObject, "MoralePage");
+                GameObject page = ChildAt(team.gameObject, "MoralePage");
                 Component morale = Add(page, "MoraleController");
                 if (morale != null)
                 {
@@ -633,29 +548,29 @@ namespace Host
                     Set(morale, "moraleItemsList", list);
                     Set(list, "moraleController", morale);
                     Set(list, "teamManagementScreen", team);
-                    Set(list, "scroller", Scroller(list.gameObject, MoraleCardPrefab("MoraleItemButton"), 2, 2));
+                    Set(list, "scroller", CardsScroller(list.gameObject, "Scroller", MoraleCardPrefab("MoraleItemButton"), 2, 2, false));
                 }
             }
 
             Transform shopObject = canvas.transform.Find("ShopScreen");
             if (shopObject != null)
             {
-                GameObject page = Node(shopObject.gameObject, "MoraleShopPage");
+                GameObject page = ChildAt(shopObject.gameObject, "MoraleShopPage");
                 Component shop = Add(page, "MoraleItemsShop");
                 Set(shop, "teamManagementScreen", team);
-                Set(shop, "scroller", Scroller(page, MoraleCardPrefab("MoraleOfferButton"), 2, 2));
+                Set(shop, "scroller", CardsScroller(page, "Scroller", MoraleCardPrefab("MoraleOfferButton"), 2, 2, false));
             }
 
-            Component buy = J8bModal("MoraleItemBuyConfirmationPopup", "MoraleItemBuyConfirmationPopup");
+            Component buy = ActiveModal("MoraleItemBuyConfirmationPopup", "MoraleItemBuyConfirmationPopup");
             ModalButtons(buy, "CustomConfirm", "CustomClose");
             if (buy != null)
             {
                 Set(buy, "moraleItemsCardPrefab", MoraleCardPrefab("MoraleCardButton"));
                 Set(buy, "cardsParent", Child(buy.gameObject, "Offer").transform);
-                Set(buy, "costLabel", Ui<TMPro.TextMeshProUGUI>(((Component)Get(buy, "confirmButton")).gameObject, "Price"));
+                Set(buy, "costLabel", Label(((Component)Get(buy, "confirmButton")).gameObject, "Price"));
             }
 
-            Component received = J8bModal("MoraleItemsReceivedModal", "MoraleItemsReceivedModal");
+            Component received = ActiveModal("MoraleItemsReceivedModal", "MoraleItemsReceivedModal");
             ModalButtons(received, "CustomConfirm", null);
             if (received != null)
             {
@@ -664,66 +579,42 @@ namespace Host
             }
         }
 
-        /// <summary>j8b's part of the MainMenu scene: bike, training and morale (one rider card prefab for the benefits modal and the morale page).</summary>
+        /// <summary>The bike screen, training and morale (one rider card prefab for the benefits modal and the morale page).</summary>
         static void WireBikeTrainingMorale(GameObject canvas)
         {
-            GameObject cardPrefab = J8bCardPrefab();
+            GameObject cardPrefab = CyclistCardPrefab();
             WireBikeScreen(canvas);
             WireTraining(canvas, cardPrefab);
             WireMorale(canvas, cardPrefab);
         }
 
-        // ---- j9b: leagues, options, survey and their modals ----
-
-        /// <summary>The (inactive) modal object named name under this scene's ModalManager.</summary>
-        static Component J9bModal(string name, string typeName)
-        {
-            Type t = FindType(typeName);
-            GameObject modal = EngineHost.AllGameObjects().LastOrDefault(g => g.name == name && g.transform.parent != null && g.transform.parent.name == "ModalManager");
-            return modal == null || t == null ? null : modal.GetComponent(t);
-        }
-
-        /// <summary>A text nested two levels under the modal (row/box/label): the modal hides the label's row when its amount is 0.</summary>
-        static TMPro.TextMeshProUGUI J9bRowLabel(Component modal, string row)
-        {
-            return Child(Child(modal.gameObject, row), row + "Box").AddComponent<TMPro.TextMeshProUGUI>();
-        }
-
-        /// <summary>A row prefab (outside the scene, copied by Instantiate) carrying the component typeName; its references get placeholders.</summary>
-        static GameObject J9bPrefab(string name, string typeName)
-        {
-            GameObject prefab = EngineHost.CreatePrefab(name);
-            Add(prefab, typeName);
-            return prefab;
-        }
+        // ---- Leagues, options, survey and their modals ----
 
         /// <summary>
-        /// j9b: the leagues screen (group ranking, leagues info and global ranking pages in its dragged panel, ranking and league
+        /// The leagues screen (group ranking, leagues info and global ranking pages in its dragged panel, ranking and league
         /// rows from prefabs, tabs and back), the hub's leagues button, the options screen (sound, music and notification
         /// switches, Facebook connect/log out, profile id, back) opened from the HUD's OptionsButton, the survey handler's web view,
         /// and the buttons of the league rewards, survey question, survey reward and merge modals.
         /// </summary>
         static void WireLeaguesOptionsSurvey(GameObject canvas)
         {
-            Type managerType = FindType("FENVALINScreenManager");
-            Component manager = managerType == null ? null : canvas.GetComponent(managerType);
+            Component manager = ComponentOf(canvas, "FENVALINScreenManager");
             if (manager == null) return;
 
             Component leagues = Get(manager, "LeaguesScreen") as Component;
             if (leagues != null)
             {
                 GameObject screen = leagues.gameObject;
-                Component panel = AddChild(screen, "LeaguesPages", "DraggedPanel");
-                GameObject pages = Child(panel.gameObject, "LeaguesPagesContainer");
-                Set(panel, "RectDraggedContainer", pages.transform);
+                GameObject pages;
+                Component panel = Dragged(screen, "LeaguesPages", out pages, "LeaguesPagesContainer");
                 Component group = AddChild(pages, "GroupRankingPage", "LeaguesScreenGroupRanking");
-                Set(group, "rankingRowPrefab", J9bPrefab("GroupRankingRow", "RankingDetailContainer"));
+                Set(group, "rankingRowPrefab", Prefab("GroupRankingRow", "RankingDetailContainer"));
                 Set(group, "rankingRowsParent", Child(group.gameObject, "GroupRankingRows"));
                 Component info = AddChild(pages, "LeaguesInfoPage", "LeaguesScreenLeaguesInfo");
-                Set(info, "leagueInfoPrefab", J9bPrefab("LeagueInfoRow", "LeagueInfoUI"));
+                Set(info, "leagueInfoPrefab", Prefab("LeagueInfoRow", "LeagueInfoUI"));
                 Set(info, "leagueInfoParent", Child(info.gameObject, "LeagueInfoRows"));
                 Component global = AddChild(pages, "GlobalRankingPage", "LeaguesScreenGlobalsRanking");
-                Set(global, "rankingRowPrefab", J9bPrefab("GlobalRankingRow", "RankingDetailContainer"));
+                Set(global, "rankingRowPrefab", Prefab("GlobalRankingRow", "RankingDetailContainer"));
                 Set(global, "rankingRowsParent", Child(global.gameObject, "GlobalRankingRows"));
                 GameObject empty = Child(global.gameObject, "NoBestPlayersYet");
                 Set(global, "emptyRankingInfoParent", empty);
@@ -750,40 +641,35 @@ namespace Host
                     OnClick(button.gameObject, button, "Clicked");
                     GameObject state = Child(button.gameObject, "LeagueAndRank");
                     Set(button, "defaultStateParent", state);
-                    Set(button, "leagueLabel", Child(state, "leagueLabel").AddComponent<TMPro.TextMeshProUGUI>());
-                    Set(button, "rankLabel", Child(state, "rankLabel").AddComponent<TMPro.TextMeshProUGUI>());
+                    Set(button, "leagueLabel", Label(state, "leagueLabel"));
+                    Set(button, "rankLabel", Label(state, "rankLabel"));
                 }
                 Set(main, "leaguesButton", button);
             }
 
-            Transform optionsObject = canvas.transform.Find("OptionsScreen");
-            Type optionsType = FindType("OptionsScreen");
-            Component options = optionsObject == null || optionsType == null ? null : optionsObject.GetComponent(optionsType);
+            Component options = ScreenOn(canvas, "OptionsScreen", "OptionsScreen");
             if (options != null)
             {
                 GameObject screen = options.gameObject;
                 foreach (string[] s in new[] { new[] { "ButtonSFX", "SoundSwitch" }, new[] { "ButtonMusic", "MusicSwitch" }, new[] { "ButtonNotifications", "NotificationsSwitch" } })
                 {
-                    Component slider = AddChild(screen, s[1], "SliderButton");
-                    if (slider == null) continue;
-                    Set(slider, "button", slider.gameObject.AddComponent<Button>());
-                    Set(options, s[0], slider);
+                    Set(options, s[0], Tab(screen, s[1], "SliderButton"));
                 }
                 GameObject logIn = Child(screen, "FacebookLogInPanel");
                 Set(options, "FBLogInContainer", logIn);
-                Set(options, "ButtonLogin", Child(logIn, "OptionsFacebookButton").AddComponent<Button>());
+                Set(options, "ButtonLogin", AddChild<Button>(logIn, "OptionsFacebookButton"));
                 GameObject logged = Child(screen, "FacebookLoggedPanel", false);
                 Set(options, "FBLoggedContainer", logged);
-                Set(options, "AvatarImage", Child(logged, "FacebookAvatar").AddComponent<Image>());
-                Set(options, "LabelName", Child(logged, "FacebookName").AddComponent<TMPro.TextMeshProUGUI>());
-                Set(options, "ButtonLogOut", Child(logged, "OptionsLogoutButton").AddComponent<Button>());
-                Set(options, "LabelProfileId", Child(screen, "ProfileIdLabel").AddComponent<TMPro.TextMeshProUGUI>());
+                Set(options, "AvatarImage", AddChild<Image>(logged, "FacebookAvatar"));
+                Set(options, "LabelName", Label(logged, "FacebookName"));
+                Set(options, "ButtonLogOut", AddChild<Button>(logged, "OptionsLogoutButton"));
+                Set(options, "LabelProfileId", Label(screen, "ProfileIdLabel"));
                 OnClick(Child(screen, "OptionsBackButton"), manager, "PrevScreen");
 
                 Component hud = Get(manager, "topUI") as Component;
                 if (hud != null) OnClick(Child(hud.gameObject, "OptionsButton"), manager, "Change", options);
 
-                Component merge = J9bModal("MergeModal", "AbstractModalController");
+                Component merge = FindModal("MergeModal", "AbstractModalController");
                 if (merge != null)
                 {
                     Set(merge, "confirmButton", OnClick(Child(merge.gameObject, "MergeAccountsYesButton"), options, "OnMergeAccounts", true));
@@ -802,15 +688,15 @@ namespace Host
                 Set(survey, "percentHeight", 90);
             }
 
-            Component rewards = J9bModal("LeagueRewardsModal", "LeagueRewardsModal");
+            Component rewards = FindModal("LeagueRewardsModal", "LeagueRewardsModal");
             if (rewards != null)
             {
-                Set(rewards, "softCurrencyLabel", J9bRowLabel(rewards, "LeagueSoftReward"));
-                Set(rewards, "hardCurrencyLabel", J9bRowLabel(rewards, "LeagueHardReward"));
+                Set(rewards, "softCurrencyLabel", Label(Child(rewards.gameObject, "LeagueSoftReward"), "LeagueSoftRewardBox"));
+                Set(rewards, "hardCurrencyLabel", Label(Child(rewards.gameObject, "LeagueHardReward"), "LeagueHardRewardBox"));
                 Set(rewards, "confirmButton", OnClick(Child(rewards.gameObject, "ClaimLeagueRewardButton"), rewards, "CustomConfirm"));
             }
 
-            Component question = J9bModal("SurveyQuestionModal", "SurveyQuestionModal");
+            Component question = FindModal("SurveyQuestionModal", "SurveyQuestionModal");
             if (question != null)
             {
                 Set(question, "confirmButton", OnClick(Child(question.gameObject, "SurveyYesButton"), question, "CustomConfirm"));
@@ -818,16 +704,16 @@ namespace Host
                 Set(question, "buttonClose", OnClick(Child(question.gameObject, "SurveyNoButton"), question, "CustomCancel"));
             }
 
-            Component reward = J9bModal("SurveyRewardModal", "SurveyRewardModal");
+            Component reward = FindModal("SurveyRewardModal", "SurveyRewardModal");
             if (reward != null)
             {
-                Set(reward, "softCurrencyLabel", Child(reward.gameObject, "SurveySoftReward").AddComponent<TMPro.TextMeshProUGUI>());
-                Set(reward, "hardCurrencyLabel", Child(reward.gameObject, "SurveyHardReward").AddComponent<TMPro.TextMeshProUGUI>());
+                Set(reward, "softCurrencyLabel", Label(reward.gameObject, "SurveySoftReward"));
+                Set(reward, "hardCurrencyLabel", Label(reward.gameObject, "SurveyHardReward"));
                 Set(reward, "confirmButton", OnClick(Child(reward.gameObject, "SurveyRewardClaimButton"), reward, "CustomConfirm"));
             }
         }
 
-        // ---- j9a: career (events, stages, objectives, rest days), energy points, stamina, shop and level-up ----
+        // ---- Career (events, stages, objectives, rest days), energy points, stamina, shop and level-up ----
 
         /// <summary>
         /// The career screens (EventsScreen's competition and group cards, StagesScreen's pages: objectives, bike, team with
@@ -837,42 +723,25 @@ namespace Host
         /// </summary>
         static void WireCareerShopAndLevelUp(GameObject canvas)
         {
-            Component stages = ScreenOn(canvas, "StageScreen");
-            Component events = ScreenOn(canvas, "EventsScreen");
+            Component stages = ScreenOn(canvas, "StageScreen", "StagesScreen");
+            Component events = ScreenOn(canvas, "EventsScreen", "EventsScreen");
             if (stages != null) WireStagesScreen(stages);
             if (events != null)
             {
                 Set(events, "stagesScreen", stages);
                 WireEventsScreen(events);
             }
-            Component shop = ScreenOn(canvas, "ShopScreen");
+            Component shop = ScreenOn(canvas, "ShopScreen", "ShopScreen");
             if (shop != null) WireShopScreen(shop);
             WireStamina(canvas);
             WireCareerModals();
         }
 
-        static Component ScreenOn(GameObject canvas, string name)
+        /// <summary>The screen component typeName on the canvas child name, or null.</summary>
+        static Component ScreenOn(GameObject canvas, string name, string typeName)
         {
             Transform t = canvas.transform.Find(name);
-            if (t == null) return null;
-            foreach (Component c in t.gameObject.GetComponents<Component>())
-            {
-                if (!(c is Transform)) return c;
-            }
-            return null;
-        }
-
-        static TMPro.TextMeshProUGUI Label(GameObject parent, string name)
-        {
-            return Child(parent, name).AddComponent<TMPro.TextMeshProUGUI>();
-        }
-
-        /// <summary>Children name1..nameN of parent, each carrying typeName.</summary>
-        static List<Component> Several(GameObject parent, string name, string typeName, int count)
-        {
-            List<Component> list = new List<Component>();
-            for (int i = 1; i <= count; i++) list.Add(AddChild(parent, name + i, typeName));
-            return list;
+            return t == null ? null : ComponentOf(t.gameObject, typeName);
         }
 
         /// <summary>Plain children name0..name(count-1) of parent.</summary>
@@ -926,11 +795,12 @@ namespace Host
             return view;
         }
 
-        /// <summary>A DraggedPanel on a child, its pages laid out in a child "Pages".</summary>
-        static Component Dragged(GameObject parent, string name)
+        /// <summary>A DraggedPanel on the child name, its pages laid out in its child pagesName (pages null while the class is missing).</summary>
+        static Component Dragged(GameObject parent, string name, out GameObject pages, string pagesName = "Pages")
         {
             Component panel = AddChild(parent, name, "DraggedPanel");
-            if (panel != null) Set(panel, "RectDraggedContainer", Child(panel.gameObject, "Pages").transform);
+            pages = panel == null ? null : Child(panel.gameObject, pagesName);
+            if (panel != null) Set(panel, "RectDraggedContainer", pages.transform);
             return panel;
         }
 
@@ -947,8 +817,8 @@ namespace Host
             GameObject sets = Child(Child(Child(go, "TeamSets"), "Frame"), "Buttons");
             Several(sets, "TeamSetButton", "TeamsetButton", 3);
             Set(team, "buttonListPanel", sets);
-            Set(team, "PrefabCard", J8bCardPrefab());
-            Set(team, "purchaseUnlockButton", Child(go, "UnlockTeamSlotButton").AddComponent<Button>());
+            Set(team, "PrefabCard", CyclistCardPrefab());
+            Set(team, "purchaseUnlockButton", AddChild<Button>(go, "UnlockTeamSlotButton"));
             Set(team, "middlePanel", go.transform);
             Set(team, "parentCanvasGroup", go.AddComponent<CanvasGroup>());
             EngineHost.LeaveNull(team, "Tutorial");
@@ -958,9 +828,10 @@ namespace Host
         static void WireStagesScreen(Component stages)
         {
             GameObject screen = stages.gameObject;
-            Component panel = Dragged(screen, "StagePages");
+            GameObject pages;
+            Component panel = Dragged(screen, "StagePages", out pages);
             Set(stages, "draggedPanel", panel);
-            GameObject pages = panel != null ? ((Transform)Get(panel, "RectDraggedContainer")).gameObject : screen;
+            if (pages == null) pages = screen;
 
             // page 0: the competition's objectives and rewards
             GameObject objectivesPage = Child(pages, "ObjectivesPage");
@@ -981,7 +852,7 @@ namespace Host
                 Set(objectives, reward + "Container", row);
                 Set(objectives, reward, Label(row, reward == "xp" ? "XP" : reward == "softCurrency" ? "Soft" : "Hard"));
             }
-            Set(objectives, "clainButton", Child(objectivesPage, "ClaimButton").AddComponent<Button>());
+            Set(objectives, "clainButton", AddChild<Button>(objectivesPage, "ClaimButton"));
             Set(objectives, "ContinueToNextCompetitionButton", OnClick(Child(objectivesPage, "ContinueToNextCompetitionButton"), objectives, "ContinueToNextCompetitionClicked").gameObject);
             // the first-run tutorials of this screen: STAGE (objectives, team, first stage) and OBJECTIVE (claim after the race)
             Component stageTutorial = CareerTutorial(screen, "StageTutorial", "STAGE", stages, new[] { false, true, true, false, false }, new[] { 1, 2, 1, 1, 1 });
@@ -1013,29 +884,24 @@ namespace Host
             if (market != null)
             {
                 GameObject m = market.gameObject;
-                GameObject filters = Child(m, "Filters");
-                Set(market, "filtersContainer", filters);
-                foreach (string[] f in new[] { new[] { "aquireFilterButton", "OwnedFilter" }, new[] { "allFilterButton", "AllFilter" }, new[] { "goldFilterButton", "GoldFilter" }, new[] { "silverFilterButton", "SilverFilter" }, new[] { "bronzeFilterButton", "BronzeFilter" }, new[] { "avaliableFilterButton", "AvailableFilter" } })
-                {
-                    Set(market, f[0], J8aTab(filters, f[1]));
-                }
+                MarketFilters(market);
                 Set(market, "trainingTitleContainer", Child(m, "TrainingTitle", false));
-                Set(market, "scroller", J8aScroller(m, "StageMarketCards", J8bCardPrefab(), 4));
-                J8aButton(m, "StageMarketBack", team, "ToTeamManagment", false);
+                Set(market, "scroller", CardsScroller(m, "StageMarketCards", CyclistCardPrefab(), 2, 4, true));
+                OnClick(Child(m, "StageMarketBack"), team, "ToTeamManagment", false);
             }
             Component energy = Add(energyPage, "EnergyFillController");
             Set(stages, "EnergyFillController", energy);
             if (energy != null)
             {
                 Set(energy, "teamListPanel", Child(energyPage, "EnergyCards"));
-                Set(energy, "PrefabCard", J8bCardPrefab());
+                Set(energy, "PrefabCard", CyclistCardPrefab());
                 GameObject fill = Child(energyPage, "FillButtons");
                 SetList(energy, "Buttons", Several(fill, "FillButton", "TwoStatesButton", 5));
                 List<Button> morale = new List<Button>();
                 foreach (GameObject m in Plain(Child(energyPage, "MoraleButtons"), "MoraleButton", 5)) morale.Add(m.AddComponent<Button>());
                 SetList(energy, "MoraleButtons", morale);
                 Set(energy, "LabelAmountEnergy", Label(energyPage, "EnergyPointsLeft"));
-                Set(energy, "AssingAll", Child(energyPage, "AssignAllButton").AddComponent<Button>());
+                Set(energy, "AssingAll", AddChild<Button>(energyPage, "AssignAllButton"));
             }
             if (panel != null) SetList(panel, "starterContents", new[] { objectivesPage.transform, bike.transform, teamPage.transform });
             // the standings page, put in once the race has begun (the race scene's standings prefab)
@@ -1052,26 +918,25 @@ namespace Host
             GameObject tabs = Child(screen, "Tabs");
             Set(stages, "tabsContainer", tabs);
             SetList(stages, "tabsList", Several(tabs, "Tab", "TwoStatesButton", 3));
-            Set(stages, "nextButton", Child(screen, "NextButton").AddComponent<Button>());
-            Set(stages, "prevButton", Child(screen, "PrevButton").AddComponent<Button>());
+            NextPrevButtons(stages);
             GameObject bottom = Child(screen, "StageButtons");
             Set(stages, "controllersContainer", bottom.transform);
             Set(stages, "BottomButtonsContainer", bottom);
 
             // prefabs: a stage page, a bottom button, a rest-day page
-            Component stage = CareerPrefab("StagePrefab", "StageContainerController");
+            Component stage = PrefabWith("StagePrefab", "StageContainerController");
             if (stage != null)
             {
                 GameObject s = stage.gameObject;
                 Set(stage, "labelTitle", Label(s, "StageTitle"));
                 Set(stage, "startCity", Label(s, "StartCity"));
                 Set(stage, "endCity", Label(s, "EndCity"));
-                Set(stage, "startButton", Child(s, "PlayStageButton").AddComponent<Button>());
+                Set(stage, "startButton", AddChild<Button>(s, "PlayStageButton"));
                 Set(stage, "lockButton", Child(s, "Locked"));
                 GameObject done = Child(s, "Completed");
                 done.AddComponent<Text>().text = "completed";
                 Set(stage, "completeState", done);
-                Component detail = CareerPrefab("StageDetailPrefab", "StageDetailController");
+                Component detail = PrefabWith("StageDetailPrefab", "StageDetailController");
                 if (detail != null)
                 {
                     Component pin = AddChild(detail.gameObject, "GatePin", "TopologyPinController");
@@ -1082,13 +947,13 @@ namespace Host
                 }
                 Set(stage, "detailPrefab", detail != null ? detail.gameObject : null);
                 Set(stage, "detailList", Child(s, "Gates").transform);
-                Component stagePin = CareerPrefab("StagePinPrefab", "TopologyPinController");
+                Component stagePin = PrefabWith("StagePinPrefab", "TopologyPinController");
                 SetList(stagePin, "Colors", Enumerable.Repeat(Color.white, 9));
                 Set(stage, "topologyPin", stagePin != null ? stagePin.gameObject : null);
                 Set(stage, "pinsContainer", Child(s, "Pins").transform);
                 Set(stages, "stageContentPrefab", s);
             }
-            Component button = CareerPrefab("StageButtonPrefab", "StageButtonController");
+            Component button = PrefabWith("StageButtonPrefab", "StageButtonController");
             if (button != null)
             {
                 GameObject b = button.gameObject;
@@ -1104,7 +969,7 @@ namespace Host
             {
                 Set(rest, "TeamController", CareerTeamController(rest.gameObject, "RestDayTeam"));
                 Set(rest, "PointsAvaliable1", Label(rest.gameObject, "ReplacementsLeft"));
-                Set(rest, "ConfirmButton", Child(rest.gameObject, "RestDayConfirmButton").AddComponent<Button>());
+                Set(rest, "ConfirmButton", AddChild<Button>(rest.gameObject, "RestDayConfirmButton"));
                 Set(rest, "ConfirmLabel", Label(rest.gameObject, "RestDayConfirmLabel"));
                 Set(rest, "ToAvaliableDescription", Label(rest.gameObject, "RestDayInfo"));
             }
@@ -1117,7 +982,7 @@ namespace Host
         /// </summary>
         static void WireEventsScreen(Component events)
         {
-            Set(events, "draggedPanel", Dragged(events.gameObject, "EventPages"));
+            Set(events, "draggedPanel", Dragged(events.gameObject, "EventPages", out _));
 
             Component card = AddChild(EngineHost.CreatePrefab("CompetitionPrefab"), "CompetitionCard", "CompetitionCardView");
             if (card != null)
@@ -1126,14 +991,14 @@ namespace Host
                 SetList(card, "ColorList", new[] { Color.green, Color.yellow, Color.red });
                 Set(card, "labelCompetitionName", Label(c, "CompetitionName"));
                 Set(card, "SeasonLabel", Label(c, "Season"));
-                PrefabButton(c, "SkipCompetitionButton", card, "SkipClicked");
+                PrefabOnClick(Child(c, "SkipCompetitionButton"), card, "SkipClicked");
                 string[] views = { "lockedCompetitionView", "Locked", "newCompetitionView", "New", "inProgressCompetitionView", "InProgress", "completeCompetitionView", "Completed" };
                 for (int i = 0; i < views.Length; i += 2)
                 {
                     object view = Nested(card, views[i]);
                     GameObject container = Child(c, views[i + 1]);
                     Set(view, "container", container.transform);
-                    Set(view, "confirmButton", Child(container, views[i + 1] == "Locked" ? "LockedButton" : "LetsGoButton").AddComponent<Button>());
+                    Set(view, "confirmButton", AddChild<Button>(container, views[i + 1] == "Locked" ? "LockedButton" : "LetsGoButton"));
                     if (view.GetType().GetField("BuyToUnlockPanel") != null) Set(view, "BuyToUnlockPanel", Child(container, "BuyToUnlock", false));
                     foreach (string label in new[] { "description", "descriptionLabel", "numberOfEtapes", "bikeLevelRecomended", "cyclistLevelRecomended", "buttonLabel" })
                     {
@@ -1149,20 +1014,20 @@ namespace Host
                 Set(events, "eventCompetitionPrefab", card.transform.parent.gameObject);
             }
 
-            Component group = CareerPrefab("EventGroupPrefab", "EventGroupView");
+            Component group = PrefabWith("EventGroupPrefab", "EventGroupView");
             if (group != null)
             {
                 GameObject g = group.gameObject;
                 Set(group, "labelTitle", Label(g, "PageName"));
                 Set(group, "cardContainer", Child(g, "Cards").transform);
-                Component eventCard = CareerPrefab("EventCardPrefab", "EventCardView");
+                Component eventCard = PrefabWith("EventCardPrefab", "EventCardView");
                 if (eventCard != null)
                 {
                     GameObject e = eventCard.gameObject;
                     Set(eventCard, "ColorList", new[] { Color.green, Color.yellow, Color.red });
                     Set(eventCard, "labelTitle", Label(e, "CompetitionName"));
-                    Set(eventCard, "entryButton", Child(e, "EntryButton").AddComponent<Button>());
-                    PrefabButton(e, "SkipCompetitionButton", eventCard, "SkipClicked");
+                    Set(eventCard, "entryButton", AddChild<Button>(e, "EntryButton"));
+                    PrefabOnClick(Child(e, "SkipCompetitionButton"), eventCard, "SkipClicked");
                     GameObject locked = Child(e, "Locked");
                     Set(eventCard, "lockPanel", locked);
                     Set(eventCard, "unlockText", Label(locked, "UnlockText"));
@@ -1183,22 +1048,16 @@ namespace Host
         /// </summary>
         static Component CareerTutorial(GameObject parent, string name, string label, Component screen, bool[] triggers, int[] animators)
         {
-            Component tutorial = AddChild(parent, name, "TutorialMainScreenController", false);
+            Component tutorial = TutorialPanel(parent, name, "TutorialMainScreenController", label, screen);
             if (tutorial == null) return null;
             GameObject go = tutorial.gameObject;
-            Set(tutorial, "Label", label);
-            Set(tutorial, "Screen", screen);
-            Set(tutorial, "MainAnimator", go.AddComponent<Animator>());
-            Type stepType = tutorial.GetType().GetNestedType("TutorialStep");
             List<object> steps = new List<object>();
             for (int i = 0; i < triggers.Length; i++)
             {
-                object step = Activator.CreateInstance(stepType);
-                Set(step, "trigger", triggers[i]);
-                Set(step, "MainAnimationTrigger", "Show");
                 List<Animator> hints = new List<Animator>();
                 for (int j = 0; j < animators[i]; j++) hints.Add(Child(go, "Hint" + (i + 1) + "_" + (j + 1), false).AddComponent<Animator>());
-                SetList(step, "ListAnimatorSteps", hints);
+                object step = TutorialStep(hints);
+                Set(step, "trigger", triggers[i]);
                 steps.Add(step);
             }
             SetList(tutorial, "ListTutorialSteps", steps);
@@ -1217,7 +1076,7 @@ namespace Host
         /// <summary>A stage-type thumb of a competition card: one icon per stage type, the count, the with/without marks.</summary>
         static GameObject ThumbPrefab()
         {
-            Component thumb = CareerPrefab("CompetitionThumbPrefab", "CompetitionThumbView");
+            Component thumb = PrefabWith("CompetitionThumbPrefab", "CompetitionThumbView");
             if (thumb == null) return null;
             GameObject t = thumb.gameObject;
             Set(thumb, "type", "NORMAL_FLAT");
@@ -1233,12 +1092,6 @@ namespace Host
             Set(thumb, "activeWarning", Child(t, "Some", false));
             Set(thumb, "unactiveWarning", Child(t, "None", false));
             return t;
-        }
-
-        /// <summary>A prefab with the component typeName on its root.</summary>
-        static Component CareerPrefab(string name, string typeName)
-        {
-            return Add(EngineHost.CreatePrefab(name), typeName);
         }
 
         /// <summary>
@@ -1265,7 +1118,7 @@ namespace Host
                 Component playpass = AddChild(weekly.gameObject, "Playpasses", "PlaypassController");
                 if (playpass != null)
                 {
-                    Component slot = CareerPrefab("PlaypassPrefab", "PlaypassView");
+                    Component slot = PrefabWith("PlaypassPrefab", "PlaypassView");
                     if (slot != null)
                     {
                         GameObject lit = Child(slot.gameObject, "Active");
@@ -1293,16 +1146,14 @@ namespace Host
             string[] names = { "Featured", "SoftCurrency", "HardCurrency", "Packs" };
             List<GameObject> containers = new List<GameObject>();
             foreach (string name in names) containers.Add(Child(pages, name));
-            // pages 4 and 5 are plain; page 6 is the morale items shop (MoraleController opens the shop on it; j8b fills it)
-            List<GameObject> all = new List<GameObject>(containers) { Child(pages, "ShopPage4", false), Child(pages, "ShopPage5", false), Node(s, "MoraleShopPage") };
+            // pages 4 and 5 are plain; page 6 is the morale items shop (MoraleController opens the shop on it; WireMorale fills it)
+            List<GameObject> all = new List<GameObject>(containers) { Child(pages, "ShopPage4", false), Child(pages, "ShopPage5", false), ChildAt(s, "MoraleShopPage") };
             Component view = Pages(pages, all.ToArray());
             GameObject tabs = Child(s, "ShopTabs");
             System.Collections.IList contents = Get(view, "contentList") as System.Collections.IList;
             for (int i = 0; contents != null && i < names.Length; i++)
             {
-                Component tab = AddChild(tabs, names[i] + "Tab", "TwoStatesButton");
-                Set(tab, "button", tab.gameObject.AddComponent<Button>());
-                Set(contents[i], "twoStatesButton", tab);
+                Set(contents[i], "twoStatesButton", Tab(tabs, names[i] + "Tab", "TwoStatesButton"));
             }
             Set(shop, "pageView", view);
             OnClick(Child(s, "RestoreButton"), shop, "Restore");
@@ -1320,16 +1171,16 @@ namespace Host
                 GameObject strip = Child(scroller.gameObject, "Offers");
                 Set(scroller, "parentPanel", strip.transform);
                 Set(scroller, "parentRectTransform", scroller.transform);
-                Component offer = CareerPrefab("FeaturedOfferPrefab", "FeaturedContentView");
+                Component offer = PrefabWith("FeaturedOfferPrefab", "FeaturedContentView");
                 if (offer != null)
                 {
                     GameObject o = offer.gameObject;
                     Set(offer, "labelDescription", Label(o, "OfferTitle"));
-                    Set(offer, "labelPrice", Child(o, "OfferPrice").AddComponent<Text>());
+                    Set(offer, "labelPrice", AddChild<Text>(o, "OfferPrice"));
                     Set(offer, "labelPriceReduction", Label(o, "OfferReduction"));
                     Set(offer, "labelGold", Label(Child(o, "SoftRow"), "Soft"));
                     Set(offer, "labelCash", Label(Child(o, "HardRow"), "Hard"));
-                    Set(offer, "confirmButton", Child(o, "BuyOfferButton").AddComponent<Button>());
+                    Set(offer, "confirmButton", AddChild<Button>(o, "BuyOfferButton"));
                     GameObject owned = Child(o, "Acquired", false);
                     owned.AddComponent<Text>().text = "acquired";
                     Set(offer, "AquiredButton", owned);
@@ -1342,7 +1193,7 @@ namespace Host
             {
                 if (card == null) continue;
                 Set(card, "contentButton", card.gameObject.AddComponent<Button>());
-                Set(card, "labelPrice", Child(card.gameObject, "Price").AddComponent<Text>());
+                Set(card, "labelPrice", AddChild<Text>(card.gameObject, "Price"));
                 Set(card, "labelDescription", Label(card.gameObject, "Title"));
             }
             SetList(featured, "featuredCards", cards);
@@ -1372,7 +1223,7 @@ namespace Host
         /// <summary>A shop card: the gold, money and pack panels, each with its labels, buy button and owned blocker.</summary>
         static GameObject PurchaseCardPrefab(string name)
         {
-            Component card = CareerPrefab(name, "PurchaseCardView");
+            Component card = PrefabWith(name, "PurchaseCardView");
             if (card == null) return null;
             EngineHost.LeaveNull(card, "currentContent");
             string[] panels = { "panelGold", "goldContent", "panelMoney", "moneyContent", "panelPack", "packContent" };
@@ -1388,7 +1239,7 @@ namespace Host
                 Set(content, "ReductionLabel", Label(panel, "Reduction"));
                 GameObject buy = Child(panel, "BuyButton");
                 Set(content, "confirmButton", buy.AddComponent<Button>());
-                Set(content, "buttonLabel", Child(buy, "Price").AddComponent<Text>());
+                Set(content, "buttonLabel", AddChild<Text>(buy, "Price"));
                 GameObject owned = Child(panel, "Owned", false);
                 owned.AddComponent<Text>().text = "owned";
                 Set(content, "blocker", owned);
@@ -1399,10 +1250,10 @@ namespace Host
         /// <summary>The labels of the energy-alert, not-enough-stamina and level-up modals.</summary>
         static void WireCareerModals()
         {
-            Component alert = J8bModal("EnergyAlertModal", "EnergyAlertModalController");
+            Component alert = ActiveModal("EnergyAlertModal", "EnergyAlertModalController");
             if (alert != null) Set(alert, "LabelAvaliablePoints", Label(alert.gameObject, "EnergyPointsLeft"));
             ModalButtons(alert, "onConfirm", "Close");
-            Component stamina = J8bModal("NotEnoughStaminaModal", "NotEnoughStaminaModalController");
+            Component stamina = ActiveModal("NotEnoughStaminaModal", "NotEnoughStaminaModalController");
             if (stamina != null)
             {
                 foreach (string label in new[] { "titleLabel", "contentLabel", "buttonLabel", "refilValue" }) Set(stamina, label, Label(stamina.gameObject, label));
@@ -1410,19 +1261,19 @@ namespace Host
                 Set(stamina, "PlaypassImage", Child(stamina.gameObject, "PlaypassImage", false));
             }
             ModalButtons(stamina, "onConfirm", "Close");
-            Component levelUp = J8bModal("LevelUpModal", "FenvaLin.UI.LevelUpModalController");
+            Component levelUp = ActiveModal("LevelUpModal", "FenvaLin.UI.LevelUpModalController");
             if (levelUp != null) Set(levelUp, "LabelLevel", Label(levelUp.gameObject, "LevelReached"));
             ModalButtons(levelUp, "onConfirm", "Close");
-            Component confirm = J8bModal("ConfirmModal", "ConfirmModal");
+            Component confirm = ActiveModal("ConfirmModal", "ConfirmModal");
             if (confirm != null)
             {
                 foreach (string label in new[] { "titleLabel", "descriptionLabel", "confirmLabel", "cancelLabel" }) Set(confirm, label, Label(confirm.gameObject, label));
             }
             ModalButtons(confirm, "onConfirm", "Close");
-            Component seasonOver = J8bModal("SeasonOverModal", "SeasonOverModal");
-            if (seasonOver != null) Child(seasonOver.gameObject, "Message").AddComponent<Text>().text = "The season is over";
+            Component seasonOver = ActiveModal("SeasonOverModal", "SeasonOverModal");
+            if (seasonOver != null) AddChild<Text>(seasonOver.gameObject, "Message").text = "The season is over";
             ModalButtons(seasonOver, "onConfirm", "Close");
-            Component team = J8bModal("ConfirmTeamModal", "ConfirmTeamModalController");
+            Component team = ActiveModal("ConfirmTeamModal", "ConfirmTeamModalController");
             if (team != null)
             {
                 GameObject correct = Child(team.gameObject, "TeamAccepted");
@@ -1437,63 +1288,23 @@ namespace Host
             }
         }
 
-        // ---- j8a: the starting team (ShowTeamScreen), the team and riders pages of TeamManagment with the rider market, the
+        // ---- The starting team (ShowTeamScreen), the team and riders pages of TeamManagment with the rider market, the
         // flag and jersey choosers, and their modals (BuyCardModal, ChangeCardsModal, PurchaseTeamsetModal, BuyJerseyModal,
         // CyclistDetailModal, NotEnoughCashModal) ----
 
-        /// <summary>The screen component typeName on the canvas child name, or null.</summary>
-        static Component J8aScreen(GameObject canvas, string name, string typeName)
+        /// <summary>The rider market's filter tabs (Owned, All, Gold, Silver, Bronze, Available) under its child "Filters".</summary>
+        static void MarketFilters(Component market)
         {
-            Transform t = canvas.transform.Find(name);
-            return t == null ? null : t.GetComponent(FindType(typeName));
-        }
-
-        /// <summary>A button object whose Button runs target.method(args) (as an inspector listener).</summary>
-        static Button J8aButton(GameObject parent, string name, Component target, string method, params object[] args)
-        {
-            return OnClick(Child(parent, name), target, method, args);
-        }
-
-        /// <summary>A page switch of a PageView (Button and TwoStatesButton on one object).</summary>
-        static Component J8aTab(GameObject parent, string name)
-        {
-            GameObject go = Child(parent, name);
-            Component tab = Add(go, "TwoStatesButton");
-            Set(tab, "button", go.AddComponent<Button>());
-            return tab;
-        }
-
-        /// <summary>A CardsScroller of two rows of perRow copies of cardPrefab, paged by the buttons name+"Next"/name+"Prev".</summary>
-        static Component J8aScroller(GameObject parent, string name, GameObject cardPrefab, int perRow)
-        {
-            GameObject go = Child(parent, name);
-            Component scroller = Add(go, "CardsScroller");
-            Set(scroller, "cardPrefab", cardPrefab);
-            Set(scroller, "rows", 2);
-            Set(scroller, "cols", perRow);
-            Set(scroller, "cardsOnScreenHorizontal", perRow);
-            Set(scroller, "cardsOnScreenVertical", 2);
-            Set(scroller, "snap", true);
-            Set(scroller, "parentPanel", Child(go, "Cards").transform);
-            Set(scroller, "parentRectTransform", go.transform);
-            Set(scroller, "nextButton", Ui<Button>(go, name + "Next"));
-            Set(scroller, "prevButton", Ui<Button>(go, name + "Prev"));
-            return scroller;
-        }
-
-        /// <summary>A card prefab of viewType (FlagCardView, JerseyCardView) whose whole card is its action button.</summary>
-        static GameObject J8aCardPrefab(string name, string viewType)
-        {
-            GameObject prefab = EngineHost.CreatePrefab(name);
-            Component card = Add(prefab, viewType);
-            Set(card, "cardRect", prefab.transform);
-            Set(card, "canvasGroup", prefab.AddComponent<CanvasGroup>());
-            Set(card, "actionButton", Ui<Button>(prefab, "CardActionButton"));
-            return prefab;
+            GameObject filters = Child(market.gameObject, "Filters");
+            Set(market, "filtersContainer", filters);
+            foreach (string[] f in new[] { new[] { "aquireFilterButton", "OwnedFilter" }, new[] { "allFilterButton", "AllFilter" }, new[] { "goldFilterButton", "GoldFilter" }, new[] { "silverFilterButton", "SilverFilter" }, new[] { "bronzeFilterButton", "BronzeFilter" }, new[] { "avaliableFilterButton", "AvailableFilter" } })
+            {
+                Set(market, f[0], Tab(filters, f[1], "TwoStatesButton"));
+            }
         }
 
         /// <summary>A state mark of a team set button: an image whose sprite names the state.</summary>
-        static GameObject J8aMark(GameObject parent, string name, string sprite, bool active)
+        static GameObject StateMark(GameObject parent, string name, string sprite, bool active)
         {
             GameObject go = Child(parent, name, active);
             go.AddComponent<Image>().sprite = (Sprite)EngineHost.CreatePlaceholderAsset(typeof(Sprite), sprite);
@@ -1510,49 +1321,40 @@ namespace Host
         /// </summary>
         static void WireTeamScreens(GameObject canvas)
         {
-            GameObject cardPrefab = J8bCardPrefab();
+            GameObject cardPrefab = CyclistCardPrefab();
 
-            Component show = J8aScreen(canvas, "ShowTeamScreen", "ShowTeamScreen");
+            Component show = ScreenOn(canvas, "ShowTeamScreen", "ShowTeamScreen");
             if (show != null)
             {
                 GameObject go = show.gameObject;
                 Set(show, "PrefabCard", cardPrefab);
                 Set(show, "CardsParent", Child(go, "Cards").transform);
-                Set(show, "averageLabel", Ui<TMPro.TextMeshProUGUI>(go, "Average"));
-                Set(show, "StartButton", J8aButton(go, "StartButton", show, "ButtonAction"));
+                Set(show, "averageLabel", Label(go, "Average"));
+                Set(show, "StartButton", OnClick(Child(go, "StartButton"), show, "ButtonAction"));
             }
 
-            Component team = J8aScreen(canvas, "TeamManagment", "TeamManagmentScreen");
+            Component team = ScreenOn(canvas, "TeamManagment", "TeamManagmentScreen");
             if (team != null)
             {
                 GameObject tm = team.gameObject;
                 EngineHost.LeaveNull(team, "currentSlot");
 
                 // The screen's tutorial (label TEAM; one step, so the Next calls of the screen and controllers run through it),
-                // shared with j8b's training page, whichever wiring makes it first.
+                // shared with the training page, whichever wiring makes it first.
                 Component tutorial = Get(team, "Tutorial") as Component ?? OneStepTutorial(tm, "TeamTutorial", "TutorialTeamScreenController", "TEAM", team);
                 Set(team, "Tutorial", tutorial);
 
-                // The pages (training and morale are filled by j8b's wiring) and their tabs.
+                // The pages (training and morale are filled by WireTraining and WireMorale) and their tabs.
                 string[] pageNames = { "TrainingPage", "TeamPage", "MoralePage", "RidersPage" };
                 string[] tabNames = { "TrainingTab", "TeamTab", "MoraleTab", "RidersTab" };
                 GameObject tabs = Child(tm, "Tabs");
-                Component pageView = Add(tm, "PageView");
-                Type contentType = FindType("PageView").GetNestedType("Content");
-                List<object> contents = new List<object>();
-                for (int i = 0; i < pageNames.Length; i++)
-                {
-                    object content = Activator.CreateInstance(contentType);
-                    Set(content, "container", Node(tm, pageNames[i]).transform);
-                    Set(content, "twoStatesButton", J8aTab(tabs, tabNames[i]));
-                    Set(content, "label", pageNames[i]);
-                    contents.Add(content);
-                }
-                SetList(pageView, "contentList", contents);
+                Component pageView = Pages(tm, pageNames.Select(name => ChildAt(tm, name)).ToArray());
+                System.Collections.IList contents = (System.Collections.IList)Get(pageView, "contentList");
+                for (int i = 0; i < pageNames.Length; i++) Set(contents[i], "twoStatesButton", Tab(tabs, tabNames[i], "TwoStatesButton"));
                 Set(pageView, "currentContent", contents[0]);
                 Set(team, "TeamPageView", pageView);
 
-                GameObject teamPage = Node(tm, "TeamPage");
+                GameObject teamPage = ChildAt(tm, "TeamPage");
                 GameObject replacePanel = Child(tm, "ReplacePanel");
                 CanvasGroup teamGroup = teamPage.AddComponent<CanvasGroup>();
                 Set(team, "middlePanel", teamPage.transform);
@@ -1568,11 +1370,11 @@ namespace Host
                 Set(controller, "middlePanel", teamPage.transform);
                 Set(controller, "replacePanel", replacePanel.transform);
                 Set(controller, "parentCanvasGroup", teamGroup);
-                Set(controller, "LabelTeamName", Ui<TMPro.TextMeshProUGUI>(panel, "TeamName"));
-                Button flagButton = J8aButton(panel, "FlagButton", controller, "ToFlagSelection");
-                Set(controller, "currentNationalityFlag", Ui<Image>(flagButton.gameObject, "Flag"));
-                Button jerseyButton = J8aButton(panel, "JerseyButton", controller, "ToJerseyShop");
-                Set(controller, "currentJersey", Ui<Image>(jerseyButton.gameObject, "Jersey"));
+                Set(controller, "LabelTeamName", Label(panel, "TeamName"));
+                Button flagButton = OnClick(Child(panel, "FlagButton"), controller, "ToFlagSelection");
+                Set(controller, "currentNationalityFlag", AddChild<Image>(flagButton.gameObject, "Flag"));
+                Button jerseyButton = OnClick(Child(panel, "JerseyButton"), controller, "ToJerseyShop");
+                Set(controller, "currentJersey", AddChild<Image>(jerseyButton.gameObject, "Jersey"));
                 GameObject setButtons = Child(Child(Child(panel, "TeamSets"), "TeamSetsScroll"), "TeamSetButtons");
                 Set(controller, "buttonListPanel", setButtons);
                 for (int i = 1; i <= 5; i++)
@@ -1580,14 +1382,14 @@ namespace Host
                     GameObject b = Child(setButtons, "TeamSet" + i);
                     Component setButton = Add(b, "TeamsetButton");
                     Set(setButton, "button", b.AddComponent<Button>());
-                    Set(setButton, "label", Ui<TMPro.TextMeshProUGUI>(b, "Number"));
-                    Set(setButton, "lockedState", J8aMark(b, "Locked", "lock", false));
-                    Set(setButton, "possibleUnlockState", J8aMark(b, "Unlockable", "unlock", false));
-                    Set(setButton, "highlightState", J8aMark(b, "Selected", "selected", false));
+                    Set(setButton, "label", Label(b, "Number"));
+                    Set(setButton, "lockedState", StateMark(b, "Locked", "lock", false));
+                    Set(setButton, "possibleUnlockState", StateMark(b, "Unlockable", "unlock", false));
+                    Set(setButton, "highlightState", StateMark(b, "Selected", "selected", false));
                 }
                 GameObject rating = Child(panel, "TeamRating");
                 Set(controller, "teamRatingPanel", rating);
-                Set(controller, "averageLabel", Ui<TMPro.TextMeshProUGUI>(rating, "Average"));
+                Set(controller, "averageLabel", Label(rating, "Average"));
                 GameObject bar = Child(rating, "AverageBar");
                 Set(controller, "averageBackground", bar.transform);
                 Set(controller, "averageFill", Child(bar, "Fill").transform);
@@ -1595,18 +1397,18 @@ namespace Host
                 Set(controller, "teamListPanel", Child(panel, "TeamList"));
                 GameObject unlock = Child(panel, "UnlockPanel", false);
                 Set(controller, "unlockPanel", unlock);
-                Set(controller, "reachLevelLabel", Ui<TMPro.TextMeshProUGUI>(unlock, "ReachLevel"));
-                Button unlockButton = Ui<Button>(unlock, "UnlockButton");
+                Set(controller, "reachLevelLabel", Label(unlock, "ReachLevel"));
+                Button unlockButton = AddChild<Button>(unlock, "UnlockButton");
                 Set(controller, "purchaseUnlockButton", unlockButton);
                 GameObject soft = Child(unlockButton.gameObject, "SoftPrice");
                 GameObject hard = Child(unlockButton.gameObject, "HardPrice");
                 Set(controller, "buttonSoft", soft);
                 Set(controller, "buttonHard", hard);
-                Set(controller, "unlockSoftPriceLabel", Ui<TMPro.TextMeshProUGUI>(soft, "Coins"));
-                Set(controller, "unlockPriceLabel", Ui<TMPro.TextMeshProUGUI>(hard, "Cash"));
+                Set(controller, "unlockSoftPriceLabel", Label(soft, "Coins"));
+                Set(controller, "unlockPriceLabel", Label(hard, "Cash"));
 
-                // The morale page's item list picks its rider through this screen's team controller (j8b's MoraleItems).
-                Transform moraleItems = Node(tm, "MoralePage").transform.Find("MoraleItems");
+                // The morale page's item list picks its rider through this screen's team controller (WireMorale's MoraleItems).
+                Transform moraleItems = ChildAt(tm, "MoralePage").transform.Find("MoraleItems");
                 if (moraleItems != null) Set(moraleItems.GetComponent(FindType("MoraleItemsListController")), "teamController", controller);
 
                 // The rider market (also the training page's rider list).
@@ -1620,21 +1422,16 @@ namespace Host
                 if (market != null)
                 {
                     GameObject m = market.gameObject;
-                    GameObject filters = Child(m, "Filters");
-                    Set(market, "filtersContainer", filters);
-                    foreach (string[] f in new[] { new[] { "aquireFilterButton", "OwnedFilter" }, new[] { "allFilterButton", "AllFilter" }, new[] { "goldFilterButton", "GoldFilter" }, new[] { "silverFilterButton", "SilverFilter" }, new[] { "bronzeFilterButton", "BronzeFilter" }, new[] { "avaliableFilterButton", "AvailableFilter" } })
-                    {
-                        Set(market, f[0], J8aTab(filters, f[1]));
-                    }
+                    MarketFilters(market);
                     GameObject title = Child(m, "TrainingTitle", false);
-                    Ui<TMPro.TextMeshProUGUI>(title, "Title").text = "Choose a rider to train";
+                    Label(title, "Title").text = "Choose a rider to train";
                     Set(market, "trainingTitleContainer", title);
-                    Set(market, "scroller", J8aScroller(m, "MarketCards", cardPrefab, 4));
-                    J8aButton(m, "MarketBack", controller, "ToTeamManagment", false);
+                    Set(market, "scroller", CardsScroller(m, "MarketCards", cardPrefab, 2, 4, true));
+                    OnClick(Child(m, "MarketBack"), controller, "ToTeamManagment", false);
                 }
 
                 // The riders page: the owned riders, each card opening the detail modal.
-                Component riders = AddChild(Node(tm, "RidersPage"), "MyRiders", "ReplacementController");
+                Component riders = AddChild(ChildAt(tm, "RidersPage"), "MyRiders", "ReplacementController");
                 Set(team, "myRidersController", riders);
                 Set(riders, "Tutorial", tutorial);
                 foreach (string f in new[] { "filtersContainer", "trainingTitleContainer", "aquireFilterButton", "allFilterButton", "goldFilterButton", "silverFilterButton", "bronzeFilterButton", "avaliableFilterButton" })
@@ -1645,7 +1442,7 @@ namespace Host
                 Set(riders, "initialFilter", "OWNED");
                 Set(riders, "teamManagementScreen", team);
                 Set(riders, "teamController", controller);
-                if (riders != null) Set(riders, "scroller", J8aScroller(riders.gameObject, "RiderCards", cardPrefab, 4));
+                if (riders != null) Set(riders, "scroller", CardsScroller(riders.gameObject, "RiderCards", cardPrefab, 2, 4, true));
 
                 // The flag and jersey choosers.
                 Component flags = AddChild(tm, "FlagSelection", "FlagSelectionScreen");
@@ -1657,8 +1454,8 @@ namespace Host
                     Set(controller, "flagSelectionScreenRectTransform", flags.transform);
                     // Three flags a row: every card gets a nationality of the (six-flag) sheet, as FlagSelectionScreen.updateCards
                     // refreshes every card, built or not.
-                    Set(flags, "scroller", J8aScroller(flags.gameObject, "FlagCards", J8aCardPrefab("FlagCard", "FlagCardView"), 3));
-                    J8aButton(flags.gameObject, "FlagBack", controller, "ToTeamManagment", false);
+                    Set(flags, "scroller", CardsScroller(flags.gameObject, "FlagCards", CardPrefab("FlagCard", "FlagCardView"), 2, 3, true));
+                    OnClick(Child(flags.gameObject, "FlagBack"), controller, "ToTeamManagment", false);
                 }
                 Component jerseys = AddChild(tm, "JerseyShop", "JerseyShop");
                 Set(controller, "jerseyShop", jerseys);
@@ -1667,92 +1464,92 @@ namespace Host
                 if (jerseys != null)
                 {
                     Set(controller, "jerseyShopRectTransform", jerseys.transform);
-                    Set(jerseys, "scroller", J8aScroller(jerseys.gameObject, "JerseyCards", J8aCardPrefab("JerseyCard", "JerseyCardView"), 4));
-                    J8aButton(jerseys.gameObject, "JerseyBack", controller, "ToTeamManagment", false);
+                    Set(jerseys, "scroller", CardsScroller(jerseys.gameObject, "JerseyCards", CardPrefab("JerseyCard", "JerseyCardView"), 2, 4, true));
+                    OnClick(Child(jerseys.gameObject, "JerseyBack"), controller, "ToTeamManagment", false);
                 }
             }
 
             // The modals.
             // Confirm buttons carry the price; the close buttons are the generic ones (WireModalButtons).
-            Component buyCard = J8bModal("BuyCardModal", "BuyCardModalController");
+            Component buyCard = ActiveModal("BuyCardModal", "BuyCardModalController");
             if (buyCard != null)
             {
                 GameObject m = buyCard.gameObject;
-                Set(buyCard, "confirmButton", J8aButton(m, "confirmButton", buyCard, "onConfirm"));
+                ModalButtons(buyCard, "onConfirm", null);
                 Set(buyCard, "PrefabCard", cardPrefab);
                 Set(buyCard, "RectCardContainer", Child(m, "CardContainer").transform);
-                Set(buyCard, "coinsLabel", Ui<TMPro.TextMeshProUGUI>(((Component)Get(buyCard, "confirmButton")).gameObject, "Price"));
+                Set(buyCard, "coinsLabel", Label(((Component)Get(buyCard, "confirmButton")).gameObject, "Price"));
                 Set(buyCard, "loader", Child(m, "Loader", false));
             }
 
-            Component change = J8bModal("ChangeCardsModal", "ChangeCardsModalController");
+            Component change = ActiveModal("ChangeCardsModal", "ChangeCardsModalController");
             if (change != null)
             {
                 // Its Start adds onConfirm to the confirm button itself.
                 GameObject m = change.gameObject;
-                Set(change, "confirmButton", Ui<Button>(m, "confirmButton"));
+                Set(change, "confirmButton", AddChild<Button>(m, "confirmButton"));
                 Set(change, "PrefabCard", cardPrefab);
                 Set(change, "RectCardContainer", Child(m, "CurrentRider").transform);
                 Set(change, "RectCurrentCardContainer", Child(m, "NewRider").transform);
-                Set(change, "averageLabel", Ui<TMPro.TextMeshProUGUI>(m, "NewAverage"));
-                Set(change, "averageLabelDiff", Ui<TMPro.TextMeshProUGUI>(m, "AverageChange"));
+                Set(change, "averageLabel", Label(m, "NewAverage"));
+                Set(change, "averageLabelDiff", Label(m, "AverageChange"));
             }
 
-            J8bModal("PurchaseTeamsetModal", "PurchaseTeamsetModalController");
+            ActiveModal("PurchaseTeamsetModal", "PurchaseTeamsetModalController");
 
-            Component buyJersey = J8bModal("BuyJerseyModal", "BuyJerseyModal");
+            Component buyJersey = ActiveModal("BuyJerseyModal", "BuyJerseyModal");
             if (buyJersey != null)
             {
                 GameObject m = buyJersey.gameObject;
-                Set(buyJersey, "confirmButton", J8aButton(m, "confirmButton", buyJersey, "onConfirm"));
-                Set(buyJersey, "PrefabCard", J8aCardPrefab("JerseyCard", "JerseyCardView"));
+                ModalButtons(buyJersey, "onConfirm", null);
+                Set(buyJersey, "PrefabCard", CardPrefab("JerseyCard", "JerseyCardView"));
                 Set(buyJersey, "RectCardContainer", Child(m, "CardContainer").transform);
-                Set(buyJersey, "costLabel", Ui<TMPro.TextMeshProUGUI>(((Component)Get(buyJersey, "confirmButton")).gameObject, "Price"));
+                Set(buyJersey, "costLabel", Label(((Component)Get(buyJersey, "confirmButton")).gameObject, "Price"));
                 Set(buyJersey, "loader", Child(m, "Loader", false));
             }
 
-            Component cash = J8bModal("NotEnoughCashModal", "NotEnoughCashModalController");
+            Component cash = ActiveModal("NotEnoughCashModal", "NotEnoughCashModalController");
             if (cash != null && Get(cash, "titleLabel") == null)
             {
                 GameObject m = cash.gameObject;
-                if (Get(cash, "confirmButton") == null) Set(cash, "confirmButton", J8aButton(m, "confirmButton", cash, "onConfirm"));
-                Set(cash, "titleLabel", Ui<TMPro.TextMeshProUGUI>(m, "Title"));
-                Set(cash, "contentLabel", Ui<TMPro.TextMeshProUGUI>(m, "Content"));
-                Set(cash, "buttonLabel", Ui<TMPro.TextMeshProUGUI>(((Component)Get(cash, "confirmButton")).gameObject, "Label"));
+                ModalButtons(cash, "onConfirm", null);
+                Set(cash, "titleLabel", Label(m, "Title"));
+                Set(cash, "contentLabel", Label(m, "Content"));
+                Set(cash, "buttonLabel", Label(((Component)Get(cash, "confirmButton")).gameObject, "Label"));
             }
 
-            Component detail = J8bModal("CyclistDetailModal", "CyclistDetailModal");
+            Component detail = ActiveModal("CyclistDetailModal", "CyclistDetailModal");
             if (detail != null)
             {
                 GameObject m = detail.gameObject;
-                Set(detail, "buttonClose", J8aButton(m, "buttonClose", detail, "CustomClose"));
-                Set(detail, "cyclistNameTitleLabel", Ui<TMPro.TextMeshProUGUI>(m, "RiderName"));
+                Set(detail, "buttonClose", OnClick(Child(m, "buttonClose"), detail, "CustomClose"));
+                Set(detail, "cyclistNameTitleLabel", Label(m, "RiderName"));
                 foreach (string[] tab in new[] { new[] { "Info", "InfoClicked", "info" }, new[] { "Morale", "MoraleClicked", "morale" }, new[] { "Statistics", "StatisticsClicked", "statistics" } })
                 {
-                    Button b = J8aButton(m, tab[0] + "PageButton", detail, tab[1]);
-                    Set(detail, tab[2] + "ButtonActive", J8aMark(b.gameObject, "Active", "tab-active", false));
-                    Set(detail, tab[2] + "ButtonUnactive", J8aMark(b.gameObject, "Inactive", "tab-inactive", true));
+                    Button b = OnClick(Child(m, tab[0] + "PageButton"), detail, tab[1]);
+                    Set(detail, tab[2] + "ButtonActive", StateMark(b.gameObject, "Active", "tab-active", false));
+                    Set(detail, tab[2] + "ButtonUnactive", StateMark(b.gameObject, "Inactive", "tab-inactive", true));
                     Set(detail, tab[2] + "Parent", Child(m, tab[0] + "Page", false));
                 }
                 GameObject info = ((GameObject)Get(detail, "infoParent"));
                 foreach (string f in new[] { "specialityLabel", "rarityLabel", "ageLabel", "weightLabel", "heightLabel", "teamLabel", "nationalityLabel", "skillNameLabel", "skillTrainingLabel", "moraleLabel" })
                 {
-                    Set(detail, f, Ui<TMPro.TextMeshProUGUI>(info, f));
+                    Set(detail, f, Label(info, f));
                 }
                 List<Component> gauges = new List<Component>();
                 for (int i = 1; i <= 7; i++)
                 {
                     Component gauge = AddChild(info, "Skill" + i, "CyclistDetailsPopupSkillGauge");
                     if (gauge == null) continue;
-                    Set(gauge, "skillLabel", Ui<TMPro.TextMeshProUGUI>(gauge.gameObject, "Name"));
-                    Set(gauge, "skillValueLabel", Ui<TMPro.TextMeshProUGUI>(gauge.gameObject, "Value"));
+                    Set(gauge, "skillLabel", Label(gauge.gameObject, "Name"));
+                    Set(gauge, "skillValueLabel", Label(gauge.gameObject, "Value"));
                     gauges.Add(gauge);
                 }
                 SetList(detail, "skillGauges", gauges);
                 GameObject morale = ((GameObject)Get(detail, "moraleParent"));
-                Set(detail, "moraleValueLabel", Ui<TMPro.TextMeshProUGUI>(morale, "MoraleValue"));
-                Set(detail, "moraleValueLabelShadow", Ui<TMPro.TextMeshProUGUI>(morale, "MoraleValueShadow"));
-                Set(detail, "moraleZeroLabel", Ui<TMPro.TextMeshProUGUI>(morale, "NoMoraleInfluences"));
+                Set(detail, "moraleValueLabel", Label(morale, "MoraleValue"));
+                Set(detail, "moraleValueLabelShadow", Label(morale, "MoraleValueShadow"));
+                Set(detail, "moraleZeroLabel", Label(morale, "NoMoraleInfluences"));
                 GameObject moraleTable = Child(morale, "MoraleTable");
                 moraleTable.AddComponent<GridLayoutGroup>();
                 Set(detail, "moraleTable", moraleTable.transform);
@@ -1760,9 +1557,9 @@ namespace Host
                 Add(moraleCell, "CyclistDetailsMoraleTableCell");
                 Set(detail, "moraleTextPrefab", moraleCell);
                 GameObject statistics = ((GameObject)Get(detail, "statisticsParent"));
-                Set(detail, "victoriesLabel", Ui<TMPro.TextMeshProUGUI>(statistics, "Victories"));
-                Set(detail, "podiumsLabel", Ui<TMPro.TextMeshProUGUI>(statistics, "Podiums"));
-                Set(detail, "statisticsNoDataLabel", Ui<TMPro.TextMeshProUGUI>(statistics, "NoData"));
+                Set(detail, "victoriesLabel", Label(statistics, "Victories"));
+                Set(detail, "podiumsLabel", Label(statistics, "Podiums"));
+                Set(detail, "statisticsNoDataLabel", Label(statistics, "NoData"));
                 GameObject table = Child(statistics, "CompetitionsTable");
                 table.AddComponent<GridLayoutGroup>();
                 Set(detail, "table", table.transform);
@@ -1773,30 +1570,54 @@ namespace Host
         }
     
 
-        // ---- j10: the multiplayer event and daily challenge screens (WeeklyScreen, DailyChallengeScreen) and the hub cards' entry buttons ----
+        // ---- The multiplayer event and daily challenge screens (WeeklyScreen, DailyChallengeScreen) and the hub cards' entry buttons ----
 
         /// <summary>A child object named after each field of target whose type is a TMP text or an Image, carrying that widget.</summary>
-        static void J10Labels(object target, GameObject parent)
+        static void FieldWidgets(object target, GameObject parent)
         {
             foreach (System.Reflection.FieldInfo f in target.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public))
             {
-                if (f.FieldType == typeof(TMPro.TextMeshProUGUI)) f.SetValue(target, Child(parent, f.Name).AddComponent<TMPro.TextMeshProUGUI>());
-                else if (f.FieldType == typeof(Image)) f.SetValue(target, Child(parent, f.Name).AddComponent<Image>());
+                if (f.FieldType == typeof(TMPro.TextMeshProUGUI)) f.SetValue(target, Label(parent, f.Name));
+                else if (f.FieldType == typeof(Image)) f.SetValue(target, AddChild<Image>(parent, f.Name));
             }
         }
 
-        /// <summary>Tabs (TeamButtonsTabs, each with its Button on the same object) under parent.</summary>
-        static List<Component> J10Tabs(GameObject parent, params string[] names)
+        /// <summary>A leaderboard: an InfiniteVerticalScroll under page's "RowsView" making RankingDetailContainer rows from rowPrefab.</summary>
+        static Component LeaderboardRows(GameObject page, string rowPrefab)
         {
-            List<Component> tabs = new List<Component>();
-            foreach (string name in names)
-            {
-                GameObject t = Child(parent, name);
-                Component tab = Add(t, "TeamButtonsTabs");
-                Set(tab, "button", t.AddComponent<Button>());
-                tabs.Add(tab);
-            }
-            return tabs;
+            Component rows = AddChild(Child(page, "RowsView"), "Rows", "InfiniteVerticalScroll");
+            Set(rows, "prefab", FilledPrefab(rowPrefab, "RankingDetailContainer"));
+            return rows;
+        }
+
+        /// <summary>The participation bar of an event page (an Image and its ParticipationBarManager).</summary>
+        static Component ParticipationBar(GameObject page)
+        {
+            GameObject bar = Child(page, "ParticipationBar");
+            bar.AddComponent<Image>();
+            return Add(bar, "ParticipationBarManager");
+        }
+
+        /// <summary>The three participation-reward claim buttons (ClaimTier1..3, inactive) to target's OnRewardClaim.</summary>
+        static List<GameObject> ClaimButtons(GameObject page, Component target)
+        {
+            List<GameObject> claims = new List<GameObject>();
+            for (int i = 1; i <= 3; i++) claims.Add(OnClick(Child(page, "ClaimTier" + i, false), target, "OnRewardClaim").gameObject);
+            return claims;
+        }
+
+        /// <summary>The accepted-league marks (Bronze, Silver, Gold) under a child "AcceptedLeagues".</summary>
+        static GameObject[] LeagueMarks(GameObject parent)
+        {
+            GameObject leagues = Child(parent, "AcceptedLeagues");
+            return new[] { Child(leagues, "Bronze"), Child(leagues, "Silver"), Child(leagues, "Gold") };
+        }
+
+        /// <summary>A paged screen's NextButton and PrevButton (their listeners come from the screen's code).</summary>
+        static void NextPrevButtons(Component screen)
+        {
+            Set(screen, "nextButton", AddChild<Button>(screen.gameObject, "NextButton"));
+            Set(screen, "prevButton", AddChild<Button>(screen.gameObject, "PrevButton"));
         }
 
         /// <summary>
@@ -1810,13 +1631,12 @@ namespace Host
         /// </summary>
         static void WireEvents(GameObject canvas)
         {
-            Transform weeklyObject = canvas.transform.Find("WeeklyEventScreen");
-            Component weekly = weeklyObject == null ? null : weeklyObject.GetComponent(FindType("WeeklyScreen"));
+            Component weekly = ScreenOn(canvas, "WeeklyEventScreen", "WeeklyScreen");
             if (weekly != null)
             {
                 GameObject w = weekly.gameObject;
-                Component panel = Dragged(w, "WeeklyPages");
-                GameObject pages = panel.transform.Find("Pages").gameObject;
+                GameObject pages;
+                Component panel = Dragged(w, "WeeklyPages", out pages);
                 GameObject ranksPage = Child(pages, "MyRanksPage");
                 GameObject boardPage = Child(pages, "LeaderboardsPage");
                 GameObject teamPage = Child(pages, "TeamSelectionPage");
@@ -1830,30 +1650,24 @@ namespace Host
                 foreach (string jersey in new[] { "GreenJersey", "YellowJersey", "PolkaJersey" })
                 {
                     object labels = Activator.CreateInstance(labelsType);
-                    J10Labels(labels, Child(ranksPage, jersey));
+                    FieldWidgets(labels, Child(ranksPage, jersey));
                     tables.Add(labels);
                 }
                 SetList(ranks, "JerseyRankLabelsList", tables);
                 Set(weekly, "WeeklyEventMyRanksScreen", ranks);
 
                 Component board = Add(boardPage, "WeeklyEventMultiplayerRanking");
-                Component rows = AddChild(Child(boardPage, "RowsView"), "Rows", "InfiniteVerticalScroll");
-                GameObject row = EngineHost.CreatePrefab("LeaderboardRow");
-                Add(row, "RankingDetailContainer");
-                EngineHost.FillPlaceholders(row);
-                Set(rows, "prefab", row);
-                Set(board, "rowContainer", rows);
+                Set(board, "rowContainer", LeaderboardRows(boardPage, "LeaderboardRow"));
                 Set(board, "PlayerRank", AddChild(boardPage, "PlayerRank", "RankingDetailContainer"));
-                SetList(board, "teamButtonList", J10Tabs(Child(boardPage, "JerseyTabs"), "YellowTab", "GreenTab", "PolkaTab"));
+                GameObject jerseyTabs = Child(boardPage, "JerseyTabs");
+                SetList(board, "teamButtonList", new[] { "YellowTab", "GreenTab", "PolkaTab" }.Select(tab => Tab(jerseyTabs, tab, "TeamButtonsTabs")).ToList());
                 Set(weekly, "WeeklyEventMultiplayerRanking", board);
 
                 Set(weekly, "teamController", CareerTeamController(teamPage, "TeamController"));
 
                 Component launch = Add(stagePage, "WeeklyEventLaunchStage");
                 Set(launch, "weeklyScreen", weekly);
-                GameObject bar = Child(stagePage, "ParticipationBar");
-                bar.AddComponent<Image>();
-                Set(launch, "participationBar", Add(bar, "ParticipationBarManager"));
+                Set(launch, "participationBar", ParticipationBar(stagePage));
                 GameObject left = Child(stagePage, "LeftStage");
                 GameObject right = Child(stagePage, "RightStage");
                 OnClick(Child(left, "LeftStageButton"), launch, "OnLaunchStage", true);
@@ -1862,67 +1676,49 @@ namespace Host
                 Set(launch, "RightStageParent", right);
                 Set(launch, "LeftStageLock", Child(left, "LeftStageLock", false));
                 Set(launch, "RightStageLock", Child(right, "RightStageLock", false));
-                List<GameObject> claims = new List<GameObject>();
-                for (int i = 1; i <= 3; i++) claims.Add(OnClick(Child(stagePage, "ClaimTier" + i, false), launch, "OnRewardClaim").gameObject);
-                SetList(launch, "ClaimButtons", claims);
+                SetList(launch, "ClaimButtons", ClaimButtons(stagePage, launch));
                 Set(weekly, "WeeklyEventLaunchStage", launch);
 
-                Set(weekly, "nextButton", Child(w, "NextButton").AddComponent<Button>());
-                Set(weekly, "prevButton", Child(w, "PrevButton").AddComponent<Button>());
-                GameObject leagues = Child(w, "AcceptedLeagues");
-                SetList(weekly, "AcceptedLeaguesNotifications", new[] { Child(leagues, "Bronze"), Child(leagues, "Silver"), Child(leagues, "Gold") });
+                NextPrevButtons(weekly);
+                SetList(weekly, "AcceptedLeaguesNotifications", LeagueMarks(w));
             }
 
-            Transform dailyObject = canvas.transform.Find("DailyChallengeScreen");
-            Component daily = dailyObject == null ? null : dailyObject.GetComponent(FindType("DailyChallengeScreen"));
+            Component daily = ScreenOn(canvas, "DailyChallengeScreen", "DailyChallengeScreen");
             if (daily != null)
             {
                 GameObject d = daily.gameObject;
-                Component panel = Dragged(d, "DailyPages");
-                GameObject pages = panel.transform.Find("Pages").gameObject;
+                GameObject pages;
+                Component panel = Dragged(d, "DailyPages", out pages);
                 GameObject rankPage = Child(pages, "RankPage");
                 GameObject teamPage = Child(pages, "TeamPage");
                 SetList(panel, "starterContents", new[] { rankPage.transform, teamPage.transform });
                 Set(daily, "draggedPanel", panel);
 
                 Component rank = Add(rankPage, "DailyChallengeMyRankScreen");
-                Component rows = AddChild(Child(rankPage, "RowsView"), "Rows", "InfiniteVerticalScroll");
-                GameObject row = EngineHost.CreatePrefab("DailyLeaderboardRow");
-                Add(row, "RankingDetailContainer");
-                EngineHost.FillPlaceholders(row);
-                Set(rows, "prefab", row);
-                Set(rank, "rowContainer", rows);
+                Set(rank, "rowContainer", LeaderboardRows(rankPage, "DailyLeaderboardRow"));
                 Set(rank, "playerRank", AddChild(rankPage, "PlayerRank", "RankingDetailContainer"));
                 Set(daily, "myRanksAndLeaderboards", rank);
 
                 Component team = Add(teamPage, "DailyChallengeTeamSelectionScreen");
                 Set(team, "dailyChallengeScreenReference", daily);
                 Set(team, "teamController", CareerTeamController(teamPage, "TeamController"));
-                GameObject bar = Child(teamPage, "ParticipationBar");
-                bar.AddComponent<Image>();
-                Set(team, "participationBar", Add(bar, "ParticipationBarManager"));
+                Set(team, "participationBar", ParticipationBar(teamPage));
                 OnClick(Child(teamPage, "StartChallengeButton"), team, "StartGame");
                 Set(team, "startStageLock", Child(teamPage, "StartStageLock", false));
-                List<GameObject> claims = new List<GameObject>();
-                for (int i = 1; i <= 3; i++) claims.Add(OnClick(Child(teamPage, "ClaimTier" + i, false), team, "OnRewardClaim").gameObject);
-                SetList(team, "claimButtons", claims);
-                GameObject leagues = Child(teamPage, "AcceptedLeagues");
-                SetList(team, "acceptedLeaguesNotifications", new[] { Child(leagues, "Bronze"), Child(leagues, "Silver"), Child(leagues, "Gold") });
+                SetList(team, "claimButtons", ClaimButtons(teamPage, team));
+                SetList(team, "acceptedLeaguesNotifications", LeagueMarks(teamPage));
                 Set(daily, "teamSelectionWithParticipationRewards", team);
 
-                Set(daily, "nextButton", Child(d, "NextButton").AddComponent<Button>());
-                Set(daily, "prevButton", Child(d, "PrevButton").AddComponent<Button>());
+                NextPrevButtons(daily);
             }
 
-            Type managerType = FindType("FENVALINScreenManager");
-            Component manager = managerType == null ? null : canvas.GetComponent(managerType);
-            Component main = manager == null ? null : Get(manager, "MainScreen") as Component;
+            Component main = Get(ComponentOf(canvas, "FENVALINScreenManager"), "MainScreen") as Component;
             foreach (string[] hubCard in new[] { new[] { "multiEventPrefab", "WeeklyEventController", "EnterEventButton" }, new[] { "dailyChallengePrefab", "DailyChallengeController", "EnterChallengeButton" } })
             {
                 GameObject card = main == null ? null : Get(main, hubCard[0]) as GameObject;
                 Component controller = card == null ? null : card.GetComponent(FindType(hubCard[1]));
                 Component start = controller == null ? null : Get(controller, "StartScreen_LVL1") as Component;
-                if (start != null) PrefabButton(start.gameObject, hubCard[2], controller, "GoToLVL2");
+                if (start != null) PrefabOnClick(Child(start.gameObject, hubCard[2]), controller, "GoToLVL2");
             }
         }
 
@@ -1930,13 +1726,10 @@ namespace Host
         /// A step-by-step menu tutorial (one of the Tutorial*ScreenController classes with its own list of step panels):
         /// inactive under parent, label and screen set, `steps` panels each a button to the class's Tapped.
         /// </summary>
-        static Component J10StepTutorial(GameObject parent, string name, string typeName, string label, Component screen, string stepsField, int steps)
+        static Component TappedStepsTutorial(GameObject parent, string name, string typeName, string label, Component screen, string stepsField, int steps)
         {
-            Component tutorial = AddChild(parent, name, typeName, false);
+            Component tutorial = TutorialPanel(parent, name, typeName, label, screen);
             if (tutorial == null) return null;
-            Set(tutorial, "Label", label);
-            Set(tutorial, "Screen", screen);
-            Set(tutorial, "MainAnimator", tutorial.gameObject.AddComponent<Animator>());
             List<GameObject> panels = new List<GameObject>();
             for (int i = 1; i <= steps; i++) panels.Add(OnClick(Child(tutorial.gameObject, name + "Step" + i, false), tutorial, "Tapped").gameObject);
             SetList(tutorial, stepsField, panels);
@@ -1945,51 +1738,35 @@ namespace Host
 
         /// <summary>
         /// The menu tutorials that follow the tutorial race, started on the hub (their Screen; each one's taps lead to the
-        /// screen it explains) and held by the TutorialController's overlay object: the main tutorial (one step of two panels), then seasons (5 steps), leagues (5), jersey and flag (5) and
-        /// morale (10, with its two blocker buttons); the TutorialController's list then holds every tutorial the scene has
-        /// (the stage, objective, team and bike ones are placed by their screens' wiring). Runs after the other Wire methods.
+        /// screen it explains) and held by the TutorialController's overlay object: the main tutorial (one step of two
+        /// panels), then seasons (5 steps), leagues (5), jersey and flag (5) and morale (10, with its two blocker buttons); the
+        /// TutorialController's list then holds every tutorial the scene has (the stage, objective, team and bike ones are
+        /// placed by their screens' wiring). Runs after the other Wire methods.
         /// </summary>
         static void WireTutorials(GameObject canvas)
         {
-            Type managerType = FindType("FENVALINScreenManager");
-            Component manager = managerType == null ? null : canvas.GetComponent(managerType);
-            Component main = manager == null ? null : Get(manager, "MainScreen") as Component;
-            Component controller = manager == null ? null : Get(manager, "TutorialController") as Component;
+            Component manager = ComponentOf(canvas, "FENVALINScreenManager");
+            Component main = Get(manager, "MainScreen") as Component;
+            Component controller = Get(manager, "TutorialController") as Component;
             if (main == null || controller == null) return;
             // The panels sit on the TutorialController's object (the overlay it switches on), not on a screen: their taps
             // change screens.
             GameObject hub = controller.gameObject;
 
-            Component mainTutorial = AddChild(hub, "MainTutorial", "TutorialMainScreenController", false);
-            if (mainTutorial != null)
-            {
-                Set(mainTutorial, "Label", "MAIN");
-                Set(mainTutorial, "Screen", main);
-                Set(mainTutorial, "MainAnimator", mainTutorial.gameObject.AddComponent<Animator>());
-                object step = Activator.CreateInstance(FindType("TutorialMainScreenController").GetNestedType("TutorialStep"));
-                Set(step, "MainAnimationTrigger", "Show");
-                List<Animator> panels = new List<Animator>();
-                for (int i = 1; i <= 2; i++)
-                {
-                    GameObject panel = OnClick(Child(mainTutorial.gameObject, "MainTutorialStep" + i, false), mainTutorial, "Next").gameObject;
-                    panels.Add(panel.AddComponent<Animator>());
-                }
-                SetList(step, "ListAnimatorSteps", panels);
-                SetList(mainTutorial, "ListTutorialSteps", new[] { step });
-            }
-            Component seasons = J10StepTutorial(hub, "SeasonsTutorial", "TutorialSeasonsScreenController", "SEASONS", main, "TutorialSteps", 5);
+            NextStepTutorial(hub, "MainTutorial", "TutorialMainScreenController", "MAIN", main, "Step", 2);
+            Component seasons = TappedStepsTutorial(hub, "SeasonsTutorial", "TutorialSeasonsScreenController", "SEASONS", main, "TutorialSteps", 5);
             if (seasons != null)
             {
-                Set(seasons, "SeasonsCustomTextLabel", Child(seasons.gameObject, "SeasonsText").AddComponent<TMPro.TextMeshProUGUI>());
+                Set(seasons, "SeasonsCustomTextLabel", Label(seasons.gameObject, "SeasonsText"));
                 Set(seasons, "CareersCardsListReference", Get(main, "CareerCardList"));
             }
-            J10StepTutorial(hub, "LeaguesTutorial", "TutorialLeaguesScreenController", "LEAGUES", main, "tutorialSteps", 5);
-            J10StepTutorial(hub, "JerseyAndFlagTutorial", "TutorialTeamJerseyAndFlagScreenController", "JERSEY_AND_FLAG", main, "tutorialSteps", 5);
-            Component morale = J10StepTutorial(hub, "MoraleTutorial", "TutorialMoraleScreenController", "MORALE", main, "tutorialSteps", 10);
+            TappedStepsTutorial(hub, "LeaguesTutorial", "TutorialLeaguesScreenController", "LEAGUES", main, "tutorialSteps", 5);
+            TappedStepsTutorial(hub, "JerseyAndFlagTutorial", "TutorialTeamJerseyAndFlagScreenController", "JERSEY_AND_FLAG", main, "tutorialSteps", 5);
+            Component morale = TappedStepsTutorial(hub, "MoraleTutorial", "TutorialMoraleScreenController", "MORALE", main, "tutorialSteps", 10);
             if (morale != null)
             {
                 Set(morale, "blockerButton", OnClick(Child(morale.gameObject, "MoraleTutorialBlocker"), morale, "Tapped"));
-                Set(morale, "blockerButtonSelectCyclistVersion", Child(morale.gameObject, "MoraleTutorialSelectCyclist").AddComponent<Button>());
+                Set(morale, "blockerButtonSelectCyclistVersion", AddChild<Button>(morale.gameObject, "MoraleTutorialSelectCyclist"));
             }
 
             Type tutorialType = FindType("TutorialMainScreenController");

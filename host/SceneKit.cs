@@ -1,6 +1,6 @@
-// The host's tools for putting a scene together the way the engine's scene files would: root and child objects, components
-// of game types looked up by name in the Game assembly (so a scene fills in as the game's classes join the build), and
-// inspector values set by reflection.
+// The host's tools for putting a scene together the way the engine's scene files would: root and child objects, prefabs,
+// components of game types looked up by name in the Game assembly (so a scene fills in as the game's classes join the
+// build), inspector values set by reflection and button listeners (also the ones a prefab's copies keep).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -94,6 +94,51 @@ namespace Host
             return Add(Child(parent, name, active), typeName);
         }
 
+        /// <summary>A child object carrying the engine component T (a Button, Image, Text...).</summary>
+        public static T AddChild<T>(GameObject parent, string name) where T : Component
+        {
+            return Child(parent, name).AddComponent<T>();
+        }
+
+        /// <summary>A child object carrying a TMP text.</summary>
+        public static TMPro.TextMeshProUGUI Label(GameObject parent, string name)
+        {
+            return Child(parent, name).AddComponent<TMPro.TextMeshProUGUI>();
+        }
+
+        /// <summary>The object at path ("A/B") under parent, its missing parts made (objects another wiring may have made first).</summary>
+        public static GameObject ChildAt(GameObject parent, string path)
+        {
+            GameObject go = parent;
+            foreach (string part in path.Split('/'))
+            {
+                Transform t = go.transform.Find(part);
+                go = t != null ? t.gameObject : Child(go, part);
+            }
+            return go;
+        }
+
+        /// <summary>The game component typeName on go; null when go is null or the class is missing.</summary>
+        public static Component ComponentOf(GameObject go, string typeName)
+        {
+            Type t = FindType(typeName);
+            return go == null || t == null ? null : go.GetComponent(t);
+        }
+
+        /// <summary>A prefab (outside the scene, copied by Instantiate) carrying the components typeNames.</summary>
+        public static GameObject Prefab(string name, params string[] typeNames)
+        {
+            GameObject prefab = EngineHost.CreatePrefab(name);
+            foreach (string typeName in typeNames) Add(prefab, typeName);
+            return prefab;
+        }
+
+        /// <summary>A prefab with the component typeName on its root: the component, or null while the class is missing.</summary>
+        public static Component PrefabWith(string name, string typeName)
+        {
+            return Add(EngineHost.CreatePrefab(name), typeName);
+        }
+
         static MemberInfo FindMember(Type type, string member)
         {
             for (Type t = type; t != null; t = t.BaseType)
@@ -106,20 +151,31 @@ namespace Host
             return null;
         }
 
+        /// <summary>The member of target to set, or null (a warning: the class has no such member).</summary>
+        static MemberInfo MemberToSet(object target, string member)
+        {
+            MemberInfo m = FindMember(target.GetType(), member);
+            if (m == null) Debug.LogWarning("[Host] " + target.GetType().Name + " has no member " + member);
+            return m;
+        }
+
+        static Type TypeOf(MemberInfo m)
+        {
+            return m is FieldInfo ? ((FieldInfo)m).FieldType : ((PropertyInfo)m).PropertyType;
+        }
+
+        static void Assign(MemberInfo m, object target, object value)
+        {
+            if (m is FieldInfo) ((FieldInfo)m).SetValue(target, value);
+            else ((PropertyInfo)m).SetValue(target, value);
+        }
+
         /// <summary>Sets a field or property (any visibility, also of a base class) as the inspector would; nothing when target is null.</summary>
         public static void Set(object target, string member, object value)
         {
             if (target == null) return;
-            MemberInfo m = FindMember(target.GetType(), member);
-            if (m == null)
-            {
-                Debug.LogWarning("[Host] " + target.GetType().Name + " has no member " + member);
-                return;
-            }
-            Type mt = m is FieldInfo ? ((FieldInfo)m).FieldType : ((PropertyInfo)m).PropertyType;
-            object v = Convert(value, mt);
-            if (m is FieldInfo) ((FieldInfo)m).SetValue(target, v);
-            else ((PropertyInfo)m).SetValue(target, v);
+            MemberInfo m = MemberToSet(target, member);
+            if (m != null) Assign(m, target, Convert(value, TypeOf(m)));
         }
 
         public static object Get(object target, string member)
@@ -135,13 +191,9 @@ namespace Host
         public static void SetList(object target, string member, IEnumerable items)
         {
             if (target == null) return;
-            MemberInfo m = FindMember(target.GetType(), member);
-            if (m == null)
-            {
-                Debug.LogWarning("[Host] " + target.GetType().Name + " has no member " + member);
-                return;
-            }
-            Type mt = m is FieldInfo ? ((FieldInfo)m).FieldType : ((PropertyInfo)m).PropertyType;
+            MemberInfo m = MemberToSet(target, member);
+            if (m == null) return;
+            Type mt = TypeOf(m);
             Type et = mt.IsArray ? mt.GetElementType() : mt.GetGenericArguments()[0];
             IList list = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(et));
             foreach (object o in items)
@@ -156,8 +208,7 @@ namespace Host
                 list.CopyTo(a, 0);
                 value = a;
             }
-            if (m is FieldInfo) ((FieldInfo)m).SetValue(target, value);
-            else ((PropertyInfo)m).SetValue(target, value);
+            Assign(m, target, value);
         }
 
         /// <summary>
@@ -168,6 +219,21 @@ namespace Host
         {
             Button button = buttonObject.GetComponent<Button>() ?? buttonObject.AddComponent<Button>();
             if (target != null) button.onClick.AddListener(() => Invoke(target, method, args));
+            return button;
+        }
+
+        /// <summary>
+        /// A Button on the object (inside a prefab) whose instances run target.method(argument): a PrefabClick, copied with
+        /// the prefab (nothing wired while target's class is missing).
+        /// </summary>
+        public static Button PrefabOnClick(GameObject buttonObject, Component target, string method, string argument = null)
+        {
+            Button button = buttonObject.AddComponent<Button>();
+            if (target == null) return button;
+            PrefabClick click = buttonObject.AddComponent<PrefabClick>();
+            click.Target = target;
+            click.Method = method;
+            click.Argument = argument;
             return button;
         }
 
@@ -214,6 +280,38 @@ namespace Host
                 if (Nullable.GetUnderlyingType(type) != null) return Convert(value, Nullable.GetUnderlyingType(type));
             }
             return System.Convert.ChangeType(value, type, System.Globalization.CultureInfo.InvariantCulture);
+        }
+    }
+
+    /// <summary>
+    /// A button listener set on a prefab, as the inspector's persistent listener is: the engine copies the target
+    /// reference into each instance (listeners added in code are not copied), and Awake adds target.Method(Argument)
+    /// to the instance's Button.
+    /// </summary>
+    public class PrefabClick : MonoBehaviour
+    {
+        public Component Target;
+        public string Method;
+        public string Argument;
+
+        void Awake()
+        {
+            object[] args = string.IsNullOrEmpty(Argument) ? new object[0] : new object[] { Argument };
+            MethodInfo m = args.Length == 0
+                ? Target.GetType().GetMethod(Method, BindingFlags.Instance | BindingFlags.Public, null, Type.EmptyTypes, null)
+                : Target.GetType().GetMethod(Method, BindingFlags.Instance | BindingFlags.Public);
+            if (args.Length > 0) args[0] = SceneKit.Convert(Argument, m.GetParameters()[0].ParameterType);
+            GetComponent<Button>().onClick.AddListener(() =>
+            {
+                try
+                {
+                    m.Invoke(Target, args);
+                }
+                catch (TargetInvocationException e)
+                {
+                    Debug.LogException(e.InnerException ?? e);
+                }
+            });
         }
     }
 }

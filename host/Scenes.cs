@@ -150,23 +150,118 @@ namespace Host
             return manager;
         }
 
+        /// <summary>The scene's ModalManager root object (the last one made), or null.</summary>
+        static GameObject ModalManagerRoot()
+        {
+            return EngineHost.AllGameObjects().LastOrDefault(g => g.name == "ModalManager" && g.transform.parent == null);
+        }
+
+        /// <summary>The (inactive) modal object named name under the scene's ModalManager, or null.</summary>
+        static Component FindModal(string name, string typeName)
+        {
+            GameObject root = ModalManagerRoot();
+            Transform t = root == null ? null : root.transform.Find(name);
+            return t == null ? null : ComponentOf(t.gameObject, typeName);
+        }
+
+        /// <summary>
+        /// The modal named name (made and added to the ModalManager when the list lacks it), active so that it wakes with the
+        /// scene and hides itself when it starts, as AbstractModalController expects.
+        /// </summary>
+        static Component ActiveModal(string name, string typeName)
+        {
+            GameObject root = ModalManagerRoot();
+            if (root == null) return null;
+            Transform t = root.transform.Find(name);
+            Component modal = t != null ? ComponentOf(t.gameObject, typeName) : AddChild(root, name, typeName);
+            if (t == null && modal != null)
+            {
+                Component manager = ComponentOf(root, "ModalManager");
+                ((IList)Get(manager, "modalNames")).Add(name);
+                ((IList)Get(manager, "modals")).Add(modal);
+            }
+            if (modal != null) modal.gameObject.SetActive(true);
+            return modal;
+        }
+
+        /// <summary>The modal's "confirmButton" and "buttonClose" (when closeMethod is given) wired to its methods, unless already set.</summary>
+        static void ModalButtons(Component modal, string confirmMethod, string closeMethod)
+        {
+            if (modal == null) return;
+            if (Get(modal, "confirmButton") == null) Set(modal, "confirmButton", OnClick(Child(modal.gameObject, "confirmButton"), modal, confirmMethod));
+            if (Get(modal, "buttonClose") == null && closeMethod != null) Set(modal, "buttonClose", OnClick(Child(modal.gameObject, "buttonClose"), modal, closeMethod));
+        }
+
         /// <summary>
         /// The buttons every modal of the scene's ModalManager has, as the modal prefabs hold them: a "confirmButton" running
         /// onConfirm and a "buttonClose" running Close, each made only where the scene's own wiring set none (run last).
         /// </summary>
         static void WireModalButtons()
         {
-            GameObject root = EngineHost.AllGameObjects().LastOrDefault(g => g.name == "ModalManager" && g.transform.parent == null);
             Type baseType = FindType("AbstractModalController");
-            Component manager = root == null ? null : root.GetComponent(FindType("ModalManager"));
+            Component manager = ComponentOf(ModalManagerRoot(), "ModalManager");
             if (manager == null || baseType == null) return;
             // The morale popups' buttons run their own Custom* methods (wired with the morale screens).
             string[] own = { "MoraleItemBuyConfirmationPopup", "MoraleItemsReceivedModal" };
             foreach (Component modal in ((IEnumerable)Get(manager, "modals")).OfType<Component>().Where(m => baseType.IsInstanceOfType(m) && !own.Contains(m.name)))
             {
-                if (Get(modal, "confirmButton") == null) Set(modal, "confirmButton", OnClick(Child(modal.gameObject, "confirmButton"), modal, "onConfirm"));
-                if (Get(modal, "buttonClose") == null) Set(modal, "buttonClose", OnClick(Child(modal.gameObject, "buttonClose"), modal, "Close"));
+                ModalButtons(modal, "onConfirm", "Close");
             }
+        }
+
+        /// <summary>Children name1..nameN of parent, each carrying typeName.</summary>
+        static List<Component> Several(GameObject parent, string name, string typeName, int count)
+        {
+            List<Component> list = new List<Component>();
+            for (int i = 1; i <= count; i++) list.Add(AddChild(parent, name + i, typeName));
+            return list;
+        }
+
+        /// <summary>A child carrying a Button and the switch typeName (TwoStatesButton, TeamButtonsTabs, SliderButton) whose button it is.</summary>
+        static Component Tab(GameObject parent, string name, string typeName)
+        {
+            GameObject go = Child(parent, name);
+            Component tab = Add(go, typeName);
+            Set(tab, "button", go.AddComponent<Button>());
+            return tab;
+        }
+
+        /// <summary>A tutorial panel (inactive, as the scenes hold them) with its label, its screen (when given) and main animator.</summary>
+        static Component TutorialPanel(GameObject parent, string name, string typeName, string label, Component screen)
+        {
+            Component tutorial = AddChild(parent, name, typeName, false);
+            if (tutorial == null) return null;
+            Set(tutorial, "Label", label);
+            if (screen != null) Set(tutorial, "Screen", screen);
+            Set(tutorial, "MainAnimator", tutorial.gameObject.AddComponent<Animator>());
+            return tutorial;
+        }
+
+        /// <summary>A TutorialStep (of TutorialMainScreenController) that plays "Show" and the given animators.</summary>
+        static object TutorialStep(IEnumerable<Animator> animators)
+        {
+            object step = Activator.CreateInstance(FindType("TutorialMainScreenController").GetNestedType("TutorialStep"));
+            Set(step, "MainAnimationTrigger", "Show");
+            SetList(step, "ListAnimatorSteps", animators);
+            return step;
+        }
+
+        /// <summary>
+        /// A tutorial panel with one step of count animated panels (name + panelSuffix + 1..count, inactive), a tap on each
+        /// running the tutorial's Next.
+        /// </summary>
+        static Component NextStepTutorial(GameObject parent, string name, string typeName, string label, Component screen, string panelSuffix, int count)
+        {
+            Component tutorial = TutorialPanel(parent, name, typeName, label, screen);
+            if (tutorial == null) return null;
+            List<Animator> panels = new List<Animator>();
+            for (int i = 1; i <= count; i++)
+            {
+                GameObject panel = OnClick(Child(tutorial.gameObject, name + panelSuffix + i, false), tutorial, "Next").gameObject;
+                panels.Add(panel.AddComponent<Animator>());
+            }
+            SetList(tutorial, "ListTutorialSteps", new[] { TutorialStep(panels) });
+            return tutorial;
         }
 
         /// <summary>
@@ -181,7 +276,7 @@ namespace Host
             GameObject teamName = Child(canvas, "TeamNameScreen");
             GameObject input = Child(teamName, "InputField");
             OnEndEdit(input, login, "ValidateTeamName");
-            Text inputText = Child(input, "InputFieldText").AddComponent<Text>();
+            Text inputText = AddChild<Text>(input, "InputFieldText");
             Button confirm = OnClick(Child(teamName, "ConfirmButton"), login, "GoToFacebookScreen");
             OnClick(Child(teamName, "FacebookLoginButton"), login, "OnFBConnectClick");
             GameObject greenTick = Child(teamName, "GreenTick", false);
