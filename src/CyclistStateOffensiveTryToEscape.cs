@@ -2,8 +2,9 @@ using UnityEngine;
 using System.Collections.Generic;
 
 /// <summary>
-/// Attacks out of the current group on the side of the road and rides hard until the riders it
-/// left are more than the splitting gap behind; fails on low energy or after a time limit.
+/// Attacks out of the current group on the side of the road and rides hard until it rides in a
+/// group of its own ahead of the riders it left (groups split at GROUPS_SPLITTING_GAP); fails on
+/// low energy or after a time limit.
 /// </summary>
 public class CyclistStateOffensiveTryToEscape : CyclistState
 {
@@ -54,17 +55,18 @@ public class CyclistStateOffensiveTryToEscape : CyclistState
 
     protected override bool IsCompleted()
     {
-        // Riders that attacked too, or finished, do not hold the escape back.
-        float chasersFront = float.MinValue;
+        // Done once the groups have split: no rider of the group left rides in the escapee's
+        // group or ahead of it. A rider that follows to the wheel keeps the escape going;
+        // finished riders do not count.
         for (int i = 0; i < leftBehindCyclists.Count; i++)
         {
             Cyclist c = leftBehindCyclists[i];
-            if (!c.IsOffensive() && c.Position.x > chasersFront)
+            if (!c.Finished && (c.Group == cyclist.Group || c.Position.x > cyclist.Position.x))
             {
-                chasersFront = c.Position.x;
+                return false;
             }
         }
-        return cyclist.Position.x - chasersFront > Globals.GROUPS_SPLITTING_GAP;
+        return true;
     }
 
     protected override CyclistState GetFallbackStateInCaseOfSuccess()

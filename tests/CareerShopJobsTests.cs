@@ -111,6 +111,7 @@ namespace Tests
                 Tap(p, "HomeButton");
                 Tap(p, "ShopButton");
                 Assert.True(p.Until(() => Host.GameHost.Active("FeaturedOfferPrefab(Clone)").Count == 3, 30f), p.Trouble());
+                p.Wait(1f); // the screen's transition (it shows its first page again) ends before a tab is chosen
 
                 Tap(p, "SoftCurrencyTab");
                 Assert.True(p.Until(() => Host.GameHost.Active("SoftCurrencyCardPrefab(Clone)").Count == 2, 10f), p.Trouble());

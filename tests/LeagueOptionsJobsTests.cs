@@ -94,7 +94,7 @@ namespace Tests
                 soft = Items(p, alpha, "C_SOFT");
                 p.Do("tap ClaimLeagueRewardButton");
                 Assert.True(p.Until(() => Items(p, alpha, "C_SOFT") == soft + 4000, 10f), p.Trouble());
-                Assert.Empty(p.Server.Store.All("messages").Where(m => (string)m["destination"] == (string)alpha["id"]));
+                Assert.True(p.Until(() => !p.Server.Store.All("messages").Any(m => (string)m["destination"] == (string)alpha["id"]), 10f), p.Trouble());
                 p.Do("tap LeaguesButton");
                 Assert.True(p.UntilActive("GlobalRankingRow(Clone)", 10f), p.Trouble());
                 Assert.Equal("ALPHA", Text("GlobalRankingRow(Clone)/labelRider"));

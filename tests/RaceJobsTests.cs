@@ -60,14 +60,20 @@ namespace Tests
 
                 // The rest of the race: tap what the tutorial asks for until the race has finished and the menu is back.
                 bool finished = false;
+                string failed = "";
                 Assert.True(p.Until(() =>
                 {
-                    if (Play.IsActive("ActionDialog")) p.Do("call InGameNotificationController.ChooseAction 0");
-                    else if (TutorialStepOverlay() != null) p.Do("tap " + TutorialStepOverlay());
+                    string done = "";
+                    if (Play.IsActive("ActionDialog")) done = p.Do("call InGameNotificationController.ChooseAction 0");
+                    else if (TutorialStepOverlay() != null) done = p.Do("tap " + TutorialStepOverlay());
+                    if (done.Contains(" failed: ")) failed += done + " (" + ((GameplayControllerHandlerTutorial)GameplayController.Instance.Adaptee).TutorialStep + "); ";
                     finished |= GameplayController.Instance != null && GameplayController.Instance.Finished;
                     return EngineHost.ActiveScene == "MainMenu";
                 }, 900f), "tutorial race did not end; " + p.Trouble());
                 Assert.True(finished, "the race ended before every rider finished");
+                // Every step of the script found the riders it acts on (no exception from the tutorial handler).
+                failed += string.Join("; ", EngineHost.Exceptions.Where(e => (e.StackTrace ?? "").Contains(nameof(GameplayControllerHandlerTutorial))).Select(e => e.Message));
+                Assert.True(failed == "", failed);
 
                 // The menu tutorials go on: back on the stage screen, the objective tutorial runs (profile step 3).
                 Assert.True(p.UntilActive("StageScreen", 20f), p.Trouble());

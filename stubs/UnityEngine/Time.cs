@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.Time (engine library; not rebuilt): each frame the host hands in the real time since the last
-// frame; it is capped at maximumDeltaTime and multiplied by the host's speed factor (EngineHost.Speed), which gives
-// unscaledDeltaTime; deltaTime is that times timeScale. time, unscaledTime and realtimeSinceStartup add them up.
+// frame; multiplied by the host's speed factor (EngineHost.Speed) and capped at maximumDeltaTime (so no frame steps the
+// game further than that, whatever the speed), it gives unscaledDeltaTime; deltaTime is that times timeScale. time, unscaledTime and realtimeSinceStartup add them up.
 using System;
 
 namespace UnityEngine
@@ -26,8 +26,7 @@ namespace UnityEngine
         internal static void Advance(float realSeconds)
         {
             if (realSeconds < 0f) realSeconds = 0f;
-            float capped = Math.Min(realSeconds, maximumDeltaTime);
-            unscaledDeltaTime = capped * EngineHost.Speed;
+            unscaledDeltaTime = Math.Min(realSeconds * EngineHost.Speed, maximumDeltaTime);
             deltaTime = unscaledDeltaTime * s_TimeScale;
             time += deltaTime;
             unscaledTime += unscaledDeltaTime;
