@@ -31,7 +31,7 @@ public class BelviniaUserLeaderboardsHandler
 	/// leaderboard name is rebuilt from them in GetFriendsSuccess.
 	/// </summary>
 	private int getScoresStageNumber = 0;
-	private CompetitionType getScoresCompetitionType = CompetitionType.TOUR_DE_FRANCE_RULES_COMPETITION;
+	private CompetitionType getScoresCompetitionType = CompetitionType.Tour;
 
 	#endregion //variables
 
@@ -321,7 +321,7 @@ public class BelviniaUserLeaderboardsHandler
 	/// </summary>
 	private string GetSingleplayerLeaderboardName(CompetitionType competitionType, int stageNumber)
 	{
-		string competitionName = competitionType == CompetitionType.TOUR_DE_FRANCE_RULES_COMPETITION ? "FenvaLin" : "LV";
+		string competitionName = competitionType == CompetitionType.Tour ? "FenvaLin" : "LV";
 		return ("Leaderboard_Singleplayer_" + competitionName + "_" + stageNumber.ToString("00"));
 	}
 

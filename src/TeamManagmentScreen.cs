@@ -12,6 +12,16 @@ public class TeamManagmentScreen : AbstractScreen
     /// </summary>
     public static int CURRENT_PAGE = 0;
 
+    /// <summary>
+    /// Tab indices taken by FENVALINScreenManager.ToTeam, in the order of TeamPageView's pages.
+    /// </summary>
+    public enum Tabs { TRAINING, TEAM, MORALE }
+
+    /// <summary>
+    /// Page indices of TeamPageView.
+    /// </summary>
+    public enum TeamPageType { TRAINING, TEAM }
+
     public RectTransform middlePanel;
     public RectTransform replacePanel;
     public CanvasGroup parentCanvasGroup;

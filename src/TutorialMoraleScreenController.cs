@@ -40,7 +40,7 @@ public class TutorialMoraleScreenController : TutorialMainScreenController {
 
         if (CurrentStep == 1)
         {
-            (ScreenManager.Instance as FENVALINScreenManager).ToTeam(2);
+            (ScreenManager.Instance as FENVALINScreenManager).ToTeam((int)TeamManagmentScreen.Tabs.MORALE);
             // Queues two press conference items and one sponsor item, so the received-items modal
             // has something to show in the next step.
             MoraleItemsReceivedModal.MoraleItemsToGive.Add(MoraleItemType.PRESS_CONFERENCE);

@@ -23,7 +23,7 @@ public class TutorialTeamJerseyAndFlagScreenController : TutorialMainScreenContr
             // The team management screen must be made active before its team page is opened.
             ScreenManager.Instance.Change((ScreenManager.Instance as FENVALINScreenManager).TeamManagment);
             ((ScreenManager.Instance as FENVALINScreenManager).TeamManagment as TeamManagmentScreen).ToTeamManagment();
-            ((ScreenManager.Instance as FENVALINScreenManager).TeamManagment as TeamManagmentScreen).TeamPageView.GoTo(1);
+            ((ScreenManager.Instance as FENVALINScreenManager).TeamManagment as TeamManagmentScreen).TeamPageView.GoTo((int)TeamManagmentScreen.TeamPageType.TEAM);
 
 
         }
@@ -37,7 +37,7 @@ public class TutorialTeamJerseyAndFlagScreenController : TutorialMainScreenContr
             (ScreenManager.Instance as FENVALINScreenManager).CustomPrevScreen();
 
             ((ScreenManager.Instance as FENVALINScreenManager).TeamManagment as TeamManagmentScreen).ToTeamManagment();
-            ((ScreenManager.Instance as FENVALINScreenManager).TeamManagment as TeamManagmentScreen).TeamPageView.GoTo(1);
+            ((ScreenManager.Instance as FENVALINScreenManager).TeamManagment as TeamManagmentScreen).TeamPageView.GoTo((int)TeamManagmentScreen.TeamPageType.TEAM);
         }
         else if (CurrentStep == 4)
         {
