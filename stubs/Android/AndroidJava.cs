@@ -35,7 +35,6 @@ namespace UnityEngine
             switch (className + "." + methodName)
             {
                 case "java.io.File.getAbsolutePath":
-                case "java.io.File.getPath":
                     return (T)(object)Convert.ToString(constructorArgs[0]);
                 case "android.os.StatFs.getBlockSize":
                     return (T)(object)BLOCK_SIZE;

@@ -1,34 +1,25 @@
 // Stand-in for Encog's BasicNetwork (Encog machine-learning library; not rebuilt): a plain feed-forward
-// network with optional bias neurons, weights decoded from a flat array in Encog's flat layout.
+// network of sigmoid layers with optional bias neurons, weights decoded from a flat array in Encog's flat layout.
 using System;
 
 namespace Encog.Neural.Networks
 {
     /// <summary>
-    /// Feed-forward network. Layer 0 is the input layer (its activation is never applied). Weights
+    /// Feed-forward network. Layer 0 is the input layer; every later layer applies the sigmoid. Weights
     /// are stored block by block starting from the output layer: the last-hidden-to-output block
     /// first, the input-to-first-hidden block last. Inside a block, for each target neuron, one
     /// weight per source neuron, then one for the source layer's bias neuron (value 1).
     /// </summary>
     public class BasicNetwork : Encog.ML.IMLMethod, Encog.ML.IMLEncodable
     {
-        public enum Activation
-        {
-            Linear,
-            Sigmoid,
-            Tanh
-        }
-
         private readonly int[] layerCounts;
         private readonly bool[] layerBiases;
-        private readonly Activation[] layerActivations;
         private readonly double[] weights;
 
-        public BasicNetwork(int[] counts, bool[] biases, Activation[] activations)
+        public BasicNetwork(int[] counts, bool[] biases)
         {
             layerCounts = counts;
             layerBiases = biases;
-            layerActivations = activations;
 
             int total = 0;
             for (int layer = 1; layer < layerCounts.Length; layer++)
@@ -37,10 +28,6 @@ namespace Encog.Neural.Networks
             }
             weights = new double[total];
         }
-
-        public int InputCount { get { return layerCounts[0]; } }
-
-        public int OutputCount { get { return layerCounts[layerCounts.Length - 1]; } }
 
         public void DecodeFromArray(double[] encoded)
         {
@@ -52,7 +39,7 @@ namespace Encog.Neural.Networks
         }
 
         /// <summary>
-        /// Reads the first InputCount values of input and writes OutputCount values to output.
+        /// Reads as many values of input as the input layer has neurons and writes the output layer's values to output.
         /// </summary>
         public void Compute(double[] input, double[] output)
         {
@@ -84,25 +71,12 @@ namespace Encog.Neural.Networks
                     {
                         sum += weights[k++];
                     }
-                    target[j] = Activate(layerActivations[layer], sum);
+                    target[j] = 1.0 / (1.0 + Math.Exp(-sum));
                 }
                 source = target;
             }
 
             Array.Copy(source, output, Math.Min(source.Length, output.Length));
-        }
-
-        private static double Activate(Activation activation, double x)
-        {
-            switch (activation)
-            {
-                case Activation.Sigmoid:
-                    return 1.0 / (1.0 + Math.Exp(-x));
-                case Activation.Tanh:
-                    return Math.Tanh(x);
-                default:
-                    return x;
-            }
         }
     }
 }

@@ -29,9 +29,9 @@ namespace Encog.ML.Factory
 
         /// <summary>
         /// The architecture is a list of tokens split by "->": "N" or "N:B" is a layer of N neurons
-        /// (":B" adds a bias neuron feeding the next layer); an activation name (SIGMOID, TANH,
-        /// LINEAR) sets the activation of the layers that follow it. Input and output counts of 0
-        /// take the sizes from the architecture.
+        /// (":B" adds a bias neuron feeding the next layer); the one activation known, SIGMOID, is
+        /// passed over, as every layer after the input is a sigmoid layer. Input and output counts
+        /// of 0 take the sizes from the architecture.
         /// </summary>
         public IMLMethod Create(string methodType, string architecture, int input, int output)
         {
@@ -42,26 +42,12 @@ namespace Encog.ML.Factory
 
             List<int> counts = new List<int>();
             List<bool> biases = new List<bool>();
-            List<BasicNetwork.Activation> activations = new List<BasicNetwork.Activation>();
-            BasicNetwork.Activation current = BasicNetwork.Activation.Linear;
 
             foreach (string rawToken in architecture.Split(new string[] { "->" }, StringSplitOptions.RemoveEmptyEntries))
             {
                 string token = rawToken.Trim();
-                string upper = token.ToUpperInvariant();
-                if (upper == "SIGMOID")
+                if (token.ToUpperInvariant() == "SIGMOID")
                 {
-                    current = BasicNetwork.Activation.Sigmoid;
-                    continue;
-                }
-                if (upper == "TANH")
-                {
-                    current = BasicNetwork.Activation.Tanh;
-                    continue;
-                }
-                if (upper == "LINEAR")
-                {
-                    current = BasicNetwork.Activation.Linear;
                     continue;
                 }
 
@@ -80,7 +66,6 @@ namespace Encog.ML.Factory
                 bool bias = parts.Length > 1 && parts[1].Trim().ToUpperInvariant() == "B";
                 counts.Add(count);
                 biases.Add(bias);
-                activations.Add(current);
             }
 
             if (counts.Count < 2)
@@ -90,7 +75,7 @@ namespace Encog.ML.Factory
 
             // The output layer never carries a bias neuron.
             biases[biases.Count - 1] = false;
-            return new BasicNetwork(counts.ToArray(), biases.ToArray(), activations.ToArray());
+            return new BasicNetwork(counts.ToArray(), biases.ToArray());
         }
     }
 }

@@ -2,7 +2,7 @@
 // local user of this machine (id and name kept in PlayerPrefs, a new access token at each sign-in, the session kept until
 // LogOut as the SDK keeps its token), so the game's own OAuth flow against its server runs. The Graph API answers the
 // paths the game asks for that user: "/me" (id, name), "/me/friends" (no friends) and "/{id}/picture" (an address where
-// no picture is served). AppRequest records the invitation and reports it sent. Callbacks run at once.
+// no picture is served). AppRequest reports the invitation sent. Callbacks run at once.
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
@@ -27,7 +27,6 @@ namespace Facebook.Unity
     {
         string Error { get; }
         string RawResult { get; }
-        bool Cancelled { get; }
     }
 
     public interface ILoginResult : IResult
@@ -41,7 +40,6 @@ namespace Facebook.Unity
 
     public interface IAppRequestResult : IResult
     {
-        string RequestID { get; }
         IEnumerable<string> To { get; }
     }
 
@@ -65,20 +63,8 @@ namespace Facebook.Unity
     {
         public string Error { get; internal set; }
         public string RawResult { get; internal set; }
-        public bool Cancelled { get; internal set; }
         public AccessToken AccessToken { get; internal set; }
-        public string RequestID { get; internal set; }
         public IEnumerable<string> To { get; internal set; }
-    }
-
-    /// <summary>An invitation the game sent (see FB.SentAppRequests).</summary>
-    public class AppRequestRecord
-    {
-        public string Message;
-        public string Title;
-        public string Data;
-        public string[] To;
-        public string[] ExcludeIds;
     }
 
     public static class FB
@@ -91,8 +77,6 @@ namespace Facebook.Unity
         /// <summary>Address of the local user's picture: nothing answers there, the game gets a blank picture.</summary>
         private const string PICTURE_ADDRESS = "http://127.0.0.1:9/facebook/{0}.png";
 
-        private static readonly List<AppRequestRecord> sentAppRequests = new List<AppRequestRecord>();
-
         public static bool IsInitialized { get; private set; }
 
         public static string AppId { get; private set; } = "local-facebook-app";
@@ -100,12 +84,6 @@ namespace Facebook.Unity
         public static bool IsLoggedIn
         {
             get { return AccessToken.CurrentAccessToken != null; }
-        }
-
-        /// <summary>The invitations sent with AppRequest.</summary>
-        public static IList<AppRequestRecord> SentAppRequests
-        {
-            get { return sentAppRequests; }
         }
 
         /// <summary>Starts the SDK; a session left open by an earlier run is taken up again.</summary>
@@ -202,7 +180,7 @@ namespace Facebook.Unity
             }
         }
 
-        /// <summary>Records an invitation to play and reports it sent.</summary>
+        /// <summary>Reports an invitation to play sent.</summary>
         public static void AppRequest(string message, string[] to = null, IEnumerable<object> filters = null, IEnumerable<string> excludeIds = null,
             int? maxRecipients = null, string data = "", string title = "", FacebookDelegate<IAppRequestResult> callback = null)
         {
@@ -213,18 +191,8 @@ namespace Facebook.Unity
             }
             else
             {
-                AppRequestRecord record = new AppRequestRecord
-                {
-                    Message = message,
-                    Title = title,
-                    Data = data,
-                    To = to ?? new string[0],
-                    ExcludeIds = excludeIds != null ? new List<string>(excludeIds).ToArray() : new string[0]
-                };
-                sentAppRequests.Add(record);
-                result.RequestID = sentAppRequests.Count.ToString();
-                result.To = record.To;
-                result.RawResult = JsonConvert.SerializeObject(new Dictionary<string, object> { { "request", result.RequestID }, { "to", record.To } });
+                result.To = to ?? new string[0];
+                result.RawResult = JsonConvert.SerializeObject(new Dictionary<string, object> { { "to", result.To } });
             }
             if (callback != null)
             {

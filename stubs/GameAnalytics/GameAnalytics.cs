@@ -1,6 +1,5 @@
 // Stand-in for the GameAnalytics SDK for Unity (GameAnalyticsSDK; outside library, not rebuilt): nothing is sent anywhere.
-// Each event the game reports is written to the log (Debug.Log, "[GameAnalytics] ...") and kept in GameAnalytics.Events.
-using System.Collections.Generic;
+// Each event the game reports is written to the log (Debug.Log, "[GameAnalytics] ...").
 using System.Globalization;
 using UnityEngine;
 
@@ -25,14 +24,6 @@ namespace GameAnalyticsSDK
 
     public static class GameAnalytics
     {
-        private static readonly List<string> events = new List<string>();
-
-        /// <summary>The events reported so far, as written to the log.</summary>
-        public static IList<string> Events
-        {
-            get { return events; }
-        }
-
         public static void NewDesignEvent(string eventName)
         {
             Record("design " + eventName);
@@ -60,7 +51,6 @@ namespace GameAnalyticsSDK
 
         private static void Record(string text)
         {
-            events.Add(text);
             Debug.Log("[GameAnalytics] " + text);
         }
     }

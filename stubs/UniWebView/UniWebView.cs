@@ -1,9 +1,7 @@
 // Stand-in for UniWebView 2 (an in-game web view; outside library, not rebuilt): no page is fetched or drawn. The component
-// records what it is asked to show (url, currentUrl, shown, its settings) and raises its events as the view would: Load
+// records what it is asked to show (url, currentUrl, shown, its settings) and raises its load event as the view would: Load
 // completes at once on the url, and the page's user is played by NavigateTo (a page the user reached, e.g. a form's
-// answer page), ReceiveMessage (a "uniwebview://" link tapped) and PressBack (the back button).
-using System;
-using System.Collections.Generic;
+// answer page). No page sends a message and no back button is pressed here.
 using UnityEngine;
 
 public enum UniWebViewOrientation
@@ -28,32 +26,9 @@ public class UniWebViewEdgeInsets
     }
 }
 
-/// <summary>A message a page sends with a "scheme://path?key=value" link.</summary>
+/// <summary>A message a page sends with a "scheme://path?key=value" link (none is sent here).</summary>
 public struct UniWebViewMessage
 {
-    public string rawMessage { get; private set; }
-    public string scheme { get; private set; }
-    public string path { get; private set; }
-    public Dictionary<string, string> args { get; private set; }
-
-    public UniWebViewMessage(string rawMessage) : this()
-    {
-        this.rawMessage = rawMessage;
-        args = new Dictionary<string, string>();
-        int schemeEnd = rawMessage.IndexOf("://", StringComparison.Ordinal);
-        scheme = schemeEnd >= 0 ? rawMessage.Substring(0, schemeEnd) : string.Empty;
-        string rest = schemeEnd >= 0 ? rawMessage.Substring(schemeEnd + 3) : rawMessage;
-        int queryStart = rest.IndexOf('?');
-        path = Uri.UnescapeDataString(queryStart >= 0 ? rest.Substring(0, queryStart) : rest);
-        if (queryStart >= 0)
-        {
-            foreach (string pair in rest.Substring(queryStart + 1).Split('&'))
-            {
-                string[] kv = pair.Split(new[] { '=' }, 2);
-                args[Uri.UnescapeDataString(kv[0])] = kv.Length > 1 ? Uri.UnescapeDataString(kv[1]) : string.Empty;
-            }
-        }
-    }
 }
 
 public static class UniWebViewHelper
@@ -96,14 +71,11 @@ public class UniWebView : MonoBehaviour
     /// <summary>Insets of the view on the screen, as the game gave them when it was shown.</summary>
     public UniWebViewEdgeInsets insets { get; private set; }
 
-    public Color BackgroundColor { get; private set; }
-    public bool HorizontalScrollBarShown { get; private set; }
-    public bool VerticalScrollBarShown { get; private set; }
     public bool SpinnerShownWhenLoading { get; private set; }
 
-    public void SetBackgroundColor(Color color) { BackgroundColor = color; }
-    public void SetHorizontalScrollBarShow(bool show) { HorizontalScrollBarShown = show; }
-    public void SetVerticalScrollBarShow(bool show) { VerticalScrollBarShown = show; }
+    public void SetBackgroundColor(Color color) { }
+    public void SetHorizontalScrollBarShow(bool show) { }
+    public void SetVerticalScrollBarShow(bool show) { }
     public void SetShowSpinnerWhenLoading(bool show) { SpinnerShownWhenLoading = show; }
 
     /// <summary>Loads url: the page is the one asked for.</summary>
@@ -143,30 +115,6 @@ public class UniWebView : MonoBehaviour
         if (OnLoadComplete != null)
         {
             OnLoadComplete(this, success, success ? null : "No url to load");
-        }
-    }
-
-    /// <summary>The page sent a message link (e.g. "uniwebview://close").</summary>
-    public void ReceiveMessage(string rawMessage)
-    {
-        if (OnReceivedMessage != null)
-        {
-            OnReceivedMessage(this, new UniWebViewMessage(rawMessage));
-        }
-    }
-
-    /// <summary>The user pressed the back button: the view closes unless the game's handler says no.</summary>
-    public void PressBack()
-    {
-        if (!backButtonEnable)
-        {
-            return;
-        }
-        bool close = OnWebViewShouldClose == null || OnWebViewShouldClose(this);
-        if (close)
-        {
-            Hide();
-            Destroy(this);
         }
     }
 }

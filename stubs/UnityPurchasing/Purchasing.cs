@@ -1,12 +1,11 @@
 // Stand-in for Unity IAP (UnityEngine.Purchasing; outside library, not rebuilt): a store on this machine that answers
-// unpaid. It lists the products the game configures (id and type; title, description and price as a test sets them with
-// StandInStore.SetListing, else the id and 0). A purchase is declined (PaymentDeclined) unless a test has first called
-// StandInStore.TestPayNextPurchase(productId, storeKey): that purchase then completes with a Google Play style receipt
-// whose Payload holds the purchase JSON and its signature, Base64(HMAC-SHA256(storeKey, json)). Receipts of
-// non-consumables are kept in PlayerPrefs, as a store keeps them, and replayed by the Apple restore.
+// unpaid. It lists the products the game configures (id and type; the title is the id, the price 0 USD). A purchase is
+// declined (PaymentDeclined) unless a test has first called StandInStore.TestPayNextPurchase(productId, storeKey): that
+// purchase then completes with a Google Play style receipt whose Payload holds the purchase JSON and its signature,
+// Base64(HMAC-SHA256(storeKey, json)). Receipts of non-consumables are kept in PlayerPrefs, as a store keeps them, and
+// replayed by the Apple restore.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
@@ -17,8 +16,7 @@ namespace UnityEngine.Purchasing
     public enum ProductType
     {
         Consumable,
-        NonConsumable,
-        Subscription
+        NonConsumable
     }
 
     public enum PurchaseProcessingResult
@@ -29,21 +27,14 @@ namespace UnityEngine.Purchasing
 
     public enum PurchaseFailureReason
     {
-        PurchasingUnavailable,
-        ExistingPurchasePending,
         ProductUnavailable,
-        SignatureInvalid,
-        UserCancelled,
         PaymentDeclined,
-        DuplicateTransaction,
-        Unknown
+        DuplicateTransaction
     }
 
     public enum InitializationFailureReason
     {
-        PurchasingUnavailable,
-        NoProductsAvailable,
-        AppNotKnown
+        NoProductsAvailable
     }
 
     public interface IStoreListener
@@ -87,8 +78,6 @@ namespace UnityEngine.Purchasing
 
     public interface IAppleConfiguration : IStoreConfiguration
     {
-        string appReceipt { get; }
-        bool canMakePayments { get; }
     }
 
     public interface IPurchasingModule
@@ -171,11 +160,6 @@ namespace UnityEngine.Purchasing
             get { return products.ToArray(); }
         }
 
-        public HashSet<Product> set
-        {
-            get { return new HashSet<Product>(products); }
-        }
-
         public Product WithID(string id)
         {
             return products.FirstOrDefault(p => p.definition.id == id);
@@ -229,21 +213,8 @@ namespace UnityEngine.Purchasing
 
         private class StoreConfiguration : IGooglePlayConfiguration, IAppleConfiguration
         {
-            public string PublicKey;
-
             public void SetPublicKey(string key)
             {
-                PublicKey = key;
-            }
-
-            public string appReceipt
-            {
-                get { return string.Empty; }
-            }
-
-            public bool canMakePayments
-            {
-                get { return true; }
             }
         }
     }
@@ -265,14 +236,12 @@ namespace UnityEngine.Purchasing
     }
 
     /// <summary>
-    /// The store of this machine behind UnityPurchasing, with the hooks a test uses to set the
-    /// listing and to pay a purchase.
+    /// The store of this machine behind UnityPurchasing, with the hook a test uses to pay a purchase.
     /// </summary>
     public class StandInStore : IStoreController, IExtensionProvider, IAppleExtensions
     {
         private const string RECEIPT_KEY_PREFIX = "IAP_STANDIN_RECEIPT_";
 
-        private static readonly Dictionary<string, ProductMetadata> listings = new Dictionary<string, ProductMetadata>();
         private static readonly Dictionary<string, string> paidNextPurchases = new Dictionary<string, string>();
 
         private readonly IStoreListener listener;
@@ -281,13 +250,9 @@ namespace UnityEngine.Purchasing
         /// <summary>The store opened by the last UnityPurchasing.Initialize.</summary>
         public static StandInStore Current { get; internal set; }
 
-        /// <summary>Purchases confirmed by the game (ConfirmPendingPurchase).</summary>
-        public List<string> ConfirmedTransactions { get; private set; }
-
         internal StandInStore(IStoreListener listener, List<ProductDefinition> definitions)
         {
             this.listener = listener;
-            ConfirmedTransactions = new List<string>();
             List<Product> products = new List<Product>();
             foreach (ProductDefinition definition in definitions)
             {
@@ -299,27 +264,6 @@ namespace UnityEngine.Purchasing
                 products.Add(product);
             }
             collection = new ProductCollection(products);
-        }
-
-        /// <summary>TEST HOOK: how the store lists a product (title, description, price).</summary>
-        public static void SetListing(string productId, string title, string description, decimal price, string isoCurrencyCode)
-        {
-            listings[productId] = new ProductMetadata
-            {
-                localizedTitle = title,
-                localizedDescription = description,
-                localizedPrice = price,
-                isoCurrencyCode = isoCurrencyCode,
-                localizedPriceString = price.ToString("0.00", CultureInfo.InvariantCulture) + " " + isoCurrencyCode
-            };
-            if (Current != null)
-            {
-                Product product = Current.collection.WithID(productId);
-                if (product != null)
-                {
-                    product.metadata = listings[productId];
-                }
-            }
         }
 
         /// <summary>
@@ -387,10 +331,6 @@ namespace UnityEngine.Purchasing
 
         public void ConfirmPendingPurchase(Product product)
         {
-            if (product != null && product.transactionID != null)
-            {
-                ConfirmedTransactions.Add(product.transactionID);
-            }
         }
 
         public T GetExtension<T>() where T : IStoreExtension
@@ -416,11 +356,6 @@ namespace UnityEngine.Purchasing
 
         private static ProductMetadata Listing(string productId)
         {
-            ProductMetadata metadata;
-            if (listings.TryGetValue(productId, out metadata))
-            {
-                return metadata;
-            }
             return new ProductMetadata
             {
                 localizedTitle = productId,

@@ -1,5 +1,6 @@
 // Stand-in for Vectrosity's VectorLine (line-drawing library; not rebuilt): keeps the line's
-// points, width, texture and colour on a UI object of its own; nothing is drawn.
+// texture, type, joins and colour on a UI object of its own; points and width are not kept and
+// nothing is drawn.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -22,9 +23,7 @@ namespace Vectrosity
     public class VectorLine
     {
         public string name;
-        public List<Vector2> points2;
         public Texture2D texture;
-        public float lineWidth;
         public LineType lineType;
         public Joins joins;
         public Color color = Color.white;
@@ -34,19 +33,12 @@ namespace Vectrosity
         /// </summary>
         public RectTransform rectTransform;
 
-        /// <summary>
-        /// Number of segments the last Draw laid out.
-        /// </summary>
-        public int drawnSegments;
-
         private static GameObject vectorCanvas;
 
         public VectorLine(string _name, List<Vector2> points, Texture2D _texture, float width, LineType _lineType, Joins _joins)
         {
             name = _name;
-            points2 = points;
             texture = _texture;
-            lineWidth = width;
             lineType = _lineType;
             joins = _joins;
             rectTransform = new GameObject(name).AddComponent<RectTransform>();
@@ -62,19 +54,6 @@ namespace Vectrosity
                     vectorCanvas.AddComponent<Canvas>();
                 }
                 rectTransform.SetParent(vectorCanvas.transform, false);
-            }
-
-            switch (lineType)
-            {
-                case LineType.Continuous:
-                    drawnSegments = points2.Count > 1 ? points2.Count - 1 : 0;
-                    break;
-                case LineType.Discrete:
-                    drawnSegments = points2.Count / 2;
-                    break;
-                default:
-                    drawnSegments = points2.Count;
-                    break;
             }
         }
 
