@@ -40,7 +40,6 @@ namespace Facebook.Unity
 
     public interface IAppRequestResult : IResult
     {
-        IEnumerable<string> To { get; }
     }
 
     public class AccessToken
@@ -49,13 +48,11 @@ namespace Facebook.Unity
 
         public string TokenString { get; private set; }
         public string UserId { get; private set; }
-        public IEnumerable<string> Permissions { get; private set; }
 
-        internal AccessToken(string tokenString, string userId, IEnumerable<string> permissions)
+        internal AccessToken(string tokenString, string userId)
         {
             TokenString = tokenString;
             UserId = userId;
-            Permissions = permissions;
         }
     }
 
@@ -64,7 +61,6 @@ namespace Facebook.Unity
         public string Error { get; internal set; }
         public string RawResult { get; internal set; }
         public AccessToken AccessToken { get; internal set; }
-        public IEnumerable<string> To { get; internal set; }
     }
 
     public static class FB
@@ -72,7 +68,6 @@ namespace Facebook.Unity
         private const string USER_ID_KEY = "FB_STANDIN_USER_ID";
         private const string USER_NAME_KEY = "FB_STANDIN_USER_NAME";
         private const string TOKEN_KEY = "FB_STANDIN_TOKEN";
-        private const string PERMISSIONS_KEY = "FB_STANDIN_PERMISSIONS";
 
         /// <summary>Address of the local user's picture: nothing answers there, the game gets a blank picture.</summary>
         private const string PICTURE_ADDRESS = "http://127.0.0.1:9/facebook/{0}.png";
@@ -93,7 +88,7 @@ namespace Facebook.Unity
             string token = PlayerPrefs.GetString(TOKEN_KEY, string.Empty);
             if (token.Length > 0)
             {
-                AccessToken.CurrentAccessToken = new AccessToken(token, LocalUserId(), PlayerPrefs.GetString(PERMISSIONS_KEY, string.Empty).Split(','));
+                AccessToken.CurrentAccessToken = new AccessToken(token, LocalUserId());
             }
             if (onInitComplete != null)
             {
@@ -114,9 +109,8 @@ namespace Facebook.Unity
                 List<string> granted = permissions != null ? new List<string>(permissions) : new List<string>();
                 string token = Guid.NewGuid().ToString("N");
                 PlayerPrefs.SetString(TOKEN_KEY, token);
-                PlayerPrefs.SetString(PERMISSIONS_KEY, string.Join(",", granted));
                 PlayerPrefs.Save();
-                AccessToken.CurrentAccessToken = new AccessToken(token, LocalUserId(), granted);
+                AccessToken.CurrentAccessToken = new AccessToken(token, LocalUserId());
                 result.AccessToken = AccessToken.CurrentAccessToken;
                 result.RawResult = JsonConvert.SerializeObject(new Dictionary<string, object>
                 {
@@ -133,7 +127,6 @@ namespace Facebook.Unity
         {
             AccessToken.CurrentAccessToken = null;
             PlayerPrefs.DeleteKey(TOKEN_KEY);
-            PlayerPrefs.DeleteKey(PERMISSIONS_KEY);
             PlayerPrefs.Save();
         }
 
@@ -191,8 +184,7 @@ namespace Facebook.Unity
             }
             else
             {
-                result.To = to ?? new string[0];
-                result.RawResult = JsonConvert.SerializeObject(new Dictionary<string, object> { { "to", result.To } });
+                result.RawResult = JsonConvert.SerializeObject(new Dictionary<string, object> { { "to", to ?? new string[0] } });
             }
             if (callback != null)
             {

@@ -71,12 +71,10 @@ public class UniWebView : MonoBehaviour
     /// <summary>Insets of the view on the screen, as the game gave them when it was shown.</summary>
     public UniWebViewEdgeInsets insets { get; private set; }
 
-    public bool SpinnerShownWhenLoading { get; private set; }
-
     public void SetBackgroundColor(Color color) { }
     public void SetHorizontalScrollBarShow(bool show) { }
     public void SetVerticalScrollBarShow(bool show) { }
-    public void SetShowSpinnerWhenLoading(bool show) { SpinnerShownWhenLoading = show; }
+    public void SetShowSpinnerWhenLoading(bool show) { }
 
     /// <summary>Loads url: the page is the one asked for.</summary>
     public void Load()

@@ -21,8 +21,7 @@ namespace UnityEngine.Purchasing
 
     public enum PurchaseProcessingResult
     {
-        Complete,
-        Pending
+        Complete
     }
 
     public enum PurchaseFailureReason
@@ -49,7 +48,6 @@ namespace UnityEngine.Purchasing
     {
         ProductCollection products { get; }
         void InitiatePurchase(Product product);
-        void InitiatePurchase(string productId);
         void ConfirmPendingPurchase(Product product);
     }
 
@@ -278,11 +276,6 @@ namespace UnityEngine.Purchasing
         public ProductCollection products
         {
             get { return collection; }
-        }
-
-        public void InitiatePurchase(string productId)
-        {
-            InitiatePurchase(collection.WithID(productId));
         }
 
         public void InitiatePurchase(Product product)

@@ -1,5 +1,5 @@
 // Stand-in for Vectrosity's VectorLine (line-drawing library; not rebuilt): keeps the line's
-// texture, type, joins and colour on a UI object of its own; points and width are not kept and
+// colour on a UI object of its own; points, width, texture, type and joins are not kept and
 // nothing is drawn.
 using System.Collections.Generic;
 using UnityEngine;
@@ -23,9 +23,6 @@ namespace Vectrosity
     public class VectorLine
     {
         public string name;
-        public Texture2D texture;
-        public LineType lineType;
-        public Joins joins;
         public Color color = Color.white;
 
         /// <summary>
@@ -38,9 +35,6 @@ namespace Vectrosity
         public VectorLine(string _name, List<Vector2> points, Texture2D _texture, float width, LineType _lineType, Joins _joins)
         {
             name = _name;
-            texture = _texture;
-            lineType = _lineType;
-            joins = _joins;
             rectTransform = new GameObject(name).AddComponent<RectTransform>();
         }
 
