@@ -93,8 +93,8 @@ public class BelviniaCyclistMoraleManager
     }
 
 	/// <summary>
-	/// Replaces the relation's whole property set with the given dictionary, so a single-cyclist
-	/// update sends only that cyclist.
+	/// Sends the given entries as the relation's properties; the server merges them into the
+	/// stored ones, so a single-cyclist update keeps the other cyclists.
 	/// </summary>
 	private void SendRelationUpdate(Dictionary<string, object> properties)
 	{
@@ -112,10 +112,10 @@ public class BelviniaCyclistMoraleManager
 
 			Singleton<BelviniaManager>.Instance.CreateRelation(relationElementReference, delegate(GenericRelationElement relation) {
 
-				if(!dataLoaded)
-				{
-					LoadData();
-				}	
+				// The created relation is kept with its id and the whole cache is sent: updates
+				// made while it was being created had no relation id yet and were refused.
+				relationElementReference = relation;
+				SendAllToServer();
 				
 			}, null);
 		}

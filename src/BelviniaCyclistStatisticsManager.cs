@@ -120,8 +120,8 @@ public class BelviniaCyclistStatisticsManager
 			relationElementReference = new Belvinia.Entities.GenericRelationElement();
 		}
 
-		// The properties are replaced wholesale, so the sent object carries only the entries
-		// passed in, not the whole cache.
+		// The sent object carries only the entries passed in; the server merges them into the
+		// relation's properties.
 		relationElementReference.properties = properties;
 
 		if(relationElementReference.relation_type == null)//it's new relation and has to be created
@@ -134,11 +134,10 @@ public class BelviniaCyclistStatisticsManager
 				relationElementReference,
 				(Belvinia.Entities.GenericRelationElement relation) =>
 				{
-					// After creation, a load is requested only if none has completed yet.
-					if(!dataLoaded)
-					{
-						LoadData();
-					}
+					// The created relation is kept with its id and the whole cache is sent: updates
+					// made while it was being created had no relation id yet and were refused.
+					relationElementReference = relation;
+					SendAllToServer();
 				},
 				null
 			);
@@ -174,8 +173,7 @@ public class BelviniaCyclistStatisticsManager
 			statisticData.Add(data.CyclistId, data);
 		}
 
-		// Only this cyclist's entry is sent, so the relation properties become a single entry
-		// rather than the full set that SendAllToServer builds.
+		// Only this cyclist's entry is sent; the server merges it into the relation's properties.
 		Dictionary<string, object> relationProperties = new Dictionary<string, object>();
 		Dictionary<string, object> insideProperties = CreateInsideProperties(data);
 

@@ -70,7 +70,7 @@ namespace Tests
                 p.Do("tap MoraleItemButton");
                 Assert.True(p.Until(() => Count(p, "Morale_Spa") == 4 && Morale(p, rider, MoraleInfluenceType.SPA) == 10), p.Trouble());
                 Assert.True(p.Until(() => Text("MoraleItems/Scroller/Cards/MoraleItemCard(Clone)/Quantity") == "x4"), p.Trouble());
-                // (the first save creates the rider's morale record, which the game then loads back before the next one)
+                // (the first save creates the rider's morale record, which the game keeps for the next one)
                 p.Wait(2f);
 
                 // Two more reach the bronze league's maximum (30); a fourth is refused and nothing is spent.

@@ -420,11 +420,16 @@ namespace BelviniaServer
             return Store.All("relation_elements").FirstOrDefault(e => (string)e["relation_id"] == relationId && (string)e["element_id"] == elementId);
         }
 
+        /// <summary>Replaces the sent fields of the element; the sent properties are merged into the stored ones.</summary>
         Reply UpdateRelationElement(Call c, string relationId, string elementId)
         {
             var element = RelationElement(relationId, elementId) ?? throw NotFound("Relation element");
             foreach (var p in c.BodyObject.Properties())
-                if (p.Name != "id" && p.Name != "relation_id" && p.Name != "element_id") element[p.Name] = p.Value;
+            {
+                if (p.Name == "properties" && p.Value is JObject sent && element["properties"] is JObject stored)
+                    foreach (var q in sent.Properties()) stored[q.Name] = q.Value;
+                else if (p.Name != "id" && p.Name != "relation_id" && p.Name != "element_id") element[p.Name] = p.Value;
+            }
             return Reply.Json(element);
         }
 
