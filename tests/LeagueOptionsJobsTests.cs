@@ -95,9 +95,12 @@ namespace Tests
                 p.Do("tap ClaimLeagueRewardButton");
                 Assert.True(p.Until(() => Items(p, alpha, "C_SOFT") == soft + 4000, 10f), p.Trouble());
                 Assert.True(p.Until(() => !p.Server.Store.All("messages").Any(m => (string)m["destination"] == (string)alpha["id"]), 10f), p.Trouble());
+                // The new season: still in the gold league, whose group and global ranking start with no points.
                 p.Do("tap LeaguesButton");
-                Assert.True(p.UntilActive("GlobalRankingRow(Clone)", 10f), p.Trouble());
-                Assert.Equal("ALPHA", Text("GlobalRankingRow(Clone)/labelRider"));
+                Assert.True(p.Until(() => Text("GroupRankingPage/titleLabel") == "Gold league group", 10f), p.Trouble());
+                Assert.Empty(GameHost.Active("GroupRankingRow(Clone)"));
+                Assert.Equal("No best players yet this season", Text("NoBestPlayersYet"));
+                Assert.Empty(GameHost.Active("GlobalRankingRow(Clone)"));
             }
         }
 

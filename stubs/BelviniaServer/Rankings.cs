@@ -1,7 +1,7 @@
 // Part of the stand-in for the game's Belvinia backend server: leaderboards, leagues and the league reward
 // messages. Scheduled leaderboards (server.json "schedules": name -> days) run in periods counted from
 // "schedule_start"; when a LEAGUES period ends, every league group is ranked and its rewarded ranks get a
-// league_reward message.
+// league_reward message, and the new season starts with no league points and no best-players scores.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -47,15 +47,29 @@ namespace BelviniaServer
             board["expires"] = Time(starts.AddDays(days));
         }
 
-        /// <summary>Ends every scheduled period that is over: its scores go, and a LEAGUES season pays its rewards.</summary>
+        /// <summary>
+        /// Ends every scheduled period that is over: its scores go. A LEAGUES season pays its rewards; then the season's
+        /// league points go (the points of all seasons keep each player in his league) and so do the scores of the
+        /// league's best-players board.
+        /// </summary>
         void RollSeasons()
         {
             foreach (var board in Store.All("leaderboards"))
             {
                 var days = Catalogue.Config["schedules"]?[(string)board["name"]];
                 if (days == null || board["expires"] == null || ParseTime((string)board["expires"]) > Clock()) continue;
-                if ((string)board["name"] == "LEAGUES") PayLeagueRewards((string)board["expires"]);
-                foreach (var score in Store.All("scores").Where(s => (string)s["leaderboard_id"] == (string)board["id"]))
+                var ended = new List<string> { (string)board["id"] };
+                if ((string)board["name"] == "LEAGUES")
+                {
+                    PayLeagueRewards((string)board["expires"]);
+                    foreach (var score in Store.All("league_scores"))
+                    {
+                        score["total"] = Total(score);
+                        score.Remove("value");
+                    }
+                    ended.AddRange(Store.All("leaderboards").Where(b => (string)b["name"] == BestPlayersBoard).Select(b => (string)b["id"]));
+                }
+                foreach (var score in Store.All("scores").Where(s => ended.Contains((string)s["leaderboard_id"])))
                     Store.Remove("scores", score);
                 SetPeriod(board, (int)days);
             }
@@ -119,8 +133,17 @@ namespace BelviniaServer
         }
 
         // ---------------------------------------------------------------------------------------------------
-        // Leagues: a player's league is the one with the highest min_rating not above the points gathered;
-        // a player who has never scored is in none.
+        // Leagues: a player's league is the one with the highest min_rating not above the points gathered in all
+        // seasons (total); a player who has never scored is in none. His group ranks this season's points (value),
+        // among the players of his league who have scored this season.
+
+        /// <summary>The global board of the top league's players (the game's league screen), one a season.</summary>
+        const string BestPlayersBoard = "BestPlayersLeagues";
+
+        static long Total(JObject score)
+        {
+            return (long?)score["total"] ?? (long?)score["value"] ?? 0;
+        }
 
         List<JObject> LeagueConfigs()
         {
@@ -142,7 +165,7 @@ namespace BelviniaServer
         {
             RollSeasons();
             var score = LeagueScore(profileId) ?? throw NotFound("League of profile " + profileId);
-            var league = LeagueOf((long)score["value"]) ?? throw NotFound("League of profile " + profileId);
+            var league = LeagueOf(Total(score)) ?? throw NotFound("League of profile " + profileId);
             return new JObject
             {
                 ["name"] = league["name"],
@@ -154,7 +177,7 @@ namespace BelviniaServer
         /// <summary>The ranked scores of every player in the same league as the profile.</summary>
         List<JObject> LeagueGroup(string leagueName)
         {
-            return Ranked(Store.All("league_scores").Where(s => (string)LeagueOf((long)s["value"])?["name"] == leagueName)).ToList();
+            return Ranked(Store.All("league_scores").Where(s => s["value"] != null && (string)LeagueOf(Total(s))?["name"] == leagueName)).ToList();
         }
 
         Reply LeagueGroupScores(Call c, string profileId)
@@ -169,10 +192,11 @@ namespace BelviniaServer
             if ((string)profile["id"] != profileId) throw new ApiError(403, "Forbidden", "Not your profile");
             RollSeasons();
             long delta = (long)(c.BodyObject["value"] ?? throw new ApiError(400, "Bad request", "value is required"));
-            var score = LeagueScore(profileId) ?? Store.Add("league_scores", new JObject { ["profile_id"] = profileId, ["value"] = 0L });
-            score["value"] = Math.Max(0, (long)score["value"] + delta);
+            var score = LeagueScore(profileId) ?? Store.Add("league_scores", new JObject { ["profile_id"] = profileId });
+            score["total"] = Math.Max(0, Total(score) + delta);
+            score["value"] = Math.Max(0, ((long?)score["value"] ?? 0) + delta);
             score["updated"] = Now();
-            string leagueName = (string)LeagueOf((long)score["value"])?["name"];
+            string leagueName = (string)LeagueOf((long)score["total"])?["name"];
             var mine = LeagueGroup(leagueName).First(s => (string)s["profile_id"] == profileId);
             return Reply.Json(mine, 201);
         }
