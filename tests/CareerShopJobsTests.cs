@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using FenvaLin.Player;
 using UnityEngine;
@@ -135,6 +136,48 @@ namespace Tests
                 Tap(p, "RestoreButton");
                 Assert.True(p.Until(() => !Play.IsActive("LoadingScreen"), 10f), p.Trouble());
                 Assert.Equal(hard, PlayerInventory.Instance.HardCurrencyAmount);
+            }
+        }
+
+        [Fact]
+        public void AStorePaidPurchaseIsCreditedOnceAfterTheReceiptCheckAndInNoOtherWay()
+        {
+            using (Play p = Play.NewGame("PAID PUMAS"))
+            {
+                Tap(p, "HomeButton");
+                Tap(p, "ShopButton");
+                Assert.True(p.Until(() => Host.GameHost.Active("FeaturedOfferPrefab(Clone)").Count == 3, 30f), p.Trouble());
+                p.Wait(1f);
+                Tap(p, "HardCurrencyTab");
+                Assert.True(p.UntilActive("HardCurrencyCardPrefab(Clone)", 10f), p.Trouble());
+                string product = Text("HardCurrencyCardPrefab(Clone)/panelMoney/Title");
+                Belvinia.Entities.IAPPackage package = FenvaLin.ResourcesManagement.ItemDatabase.Instance.GetIAPShopList(FenvaLin.ResourcesManagement.IAPShopViewEnum.HardCurrency).Single(x => x.StoreID == product);
+                long quantity = (long)package.AddedValues.Single(v => v.item_label == "C_HARD").quantity;
+                Newtonsoft.Json.Linq.JToken items = p.Server.Store.All("inventories").Single()["items"];
+                long hard = (long)items["C_HARD"];
+
+                // The store pays, but its receipt is not signed with the store key: the server refuses it.
+                UnityEngine.Purchasing.StandInStore.TestPayNextPurchase(product, "another-key");
+                Tap(p, "BuyButton");
+                Assert.True(p.Until(() => p.Server.Store.All("iap_transactions").Any(t => (string)t["status"] == "rejected"), 10f), p.Trouble());
+                p.Wait(2f);
+                Assert.Equal(hard, (long)items["C_HARD"]);
+
+                // A receipt signed with the store key: the package is credited, once.
+                UnityEngine.Purchasing.StandInStore.TestPayNextPurchase(product, (string)p.Server.Catalogue.Config["store_key"]);
+                Tap(p, "BuyButton");
+                Assert.True(p.Until(() => PlayerInventory.Instance.HardCurrencyAmount == hard + quantity, 10f), p.Trouble());
+                p.Wait(2f);
+                Assert.Equal(hard + quantity, (long)items["C_HARD"]);
+
+                // The same package as a plain transaction without a price (no receipt) is refused.
+                Exception refused = null;
+                bool answered = false;
+                BelviniaManager.Instance.BuyItemPackage(new Belvinia.Entities.ItemPackage { id = package.id, label = package.label }, new Belvinia.Entities.Price(),
+                    t => answered = true, ex => { refused = ex; answered = true; });
+                Assert.True(p.Until(() => answered, 10f), p.Trouble());
+                Assert.NotNull(refused);
+                Assert.Equal(hard + quantity, (long)items["C_HARD"]);
             }
         }
 

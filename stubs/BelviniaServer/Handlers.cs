@@ -326,7 +326,7 @@ namespace BelviniaServer
 
         /// <summary>
         /// Buys one item: the price must be one of the item's prices and must be held; it is taken and
-        /// the item added.
+        /// the item added. What has no price (an in-app package: only a verified receipt credits it) is not sold.
         /// </summary>
         Reply BuyItem(Call c)
         {
@@ -341,7 +341,7 @@ namespace BelviniaServer
             if (bought == null) throw NotFound((isPackage ? "Package " : "Item ") + label);
             var price = body["price"] as JObject ?? throw new ApiError(400, "Bad request", "price is required");
             var prices = bought["Prices"] as JArray ?? new JArray();
-            if (!prices.OfType<JObject>().Any(p => JToken.DeepEquals(p, price)) && !(price.Count == 0 && prices.Count == 0))
+            if (!prices.OfType<JObject>().Any(p => JToken.DeepEquals(p, price)))
                 throw new ApiError(400, "Bad request", "This price is not a price of " + label);
             var inventory = ProfileInventory(profile);
             if (!Take(inventory, Counts(price))) throw InsufficientFunds();
