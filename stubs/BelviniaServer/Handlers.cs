@@ -326,7 +326,7 @@ namespace BelviniaServer
 
         /// <summary>
         /// Buys one item: the price must be one of the item's prices and must be held; it is taken and
-        /// the item added.
+        /// the item added. What has no price (an in-app package: only a verified receipt credits it) is not sold.
         /// </summary>
         Reply BuyItem(Call c)
         {
@@ -341,7 +341,7 @@ namespace BelviniaServer
             if (bought == null) throw NotFound((isPackage ? "Package " : "Item ") + label);
             var price = body["price"] as JObject ?? throw new ApiError(400, "Bad request", "price is required");
             var prices = bought["Prices"] as JArray ?? new JArray();
-            if (!prices.OfType<JObject>().Any(p => JToken.DeepEquals(p, price)) && !(price.Count == 0 && prices.Count == 0))
+            if (!prices.OfType<JObject>().Any(p => JToken.DeepEquals(p, price)))
                 throw new ApiError(400, "Bad request", "This price is not a price of " + label);
             var inventory = ProfileInventory(profile);
             if (!Take(inventory, Counts(price))) throw InsufficientFunds();
@@ -420,11 +420,16 @@ namespace BelviniaServer
             return Store.All("relation_elements").FirstOrDefault(e => (string)e["relation_id"] == relationId && (string)e["element_id"] == elementId);
         }
 
+        /// <summary>Replaces the sent fields of the element; the sent properties are merged into the stored ones.</summary>
         Reply UpdateRelationElement(Call c, string relationId, string elementId)
         {
             var element = RelationElement(relationId, elementId) ?? throw NotFound("Relation element");
             foreach (var p in c.BodyObject.Properties())
-                if (p.Name != "id" && p.Name != "relation_id" && p.Name != "element_id") element[p.Name] = p.Value;
+            {
+                if (p.Name == "properties" && p.Value is JObject sent && element["properties"] is JObject stored)
+                    foreach (var q in sent.Properties()) stored[q.Name] = q.Value;
+                else if (p.Name != "id" && p.Name != "relation_id" && p.Name != "element_id") element[p.Name] = p.Value;
+            }
             return Reply.Json(element);
         }
 
