@@ -223,7 +223,6 @@ namespace UnityEngine.Purchasing
         public static void Initialize(IStoreListener listener, ConfigurationBuilder builder)
         {
             StandInStore store = new StandInStore(listener, builder.Products);
-            StandInStore.Current = store;
             if (builder.Products.Count == 0)
             {
                 listener.OnInitializeFailed(InitializationFailureReason.NoProductsAvailable);
@@ -244,9 +243,6 @@ namespace UnityEngine.Purchasing
 
         private readonly IStoreListener listener;
         private readonly ProductCollection collection;
-
-        /// <summary>The store opened by the last UnityPurchasing.Initialize.</summary>
-        public static StandInStore Current { get; internal set; }
 
         internal StandInStore(IStoreListener listener, List<ProductDefinition> definitions)
         {
