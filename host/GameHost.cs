@@ -157,10 +157,18 @@ namespace Host
             for (int i = 0; i < count; i++) Paced();
         }
 
-        /// <summary>One frame at about 60 frames a second of real time (so network replies have time to come).</summary>
+        /// <summary>The game time a device's frame steps the game by (30 frames a second).</summary>
+        const double DeviceFrame = 1.0 / 30.0;
+
+        /// <summary>
+        /// One frame, about 15 ms of real time after the previous one (so network replies have time to come); at a high
+        /// speed sooner, so that a frame steps the game by no more than a device's frame while the machine keeps up (the
+        /// game's code looks at the race once a frame: a step of a third of a second can jump over what it waits for).
+        /// </summary>
         void Paced()
         {
-            Thread.Sleep(15);
+            double wait = Math.Min(0.015, DeviceFrame / Math.Max(1f, EngineHost.Speed));
+            if (wait > 0.0005) Thread.Sleep(TimeSpan.FromSeconds(wait));
             EngineHost.Frame();
         }
 
@@ -277,9 +285,17 @@ namespace Host
             }
         }
 
-        /// <summary>Presses the active Button (its onClick listeners run) or Toggle whose GameObject is name ("name#N": the N-th such object).</summary>
+        /// <summary>
+        /// Presses the active Button (its onClick listeners run) or Toggle whose GameObject is name ("name#N": the N-th such object).
+        /// "BackButton" is the device's back key: KeyCode.Escape is down during the next frame, and the game reads it itself.
+        /// </summary>
         public string Tap(string name)
         {
+            if (name == "BackButton")
+            {
+                EngineHost.PressKey(KeyCode.Escape);
+                return "tapped BackButton";
+            }
             foreach (GameObject g in Pick(name))
             {
                 Component w = WidgetOn(g, "Button", "Toggle");

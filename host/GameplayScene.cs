@@ -100,8 +100,9 @@ namespace Host
         }
 
         /// <summary>
-        /// Children "UIController" (the top bar: one card per player rider, the action dialog whose lines are chosen with
-        /// ChooseAction) and "MiddleUIController" (the notification bubbles, placeholders with their buttons).
+        /// Children "UIController" (the top bar: one card per player rider, with its morale booster button and the booster's
+        /// first-use hint, a tap on either going on with the race; the action dialog whose lines are chosen with ChooseAction)
+        /// and "MiddleUIController" (the notification bubbles, placeholders with their buttons).
         /// </summary>
         static GameObject MainUIPrefab()
         {
@@ -115,6 +116,10 @@ namespace Host
             {
                 PrefabOnClick(Child(card.gameObject, "CyclistBox"), card, "ToggleOpening");
                 Set(card, "ButtonFocus", AddChild<Button>(card.gameObject, "FocusButton"));
+                Set(card, "useMoraleButton", PrefabOnClick(Child(card.gameObject, "useMoraleButton", false), card, "UseMoraleClicked"));
+                GameObject hint = Child(card.gameObject, "MoraleUsedFirstTimePopupParent", false);
+                PrefabOnClick(hint, card, "MoraleFirstTimePossiblePopupTapped");
+                Set(card, "MoraleUsedFirstTimePopupParent", hint);
             }
             Set(topUI, "CyclistCardPrefab", card != null ? card.gameObject : null);
             Add(Child(prefab, "MiddleUIController"), "InGameMiddleUIController");

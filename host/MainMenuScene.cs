@@ -159,9 +159,9 @@ namespace Host
         /// The hub as the scene holds it: MainScreen is the screen set first (FENVALINScreenManager.Awake may change it); its
         /// DraggedPanel pages (the hub card, then the career card with the CareersCardsList, weekly and daily cards made in
         /// front of them from their prefabs) with one dot each; the hub's daily and multiplayer buttons, arrows and career label.
-        /// MainHUD: a top bar on every screen (currencies in a CurrencyController, level, Home and Back buttons: Back is the
-        /// device's back key) and the hub's bottom bar (Team, Bike and Shop buttons, the bike "!"; Options sits on the HUD
-        /// itself). QuitModal: its confirm button quits the game.
+        /// MainHUD: a top bar on every screen (currencies in a CurrencyController, level, Home button; the device's back key is
+        /// read by FENVALINScreenManager.Update itself) and the hub's bottom bar (Team, Bike and Shop buttons, the bike "!";
+        /// Options sits on the HUD itself). QuitModal: its confirm button quits the game.
         /// </summary>
         static void WireHub(GameObject canvas)
         {
@@ -224,7 +224,6 @@ namespace Host
                 Set(hud, "LabelLevel", Label(topBar, "Level"));
                 Set(hud, "profileIcon", AddChild<Image>(topBar, "LevelRing"));
                 OnClick(Child(topBar, "HomeButton"), manager, "ToMainHub");
-                OnClick(Child(topBar, "BackButton"), manager, "CustomPrevScreen");
                 object top = Activator.CreateInstance(linkedType);
                 Set(top, "topPanelContainer", topBar.transform);
                 Set(top, "CurrencyController", currency);
@@ -594,7 +593,8 @@ namespace Host
         /// The leagues screen (group ranking, leagues info and global ranking pages in its dragged panel, ranking and league
         /// rows from prefabs, tabs and back), the hub's leagues button, the options screen (sound, music and notification
         /// switches, Facebook connect/log out, profile id, back) opened from the HUD's OptionsButton, the survey handler's web view,
-        /// and the buttons of the league rewards, survey question, survey reward and merge modals.
+        /// and the buttons of the league rewards, survey question, survey reward and merge modals, and the session-expired
+        /// modal's confirm button (the options screen's ReloadGame).
         /// </summary>
         static void WireLeaguesOptionsSurvey(GameObject canvas)
         {
@@ -674,6 +674,14 @@ namespace Host
                 {
                     Set(merge, "confirmButton", OnClick(Child(merge.gameObject, "MergeAccountsYesButton"), options, "OnMergeAccounts", true));
                     OnClick(Child(merge.gameObject, "MergeAccountsNoButton"), options, "OnMergeAccounts", false);
+                }
+
+                // A refused session: the modal's button closes it and starts the game again from StartScene (a new sign-in).
+                Component expired = FindModal("SessionExpiredModal", "AbstractModalController");
+                if (expired != null)
+                {
+                    Button restart = OnClick(Child(expired.gameObject, "confirmButton"), expired, "onConfirm");
+                    Set(expired, "confirmButton", OnClick(restart.gameObject, options, "ReloadGame"));
                 }
             }
 
@@ -1621,9 +1629,11 @@ namespace Host
         }
 
         /// <summary>
-        /// WeeklyScreen: its DraggedPanel pages in EWeeklyScreen order (my ranks: three jersey reward tables; leaderboards: jersey
-        /// tabs and an InfiniteVerticalScroll of RankingDetailContainer rows; team selection: a TeamController; stage selection:
-        /// WeeklyEventLaunchStage with the two stage buttons to OnLaunchStage(left), the participation bar and the three
+        /// WeeklyScreen: its DraggedPanel pages in EWeeklyScreen order (my ranks: three jersey reward tables, each with a
+        /// rider-card slot per tier and the CardRewardButton that opens CyclistCardRewardInfoModal, shown when a tier gives a
+        /// rider card; leaderboards: jersey tabs and an InfiniteVerticalScroll of RankingDetailContainer rows; team selection:
+        /// a TeamController; stage selection: WeeklyEventLaunchStage with the two stage buttons to OnLaunchStage(left), the
+        /// participation bar and the three
         /// participation-reward claim buttons to OnRewardClaim), Next/Prev buttons (their listeners come from TransitionIn) and
         /// the three accepted-league marks. DailyChallengeScreen: its two pages (rank and leaderboard; team selection with the
         /// start button to StartGame, the participation bar and claim buttons to OnRewardClaim) and Next/Prev. The hub's event
@@ -1647,14 +1657,32 @@ namespace Host
                 Component ranks = Add(ranksPage, "WeeklyEventMyRanksScreen");
                 Type labelsType = FindType("WeeklyEventMyRanksScreen").GetNestedType("JerseyRankLabels");
                 List<object> tables = new List<object>();
-                foreach (string jersey in new[] { "GreenJersey", "YellowJersey", "PolkaJersey" })
+                foreach (string[] jersey in new[] { new[] { "GreenJersey", "Sprint" }, new[] { "YellowJersey", "Time" }, new[] { "PolkaJersey", "Mountain" } })
                 {
                     object labels = Activator.CreateInstance(labelsType);
-                    FieldWidgets(labels, Child(ranksPage, jersey));
+                    GameObject table = Child(ranksPage, jersey[0]);
+                    FieldWidgets(labels, table);
+                    // Each tier's rider-card reward (count and icon) sits in its own slot, which the screen hides or shows.
+                    foreach (string tier in new[] { "First", "Second", "Third" })
+                    {
+                        GameObject slot = Child(table, tier + "TierRiderCard");
+                        ((Component)Get(labels, tier + "TierRewardCyclistLabel")).transform.SetParent(slot.transform, false);
+                        ((Component)Get(labels, tier + "TierRewardCyclistIcon")).transform.SetParent(slot.transform, false);
+                    }
+                    Set(ranks, "TextAboutGoldCard" + jersey[1], Child(table, "TextAboutGoldCard", false));
+                    Set(ranks, "ButtonAboutGoldCard" + jersey[1], OnClick(Child(table, "CardRewardButton", false), ranks, "On" + jersey[1] + "RankingCardRewardClick"));
                     tables.Add(labels);
                 }
                 SetList(ranks, "JerseyRankLabelsList", tables);
                 Set(weekly, "WeeklyEventMyRanksScreen", ranks);
+
+                Component cardInfo = ActiveModal("CyclistCardRewardInfoModal", "CyclistCardRewardInfoModal");
+                if (cardInfo != null)
+                {
+                    Set(cardInfo, "PrefabCard", CyclistCardPrefab());
+                    Set(cardInfo, "RectCardContainer", Child(cardInfo.gameObject, "CardContainer").transform);
+                    Set(cardInfo, "AquiredChancesLabel", Label(cardInfo.gameObject, "ChancesLabel"));
+                }
 
                 Component board = Add(boardPage, "WeeklyEventMultiplayerRanking");
                 Set(board, "rowContainer", LeaderboardRows(boardPage, "LeaderboardRow"));

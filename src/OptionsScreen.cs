@@ -129,7 +129,7 @@ public class OptionsScreen : AbstractScreen {
   /// Clearing the loaded flag forces dynamic data to be fetched again after the scene reload, and
   /// the redirect sends the player to the main menu.
   /// </summary>
-  private void ReloadGame() {
+  public void ReloadGame() {
     Singleton<GameDataManager>.Instance.isDynamicDataLoaded = false;
     FENVALINScreenManager.SCREEN_TO_REDIRECT = FENVALINScreenManager.ScreenToRedirectType.MAIN;
     SceneManager.LoadScene("StartScene", LoadSceneMode.Single);

@@ -61,8 +61,10 @@ namespace Tests
                 // The rest of the race: tap what the tutorial asks for until the race has finished and the menu is back.
                 bool finished = false;
                 string failed = "";
+                IngameTutorialStep reached = IngameTutorialStep.CYCLIST_BOXES_EXPLANATION;
                 Assert.True(p.Until(() =>
                 {
+                    if (GameplayController.Instance != null && GameplayController.Instance.Adaptee is GameplayControllerHandlerTutorial h && h.TutorialStep > reached) reached = h.TutorialStep;
                     string done = "";
                     if (Play.IsActive("ActionDialog")) done = p.Do("call InGameNotificationController.ChooseAction 0");
                     else if (TutorialStepOverlay() != null) done = p.Do("tap " + TutorialStepOverlay());
@@ -71,6 +73,7 @@ namespace Tests
                     return EngineHost.ActiveScene == "MainMenu";
                 }, 900f), "tutorial race did not end; " + p.Trouble());
                 Assert.True(finished, "the race ended before every rider finished");
+                Assert.True(reached >= IngameTutorialStep.OTHERS_FINISHING, "the tutorial stopped at " + reached);
                 // Every step of the script found the riders it acts on (no exception from the tutorial handler).
                 failed += string.Join("; ", EngineHost.Exceptions.Where(e => (e.StackTrace ?? "").Contains(nameof(GameplayControllerHandlerTutorial))).Select(e => e.Message));
                 Assert.True(failed == "", failed);
@@ -102,7 +105,7 @@ namespace Tests
             return p;
         }
 
-        static void PastTheTutorials(Play p, string teamName)
+        internal static void PastTheTutorials(Play p, string teamName)
         {
             p.StopServer();
             BelviniaServer.Store store = BelviniaServer.Store.Open(System.IO.Path.Combine(p.Root, "server", "entities.json"));
@@ -221,27 +224,65 @@ namespace Tests
             }
         }
 
+        /// <summary>The season's first competition (one stage): its card, the stage screen, the team, the stage, the start.</summary>
+        static void StartCareerStage(Play p)
+        {
+            Assert.Equal("tapped CareerStepButton", p.Do("tap CareerStepButton"));
+            Assert.True(p.UntilActive("EntryButton", 10f), p.Trouble());
+            p.Do("tap EntryButton");
+            Assert.True(p.UntilActive("StageScreen", 10f), p.Trouble());
+            p.Wait(1f);
+            for (int i = 0; i < 3; i++)
+            {
+                p.Do("tap NextButton");
+                p.Wait(1f);
+            }
+            Assert.Equal("tapped ConfirmTeamButton", p.Do("tap ConfirmTeamButton"));
+            p.Wait(1f);
+            Assert.Equal("tapped PlayStageButton", p.Do("tap PlayStageButton"));
+            StartRace(p);
+        }
+
+        [Fact]
+        public void GiveAllYouHaveShowsTheMoraleBoosterHintThenTheBoosterIsSpentAndTheRaceRunsOn()
+        {
+            using (Play p = Veteran("Boosters"))
+            {
+                StartCareerStage(p);
+
+                // The second rider gives all he has (offered once the race is under way); from the race's seventh minute the
+                // booster may be used: its first-use hint shows and holds the race.
+                Assert.True(p.Until(() =>
+                {
+                    string actions = Play.IsActive("ActionDialog") ? Text("ActionDialog/ActionsLabel") : "";
+                    string giveAll = actions.Split('\n').FirstOrDefault(a => a.EndsWith("Give all you have"));
+                    if (giveAll != null) p.Do("call InGameNotificationController.ChooseAction " + giveAll.Substring(0, giveAll.IndexOf(':')));
+                    else if (Time.frameCount % 20 == 0) p.Do("tap CyclistBox#2");
+                    return Play.IsActive("MoraleUsedFirstTimePopupParent");
+                }, 600f), p.Trouble());
+                string timer = Text("LabelTimer");
+                p.Wait(2f);
+                Assert.Equal(timer, Text("LabelTimer"));
+
+                // Tapping the hint lets the race run on; the card's booster button spends the rider's morale.
+                Assert.Equal("tapped MoraleUsedFirstTimePopupParent", p.Do("tap MoraleUsedFirstTimePopupParent"));
+                p.Wait(2f);
+                Assert.NotEqual(timer, Text("LabelTimer"));
+                Assert.True(p.UntilActive("useMoraleButton", 60f), p.Trouble());
+                Assert.Equal("tapped useMoraleButton", p.Do("tap useMoraleButton"));
+                Assert.Contains(GameplayController.Instance.PlayerCyclists, c => c.IsUsingMoraleBooster());
+
+                p.Do("tap FastForwardButton");
+                Assert.True(p.Until(() => !string.IsNullOrEmpty(Text("ResultPagePrefab(Clone)/Rider1/pos")), 600f), "race not finished; " + p.Trouble());
+            }
+        }
+
         [Fact]
         public void CareerStageRacesToTheResultsAndThePodium()
         {
             using (Play p = Veteran("Racers"))
             {
-
-                // The season's first competition (one stage): its card, the stage screen, the team, the stage.
-                Assert.Equal("tapped CareerStepButton", p.Do("tap CareerStepButton"));
-                Assert.True(p.UntilActive("EntryButton", 10f), p.Trouble());
-                p.Do("tap EntryButton");
-                Assert.True(p.UntilActive("StageScreen", 10f), p.Trouble());
-                p.Wait(1f);
-                for (int i = 0; i < 3; i++)
-                {
-                    p.Do("tap NextButton");
-                    p.Wait(1f);
-                }
-                Assert.Equal("tapped ConfirmTeamButton", p.Do("tap ConfirmTeamButton"));
-                p.Wait(1f);
-                Assert.Equal("tapped PlayStageButton", p.Do("tap PlayStageButton"));
-                StartRace(p);
+                StartCareerStage(p);
 
                 // The player's action on a rider: the possible actions are offered, one is chosen and carried out.
                 Assert.True(p.UntilActive("CyclistBox", 10f), p.Trouble());

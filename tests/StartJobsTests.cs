@@ -114,8 +114,11 @@ namespace Tests
                 Assert.Equal(FenvaLin.Player.PlayerInventory.Instance.SoftCurrencyAmount.ToString(), Text("SoftCurrency"));
                 Assert.Equal(FenvaLin.Player.PlayerInventory.Instance.HardCurrencyAmount.ToString(), Text("HardCurrency"));
                 Assert.NotEqual("0", Text("SoftCurrency"));
-
                 Assert.Equal("tapped HomeButton", p.Do("tap HomeButton"));
+                Assert.Equal("MainScreen", CurrentScreen(p));
+
+                // Past the tutorials, the hub's buttons lead to their screens and the back key back to the hub.
+                RaceJobsTests.PastTheTutorials(p, "HUB RIDERS");
                 Assert.Equal("MainScreen", CurrentScreen(p));
                 foreach (string[] pair in new[]
                 {
@@ -136,6 +139,32 @@ namespace Tests
                 p.Wait(1f);
                 Assert.False(Play.IsActive("QuitModal"));
                 Assert.False(EngineHost.QuitRequested);
+            }
+        }
+
+        [Fact]
+        public void BackKeyIsIgnoredDuringTheFirstTutorialAndWhileAModalIsOpen()
+        {
+            using (Play p = Play.NewGame("BACK GUARDS"))
+            {
+                // The first tutorial runs: back does nothing.
+                p.Do("tap HomeButton");
+                Assert.Equal("MainScreen", CurrentScreen(p));
+                p.Do("tap TeamButton");
+                Assert.Equal("TeamManagment", CurrentScreen(p));
+                Assert.Equal("tapped BackButton", p.Do("tap BackButton"));
+                Assert.Equal("TeamManagment", CurrentScreen(p));
+
+                // Past the tutorials, back does nothing while a modal is open (the event's time-ranking rider-card reward).
+                RaceJobsTests.PastTheTutorials(p, "BACK GUARDS");
+                p.Do("tap EnterEventButton");
+                Assert.True(p.UntilActive("YellowJersey/CardRewardButton", 20f), p.Trouble());
+                Assert.Equal("tapped YellowJersey/CardRewardButton", p.Do("tap YellowJersey/CardRewardButton"));
+                Assert.True(p.UntilActive("CyclistCardRewardInfoModal", 5f), p.Trouble());
+                Assert.Equal("Matteo Arvani", Text("CyclistCardRewardInfoModal/CardContainer/CyclistCard(Clone)/labelName"));
+                p.Do("tap BackButton");
+                Assert.Equal("WeeklyEventScreen", CurrentScreen(p));
+                Assert.True(Play.IsActive("CyclistCardRewardInfoModal"));
             }
         }
     }

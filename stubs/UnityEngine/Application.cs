@@ -1,7 +1,8 @@
 // Stand-in for UnityEngine.Application, Screen, Input, SystemInfo and the platform enums (engine library; not rebuilt):
 // paths under the host's data folder, language and platform from the host's options, OpenURL and Quit recorded for the host,
-// a screen of the host's size, and an input with nothing pressed.
+// a screen of the host's size, and an input with no touch and only the keys the host presses.
 using System;
+using System.Collections.Generic;
 using System.IO;
 
 namespace UnityEngine
@@ -112,14 +113,37 @@ namespace UnityEngine
         Mouse1 = 324
     }
 
-    /// <summary>Nothing is pressed or touched: the host works the UI through its commands, not through Input.</summary>
+    /// <summary>
+    /// Nothing is touched: the host works the UI through its commands. A key the host presses (EngineHost.PressKey) is down
+    /// during the next frame only, as a key pressed between two frames is in Unity.
+    /// </summary>
     public static class Input
     {
+        static HashSet<KeyCode> s_Pressed = new HashSet<KeyCode>();
+        static HashSet<KeyCode> s_Down = new HashSet<KeyCode>();
+
         public static bool multiTouchEnabled { get; set; } = true;
         public static int touchCount { get { return 0; } }
         public static Touch[] touches { get { return new Touch[0]; } }
         public static Vector3 mousePosition { get { return Vector3.zero; } }
         public static bool GetMouseButton(int button) { return false; }
-        public static bool GetKeyDown(KeyCode key) { return false; }
+        public static bool GetKeyDown(KeyCode key) { return s_Down.Contains(key); }
+
+        internal static void Press(KeyCode key) { s_Pressed.Add(key); }
+
+        /// <summary>At the start of a frame: the keys pressed since the last frame are down during this one.</summary>
+        internal static void NextFrame()
+        {
+            HashSet<KeyCode> done = s_Down;
+            s_Down = s_Pressed;
+            done.Clear();
+            s_Pressed = done;
+        }
+
+        internal static void Reset()
+        {
+            s_Pressed.Clear();
+            s_Down.Clear();
+        }
     }
 }

@@ -1,6 +1,6 @@
 // The engine stand-in's host interface (no Unity counterpart): what the host program (host/) and the tests use to play the
 // engine's part: the data folder, the Resources folder, language/platform options, the speed factor, the scene registry,
-// building a scene, running frames, pausing/quitting, and the log. Everything here is plain public static members.
+// building a scene, running frames, pressing a device key, pausing/quitting, and the log. Everything here is plain public static members.
 // Typical use: set DataPath/ResourcesPath/Language/Platform/Speed, fill Scenes, LoadScene(first), then call Frame() in a loop;
 // game code reaches the same registry through SceneManager.LoadScene(Async).
 using System;
@@ -72,6 +72,9 @@ namespace UnityEngine
             Runtime.Frame(realSeconds);
         }
 
+        /// <summary>Presses a key of the device (the back key is KeyCode.Escape): Input.GetKeyDown answers true during the next frame.</summary>
+        public static void PressKey(KeyCode key) { Input.Press(key); }
+
         /// <summary>Creates GameObjects with messages held back until EndBuild (as a scene's objects are set up before Awake).</summary>
         public static void BeginBuild() { Runtime.BeginBuild(); }
 
@@ -132,6 +135,7 @@ namespace UnityEngine
             Exceptions.Clear();
             OpenedUrls.Clear();
             QuitRequested = false;
+            Input.Reset();
             Time.timeScale = 1f;
             PlayerPrefs.Reload();
         }

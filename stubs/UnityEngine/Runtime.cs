@@ -259,6 +259,7 @@ namespace UnityEngine
         internal static void Frame(float unscaledDelta)
         {
             Time.Advance(unscaledDelta);
+            Input.NextFrame();
             if (PendingScene != null)
             {
                 string scene = PendingScene;

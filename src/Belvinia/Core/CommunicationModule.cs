@@ -41,8 +41,8 @@ namespace Belvinia.Core
         /// <summary>
         /// Sends a request to uri (relative to Settings.BaseUri unless isFullURL). A 2xx reply goes to callback;
         /// any other status, or no reply at all, goes to errorCallback as the matching exception. The session
-        /// token travels in the Authorization header; prependCurrentToken is kept for callers but the path is
-        /// never prefixed.
+        /// token travels in the Authorization header (a 401 reply to it ends CurrentSession); prependCurrentToken is
+        /// kept for callers but the path is never prefixed.
         /// </summary>
         public IRequest PerformRequest(string uri, HTTPMethods method = HTTPMethods.Get,
             Action<IRequest, IResponse> callback = null, Action<Exception> errorCallback = null,
@@ -50,12 +50,14 @@ namespace Belvinia.Core
             bool includeStandardHeaders = true, bool prependCurrentToken = false)
         {
             var headers = new HeaderCollection();
+            Session session = null;
             if (includeStandardHeaders)
             {
                 headers[HeaderCollection.BelviniaRequestIdHeaderName] = Guid.NewGuid().ToString();
                 if (SessionsService != null && SessionsService.CurrentSession != null && SessionsService.CurrentSession.token != null)
                 {
-                    headers[HEADER_AUTHORIZATION] = "Bearer " + SessionsService.CurrentSession.token;
+                    session = SessionsService.CurrentSession;
+                    headers[HEADER_AUTHORIZATION] = "Bearer " + session.token;
                 }
             }
             if (customHeaders != null)
@@ -72,6 +74,10 @@ namespace Belvinia.Core
                     return;
                 }
                 Exception error = ExceptionFromResponse(response);
+                if (response.StatusCode == 401 && session != null && SessionsService.CurrentSession == session)
+                {
+                    SessionsService.CurrentSession = null;
+                }
                 if (error != null)
                 {
                     CallbackTools.NotifyError(error, errorCallback);
