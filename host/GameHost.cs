@@ -275,7 +275,7 @@ namespace Host
                     case "quit":
                         EngineHost.QuitRequested = true;
                         return "";
-                    default: return "unknown command: " + command + " (tap, call, type, wait, screen, server, quit)";
+                    default: return "unknown command: " + command + " (tap, call, type, wait, screen, quit)";
                 }
             }
             catch (Exception e)

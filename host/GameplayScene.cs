@@ -20,7 +20,7 @@ namespace Host
         {
             GameObject gameplay = Root("GameplayController");
             Component controller = Add(gameplay, "GameplayController");
-            if (controller != null) EngineHost.LeaveNull(controller, "SceneLoader");
+            EngineHost.LeaveNull(controller, "SceneLoader");
             Set(controller, "CyclistPrefab", CyclistPrefab());
             Set(controller, "GameplayUIPrefab", GameplayUIPrefab());
 
@@ -28,29 +28,23 @@ namespace Host
             // itself from its Update.
             GameObject canvas = Root("GameplayCanvas");
             Component loader = AddChild(canvas, "GameLoaderScreen", "GameLoaderScreen");
-            if (loader != null)
-            {
-                GameObject l = loader.gameObject;
-                Set(loader, "StartButton", OnClick(Child(l, "StartButton"), loader, "RedirectToGame"));
-                Set(loader, "CanvasGroup", l.AddComponent<CanvasGroup>());
-                SetList(loader, "ObjectivesList", Several(l, "Objective", "SingleObjectiveController", 3));
-                Set(loader, "CompetitionThumb", ThumbView(l));
-                Set(loader, "Tutorial", NextStepTutorial(l, "LoaderTutorial", "TutorialLoadScreenController", "LOADER", null, "Panel", 2));
-                Set(loader, "WeeklyEventLoaderPrefab", WeeklyEventLoaderPrefab());
-            }
+            GameObject l = loader.gameObject;
+            Set(loader, "StartButton", OnClick(Child(l, "StartButton"), loader, "RedirectToGame"));
+            Set(loader, "CanvasGroup", l.AddComponent<CanvasGroup>());
+            SetList(loader, "ObjectivesList", Several(l, "Objective", "SingleObjectiveController", 3));
+            Set(loader, "CompetitionThumb", ThumbView(l));
+            Set(loader, "Tutorial", NextStepTutorial(l, "LoaderTutorial", "TutorialLoadScreenController", "LOADER", null, "Panel", 2));
+            Set(loader, "WeeklyEventLoaderPrefab", WeeklyEventLoaderPrefab());
 
             GameObject tutorialRoot = Root("TutorialUI");
             Component tutorial = Add(tutorialRoot, "TutorialUI");
-            if (tutorial != null)
+            foreach (FieldInfo f in tutorial.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
             {
-                foreach (FieldInfo f in tutorial.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
-                {
-                    if (f.FieldType.Name != "IngameTutorialStepUI") continue;
-                    GameObject step = Child(tutorialRoot, f.Name, false);
-                    Component stepUI = Add(step, "IngameTutorialStepUI");
-                    OnClick(step, stepUI, "Tapped");
-                    f.SetValue(tutorial, stepUI);
-                }
+                if (f.FieldType.Name != "IngameTutorialStepUI") continue;
+                GameObject step = Child(tutorialRoot, f.Name, false);
+                Component stepUI = Add(step, "IngameTutorialStepUI");
+                OnClick(step, stepUI, "Tapped");
+                f.SetValue(tutorial, stepUI);
             }
         }
 
@@ -91,7 +85,6 @@ namespace Host
         static GameObject GameplayUIPrefab()
         {
             Component ui = PrefabWith("GameplayUIPrefab", "GameplayUI");
-            if (ui == null) return null;
             Set(ui, "MainGameplayUIPrefab", MainUIPrefab());
             Set(ui, "BottomGameplayUIPrefab", BottomUIPrefab());
             Set(ui, "GameplayResultsPrefab", ResultsPrefab());
@@ -112,16 +105,13 @@ namespace Host
             Set(topUI, "InGameNotificationController", AddChild(top, "ActionDialog", "InGameNotificationController"));
             Set(topUI, "CyclistCardsContainer", Child(top, "CyclistCards").transform);
             Component card = PrefabWith("CyclistCardPrefab", "InGameCardController");
-            if (card != null)
-            {
-                PrefabOnClick(Child(card.gameObject, "CyclistBox"), card, "ToggleOpening");
-                Set(card, "ButtonFocus", AddChild<Button>(card.gameObject, "FocusButton"));
-                Set(card, "useMoraleButton", PrefabOnClick(Child(card.gameObject, "useMoraleButton", false), card, "UseMoraleClicked"));
-                GameObject hint = Child(card.gameObject, "MoraleUsedFirstTimePopupParent", false);
-                PrefabOnClick(hint, card, "MoraleFirstTimePossiblePopupTapped");
-                Set(card, "MoraleUsedFirstTimePopupParent", hint);
-            }
-            Set(topUI, "CyclistCardPrefab", card != null ? card.gameObject : null);
+            PrefabOnClick(Child(card.gameObject, "CyclistBox"), card, "ToggleOpening");
+            Set(card, "ButtonFocus", AddChild<Button>(card.gameObject, "FocusButton"));
+            Set(card, "useMoraleButton", PrefabOnClick(Child(card.gameObject, "useMoraleButton", false), card, "UseMoraleClicked"));
+            GameObject hint = Child(card.gameObject, "MoraleUsedFirstTimePopupParent", false);
+            PrefabOnClick(hint, card, "MoraleFirstTimePossiblePopupTapped");
+            Set(card, "MoraleUsedFirstTimePopupParent", hint);
+            Set(topUI, "CyclistCardPrefab", card.gameObject);
             Add(Child(prefab, "MiddleUIController"), "InGameMiddleUIController");
             return prefab;
         }
@@ -141,15 +131,15 @@ namespace Host
             Set(bottom, "ButtonLeave", AddChild<Button>(b, "ButtonLeave"));
 
             Component group = PrefabWith("PrefabPeloton", "InGameGroupUIController");
-            if (group != null) Set(group, "Button", group.gameObject.AddComponent<Button>());
-            Set(bottom, "PrefabPeloton", group != null ? group.gameObject : null);
+            Set(group, "Button", group.gameObject.AddComponent<Button>());
+            Set(bottom, "PrefabPeloton", group.gameObject);
 
             Component pin = PrefabWith("PrefabPin", "TopologyPinController");
             SetList(pin, "Colors", Enumerable.Repeat(Color.white, 9));
-            Set(bottom, "PrefabPin", pin != null ? pin.gameObject : null);
+            Set(bottom, "PrefabPin", pin.gameObject);
 
             Component objective = PrefabWith("InGameObjectivePrefab", "InGameObjectives");
-            Set(bottom, "InGameObjectivePrefab", objective != null ? objective.gameObject : null);
+            Set(bottom, "InGameObjectivePrefab", objective.gameObject);
             return prefab;
         }
 
@@ -157,7 +147,6 @@ namespace Host
         static Component ThumbView(GameObject parent)
         {
             Component thumb = AddChild(parent, "CompetitionThumb", "CompetitionThumbView");
-            if (thumb == null) return null;
             Set(thumb, "type", "NORMAL_FLAT");
             List<GameObject> icons = new List<GameObject>();
             foreach (string name in new[] { "Flat", "Bumpy", "Mountain", "Cobblestone", "TimeTrial", "TeamTimeTrial" })
@@ -177,7 +166,6 @@ namespace Host
             GameObject prefab = EngineHost.CreatePrefab("WeeklyEventLoaderPrefab");
             GameObject table = Child(prefab, "MatchmakingTable");
             Component filler = Add(table, "MatchmakingTableFiller");
-            if (filler == null) return prefab;
             GameObject rows = Child(table, "MatchmakingRows");
             Set(filler, "matchMakingContainer", rows.AddComponent<ScrollRect>());
             SetList(filler, "matchMakingElements", new[] { AddChild(rows, "PlayerRow", "MatchmakingElement") });
@@ -189,13 +177,12 @@ namespace Host
         static GameObject RankingPrefab(string name)
         {
             Component ranking = PrefabWith(name, "RankingController");
-            if (ranking == null) return null;
             GameObject r = ranking.gameObject;
             SetList(ranking, "FiltersButtonList", new[] { "TimeTab", "MountainTab", "SprintTab", "AdditionalTab", "TeamTab" }.Select(tab => Tab(r, tab, "TeamButtonsTabs")).ToList());
             Set(ranking, "TeamButton", Tab(r, "TeamOnlyButton", "TwoStatesButton"));
             Set(ranking, "DetailList", Child(r, "Rows").transform);
             Component row = PrefabWith("RankingRow", "RankingDetailContainer");
-            Set(ranking, "DetailPrefab", row != null ? row.gameObject : null);
+            Set(ranking, "DetailPrefab", row.gameObject);
             return r;
         }
 
@@ -206,7 +193,6 @@ namespace Host
         static GameObject ResultsPrefab()
         {
             Component screen = PrefabWith("GameplayResultsPrefab", "ResultScreen");
-            if (screen == null) return null;
             GameObject s = screen.gameObject;
             Set(screen, "ContinueButton", PrefabOnClick(Child(s, "ContinueButton"), screen, "confirmCallback"));
             Set(screen, "ButtonRanking", AddChild<Button>(s, "ButtonRanking"));
@@ -214,14 +200,11 @@ namespace Host
             Set(screen, "RankingPrefab", RankingPrefab("RankingPagePrefab"));
 
             Component result = PrefabWith("ResultPagePrefab", "ResultController");
-            if (result != null)
-            {
-                SetList(result, "DetailList", Several(result.gameObject, "Rider", "DetailResultController", 5));
-                GameObject objectives = Child(result.gameObject, "Objectives");
-                Set(result, "ObjectivesTopParent", objectives);
-                SetList(result, "ObjectivesList", Several(objectives, "Objective", "SingleObjectiveController", 3));
-                Set(screen, "ResultPrefab", result.gameObject);
-            }
+            SetList(result, "DetailList", Several(result.gameObject, "Rider", "DetailResultController", 5));
+            GameObject objectives = Child(result.gameObject, "Objectives");
+            Set(result, "ObjectivesTopParent", objectives);
+            SetList(result, "ObjectivesList", Several(objectives, "Objective", "SingleObjectiveController", 3));
+            Set(screen, "ResultPrefab", result.gameObject);
             return s;
         }
 
@@ -229,7 +212,7 @@ namespace Host
         static GameObject PodiumPrefab()
         {
             Component screen = PrefabWith("GameplayPodiumPrefab", "PodiumScreen");
-            if (screen == null) return null;
+
             GameObject s = screen.gameObject;
             Component podium = AddChild(s, "Podium", "PodiumController");
             List<Component> slots = new List<Component>();

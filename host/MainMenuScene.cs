@@ -74,9 +74,9 @@ namespace Host
             {
                 Component screen = AddChild(canvas, screens[i], screens[i + 1], false);
                 screenList.Add(screen);
-                if (screen != null && i < 18) Set(manager, screens[i], screen);
+                if (i < 18) Set(manager, screens[i], screen);
             }
-            if (manager != null) SetList(manager, "screenList", screenList);
+            SetList(manager, "screenList", screenList);
             Set(manager, "topUI", Add(Root("MainHUD"), "MainHUD"));
             Set(manager, "PlayerSurveyHandler", Add(Root("PlayerSurveyHandler"), "PlayerSurveyHandler"));
             Set(manager, "TutorialController", Add(Root("TutorialController"), "TutorialController"));
@@ -132,25 +132,19 @@ namespace Host
             Component claim = AddChild(prefab, "ClaimRewards_LVL1", claimType, false);
             Set(controller, "StartScreen_LVL1", start);
             Set(controller, "ClaimRewards_LVL1", claim);
-            if (start != null)
+            PrefabOnClick(Child(start.gameObject, "OpenEventButton"), controller, "GoToLVL2");
+            GameObject tiers = Child(start.gameObject, "RewardTiers");
+            foreach (string list in new[] { "rewardsRanks", "rewardsQuantitySoft", "rewardsQuantityHard" })
             {
-                PrefabOnClick(Child(start.gameObject, "OpenEventButton"), controller, "GoToLVL2");
-                GameObject tiers = Child(start.gameObject, "RewardTiers");
-                foreach (string list in new[] { "rewardsRanks", "rewardsQuantitySoft", "rewardsQuantityHard" })
-                {
-                    SetList(start, list, Enumerable.Range(1, 3).Select(i => Label(tiers, list + i)).ToList());
-                }
-                if (start.GetType().GetField("rewardsSoftIcon", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic) != null)
-                {
-                    SetList(start, "rewardsSoftIcon", Enumerable.Range(1, 3).Select(i => AddChild<Image>(tiers, "rewardsSoftIcon" + i)).ToList());
-                    SetList(start, "rewardsHardIcon", Enumerable.Range(1, 3).Select(i => AddChild<Image>(tiers, "rewardsHardIcon" + i)).ToList());
-                }
+                SetList(start, list, Enumerable.Range(1, 3).Select(i => Label(tiers, list + i)).ToList());
             }
-            if (claim != null)
+            if (start.GetType().GetField("rewardsSoftIcon", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic) != null)
             {
-                Button button = PrefabOnClick(Child(claim.gameObject, "ClaimButton"), controller, "ClaimEventReward");
-                Set(claim, "ClaimButtonText", Label(button.gameObject, "ClaimButtonText"));
+                SetList(start, "rewardsSoftIcon", Enumerable.Range(1, 3).Select(i => AddChild<Image>(tiers, "rewardsSoftIcon" + i)).ToList());
+                SetList(start, "rewardsHardIcon", Enumerable.Range(1, 3).Select(i => AddChild<Image>(tiers, "rewardsHardIcon" + i)).ToList());
             }
+            Button button = PrefabOnClick(Child(claim.gameObject, "ClaimButton"), controller, "ClaimEventReward");
+            Set(claim, "ClaimButtonText", Label(button.gameObject, "ClaimButtonText"));
             EngineHost.FillPlaceholders(prefab);
             return prefab;
         }
@@ -257,7 +251,6 @@ namespace Host
         {
             GameObject prefab = EngineHost.CreatePrefab(name);
             Component card = Add(prefab, viewType);
-            if (card == null) return prefab;
             Set(card, "cardRect", prefab.transform);
             Set(card, "canvasGroup", prefab.AddComponent<CanvasGroup>());
             Set(card, "actionButton", clickMethod == null ? AddChild<Button>(prefab, buttonName) : PrefabOnClick(Child(prefab, buttonName), card, clickMethod));
@@ -272,7 +265,6 @@ namespace Host
         {
             GameObject prefab = CardPrefab("CyclistCard", "CyclistCardView");
             Component card = ComponentOf(prefab, "CyclistCardView");
-            if (card == null) return prefab;
             Type background = card.GetType().GetNestedType("BackgroundData");
             List<object> backgrounds = new List<object>();
             List<object> colours = new List<object>();
@@ -296,7 +288,6 @@ namespace Host
         {
             GameObject prefab = CardPrefab("MoraleItemCard", "MoraleItemCardView", buttonName, "Clicked");
             Component card = ComponentOf(prefab, "MoraleItemCardView");
-            if (card == null) return prefab;
             Set(card, "textLabel", Label(prefab, "ItemName"));
             Set(card, "valueLabel", Label(prefab, "MoraleBonus"));
             Set(card, "quantityLabel", Label(prefab, "Quantity"));
@@ -312,7 +303,6 @@ namespace Host
         static Component CardsScroller(GameObject parent, string name, GameObject cardPrefab, int rows, int cols, bool pageButtons)
         {
             Component scroller = AddChild(parent, name, "CardsScroller");
-            if (scroller == null) return null;
             GameObject go = scroller.gameObject;
             Set(scroller, "cardPrefab", cardPrefab);
             Set(scroller, "rows", rows);
@@ -337,7 +327,6 @@ namespace Host
         static Component OneStepTutorial(GameObject parent, string name, string typeName, string label, Component screen)
         {
             Component tutorial = TutorialPanel(parent, name, typeName, label, screen);
-            if (tutorial == null) return null;
             SetList(tutorial, "ListTutorialSteps", new[] { TutorialStep(new[] { AddChild<Animator>(tutorial.gameObject, "Step1") }) });
             return tutorial;
         }
@@ -354,7 +343,6 @@ namespace Host
             if (screen == null) return;
             GameObject go = screen.gameObject;
             Component bike = AddChild(go, "BikeManagement", "BikeManagementController");
-            if (bike == null) return;
             GameObject b = bike.gameObject;
             Set(screen, "bikeManagementController", bike);
             Set(screen, "parentCanvasGroup", go.GetComponent<CanvasGroup>() ?? go.AddComponent<CanvasGroup>());
@@ -440,7 +428,6 @@ namespace Host
             if (team == null) return;
             GameObject page = ChildAt(team.gameObject, "TrainingPage");
             Component training = Add(page, "TrainingController");
-            if (training == null) return;
             Set(team, "trainingController", training);
             Set(training, "teamManagmentScreen", team);
             Set(training, "slotsPanel", Child(page, "Slots"));
@@ -529,26 +516,23 @@ namespace Host
             {
                 GameObject page = ChildAt(team.gameObject, "MoralePage");
                 Component morale = Add(page, "MoraleController");
-                if (morale != null)
-                {
-                    Set(team, "moraleController", morale);
-                    Set(morale, "cyclistCardPrefab", cardPrefab);
-                    GameObject cardPanel = Child(page, "RiderPanel");
-                    Set(morale, "cyclistCardPanel", cardPanel);
-                    Set(morale, "cyclistCardContainer", Child(cardPanel, "RiderCard"));
-                    Set(morale, "cyclistCardReplaceButton", OnClick(Child(cardPanel, "ChangeRiderButton"), morale, "ReplaceCardThatIsBeingBoosted").gameObject);
-                    GameObject empty = Child(page, "NoRiderPanel");
-                    Set(morale, "emptyCardPanel", empty);
-                    OnClick(Child(empty, "ChooseRiderButton"), morale, "ReplaceCardThatIsBeingBoosted");
-                    GameObject toShop = Child(page, "NoMoraleItems");
-                    Set(morale, "noMoraleCardsGoToShopParent", toShop);
-                    OnClick(Child(toShop, "GoToShopButton"), morale, "GoToMoraleShopButtonClicked");
-                    Component list = AddChild(page, "MoraleItems", "MoraleItemsListController");
-                    Set(morale, "moraleItemsList", list);
-                    Set(list, "moraleController", morale);
-                    Set(list, "teamManagementScreen", team);
-                    Set(list, "scroller", CardsScroller(list.gameObject, "Scroller", MoraleCardPrefab("MoraleItemButton"), 2, 2, false));
-                }
+                Set(team, "moraleController", morale);
+                Set(morale, "cyclistCardPrefab", cardPrefab);
+                GameObject cardPanel = Child(page, "RiderPanel");
+                Set(morale, "cyclistCardPanel", cardPanel);
+                Set(morale, "cyclistCardContainer", Child(cardPanel, "RiderCard"));
+                Set(morale, "cyclistCardReplaceButton", OnClick(Child(cardPanel, "ChangeRiderButton"), morale, "ReplaceCardThatIsBeingBoosted").gameObject);
+                GameObject empty = Child(page, "NoRiderPanel");
+                Set(morale, "emptyCardPanel", empty);
+                OnClick(Child(empty, "ChooseRiderButton"), morale, "ReplaceCardThatIsBeingBoosted");
+                GameObject toShop = Child(page, "NoMoraleItems");
+                Set(morale, "noMoraleCardsGoToShopParent", toShop);
+                OnClick(Child(toShop, "GoToShopButton"), morale, "GoToMoraleShopButtonClicked");
+                Component list = AddChild(page, "MoraleItems", "MoraleItemsListController");
+                Set(morale, "moraleItemsList", list);
+                Set(list, "moraleController", morale);
+                Set(list, "teamManagementScreen", team);
+                Set(list, "scroller", CardsScroller(list.gameObject, "Scroller", MoraleCardPrefab("MoraleItemButton"), 2, 2, false));
             }
 
             Transform shopObject = canvas.transform.Find("ShopScreen");
@@ -599,7 +583,6 @@ namespace Host
         static void WireLeaguesOptionsSurvey(GameObject canvas)
         {
             Component manager = ComponentOf(canvas, "FENVALINScreenManager");
-            if (manager == null) return;
 
             Component leagues = Get(manager, "LeaguesScreen") as Component;
             if (leagues != null)
@@ -636,14 +619,11 @@ namespace Host
             if (main != null)
             {
                 Component button = AddChild(main.gameObject, "LeaguesButton", "MainHubLeaguesButton");
-                if (button != null)
-                {
-                    OnClick(button.gameObject, button, "Clicked");
-                    GameObject state = Child(button.gameObject, "LeagueAndRank");
-                    Set(button, "defaultStateParent", state);
-                    Set(button, "leagueLabel", Label(state, "leagueLabel"));
-                    Set(button, "rankLabel", Label(state, "rankLabel"));
-                }
+                OnClick(button.gameObject, button, "Clicked");
+                GameObject state = Child(button.gameObject, "LeagueAndRank");
+                Set(button, "defaultStateParent", state);
+                Set(button, "leagueLabel", Label(state, "leagueLabel"));
+                Set(button, "rankLabel", Label(state, "rankLabel"));
                 Set(main, "leaguesButton", button);
             }
 
@@ -763,7 +743,6 @@ namespace Host
         /// <summary>A new instance of a [Serializable] class field of target, set on it and returned.</summary>
         static object Nested(Component target, string field)
         {
-            if (target == null) return null;
             System.Reflection.FieldInfo f = target.GetType().GetField(field);
             object value = Activator.CreateInstance(f.FieldType);
             f.SetValue(target, value);
@@ -777,7 +756,6 @@ namespace Host
             List<Component> stars = Several(row, "Star", "StarView", 5);
             foreach (Component star in stars)
             {
-                if (star == null) continue;
                 GameObject filled = Child(star.gameObject, "Filled", false);
                 filled.AddComponent<Text>().text = "*";
                 Set(star, "filledStar", filled);
@@ -790,7 +768,6 @@ namespace Host
         {
             Component view = Add(go, "PageView");
             Type contentType = FindType("PageView+Content");
-            if (view == null || contentType == null) return view;
             List<object> list = new List<object>();
             foreach (GameObject container in containers)
             {
@@ -803,12 +780,12 @@ namespace Host
             return view;
         }
 
-        /// <summary>A DraggedPanel on the child name, its pages laid out in its child pagesName (pages null while the class is missing).</summary>
+        /// <summary>A DraggedPanel on the child name, its pages laid out in its child pagesName.</summary>
         static Component Dragged(GameObject parent, string name, out GameObject pages, string pagesName = "Pages")
         {
             Component panel = AddChild(parent, name, "DraggedPanel");
-            pages = panel == null ? null : Child(panel.gameObject, pagesName);
-            if (panel != null) Set(panel, "RectDraggedContainer", pages.transform);
+            pages = Child(panel.gameObject, pagesName);
+            Set(panel, "RectDraggedContainer", pages.transform);
             return panel;
         }
 
@@ -819,7 +796,6 @@ namespace Host
         static Component CareerTeamController(GameObject parent, string name)
         {
             Component team = AddChild(parent, name, "TeamController");
-            if (team == null) return null;
             GameObject go = team.gameObject;
             Set(team, "teamListPanel", Child(go, "TeamList"));
             GameObject sets = Child(Child(Child(go, "TeamSets"), "Frame"), "Buttons");
@@ -839,7 +815,6 @@ namespace Host
             GameObject pages;
             Component panel = Dragged(screen, "StagePages", out pages);
             Set(stages, "draggedPanel", panel);
-            if (pages == null) pages = screen;
 
             // page 0: the competition's objectives and rewards
             GameObject objectivesPage = Child(pages, "ObjectivesPage");
@@ -889,38 +864,29 @@ namespace Host
             Set(market, "initialFilter", "ALL");
             EngineHost.LeaveNull(market, "Tutorial");
             EngineHost.LeaveNull(market, "teamManagementScreen");
-            if (market != null)
-            {
-                GameObject m = market.gameObject;
-                MarketFilters(market);
-                Set(market, "trainingTitleContainer", Child(m, "TrainingTitle", false));
-                Set(market, "scroller", CardsScroller(m, "StageMarketCards", CyclistCardPrefab(), 2, 4, true));
-                OnClick(Child(m, "StageMarketBack"), team, "ToTeamManagment", false);
-            }
+            GameObject m = market.gameObject;
+            MarketFilters(market);
+            Set(market, "trainingTitleContainer", Child(m, "TrainingTitle", false));
+            Set(market, "scroller", CardsScroller(m, "StageMarketCards", CyclistCardPrefab(), 2, 4, true));
+            OnClick(Child(m, "StageMarketBack"), team, "ToTeamManagment", false);
             Component energy = Add(energyPage, "EnergyFillController");
             Set(stages, "EnergyFillController", energy);
-            if (energy != null)
-            {
-                Set(energy, "teamListPanel", Child(energyPage, "EnergyCards"));
-                Set(energy, "PrefabCard", CyclistCardPrefab());
-                GameObject fill = Child(energyPage, "FillButtons");
-                SetList(energy, "Buttons", Several(fill, "FillButton", "TwoStatesButton", 5));
-                List<Button> morale = new List<Button>();
-                foreach (GameObject m in Plain(Child(energyPage, "MoraleButtons"), "MoraleButton", 5)) morale.Add(m.AddComponent<Button>());
-                SetList(energy, "MoraleButtons", morale);
-                Set(energy, "LabelAmountEnergy", Label(energyPage, "EnergyPointsLeft"));
-                Set(energy, "AssingAll", AddChild<Button>(energyPage, "AssignAllButton"));
-            }
-            if (panel != null) SetList(panel, "starterContents", new[] { objectivesPage.transform, bike.transform, teamPage.transform });
+            Set(energy, "teamListPanel", Child(energyPage, "EnergyCards"));
+            Set(energy, "PrefabCard", CyclistCardPrefab());
+            GameObject fill = Child(energyPage, "FillButtons");
+            SetList(energy, "Buttons", Several(fill, "FillButton", "TwoStatesButton", 5));
+            List<Button> morale = new List<Button>();
+            foreach (GameObject o in Plain(Child(energyPage, "MoraleButtons"), "MoraleButton", 5)) morale.Add(o.AddComponent<Button>());
+            SetList(energy, "MoraleButtons", morale);
+            Set(energy, "LabelAmountEnergy", Label(energyPage, "EnergyPointsLeft"));
+            Set(energy, "AssingAll", AddChild<Button>(energyPage, "AssignAllButton"));
+            SetList(panel, "starterContents", new[] { objectivesPage.transform, bike.transform, teamPage.transform });
             // the standings page, put in once the race has begun (the race scene's standings prefab)
             GameObject standingsPrefab = RankingPrefab("StageStandings");
-            if (standingsPrefab != null)
-            {
-                GameObject standings = (GameObject)UnityEngine.Object.Instantiate(standingsPrefab, pages.transform, false);
-                standings.name = "StandingsPage";
-                Set(stages, "rankingContainer", standings.transform);
-                Set(stages, "rankingController", standings.GetComponent(FindType("RankingController")));
-            }
+            GameObject standings = (GameObject)UnityEngine.Object.Instantiate(standingsPrefab, pages.transform, false);
+            standings.name = "StandingsPage";
+            Set(stages, "rankingContainer", standings.transform);
+            Set(stages, "rankingController", standings.GetComponent(FindType("RankingController")));
 
             // the breadcrumb tabs, next/previous and the bottom stage buttons
             GameObject tabs = Child(screen, "Tabs");
@@ -933,54 +899,42 @@ namespace Host
 
             // prefabs: a stage page, a bottom button, a rest-day page
             Component stage = PrefabWith("StagePrefab", "StageContainerController");
-            if (stage != null)
-            {
-                GameObject s = stage.gameObject;
-                Set(stage, "labelTitle", Label(s, "StageTitle"));
-                Set(stage, "startCity", Label(s, "StartCity"));
-                Set(stage, "endCity", Label(s, "EndCity"));
-                Set(stage, "startButton", AddChild<Button>(s, "PlayStageButton"));
-                Set(stage, "lockButton", Child(s, "Locked"));
-                GameObject done = Child(s, "Completed");
-                done.AddComponent<Text>().text = "completed";
-                Set(stage, "completeState", done);
-                Component detail = PrefabWith("StageDetailPrefab", "StageDetailController");
-                if (detail != null)
-                {
-                    Component pin = AddChild(detail.gameObject, "GatePin", "TopologyPinController");
-                    SetList(pin, "Colors", Enumerable.Repeat(Color.white, 9));
-                    Set(detail, "topologyPin", pin);
-                    Set(detail, "gate", Label(detail.gameObject, "Gate"));
-                    Set(detail, "distance", Label(detail.gameObject, "At"));
-                }
-                Set(stage, "detailPrefab", detail != null ? detail.gameObject : null);
-                Set(stage, "detailList", Child(s, "Gates").transform);
-                Component stagePin = PrefabWith("StagePinPrefab", "TopologyPinController");
-                SetList(stagePin, "Colors", Enumerable.Repeat(Color.white, 9));
-                Set(stage, "topologyPin", stagePin != null ? stagePin.gameObject : null);
-                Set(stage, "pinsContainer", Child(s, "Pins").transform);
-                Set(stages, "stageContentPrefab", s);
-            }
+            GameObject s = stage.gameObject;
+            Set(stage, "labelTitle", Label(s, "StageTitle"));
+            Set(stage, "startCity", Label(s, "StartCity"));
+            Set(stage, "endCity", Label(s, "EndCity"));
+            Set(stage, "startButton", AddChild<Button>(s, "PlayStageButton"));
+            Set(stage, "lockButton", Child(s, "Locked"));
+            GameObject done = Child(s, "Completed");
+            done.AddComponent<Text>().text = "completed";
+            Set(stage, "completeState", done);
+            Component detail = PrefabWith("StageDetailPrefab", "StageDetailController");
+            Component pin = AddChild(detail.gameObject, "GatePin", "TopologyPinController");
+            SetList(pin, "Colors", Enumerable.Repeat(Color.white, 9));
+            Set(detail, "topologyPin", pin);
+            Set(detail, "gate", Label(detail.gameObject, "Gate"));
+            Set(detail, "distance", Label(detail.gameObject, "At"));
+            Set(stage, "detailPrefab", detail.gameObject);
+            Set(stage, "detailList", Child(s, "Gates").transform);
+            Component stagePin = PrefabWith("StagePinPrefab", "TopologyPinController");
+            SetList(stagePin, "Colors", Enumerable.Repeat(Color.white, 9));
+            Set(stage, "topologyPin", stagePin.gameObject);
+            Set(stage, "pinsContainer", Child(s, "Pins").transform);
+            Set(stages, "stageContentPrefab", s);
             Component button = PrefabWith("StageButtonPrefab", "StageButtonController");
-            if (button != null)
-            {
-                GameObject b = button.gameObject;
-                Set(button, "button", b.AddComponent<Button>());
-                SetList(button, "standardList", Plain(Child(b, "Standards"), "Standard", 4));
-                SetList(button, "iconList", Plain(Child(b, "Icons"), "Icon", 6));
-                SetList(button, "statesList", Plain(Child(b, "States"), "State", 5));
-                Set(stages, "stageButtonsPrefab", b);
-            }
+            GameObject b = button.gameObject;
+            Set(button, "button", b.AddComponent<Button>());
+            SetList(button, "standardList", Plain(Child(b, "Standards"), "Standard", 4));
+            SetList(button, "iconList", Plain(Child(b, "Icons"), "Icon", 6));
+            SetList(button, "statesList", Plain(Child(b, "States"), "State", 5));
+            Set(stages, "stageButtonsPrefab", b);
             GameObject restPrefab = EngineHost.CreatePrefab("RestDayPrefab");
             Component rest = AddChild(restPrefab, "RestDay", "RestDaysController");
-            if (rest != null)
-            {
-                Set(rest, "TeamController", CareerTeamController(rest.gameObject, "RestDayTeam"));
-                Set(rest, "PointsAvaliable1", Label(rest.gameObject, "ReplacementsLeft"));
-                Set(rest, "ConfirmButton", AddChild<Button>(rest.gameObject, "RestDayConfirmButton"));
-                Set(rest, "ConfirmLabel", Label(rest.gameObject, "RestDayConfirmLabel"));
-                Set(rest, "ToAvaliableDescription", Label(rest.gameObject, "RestDayInfo"));
-            }
+            Set(rest, "TeamController", CareerTeamController(rest.gameObject, "RestDayTeam"));
+            Set(rest, "PointsAvaliable1", Label(rest.gameObject, "ReplacementsLeft"));
+            Set(rest, "ConfirmButton", AddChild<Button>(rest.gameObject, "RestDayConfirmButton"));
+            Set(rest, "ConfirmLabel", Label(rest.gameObject, "RestDayConfirmLabel"));
+            Set(rest, "ToAvaliableDescription", Label(rest.gameObject, "RestDayInfo"));
             Set(stages, "PrefabRestDays", restPrefab);
         }
 
@@ -993,59 +947,50 @@ namespace Host
             Set(events, "draggedPanel", Dragged(events.gameObject, "EventPages", out _));
 
             Component card = AddChild(EngineHost.CreatePrefab("CompetitionPrefab"), "CompetitionCard", "CompetitionCardView");
-            if (card != null)
+            GameObject c = card.gameObject;
+            SetList(card, "ColorList", new[] { Color.green, Color.yellow, Color.red });
+            Set(card, "labelCompetitionName", Label(c, "CompetitionName"));
+            Set(card, "SeasonLabel", Label(c, "Season"));
+            PrefabOnClick(Child(c, "SkipCompetitionButton"), card, "SkipClicked");
+            string[] views = { "lockedCompetitionView", "Locked", "newCompetitionView", "New", "inProgressCompetitionView", "InProgress", "completeCompetitionView", "Completed" };
+            for (int i = 0; i < views.Length; i += 2)
             {
-                GameObject c = card.gameObject;
-                SetList(card, "ColorList", new[] { Color.green, Color.yellow, Color.red });
-                Set(card, "labelCompetitionName", Label(c, "CompetitionName"));
-                Set(card, "SeasonLabel", Label(c, "Season"));
-                PrefabOnClick(Child(c, "SkipCompetitionButton"), card, "SkipClicked");
-                string[] views = { "lockedCompetitionView", "Locked", "newCompetitionView", "New", "inProgressCompetitionView", "InProgress", "completeCompetitionView", "Completed" };
-                for (int i = 0; i < views.Length; i += 2)
+                object view = Nested(card, views[i]);
+                GameObject container = Child(c, views[i + 1]);
+                Set(view, "container", container.transform);
+                Set(view, "confirmButton", AddChild<Button>(container, views[i + 1] == "Locked" ? "LockedButton" : "LetsGoButton"));
+                if (view.GetType().GetField("BuyToUnlockPanel") != null) Set(view, "BuyToUnlockPanel", Child(container, "BuyToUnlock", false));
+                foreach (string label in new[] { "description", "descriptionLabel", "numberOfEtapes", "bikeLevelRecomended", "cyclistLevelRecomended", "buttonLabel" })
                 {
-                    object view = Nested(card, views[i]);
-                    GameObject container = Child(c, views[i + 1]);
-                    Set(view, "container", container.transform);
-                    Set(view, "confirmButton", AddChild<Button>(container, views[i + 1] == "Locked" ? "LockedButton" : "LetsGoButton"));
-                    if (view.GetType().GetField("BuyToUnlockPanel") != null) Set(view, "BuyToUnlockPanel", Child(container, "BuyToUnlock", false));
-                    foreach (string label in new[] { "description", "descriptionLabel", "numberOfEtapes", "bikeLevelRecomended", "cyclistLevelRecomended", "buttonLabel" })
-                    {
-                        if (view.GetType().GetField(label) != null) Set(view, label, Label(container, label));
-                    }
-                    if (view.GetType().GetField("competitionThumbPrefab") != null)
-                    {
-                        Set(view, "competitionThumbPrefab", ThumbPrefab());
-                        Set(view, "stagesContainer", Child(container, "Stages").transform);
-                    }
-                    if (view.GetType().GetField("performanceStarsList") != null) SetList(view, "performanceStarsList", Stars(container, "Stars"));
+                    if (view.GetType().GetField(label) != null) Set(view, label, Label(container, label));
                 }
-                Set(events, "eventCompetitionPrefab", card.transform.parent.gameObject);
+                if (view.GetType().GetField("competitionThumbPrefab") != null)
+                {
+                    Set(view, "competitionThumbPrefab", ThumbPrefab());
+                    Set(view, "stagesContainer", Child(container, "Stages").transform);
+                }
+                if (view.GetType().GetField("performanceStarsList") != null) SetList(view, "performanceStarsList", Stars(container, "Stars"));
             }
+            Set(events, "eventCompetitionPrefab", card.transform.parent.gameObject);
 
             Component group = PrefabWith("EventGroupPrefab", "EventGroupView");
-            if (group != null)
-            {
-                GameObject g = group.gameObject;
-                Set(group, "labelTitle", Label(g, "PageName"));
-                Set(group, "cardContainer", Child(g, "Cards").transform);
-                Component eventCard = PrefabWith("EventCardPrefab", "EventCardView");
-                if (eventCard != null)
-                {
-                    GameObject e = eventCard.gameObject;
-                    Set(eventCard, "ColorList", new[] { Color.green, Color.yellow, Color.red });
-                    Set(eventCard, "labelTitle", Label(e, "CompetitionName"));
-                    Set(eventCard, "entryButton", AddChild<Button>(e, "EntryButton"));
-                    PrefabOnClick(Child(e, "SkipCompetitionButton"), eventCard, "SkipClicked");
-                    GameObject locked = Child(e, "Locked");
-                    Set(eventCard, "lockPanel", locked);
-                    Set(eventCard, "unlockText", Label(locked, "UnlockText"));
-                    Set(eventCard, "bikeLevelRecomended", Label(e, "BikeLevel"));
-                    Set(eventCard, "cyclistLevelRecomended", Label(e, "TeamRating"));
-                    SetList(eventCard, "performanceStarsList", Stars(e, "Stars"));
-                    Set(group, "eventCardPrefab", e);
-                }
-                Set(events, "eventGroupContentPrefab", g);
-            }
+            GameObject g = group.gameObject;
+            Set(group, "labelTitle", Label(g, "PageName"));
+            Set(group, "cardContainer", Child(g, "Cards").transform);
+            Component eventCard = PrefabWith("EventCardPrefab", "EventCardView");
+            GameObject e = eventCard.gameObject;
+            Set(eventCard, "ColorList", new[] { Color.green, Color.yellow, Color.red });
+            Set(eventCard, "labelTitle", Label(e, "CompetitionName"));
+            Set(eventCard, "entryButton", AddChild<Button>(e, "EntryButton"));
+            PrefabOnClick(Child(e, "SkipCompetitionButton"), eventCard, "SkipClicked");
+            GameObject locked = Child(e, "Locked");
+            Set(eventCard, "lockPanel", locked);
+            Set(eventCard, "unlockText", Label(locked, "UnlockText"));
+            Set(eventCard, "bikeLevelRecomended", Label(e, "BikeLevel"));
+            Set(eventCard, "cyclistLevelRecomended", Label(e, "TeamRating"));
+            SetList(eventCard, "performanceStarsList", Stars(e, "Stars"));
+            Set(group, "eventCardPrefab", e);
+            Set(events, "eventGroupContentPrefab", g);
         }
 
 
@@ -1057,7 +1002,6 @@ namespace Host
         static Component CareerTutorial(GameObject parent, string name, string label, Component screen, bool[] triggers, int[] animators)
         {
             Component tutorial = TutorialPanel(parent, name, "TutorialMainScreenController", label, screen);
-            if (tutorial == null) return null;
             GameObject go = tutorial.gameObject;
             List<object> steps = new List<object>();
             for (int i = 0; i < triggers.Length; i++)
@@ -1085,7 +1029,6 @@ namespace Host
         static GameObject ThumbPrefab()
         {
             Component thumb = PrefabWith("CompetitionThumbPrefab", "CompetitionThumbView");
-            if (thumb == null) return null;
             GameObject t = thumb.gameObject;
             Set(thumb, "type", "NORMAL_FLAT");
             List<GameObject> icons = new List<GameObject>();
@@ -1112,33 +1055,24 @@ namespace Host
             if (stageScreen != null)
             {
                 Component stamina = AddChild(stageScreen.gameObject, "Stamina", "StaminaController");
-                if (stamina != null)
-                {
-                    Set(stamina, "LabelCounter", Label(stamina.gameObject, "TourTickets"));
-                    GameObject timer = Child(stamina.gameObject, "RefillTimer");
-                    Set(stamina, "LabelContainer", timer);
-                    Set(stamina, "LabelTimer", Label(timer, "NextTicketIn"));
-                }
+                Set(stamina, "LabelCounter", Label(stamina.gameObject, "TourTickets"));
+                GameObject timer = Child(stamina.gameObject, "RefillTimer");
+                Set(stamina, "LabelContainer", timer);
+                Set(stamina, "LabelTimer", Label(timer, "NextTicketIn"));
             }
             Transform weekly = canvas.transform.Find("WeeklyEventScreen");
             if (weekly != null)
             {
                 Component playpass = AddChild(weekly.gameObject, "Playpasses", "PlaypassController");
-                if (playpass != null)
-                {
-                    Component slot = PrefabWith("PlaypassPrefab", "PlaypassView");
-                    if (slot != null)
-                    {
-                        GameObject lit = Child(slot.gameObject, "Active");
-                        lit.AddComponent<Text>().text = "pass";
-                        Set(slot, "Active", lit);
-                    }
-                    Set(playpass, "PrefabPlaypass", slot != null ? slot.gameObject : null);
-                    Set(playpass, "PassContainer", Child(playpass.gameObject, "Passes").transform);
-                    GameObject timer = Child(playpass.gameObject, "RefillTimer");
-                    Set(playpass, "LabelContainer", timer);
-                    Set(playpass, "LabelTimer", Label(timer, "NextPassIn"));
-                }
+                Component slot = PrefabWith("PlaypassPrefab", "PlaypassView");
+                GameObject lit = Child(slot.gameObject, "Active");
+                lit.AddComponent<Text>().text = "pass";
+                Set(slot, "Active", lit);
+                Set(playpass, "PrefabPlaypass", slot.gameObject);
+                Set(playpass, "PassContainer", Child(playpass.gameObject, "Passes").transform);
+                GameObject timer = Child(playpass.gameObject, "RefillTimer");
+                Set(playpass, "LabelContainer", timer);
+                Set(playpass, "LabelTimer", Label(timer, "NextPassIn"));
             }
         }
 
@@ -1170,36 +1104,29 @@ namespace Host
             Set(featured, "shopScreen", shop);
             NotInitializedInfo(featured);
             Component scroller = AddChild(containers[0], "FeaturedScroller", "InfinityScroller");
-            if (scroller != null)
-            {
-                Set(scroller, "snap", true);
-                Set(scroller, "rows", 1);
-                Set(scroller, "cardsOnScreenHorizontal", 1);
-                Set(scroller, "cardsOnScreenVertical", 1);
-                GameObject strip = Child(scroller.gameObject, "Offers");
-                Set(scroller, "parentPanel", strip.transform);
-                Set(scroller, "parentRectTransform", scroller.transform);
-                Component offer = PrefabWith("FeaturedOfferPrefab", "FeaturedContentView");
-                if (offer != null)
-                {
-                    GameObject o = offer.gameObject;
-                    Set(offer, "labelDescription", Label(o, "OfferTitle"));
-                    Set(offer, "labelPrice", AddChild<Text>(o, "OfferPrice"));
-                    Set(offer, "labelPriceReduction", Label(o, "OfferReduction"));
-                    Set(offer, "labelGold", Label(Child(o, "SoftRow"), "Soft"));
-                    Set(offer, "labelCash", Label(Child(o, "HardRow"), "Hard"));
-                    Set(offer, "confirmButton", AddChild<Button>(o, "BuyOfferButton"));
-                    GameObject owned = Child(o, "Acquired", false);
-                    owned.AddComponent<Text>().text = "acquired";
-                    Set(offer, "AquiredButton", owned);
-                    Set(scroller, "cardPrefab", o);
-                }
-                Set(featured, "featuredScroller", scroller);
-            }
+            Set(scroller, "snap", true);
+            Set(scroller, "rows", 1);
+            Set(scroller, "cardsOnScreenHorizontal", 1);
+            Set(scroller, "cardsOnScreenVertical", 1);
+            GameObject strip = Child(scroller.gameObject, "Offers");
+            Set(scroller, "parentPanel", strip.transform);
+            Set(scroller, "parentRectTransform", scroller.transform);
+            Component offer = PrefabWith("FeaturedOfferPrefab", "FeaturedContentView");
+            GameObject o = offer.gameObject;
+            Set(offer, "labelDescription", Label(o, "OfferTitle"));
+            Set(offer, "labelPrice", AddChild<Text>(o, "OfferPrice"));
+            Set(offer, "labelPriceReduction", Label(o, "OfferReduction"));
+            Set(offer, "labelGold", Label(Child(o, "SoftRow"), "Soft"));
+            Set(offer, "labelCash", Label(Child(o, "HardRow"), "Hard"));
+            Set(offer, "confirmButton", AddChild<Button>(o, "BuyOfferButton"));
+            GameObject owned = Child(o, "Acquired", false);
+            owned.AddComponent<Text>().text = "acquired";
+            Set(offer, "AquiredButton", owned);
+            Set(scroller, "cardPrefab", o);
+            Set(featured, "featuredScroller", scroller);
             List<Component> cards = Several(Child(containers[0], "OfferTabs"), "OfferTab", "FeaturedCardView", 3);
             foreach (Component card in cards)
             {
-                if (card == null) continue;
                 Set(card, "contentButton", card.gameObject.AddComponent<Button>());
                 Set(card, "labelPrice", AddChild<Text>(card.gameObject, "Price"));
                 Set(card, "labelDescription", Label(card.gameObject, "Title"));
@@ -1210,7 +1137,6 @@ namespace Host
             for (int i = 0; i < states.Length; i++)
             {
                 Component page = Add(containers[i + 1], "PurchasePageController");
-                if (page == null) continue;
                 Set(page, "shopScreen", shop);
                 NotInitializedInfo(page);
                 Set(page, "pageStateCards", states[i]);
@@ -1222,7 +1148,6 @@ namespace Host
         /// <summary>The "shop not initialized" notice of a shop page, its label inside it.</summary>
         static void NotInitializedInfo(Component page)
         {
-            if (page == null) return;
             GameObject info = Child(page.gameObject, "ShopNotInitialized", false);
             Set(page, "ShopNotInitializedCorrectlyInfoParent", info);
             Set(page, "ShopNotInitializedLabel", Label(info, "Notice"));
@@ -1232,7 +1157,6 @@ namespace Host
         static GameObject PurchaseCardPrefab(string name)
         {
             Component card = PrefabWith(name, "PurchaseCardView");
-            if (card == null) return null;
             EngineHost.LeaveNull(card, "currentContent");
             string[] panels = { "panelGold", "goldContent", "panelMoney", "moneyContent", "panelPack", "packContent" };
             for (int i = 0; i < panels.Length; i += 2)
@@ -1427,16 +1351,13 @@ namespace Host
                 Set(market, "teamManagementScreen", team);
                 Set(market, "teamController", controller);
                 Set(market, "initialFilter", "ALL");
-                if (market != null)
-                {
-                    GameObject m = market.gameObject;
-                    MarketFilters(market);
-                    GameObject title = Child(m, "TrainingTitle", false);
-                    Label(title, "Title").text = "Choose a rider to train";
-                    Set(market, "trainingTitleContainer", title);
-                    Set(market, "scroller", CardsScroller(m, "MarketCards", cardPrefab, 2, 4, true));
-                    OnClick(Child(m, "MarketBack"), controller, "ToTeamManagment", false);
-                }
+                GameObject m = market.gameObject;
+                MarketFilters(market);
+                GameObject title = Child(m, "TrainingTitle", false);
+                Label(title, "Title").text = "Choose a rider to train";
+                Set(market, "trainingTitleContainer", title);
+                Set(market, "scroller", CardsScroller(m, "MarketCards", cardPrefab, 2, 4, true));
+                OnClick(Child(m, "MarketBack"), controller, "ToTeamManagment", false);
 
                 // The riders page: the owned riders, each card opening the detail modal.
                 Component riders = AddChild(ChildAt(tm, "RidersPage"), "MyRiders", "ReplacementController");
@@ -1444,37 +1365,31 @@ namespace Host
                 Set(riders, "Tutorial", tutorial);
                 foreach (string f in new[] { "filtersContainer", "trainingTitleContainer", "aquireFilterButton", "allFilterButton", "goldFilterButton", "silverFilterButton", "bronzeFilterButton", "avaliableFilterButton" })
                 {
-                    if (riders != null) EngineHost.LeaveNull(riders, f);
+                    EngineHost.LeaveNull(riders, f);
                 }
                 Set(riders, "SellingCyclistsEnabled", true);
                 Set(riders, "initialFilter", "OWNED");
                 Set(riders, "teamManagementScreen", team);
                 Set(riders, "teamController", controller);
-                if (riders != null) Set(riders, "scroller", CardsScroller(riders.gameObject, "RiderCards", cardPrefab, 2, 4, true));
+                Set(riders, "scroller", CardsScroller(riders.gameObject, "RiderCards", cardPrefab, 2, 4, true));
 
                 // The flag and jersey choosers.
                 Component flags = AddChild(tm, "FlagSelection", "FlagSelectionScreen");
                 Set(controller, "flagSelectionScreen", flags);
                 Set(flags, "teamController", controller);
                 Set(flags, "teamManagementScreen", team);
-                if (flags != null)
-                {
-                    Set(controller, "flagSelectionScreenRectTransform", flags.transform);
-                    // Three flags a row: every card gets a nationality of the (six-flag) sheet, as FlagSelectionScreen.updateCards
-                    // refreshes every card, built or not.
-                    Set(flags, "scroller", CardsScroller(flags.gameObject, "FlagCards", CardPrefab("FlagCard", "FlagCardView"), 2, 3, true));
-                    OnClick(Child(flags.gameObject, "FlagBack"), controller, "ToTeamManagment", false);
-                }
+                Set(controller, "flagSelectionScreenRectTransform", flags.transform);
+                // Three flags a row: every card gets a nationality of the (six-flag) sheet, as FlagSelectionScreen.updateCards
+                // refreshes every card, built or not.
+                Set(flags, "scroller", CardsScroller(flags.gameObject, "FlagCards", CardPrefab("FlagCard", "FlagCardView"), 2, 3, true));
+                OnClick(Child(flags.gameObject, "FlagBack"), controller, "ToTeamManagment", false);
                 Component jerseys = AddChild(tm, "JerseyShop", "JerseyShop");
                 Set(controller, "jerseyShop", jerseys);
                 Set(jerseys, "teamController", controller);
                 Set(jerseys, "teamManagementScreen", team);
-                if (jerseys != null)
-                {
-                    Set(controller, "jerseyShopRectTransform", jerseys.transform);
-                    Set(jerseys, "scroller", CardsScroller(jerseys.gameObject, "JerseyCards", CardPrefab("JerseyCard", "JerseyCardView"), 2, 4, true));
-                    OnClick(Child(jerseys.gameObject, "JerseyBack"), controller, "ToTeamManagment", false);
-                }
+                Set(controller, "jerseyShopRectTransform", jerseys.transform);
+                Set(jerseys, "scroller", CardsScroller(jerseys.gameObject, "JerseyCards", CardPrefab("JerseyCard", "JerseyCardView"), 2, 4, true));
+                OnClick(Child(jerseys.gameObject, "JerseyBack"), controller, "ToTeamManagment", false);
             }
 
             // The modals.
@@ -1548,7 +1463,6 @@ namespace Host
                 for (int i = 1; i <= 7; i++)
                 {
                     Component gauge = AddChild(info, "Skill" + i, "CyclistDetailsPopupSkillGauge");
-                    if (gauge == null) continue;
                     Set(gauge, "skillLabel", Label(gauge.gameObject, "Name"));
                     Set(gauge, "skillValueLabel", Label(gauge.gameObject, "Value"));
                     gauges.Add(gauge);
@@ -1757,7 +1671,6 @@ namespace Host
         static Component TappedStepsTutorial(GameObject parent, string name, string typeName, string label, Component screen, string stepsField, int steps)
         {
             Component tutorial = TutorialPanel(parent, name, typeName, label, screen);
-            if (tutorial == null) return null;
             List<GameObject> panels = new List<GameObject>();
             for (int i = 1; i <= steps; i++) panels.Add(OnClick(Child(tutorial.gameObject, name + "Step" + i, false), tutorial, "Tapped").gameObject);
             SetList(tutorial, stepsField, panels);
@@ -1783,19 +1696,13 @@ namespace Host
 
             NextStepTutorial(hub, "MainTutorial", "TutorialMainScreenController", "MAIN", main, "Step", 2);
             Component seasons = TappedStepsTutorial(hub, "SeasonsTutorial", "TutorialSeasonsScreenController", "SEASONS", main, "TutorialSteps", 5);
-            if (seasons != null)
-            {
-                Set(seasons, "SeasonsCustomTextLabel", Label(seasons.gameObject, "SeasonsText"));
-                Set(seasons, "CareersCardsListReference", Get(main, "CareerCardList"));
-            }
+            Set(seasons, "SeasonsCustomTextLabel", Label(seasons.gameObject, "SeasonsText"));
+            Set(seasons, "CareersCardsListReference", Get(main, "CareerCardList"));
             TappedStepsTutorial(hub, "LeaguesTutorial", "TutorialLeaguesScreenController", "LEAGUES", main, "tutorialSteps", 5);
             TappedStepsTutorial(hub, "JerseyAndFlagTutorial", "TutorialTeamJerseyAndFlagScreenController", "JERSEY_AND_FLAG", main, "tutorialSteps", 5);
             Component morale = TappedStepsTutorial(hub, "MoraleTutorial", "TutorialMoraleScreenController", "MORALE", main, "tutorialSteps", 10);
-            if (morale != null)
-            {
-                Set(morale, "blockerButton", OnClick(Child(morale.gameObject, "MoraleTutorialBlocker"), morale, "Tapped"));
-                Set(morale, "blockerButtonSelectCyclistVersion", AddChild<Button>(morale.gameObject, "MoraleTutorialSelectCyclist"));
-            }
+            Set(morale, "blockerButton", OnClick(Child(morale.gameObject, "MoraleTutorialBlocker"), morale, "Tapped"));
+            Set(morale, "blockerButtonSelectCyclistVersion", AddChild<Button>(morale.gameObject, "MoraleTutorialSelectCyclist"));
 
             Type tutorialType = FindType("TutorialMainScreenController");
             System.Collections.IList list = Get(controller, "ListTutorial") as System.Collections.IList;

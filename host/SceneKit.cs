@@ -16,9 +16,6 @@ namespace Host
         static Assembly s_Game;
         static readonly Dictionary<string, Type> s_Types = new Dictionary<string, Type>();
 
-        /// <summary>Game types a scene asked for that are not in the build (reported once each).</summary>
-        public static readonly List<string> NotInBuild = new List<string>();
-
         /// <summary>The game's assembly ("Game"), or null while it is not built.</summary>
         public static Assembly Game
         {
@@ -72,23 +69,13 @@ namespace Host
             return go;
         }
 
-        /// <summary>Adds the game component named typeName; null (reported as not in build) while the class is missing.</summary>
+        /// <summary>Adds the game component named typeName.</summary>
         public static Component Add(GameObject go, string typeName)
         {
-            Type t = FindType(typeName);
-            if (t == null || !typeof(Component).IsAssignableFrom(t) || t.IsAbstract)
-            {
-                if (!NotInBuild.Contains(typeName))
-                {
-                    NotInBuild.Add(typeName);
-                    Debug.LogWarning("[Host] " + typeName + " is not in build (scene object " + go.name + " stays without it)");
-                }
-                return null;
-            }
-            return go.AddComponent(t);
+            return go.AddComponent(FindType(typeName));
         }
 
-        /// <summary>A child object carrying the component typeName (the child is made even when the class is missing).</summary>
+        /// <summary>A child object carrying the component typeName.</summary>
         public static Component AddChild(GameObject parent, string name, string typeName, bool active = true)
         {
             return Add(Child(parent, name, active), typeName);
@@ -118,11 +105,10 @@ namespace Host
             return go;
         }
 
-        /// <summary>The game component typeName on go; null when go is null or the class is missing.</summary>
+        /// <summary>The game component typeName on go; null when go is null or has none.</summary>
         public static Component ComponentOf(GameObject go, string typeName)
         {
-            Type t = FindType(typeName);
-            return go == null || t == null ? null : go.GetComponent(t);
+            return go == null ? null : go.GetComponent(FindType(typeName));
         }
 
         /// <summary>A prefab (outside the scene, copied by Instantiate) carrying the components typeNames.</summary>
@@ -133,7 +119,7 @@ namespace Host
             return prefab;
         }
 
-        /// <summary>A prefab with the component typeName on its root: the component, or null while the class is missing.</summary>
+        /// <summary>A prefab with the component typeName on its root: the component.</summary>
         public static Component PrefabWith(string name, string typeName)
         {
             return Add(EngineHost.CreatePrefab(name), typeName);
@@ -187,7 +173,7 @@ namespace Host
             return null;
         }
 
-        /// <summary>Sets a list or array field to the given items (nulls, i.e. classes not in build, left out).</summary>
+        /// <summary>Sets a list or array field to the given items (nulls left out).</summary>
         public static void SetList(object target, string member, IEnumerable items)
         {
             if (target == null) return;
@@ -213,7 +199,7 @@ namespace Host
 
         /// <summary>
         /// A Button on the object whose onClick runs target.method(args), as a listener set in the inspector would (nothing
-        /// wired while target's class is missing). An exception in the listener is logged, as the engine's event system does.
+        /// wired when target is null). An exception in the listener is logged, as the engine's event system does.
         /// </summary>
         public static Button OnClick(GameObject buttonObject, Component target, string method, params object[] args)
         {
@@ -224,7 +210,7 @@ namespace Host
 
         /// <summary>
         /// A Button on the object (inside a prefab) whose instances run target.method(argument): a PrefabClick, copied with
-        /// the prefab (nothing wired while target's class is missing).
+        /// the prefab (nothing wired when target is null).
         /// </summary>
         public static Button PrefabOnClick(GameObject buttonObject, Component target, string method, string argument = null)
         {

@@ -1,5 +1,5 @@
 // The host's scene registry: for each scene of the game, the root objects with their components and inspector values, as
-// the game's code shows the scene files held them (notes/jobs-scenes-data.md section 1). Game classes are looked up by name,
+// the game's code shows the scene files held them. Game classes are looked up by name,
 // so a scene fills in as the classes join the build; references left unset here get the engine's placeholders.
 using System;
 using System.Collections;
@@ -48,13 +48,12 @@ namespace Host
         static Component FilesStep(GameObject parent, string processName, string descriptionId, params Component[] downloaders)
         {
             Component step = Step(parent, "FilesLoading", processName, descriptionId);
-            if (step == null) return null;
             Component group = Add(step.gameObject, "FenvaLin.ResourcesManagement.Loading.BelviniaFileGroupDownloader");
             Set(group, "downloadAtStart", false);
             SetList(group, "downloaders", downloaders);
             foreach (Component d in downloaders)
             {
-                if (d != null) d.transform.SetParent(step.transform, false);
+                d.transform.SetParent(step.transform, false);
             }
             Set(step, "groupDownloader", group);
             return step;
@@ -86,17 +85,14 @@ namespace Host
             Set(loader, "beginLoadingAtStart", true);
             Child(canvas, "ServerErrorPopup", false);
             Child(canvas, "NoInternetPopup", false);
-            if (loader != null)
-            {
-                Set(loader, "ServerErrorPopup", canvas.transform.Find("ServerErrorPopup").gameObject);
-                Set(loader, "NoInternetPopup", canvas.transform.Find("NoInternetPopup").gameObject);
-            }
+            Set(loader, "ServerErrorPopup", canvas.transform.Find("ServerErrorPopup").gameObject);
+            Set(loader, "NoInternetPopup", canvas.transform.Find("NoInternetPopup").gameObject);
 
             GameObject steps = Root("LoadingSteps");
             Component sheets = Downloader("BelviniaSheetDownloader", "SheetDownloader");
             Component encog = Downloader("BelviniaEncogDownloader", "EncogDownloader");
             Component bundles = Downloader("BelviniaBundleDownloader", "BundleDownloader");
-            if (bundles != null) EngineHost.LeaveNull(bundles, "Loader");
+            EngineHost.LeaveNull(bundles, "Loader");
             Component startFiles = Downloader("BelviniaStartFilesSheetDownloader", "StartFilesDownloader", "fenvalin2016_start_files");
             Set(startFiles, "StaticDataDownloader", sheets);
             Set(startFiles, "EncogDataDownloader", encog);
@@ -141,7 +137,6 @@ namespace Host
             for (int i = 0; i < nameAndClass.Length; i += 2)
             {
                 Component modal = AddChild(root, nameAndClass[i], nameAndClass[i + 1], false);
-                if (modal == null) continue;
                 names.Add(nameAndClass[i]);
                 modals.Add(modal);
             }
@@ -174,7 +169,7 @@ namespace Host
             if (root == null) return null;
             Transform t = root.transform.Find(name);
             Component modal = t != null ? ComponentOf(t.gameObject, typeName) : AddChild(root, name, typeName);
-            if (t == null && modal != null)
+            if (t == null)
             {
                 Component manager = ComponentOf(root, "ModalManager");
                 ((IList)Get(manager, "modalNames")).Add(name);
@@ -230,7 +225,6 @@ namespace Host
         static Component TutorialPanel(GameObject parent, string name, string typeName, string label, Component screen)
         {
             Component tutorial = AddChild(parent, name, typeName, false);
-            if (tutorial == null) return null;
             Set(tutorial, "Label", label);
             if (screen != null) Set(tutorial, "Screen", screen);
             Set(tutorial, "MainAnimator", tutorial.gameObject.AddComponent<Animator>());
@@ -253,8 +247,8 @@ namespace Host
         static Component NextStepTutorial(GameObject parent, string name, string typeName, string label, Component screen, string panelSuffix, int count)
         {
             Component tutorial = TutorialPanel(parent, name, typeName, label, screen);
-            if (tutorial == null) return null;
-            List<Animator> panels = new List<Animator>();
+            List<Animator> panels
+ = new List<Animator>();
             for (int i = 1; i <= count; i++)
             {
                 GameObject panel = OnClick(Child(tutorial.gameObject, name + panelSuffix + i, false), tutorial, "Next").gameObject;
