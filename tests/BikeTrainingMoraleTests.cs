@@ -3,33 +3,16 @@ using Host;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
+using static Tests.Play;
 
 namespace Tests
 {
-    /// <summary>Issue 9 jobs of j8b: upgrading a bike part, training a rider, morale items (give, buy, receive).</summary>
+    /// <summary>Upgrading a bike part, training a rider, morale items (buy, give).</summary>
     [Collection("engine")]
     public class BikeTrainingMoraleTests
     {
-        static string Text(string objectName)
-        {
-            GameObject g = Play.Find(objectName);
-            Component c = g == null ? null : g.GetComponents<Component>().FirstOrDefault(x => x.GetType().GetProperty("text") != null);
-            return c == null ? null : (string)Host.SceneKit.Get(c, "text");
-        }
-
-        /// <summary>The first rider card of the rider list that the team screen slides in (j8a's ReplacementController).</summary>
+        /// <summary>The first rider card of the rider list that the team screen slides in (its ReplacementController).</summary>
         const string RiderCard = "MarketCards/Cards/CyclistCard(Clone)/CardActionButton";
-
-        static JObject Items(Play p)
-        {
-            return (JObject)p.Server.Store.All("inventories").Single()["items"];
-        }
-
-        static int Count(Play p, string label)
-        {
-            JToken n = Items(p)[label];
-            return n == null ? 0 : (int)n;
-        }
 
         /// <summary>The rider's stored morale for one influence (the CyclistsMorale relation the game keeps on the server).</summary>
         static int Morale(Play p, int cyclistId, MoraleInfluenceType influence)
@@ -54,8 +37,8 @@ namespace Tests
                 Assert.True(p.UntilActive("MoraleItemBuyConfirmationPopup"), p.Trouble());
                 Assert.Equal("10", Text("MoraleItemBuyConfirmationPopup/confirmButton/Price"));
                 p.Do("tap MoraleItemBuyConfirmationPopup/confirmButton");
-                Assert.True(p.Until(() => Count(p, "Morale_Spa") == 5 && !Play.IsActive("MoraleItemBuyConfirmationPopup")), p.Trouble());
-                Assert.Equal(990, Count(p, "C_SOFT"));
+                Assert.True(p.Until(() => p.Count("Morale_Spa") == 5 && !Play.IsActive("MoraleItemBuyConfirmationPopup")), p.Trouble());
+                Assert.Equal(990, p.Count("C_SOFT"));
 
                 // Back on the morale page: choose a rider from the rider list, then give him a spa.
                 p.Do("call FENVALINScreenManager.ToTeam 2");
@@ -68,82 +51,24 @@ namespace Tests
                 int rider = ((CyclistCardView)Play.Component("MoraleController").GetComponentInChildren(typeof(CyclistCardView))).cyclistModel.StaticData.CyclistId;
                 Assert.Equal("x5", Text("MoraleItems/Scroller/Cards/MoraleItemCard(Clone)/Quantity"));
                 p.Do("tap MoraleItemButton");
-                Assert.True(p.Until(() => Count(p, "Morale_Spa") == 4 && Morale(p, rider, MoraleInfluenceType.SPA) == 10), p.Trouble());
+                Assert.True(p.Until(() => p.Count("Morale_Spa") == 4 && Morale(p, rider, MoraleInfluenceType.SPA) == 10), p.Trouble());
                 Assert.True(p.Until(() => Text("MoraleItems/Scroller/Cards/MoraleItemCard(Clone)/Quantity") == "x4"), p.Trouble());
                 // (the first save creates the rider's morale record, which the game keeps for the next one)
                 p.Wait(2f);
 
                 // Two more reach the bronze league's maximum (30); a fourth is refused and nothing is spent.
                 p.Do("tap MoraleItemButton");
-                Assert.True(p.Until(() => Count(p, "Morale_Spa") == 3), p.Trouble());
+                Assert.True(p.Until(() => p.Count("Morale_Spa") == 3), p.Trouble());
                 p.Wait(1f);
                 p.Do("tap MoraleItemButton");
-                Assert.True(p.Until(() => Count(p, "Morale_Spa") == 2 && Morale(p, rider, MoraleInfluenceType.SPA) == 30), p.Trouble());
+                Assert.True(p.Until(() => p.Count("Morale_Spa") == 2 && Morale(p, rider, MoraleInfluenceType.SPA) == 30), p.Trouble());
                 p.Wait(1f);
                 p.Do("tap MoraleItemButton");
                 Assert.True(p.UntilActive("InfoModal"), p.Trouble());
                 Assert.Equal("Morale is full", Text("InfoModal/titleLabel"));
                 p.Wait(1f);
-                Assert.Equal(2, Count(p, "Morale_Spa"));
+                Assert.Equal(2, p.Count("Morale_Spa"));
                 Assert.Equal(30, Morale(p, rider, MoraleInfluenceType.SPA));
-            }
-        }
-
-        [Fact]
-        public void MoraleItemsWonInACareerStageAreReceivedOnce()
-        {
-            using (Play p = Play.NewGame("LUCKY WINNERS"))
-            {
-                // A player past the tutorials (the last menu tutorial records step 7), back on the hub.
-                p.StopServer();
-                BelviniaServer.Store store = BelviniaServer.Store.Open(System.IO.Path.Combine(p.Root, "server", "entities.json"));
-                store.All("profiles").Single()["properties"]["TUTORIAL_STEP"] = "7";
-                store.Save();
-                p.StartServer();
-                p.Restart();
-                Assert.True(p.UntilActive("CareerStepButton", 60f), p.Trouble());
-
-                // The season's first competition (one stage), raced to the end and back to the menu.
-                p.Do("tap CareerStepButton");
-                Assert.True(p.UntilActive("EntryButton", 10f), p.Trouble());
-                p.Do("tap EntryButton");
-                Assert.True(p.UntilActive("StageScreen", 10f), p.Trouble());
-                p.Wait(1f);
-                for (int i = 0; i < 3; i++)
-                {
-                    p.Do("tap NextButton");
-                    p.Wait(1f);
-                }
-                p.Do("tap ConfirmTeamButton");
-                p.Wait(1f);
-                p.Do("tap PlayStageButton");
-                Assert.True(p.UntilScene("Gameplay", 60f), p.Trouble());
-                Assert.True(p.Until(() => Text("GameLoaderScreen/LabelLoader") == "Start", 60f), p.Trouble());
-                p.Do("tap StartButton");
-                p.Wait(1f);
-                p.Do("tap FastForwardButton");
-                Assert.True(p.UntilActive("ContinueButton", 600f), p.Trouble());
-                p.Do("tap ContinueButton");
-                Assert.True(p.UntilActive("EndTourButton", 10f), p.Trouble());
-                p.Do("tap EndTourButton");
-                Assert.True(p.UntilScene("MainMenu", 60f), p.Trouble());
-
-                // The morale items the stage earned wait in the received-items modal; confirming adds them to the inventory.
-                Assert.True(p.Until(() => GameHost.Active("ItemsReceived/MoraleItemCard(Clone)").Count > 0, 20f), p.Trouble());
-                int shown = GameHost.Active("ItemsReceived/MoraleItemCard(Clone)/Quantity")
-                    .Sum(g => int.Parse(((TMPro.TextMeshProUGUI)g.GetComponent(typeof(TMPro.TextMeshProUGUI))).text.Substring(1)));
-                string[] labels = { "Morale_DirectorAttention", "Morale_Spa", "Morale_Sponsor", "Morale_PressConference" };
-                Assert.Equal(0, labels.Sum(l => Count(p, l)));
-                p.Do("tap MoraleItemsReceivedModal/confirmButton");
-                Assert.True(p.Until(() => labels.Sum(l => Count(p, l)) == shown && !Play.IsActive("MoraleItemsReceivedModal")), p.Trouble());
-                Assert.Equal(shown, (int)p.Server.Store.All("profiles").Single()["properties"]["MoraleItemsReceived"]);
-
-                // They are received once: the next time the menu opens (same run) there is nothing more to take.
-                EngineHost.LoadScene("MainMenu");
-                Assert.True(p.UntilActive("StageScreen", 60f), p.Trouble());
-                p.Wait(3f);
-                Assert.False(Play.IsActive("MoraleItemsReceivedModal"));
-                Assert.Equal(shown, labels.Sum(l => Count(p, l)));
             }
         }
 
@@ -170,13 +95,13 @@ namespace Tests
                 Assert.True(p.UntilActive("SpeedUpButton"), p.Trouble());
                 JObject training = p.Server.Store.All("states").Single();
                 Assert.False((bool)training["reward_received"]);
-                Assert.Equal(900, Count(p, "C_SOFT"));
+                Assert.Equal(900, p.Count("C_SOFT"));
 
                 // Speeding it up costs hard currency and ends the countdown; the benefits are then offered.
                 p.Do("tap SpeedUpButton");
                 Assert.True(p.UntilActive("BenefitsButton"), p.Trouble());
-                Assert.True(Count(p, "C_HARD") < 50);
-                int hard = Count(p, "C_HARD");
+                Assert.True(p.Count("C_HARD") < 50);
+                int hard = p.Count("C_HARD");
                 p.Do("tap BenefitsButton");
                 Assert.True(p.UntilActive("BenefitsTrainingModal"), p.Trouble());
                 Assert.Equal("+1.00", Text("BenefitsTrainingModal/FlatBenefit/Gain"));
@@ -192,14 +117,14 @@ namespace Tests
                 Assert.Equal("30", Text("UnlockSlotButton/UnlockPrice"));
                 p.Do("tap UnlockSlotButton");
                 Assert.True(p.Until(() => Host.GameHost.Active("AddButton").Count == 2), p.Trouble());
-                Assert.Equal(hard - 30, Count(p, "C_HARD"));
-                Assert.Equal(1, Count(p, "TrainingSlots_2"));
+                Assert.Equal(hard - 30, p.Count("C_HARD"));
+                Assert.Equal(1, p.Count("TrainingSlots_2"));
                 p.Wait(1f);
                 Assert.Equal("60", Text("UnlockSlotButton/UnlockPrice"));
                 p.Do("tap UnlockSlotButton");
                 Assert.True(p.UntilActive("NotEnoughCashModal"), p.Trouble());
-                Assert.Equal(hard - 30, Count(p, "C_HARD"));
-                Assert.Equal(0, Count(p, "TrainingSlots_3"));
+                Assert.Equal(hard - 30, p.Count("C_HARD"));
+                Assert.Equal(0, p.Count("TrainingSlots_3"));
             }
         }
 
@@ -210,7 +135,7 @@ namespace Tests
             {
                 Assert.StartsWith("called", p.Do("call FENVALINScreenManager.ToBike"));
                 Assert.True(p.Until(() => Text("FramePanel/PartLevel") == "1/3"), p.Trouble());
-                Assert.Equal(50, Count(p, "C_HARD"));
+                Assert.Equal(50, p.Count("C_HARD"));
 
                 // The buy panel and the upgrade modal show the next level and its price.
                 p.Wait(1f);
@@ -225,8 +150,8 @@ namespace Tests
                 // Buying takes the hard currency on the server and raises the part's level on screen.
                 Assert.Equal("tapped BikePartUpgradeModal/confirmButton", p.Do("tap BikePartUpgradeModal/confirmButton"));
                 Assert.True(p.Until(() => Text("FramePanel/PartLevel") == "2/3"), p.Trouble());
-                Assert.Equal(35, Count(p, "C_HARD"));
-                Assert.Equal(1, Count(p, "Frame_2"));
+                Assert.Equal(35, p.Count("C_HARD"));
+                Assert.Equal(1, p.Count("Frame_2"));
 
                 p.Wait(1f);
                 p.Do("tap FramePanel");
@@ -235,7 +160,7 @@ namespace Tests
                 Assert.True(p.UntilActive("BikePartUpgradeModal"), p.Trouble());
                 p.Do("tap BikePartUpgradeModal/confirmButton");
                 Assert.True(p.Until(() => Text("FramePanel/PartLevel") == "3/3"), p.Trouble());
-                Assert.Equal(5, Count(p, "C_HARD"));
+                Assert.Equal(5, p.Count("C_HARD"));
 
                 // 5 hard currency left, the handlebar costs 15: the not-enough-cash modal instead, nothing taken.
                 p.Wait(1f);
@@ -247,8 +172,8 @@ namespace Tests
                 Assert.True(p.UntilActive("NotEnoughCashModal"), p.Trouble());
                 p.Wait(1f);
                 Assert.Equal("1/3", Text("HandlebarPanel/PartLevel"));
-                Assert.Equal(5, Count(p, "C_HARD"));
-                Assert.Equal(0, Count(p, "Handlebar_2"));
+                Assert.Equal(5, p.Count("C_HARD"));
+                Assert.Equal(0, p.Count("Handlebar_2"));
             }
         }
     }

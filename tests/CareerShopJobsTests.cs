@@ -3,45 +3,25 @@ using System.Linq;
 using FenvaLin.Player;
 using UnityEngine;
 using Xunit;
+using static Tests.Play;
 
 namespace Tests
 {
-    /// <summary>Issue 10 menu jobs of j9a: career, energy and rest days, stamina, shop, level-up.</summary>
+    /// <summary>Career, energy and rest days, stamina, shop (store purchases), level-up.</summary>
     [Collection("engine")]
     public class CareerShopJobsTests
     {
-        static string Text(string objectName)
-        {
-            GameObject g = Play.Find(objectName);
-            Component c = g == null ? null : g.GetComponents<Component>().FirstOrDefault(x => x.GetType().GetProperty("text") != null);
-            return c == null ? null : (string)Host.SceneKit.Get(c, "text");
-        }
-
-        static void Tap(Play p, string name)
-        {
-            Assert.True(p.UntilActive(name, 30f), name + " not shown; " + p.Trouble());
-            Assert.Equal("tapped " + name, p.Do("tap " + name));
-        }
-
         /// <summary>From a new team's first screen: the first stage of the first race through the stages screen's tutorial.</summary>
         static void StartFirstRace(Play p)
         {
-            Tap(p, "StartButton");
-            Tap(p, "TutorialNextButton");
-            Tap(p, "NextButton");
+            p.Tap("StartButton");
+            p.Tap("TutorialNextButton");
+            p.Tap("NextButton");
             p.Wait(1f);
-            Tap(p, "NextButton");
-            Tap(p, "ConfirmTeamButton");
-            Tap(p, "PlayStageButton");
+            p.Tap("NextButton");
+            p.Tap("ConfirmTeamButton");
+            p.Tap("PlayStageButton");
             Assert.True(p.UntilScene("Gameplay", 60f), p.Trouble());
-        }
-
-        /// <summary>The rider names shown by the active cards under cards (in screen order).</summary>
-        static System.Collections.Generic.List<string> Names(string cards)
-        {
-            System.Collections.Generic.List<string> names = new System.Collections.Generic.List<string>();
-            for (int i = 1; Host.GameHost.Pick(cards + "/labelName#" + i).Count > 0; i++) names.Add(Host.GameHost.Pick(cards + "/labelName#" + i)[0].GetComponent<TMPro.TextMeshProUGUI>().text);
-            return names;
         }
 
         static int Tickets { get { return GameDataManager.Instance.PlayerStateData.TourTickets; } }
@@ -49,19 +29,10 @@ namespace Tests
         /// <summary>From the hub: the first career step, its race, the stages screen (objectives, bike, team confirmed), the stage's start.</summary>
         static void StartRaceFromHub(Play p)
         {
-            Tap(p, "HomeButton");
-            Tap(p, "CareerStepButton");
-            Tap(p, "EntryButton");
-            Assert.True(p.UntilActive("ObjectivesPage", 30f), p.Trouble());
-            p.Wait(2.5f);
-            Tap(p, "NextButton");
-            p.Wait(1f);
-            Tap(p, "NextButton");
-            p.Wait(1f);
-            Tap(p, "NextButton");
-            Tap(p, "ConfirmTeamButton");
-            p.Wait(1f);
-            Tap(p, "PlayStageButton");
+            p.Tap("HomeButton");
+            p.Tap("CareerStepButton");
+            p.Tap("EntryButton");
+            p.PlayStage();
         }
 
         [Fact]
@@ -69,35 +40,35 @@ namespace Tests
         {
             using (Play p = Play.NewGame("CAREER CATS"))
             {
-                Tap(p, "HomeButton");
-                Tap(p, "CareerStepButton");
-                Tap(p, "EntryButton");
+                p.Tap("HomeButton");
+                p.Tap("CareerStepButton");
+                p.Tap("EntryButton");
                 Assert.True(p.Until(() => Text("ObjectivesPage/CompetitionName") == "Varnholm Criterium", 30f), p.Trouble());
                 Assert.False(string.IsNullOrEmpty(Text("Objective1/description")));
                 Assert.Equal("100", Text("softCurrencyReward/Soft"));
 
                 // Leaving asks first; closing the question keeps the race.
-                Tap(p, "LeaveCompetitionButton");
+                p.Tap("LeaveCompetitionButton");
                 Assert.True(p.UntilActive("ConfirmModal", 5f), p.Trouble());
                 Assert.Equal("Skip to Tour of Castrane?", Text("ConfirmModal/descriptionLabel"));
-                Tap(p, "ConfirmModal/buttonClose");
+                p.Tap("ConfirmModal/buttonClose");
                 p.Wait(1f);
                 Assert.Equal(708, PlayerProfile.Instance.GetSeasonCurrentCompetitionId());
 
-                Tap(p, "LeaveCompetitionButton");
-                Tap(p, "ConfirmModal/confirmButton");
+                p.Tap("LeaveCompetitionButton");
+                p.Tap("ConfirmModal/confirmButton");
                 Assert.True(p.Until(() => PlayerProfile.Instance.GetSeasonCurrentCompetitionId() == 102, 10f), p.Trouble());
 
                 // The next career step's races: skip both; the last one ends the season.
                 p.Wait(1.5f);
                 Assert.StartsWith("called", p.Do("call CareersCardsList.Redirect 1"));
                 Assert.True(p.Until(() => Text("CompetitionCard/CompetitionName") == "Tour of Castrane", 30f), p.Trouble());
-                Tap(p, "SkipCompetitionButton");
-                Tap(p, "ConfirmModal/confirmButton");
+                p.Tap("SkipCompetitionButton");
+                p.Tap("ConfirmModal/confirmButton");
                 Assert.True(p.Until(() => PlayerProfile.Instance.GetSeasonCurrentCompetitionId() == 103, 10f), p.Trouble());
                 p.Wait(1f);
-                Tap(p, "SkipCompetitionButton");
-                Tap(p, "ConfirmModal/confirmButton");
+                p.Tap("SkipCompetitionButton");
+                p.Tap("ConfirmModal/confirmButton");
                 Assert.True(p.UntilActive("SeasonOverModal", 10f), p.Trouble());
                 Assert.Equal(2, PlayerProfile.Instance.GetSeasonNumber());
                 Assert.Equal(708, PlayerProfile.Instance.GetSeasonCurrentCompetitionId());
@@ -109,31 +80,32 @@ namespace Tests
         {
             using (Play p = Play.NewGame("SHOP SHREWS"))
             {
-                Tap(p, "HomeButton");
-                Tap(p, "ShopButton");
+                p.Tap("HomeButton");
+                p.Tap("ShopButton");
                 Assert.True(p.Until(() => Host.GameHost.Active("FeaturedOfferPrefab(Clone)").Count == 3, 30f), p.Trouble());
                 p.Wait(1f); // the screen's transition (it shows its first page again) ends before a tab is chosen
 
-                Tap(p, "SoftCurrencyTab");
+                p.Tap("SoftCurrencyTab");
                 Assert.True(p.Until(() => Host.GameHost.Active("SoftCurrencyCardPrefab(Clone)").Count == 2, 10f), p.Trouble());
                 Assert.Equal(new[] { "30000", "5000" }, Host.GameHost.Active("SoftCurrencyCardPrefab(Clone)/panelGold/Soft").Select(g => g.GetComponent<TMPro.TextMeshProUGUI>().text).OrderBy(t => t).ToArray());
-                Tap(p, "PacksTab");
+                p.Tap("PacksTab");
                 Assert.True(p.UntilActive("PacksCardPrefab(Clone)", 10f), p.Trouble());
                 Assert.Equal("com.example.belvinia.starter1", Text("PacksCardPrefab(Clone)/panelPack/Title"));
 
                 // The store stand-in answers unpaid: the purchase goes through the game's flow and nothing is credited.
                 int soft = PlayerInventory.Instance.SoftCurrencyAmount;
                 int hard = PlayerInventory.Instance.HardCurrencyAmount;
-                Tap(p, "HardCurrencyTab");
-                Tap(p, "BuyButton");
+                p.Tap("HardCurrencyTab");
+                p.Tap("BuyButton");
                 Assert.True(p.Until(() => p.Server.Store.All("iap_transactions").Any(), 10f), p.Trouble());
                 p.Wait(2f);
                 Assert.Equal(soft, PlayerInventory.Instance.SoftCurrencyAmount);
                 Assert.Equal(hard, PlayerInventory.Instance.HardCurrencyAmount);
                 Assert.False(Play.IsActive("LoadingScreen"));
 
-                // Restore runs and clears the waiting overlay.
-                Tap(p, "RestoreButton");
+                // Restore shows the waiting overlay, runs (nothing bought to restore) and clears it once the inventory is reloaded.
+                p.Tap("RestoreButton");
+                Assert.True(Play.IsActive("LoadingScreen"));
                 Assert.True(p.Until(() => !Play.IsActive("LoadingScreen"), 10f), p.Trouble());
                 Assert.Equal(hard, PlayerInventory.Instance.HardCurrencyAmount);
             }
@@ -144,11 +116,11 @@ namespace Tests
         {
             using (Play p = Play.NewGame("PAID PUMAS"))
             {
-                Tap(p, "HomeButton");
-                Tap(p, "ShopButton");
+                p.Tap("HomeButton");
+                p.Tap("ShopButton");
                 Assert.True(p.Until(() => Host.GameHost.Active("FeaturedOfferPrefab(Clone)").Count == 3, 30f), p.Trouble());
                 p.Wait(1f);
-                Tap(p, "HardCurrencyTab");
+                p.Tap("HardCurrencyTab");
                 Assert.True(p.UntilActive("HardCurrencyCardPrefab(Clone)", 10f), p.Trouble());
                 string product = Text("HardCurrencyCardPrefab(Clone)/panelMoney/Title");
                 Belvinia.Entities.IAPPackage package = FenvaLin.ResourcesManagement.ItemDatabase.Instance.GetIAPShopList(FenvaLin.ResourcesManagement.IAPShopViewEnum.HardCurrency).Single(x => x.StoreID == product);
@@ -158,14 +130,14 @@ namespace Tests
 
                 // The store pays, but its receipt is not signed with the store key: the server refuses it.
                 UnityEngine.Purchasing.StandInStore.TestPayNextPurchase(product, "another-key");
-                Tap(p, "BuyButton");
+                p.Tap("BuyButton");
                 Assert.True(p.Until(() => p.Server.Store.All("iap_transactions").Any(t => (string)t["status"] == "rejected"), 10f), p.Trouble());
                 p.Wait(2f);
                 Assert.Equal(hard, (long)items["C_HARD"]);
 
                 // A receipt signed with the store key: the package is credited, once.
                 UnityEngine.Purchasing.StandInStore.TestPayNextPurchase(product, (string)p.Server.Catalogue.Config["store_key"]);
-                Tap(p, "BuyButton");
+                p.Tap("BuyButton");
                 Assert.True(p.Until(() => PlayerInventory.Instance.HardCurrencyAmount == hard + quantity, 10f), p.Trouble());
                 p.Wait(2f);
                 Assert.Equal(hard + quantity, (long)items["C_HARD"]);
@@ -192,7 +164,7 @@ namespace Tests
                 Assert.True(p.UntilScene("MainMenu"), p.Trouble());
                 int soft = PlayerInventory.Instance.SoftCurrencyAmount;
                 Assert.Equal(1, GameDataManager.Instance.PlayerStateData.Level);
-                Tap(p, "ClaimButton");
+                p.Tap("ClaimButton");
                 Assert.True(p.UntilActive("LevelUpModal", 10f), p.Trouble());
                 Assert.Equal("2", Text("LevelUpModal/LevelReached"));
                 Assert.Equal(2, GameDataManager.Instance.PlayerStateData.Level);
@@ -213,9 +185,9 @@ namespace Tests
                 p.Restart();
                 Assert.True(p.Until(() => Text("Stamina/TourTickets") == "2/3", 60f), p.Trouble());
                 Assert.StartsWith("01:5", Text("RefillTimer/NextTicketIn"));
-                Tap(p, "ClaimButton");
-                Tap(p, "LevelUpModal/confirmButton");
-                Tap(p, "TutorialNextButton");
+                p.Tap("ClaimButton");
+                p.Tap("LevelUpModal/confirmButton");
+                p.Tap("TutorialNextButton");
                 Assert.Equal("called FENVALINScreenManager.ToMainHub", p.Do("call FENVALINScreenManager.ToMainHub"));
 
                 StartRaceFromHub(p);
@@ -235,13 +207,13 @@ namespace Tests
                 Assert.True(p.UntilActive("NotEnoughStaminaModal", 10f), p.Trouble());
                 Assert.Equal("MainMenu", EngineHost.ActiveScene);
                 Assert.Equal("20", Text("NotEnoughStaminaModal/refilValue"));
-                Tap(p, "NotEnoughStaminaModal/confirmButton");
+                p.Tap("NotEnoughStaminaModal/confirmButton");
                 Assert.True(p.Until(() => PlayerInventory.Instance.HardCurrencyAmount == hard - 20, 10f), p.Trouble());
                 Assert.Equal(3, Tickets);
                 Assert.Equal(hard - 20, (int)p.Server.Store.All("inventories").Single()["items"]["C_HARD"]);
 
                 // A spent ticket comes back once its refill time (120 minutes) has passed on the server's clock.
-                Tap(p, "PlayStageButton");
+                p.Tap("PlayStageButton");
                 Assert.True(p.UntilScene("Gameplay", 60f), p.Trouble());
                 Assert.Equal(2, Tickets);
                 p.Server.Clock = () => System.DateTime.UtcNow.AddMinutes(121);
@@ -256,36 +228,23 @@ namespace Tests
         /// </summary>
         static void ToTourAfterItsTimeTrial(Play p)
         {
-                p.Server.Store.All("profiles").Single()["properties"]["TUTORIAL_STEP"] = "7";
-                p.Server.Store.Save();
-                p.Restart();
-                Assert.True(p.UntilScene("MainMenu"), p.Trouble());
-
-                // The season's first race is left; the next one opens with a time trial, simulated in the menu.
-                Tap(p, "CareerStepButton");
-                Tap(p, "EntryButton");
-                Tap(p, "LeaveCompetitionButton");
-                Tap(p, "ConfirmModal/confirmButton");
-                Assert.True(p.Until(() => PlayerProfile.Instance.GetSeasonCurrentCompetitionId() == 102, 10f), p.Trouble());
-                p.Wait(1.5f);
-                p.Do("call CareersCardsList.Redirect 1");
-                Tap(p, "LetsGoButton");
-                Assert.True(p.Until(() => Text("ObjectivesPage/CompetitionName") == "Tour of Castrane", 30f), p.Trouble());
-                p.Wait(2.5f);
-                Tap(p, "NextButton");
-                p.Wait(1f);
-                Tap(p, "NextButton");
-                p.Wait(1f);
-                Tap(p, "NextButton");
-                Tap(p, "ConfirmTeamButton");
-                p.Wait(1f);
-                Tap(p, "PlayStageButton");
+            // The season's first race is left; the next one opens with a time trial, simulated in the menu.
+            p.Tap("CareerStepButton");
+            p.Tap("EntryButton");
+            p.Tap("LeaveCompetitionButton");
+            p.Tap("ConfirmModal/confirmButton");
+            Assert.True(p.Until(() => PlayerProfile.Instance.GetSeasonCurrentCompetitionId() == 102, 10f), p.Trouble());
+            p.Wait(1.5f);
+            p.Do("call CareersCardsList.Redirect 1");
+            p.Tap("LetsGoButton");
+            Assert.True(p.Until(() => Text("ObjectivesPage/CompetitionName") == "Tour of Castrane", 30f), p.Trouble());
+            p.PlayStage();
         }
 
         [Fact]
         public void AfterTheOpeningTimeTrialTheRestDayLetsRidersBeReplaced()
         {
-            using (Play p = Play.NewGame("REST RAVENS"))
+            using (Play p = Play.Veteran("REST RAVENS"))
             {
                 ToTourAfterItsTimeTrial(p);
                 Assert.True(p.Until(() => Text("RestDay/ReplacementsLeft") == "2", 60f), p.Trouble());
@@ -301,14 +260,14 @@ namespace Tests
                 Assert.StartsWith("tapped", p.Do("tap " + restCards + "/CardActionButton#1"));
                 Assert.True(p.Until(() => Names(marketCards).Contains("Fabio Rennet"), 10f), p.Trouble());
                 Assert.StartsWith("tapped", p.Do("tap " + marketCards + "/CardActionButton#" + (Names(marketCards).IndexOf("Fabio Rennet") + 1)));
-                Tap(p, "BuyCardModal/confirmButton");
-                Tap(p, "ChangeCardsModal/confirmButton");
+                p.Tap("BuyCardModal/confirmButton");
+                p.Tap("ChangeCardsModal/confirmButton");
                 Assert.True(p.Until(() => race.ReplacementsLeft == 1, 10f), p.Trouble());
                 Assert.Contains(race.PlayerTeam.Cyclists, c => c.StaticData.Name == "Fabio Rennet");
                 Assert.True(p.Until(() => Text("RestDay/ReplacementsLeft") == "1", 10f), p.Trouble());
 
                 // Keeping the team ends the rest day: no more replacements until the next one.
-                Tap(p, "RestDayConfirmButton");
+                p.Tap("RestDayConfirmButton");
                 Assert.True(p.Until(() => !race.CanReplaceCyclists(), 5f), p.Trouble());
                 Assert.True(Play.IsActive("RestDay/Blocker"));
             }
@@ -316,16 +275,16 @@ namespace Tests
         [Fact]
         public void AfterARaceStageTheEnergyPointsAreOfferedBeforeTheNextStageAndSpentOnARider()
         {
-            using (Play p = Play.NewGame("ENERGY EELS"))
+            using (Play p = Play.Veteran("ENERGY EELS"))
             {
                 ToTourAfterItsTimeTrial(p);
-                Tap(p, "RestDayConfirmButton");
+                p.Tap("RestDayConfirmButton");
                 CompetitionStateData race = GameDataManager.Instance.CareerStateData.FindCompetition(102);
                 Assert.Equal(0, race.EnergyPointsAvailable);
 
                 // Stage 2 is raced (no energy points yet: no alert); its end gives the team 12 energy points.
                 p.Wait(1f);
-                Tap(p, "PlayStageButton");
+                p.Tap("PlayStageButton");
                 Assert.True(p.UntilScene("Gameplay", 60f), p.Trouble());
                 Assert.True(p.Until(() => Text("GameLoaderScreen/LabelLoader") == "Start", 60f), p.Trouble());
                 p.Do("tap StartButton");
@@ -341,13 +300,13 @@ namespace Tests
                 // Starting stage 3 with points left: the alert instead of the race; its confirm leads to the energy page.
                 Assert.True(p.UntilActive("PlayStageButton", 30f), p.Trouble());
                 p.Wait(1f);
-                Tap(p, "PlayStageButton");
+                p.Tap("PlayStageButton");
                 Assert.True(p.UntilActive("EnergyAlertModal", 10f), p.Trouble());
                 Assert.Equal("12", Text("EnergyAlertModal/EnergyPointsLeft"));
                 Assert.Equal("MainMenu", EngineHost.ActiveScene);
-                Tap(p, "EnergyAlertModal/confirmButton");
+                p.Tap("EnergyAlertModal/confirmButton");
                 float before = race.PlayerTeam.Cyclists[0].Energy;
-                Tap(p, "FillButton1/button");
+                p.Tap("FillButton1/button");
                 Assert.True(p.Until(() => race.EnergyPointsAvailable == 11, 10f), p.Trouble());
                 Assert.True(race.PlayerTeam.Cyclists[0].Energy > before);
             }

@@ -4,10 +4,11 @@ using Host;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
+using static Tests.Play;
 
 namespace Tests
 {
-    /// <summary>Issue 10 jobs: leagues, options, notifications, player survey and Facebook from Options and at login.</summary>
+    /// <summary>Leagues, options, notifications, player survey and Facebook from Options and at login.</summary>
     [Collection("engine")]
     public class LeagueOptionsJobsTests
     {
@@ -16,17 +17,6 @@ namespace Tests
         {
             Component slider = Play.Find(name).GetComponents<Component>().First(c => c.GetType().Name == "SliderButton");
             return Host.SceneKit.Get(slider, "currentState").ToString();
-        }
-
-        static string Text(string name)
-        {
-            return Text2(Play.Find(name));
-        }
-
-        static string Text2(GameObject g)
-        {
-            Component c = g == null ? null : g.GetComponents<Component>().FirstOrDefault(x => x.GetType().GetProperty("text") != null);
-            return c == null ? null : (string)Host.SceneKit.Get(c, "text");
         }
 
         /// <summary>The profile the server holds for the team name, and its inventory's items.</summary>
@@ -76,8 +66,8 @@ namespace Tests
                 p.Do("tap LeaguesButton");
                 Assert.True(p.UntilActive("GroupRankingRow(Clone)", 10f), p.Trouble());
                 Assert.Equal("Gold league group", Text("GroupRankingPage/titleLabel"));
-                Assert.Equal(new[] { "ALPHA", "BETA" }, GameHost.Active("labelRider").Where(g => g.transform.parent.name == "GroupRankingRow(Clone)").Select(g => Text2(g)).ToArray());
-                Assert.Equal("Current league", GameHost.Active("pointsNeededLabel").Select(Text2).First());
+                Assert.Equal(new[] { "ALPHA", "BETA" }, GameHost.Active("labelRider").Where(g => g.transform.parent.name == "GroupRankingRow(Clone)").Select(g => Text(g)).ToArray());
+                Assert.Equal("Current league", GameHost.Active("pointsNeededLabel").Select(g => Text(g)).First());
                 Assert.Equal("No best players yet this season", Text("NoBestPlayersYet"));
                 // In the top league a race's points also go to the global ranking.
                 p.Do("call BelviniaManager.SubmitLeagueScore 50");

@@ -7,6 +7,7 @@ using System.Reflection;
 using System.Net;
 using System.Net.Sockets;
 using Host;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -171,6 +172,77 @@ namespace Tests
             GameObject g = Find(name);
             UnityEngine.UI.Selectable s = g == null ? null : g.GetComponent<UnityEngine.UI.Selectable>();
             return s != null && s.IsInteractable();
+        }
+
+        /// <summary>The text shown by the first active object name (a path ending, or NAME#N as `tap` takes it), or null.</summary>
+        public static string Text(string name)
+        {
+            return Text(GameHost.Pick(name).FirstOrDefault());
+        }
+
+        /// <summary>The text g shows (its component with a text: Text, TMP text, InputField), or null.</summary>
+        public static string Text(GameObject g)
+        {
+            Component c = g == null ? null : g.GetComponents<Component>().FirstOrDefault(x => x.GetType().GetProperty("text") != null);
+            return c == null ? null : (string)SceneKit.Get(c, "text");
+        }
+
+        /// <summary>The rider names shown by the active cards under cards (in screen order).</summary>
+        public static List<string> Names(string cards)
+        {
+            List<string> names = new List<string>();
+            for (int i = 1; GameHost.Pick(cards + "/labelName#" + i).Count > 0; i++) names.Add(Text(cards + "/labelName#" + i));
+            return names;
+        }
+
+        /// <summary>Waits for the active object name, then taps it.</summary>
+        public void Tap(string name)
+        {
+            Assert.True(UntilActive(name, 30f), name + " not shown; " + Trouble());
+            Assert.Equal("tapped " + name, Do("tap " + name));
+        }
+
+        /// <summary>The count of label in the inventory of the one profile on the server.</summary>
+        public int Count(string label)
+        {
+            JToken n = ((JObject)Server.Store.All("inventories").Single()["items"])[label];
+            return n == null ? 0 : (int)n;
+        }
+
+        /// <summary>Puts the team's profile past the tutorials (the last menu tutorial records step 7) and launches again, to the hub.</summary>
+        public void PastTheTutorials(string teamName)
+        {
+            StopServer();
+            BelviniaServer.Store store = BelviniaServer.Store.Open(Path.Combine(Root, "server", "entities.json"));
+            store.All("profiles").Single(x => string.Equals((string)x["properties"]?["UniqueTeamName"], teamName, StringComparison.OrdinalIgnoreCase))["properties"]["TUTORIAL_STEP"] = "7";
+            store.Save();
+            StartServer();
+            Restart();
+            Assert.True(UntilScene("MainMenu"), Trouble());
+            Assert.True(UntilActive("CareerStepButton", 30f), Trouble());
+        }
+
+        /// <summary>A new team past the tutorials, on the hub.</summary>
+        public static Play Veteran(string teamName)
+        {
+            Play play = NewGame(teamName);
+            play.PastTheTutorials(teamName);
+            return play;
+        }
+
+        /// <summary>From a competition's stages screen: the objectives, bike and team pages, the team confirmed, the stage played.</summary>
+        public void PlayStage()
+        {
+            Assert.True(UntilActive("ObjectivesPage", 30f), Trouble());
+            Wait(1.5f);
+            for (int i = 0; i < 3; i++)
+            {
+                Wait(1f);
+                Tap("NextButton");
+            }
+            Tap("ConfirmTeamButton");
+            Wait(1f);
+            Tap("PlayStageButton");
         }
 
         /// <summary>For assertion messages: the scene, the first game exceptions and the screen.</summary>

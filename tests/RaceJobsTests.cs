@@ -4,20 +4,17 @@ using Host;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
+using static Tests.Play;
 
 namespace Tests
 {
-    /// <summary>Issue 11 jobs: the tutorial race of the first start and a career stage, raced in the Gameplay scene from the menu.</summary>
+    /// <summary>
+    /// The races: the tutorial race of the first start, a career stage (with the morale items and rider statistics it leaves),
+    /// a weekly multiplayer event and the daily challenge, raced in the Gameplay scene from the menu.
+    /// </summary>
     [Collection("engine")]
     public class RaceJobsTests
     {
-        static string Text(string name)
-        {
-            GameObject g = Play.Find(name);
-            Component c = g == null ? null : g.GetComponents<Component>().FirstOrDefault(x => x.GetType().GetProperty("text") != null);
-            return c == null ? null : (string)Host.SceneKit.Get(c, "text");
-        }
-
         static JObject Profile(Play p)
         {
             return p.Server.Store.All("profiles").Single();
@@ -97,26 +94,6 @@ namespace Tests
             }
         }
 
-        /// <summary>A new player past the tutorials (the last menu tutorial records step 7), back on the hub.</summary>
-        static Play Veteran(string teamName)
-        {
-            Play p = Play.NewGame(teamName, 20f);
-            PastTheTutorials(p, teamName);
-            return p;
-        }
-
-        internal static void PastTheTutorials(Play p, string teamName)
-        {
-            p.StopServer();
-            BelviniaServer.Store store = BelviniaServer.Store.Open(System.IO.Path.Combine(p.Root, "server", "entities.json"));
-            store.All("profiles").Single(x => string.Equals((string)x["properties"]?["UniqueTeamName"], teamName, StringComparison.OrdinalIgnoreCase))["properties"]["TUTORIAL_STEP"] = "7";
-            store.Save();
-            p.StartServer();
-            p.Restart();
-            Assert.True(p.UntilScene("MainMenu"), p.Trouble());
-            Assert.True(p.UntilActive("CareerStepButton", 30f), p.Trouble());
-        }
-
         static void OpenWeeklyStages(Play p)
         {
             Assert.True(p.UntilActive("WeeklyEventScreen/NextButton", 20f), p.Trouble());
@@ -155,7 +132,7 @@ namespace Tests
         [Fact]
         public void WeeklyEventRacesBothStagesThenClaimsTheParticipationReward()
         {
-            using (Play p = Veteran("Weeklies"))
+            using (Play p = Play.Veteran("Weeklies"))
             {
                 for (int stage = 0; stage < 2; stage++)
                 {
@@ -183,7 +160,7 @@ namespace Tests
                 // Another player (another device, same server) meets this team among the opponents the server gives.
                 p.NewDevice();
                 p.LogIn("Rivals");
-                PastTheTutorials(p, "Rivals");
+                p.PastTheTutorials("Rivals");
                 p.Do("tap EnterEventButton");
                 OpenWeeklyStages(p);
                 p.Do("tap LeftStageButton");
@@ -197,7 +174,7 @@ namespace Tests
         [Fact]
         public void DailyChallengeRacesItsRandomFlatStageAndGivesItsReward()
         {
-            using (Play p = Veteran("Dailies"))
+            using (Play p = Play.Veteran("Dailies"))
             {
                 Assert.Equal("tapped EnterChallengeButton", p.Do("tap EnterChallengeButton"));
                 Assert.True(p.UntilActive("DailyChallengeScreen/NextButton", 20f), p.Trouble());
@@ -224,34 +201,25 @@ namespace Tests
             }
         }
 
-        /// <summary>The season's first competition (one stage): its card, the stage screen, the team, the stage, the start.</summary>
-        static void StartCareerStage(Play p)
+        /// <summary>The server's morale items of the one inventory, of every kind.</summary>
+        static int MoraleItems(Play p)
         {
-            Assert.Equal("tapped CareerStepButton", p.Do("tap CareerStepButton"));
-            Assert.True(p.UntilActive("EntryButton", 10f), p.Trouble());
-            p.Do("tap EntryButton");
-            Assert.True(p.UntilActive("StageScreen", 10f), p.Trouble());
-            p.Wait(1f);
-            for (int i = 0; i < 3; i++)
-            {
-                p.Do("tap NextButton");
-                p.Wait(1f);
-            }
-            Assert.Equal("tapped ConfirmTeamButton", p.Do("tap ConfirmTeamButton"));
-            p.Wait(1f);
-            Assert.Equal("tapped PlayStageButton", p.Do("tap PlayStageButton"));
-            StartRace(p);
+            return new[] { "Morale_DirectorAttention", "Morale_Spa", "Morale_Sponsor", "Morale_PressConference" }.Sum(p.Count);
         }
 
         [Fact]
-        public void GiveAllYouHaveShowsTheMoraleBoosterHintThenTheBoosterIsSpentAndTheRaceRunsOn()
+        public void CareerStageRacesWithTheBoosterToThePodiumThenPaysItsMoraleItemsOnceAndKeepsEveryRidersStatistics()
         {
-            using (Play p = Veteran("Boosters"))
+            using (Play p = Play.Veteran("Racers"))
             {
-                StartCareerStage(p);
+                // The season's first competition (one stage): its card, the stage screen, the team, the stage, the start.
+                p.Tap("CareerStepButton");
+                p.Tap("EntryButton");
+                p.PlayStage();
+                StartRace(p);
 
-                // The second rider gives all he has (offered once the race is under way); from the race's seventh minute the
-                // booster may be used: its first-use hint shows and holds the race.
+                // A rider's possible actions are offered; the second rider gives all he has (offered once the race is under
+                // way). From the race's seventh minute the booster may be used: its first-use hint shows and holds the race.
                 Assert.True(p.Until(() =>
                 {
                     string actions = Play.IsActive("ActionDialog") ? Text("ActionDialog/ActionsLabel") : "";
@@ -268,34 +236,12 @@ namespace Tests
                 Assert.Equal("tapped MoraleUsedFirstTimePopupParent", p.Do("tap MoraleUsedFirstTimePopupParent"));
                 p.Wait(2f);
                 Assert.NotEqual(timer, Text("LabelTimer"));
-                Assert.True(p.UntilActive("useMoraleButton", 60f), p.Trouble());
-                Assert.Equal("tapped useMoraleButton", p.Do("tap useMoraleButton"));
+                p.Tap("useMoraleButton");
                 Assert.Contains(GameplayController.Instance.PlayerCyclists, c => c.IsUsingMoraleBooster());
-
-                p.Do("tap FastForwardButton");
-                Assert.True(p.Until(() => !string.IsNullOrEmpty(Text("ResultPagePrefab(Clone)/Rider1/pos")), 600f), "race not finished; " + p.Trouble());
-            }
-        }
-
-        [Fact]
-        public void CareerStageRacesToTheResultsAndThePodium()
-        {
-            using (Play p = Veteran("Racers"))
-            {
-                StartCareerStage(p);
-
-                // The player's action on a rider: the possible actions are offered, one is chosen and carried out.
-                Assert.True(p.UntilActive("CyclistBox", 10f), p.Trouble());
-                p.Do("tap CyclistBox");
-                Assert.True(p.UntilActive("ActionDialog", 5f), p.Trouble());
-                string[] actions = Text("ActionDialog/ActionsLabel").Split('\n');
-                Assert.True(actions.Length > 1, p.Trouble());
-                p.Do("call InGameNotificationController.ChooseAction 1");
-                Assert.False(Play.IsActive("ActionDialog"));
 
                 // Pause stops the race clock; fast-forward is offered.
                 p.Do("tap PauseButton");
-                string timer = Text("LabelTimer");
+                timer = Text("LabelTimer");
                 p.Wait(3f);
                 Assert.Equal(timer, Text("LabelTimer"));
                 p.Do("tap PauseButton");
@@ -313,6 +259,39 @@ namespace Tests
                 Assert.False(string.IsNullOrEmpty(Text("TimeWinner/CyclistName")));
                 p.Do("tap EndTourButton");
                 Assert.True(p.UntilScene("MainMenu", 60f), p.Trouble());
+
+                // The morale items the stage earned wait in the received-items modal; confirming adds them to the inventory.
+                Assert.True(p.Until(() => GameHost.Active("ItemsReceived/MoraleItemCard(Clone)").Count > 0, 20f), p.Trouble());
+                int shown = GameHost.Active("ItemsReceived/MoraleItemCard(Clone)/Quantity").Sum(g => int.Parse(Text(g).Substring(1)));
+                Assert.Equal(0, MoraleItems(p));
+                p.Do("tap MoraleItemsReceivedModal/confirmButton");
+                Assert.True(p.Until(() => MoraleItems(p) == shown && !Play.IsActive("MoraleItemsReceivedModal")), p.Trouble());
+                Assert.Equal(shown, (int)Profile(p)["properties"]["MoraleItemsReceived"]);
+
+                // The server holds all five riders' statistics.
+                JObject stats = (JObject)p.Server.Store.All("relation_elements").Single(e => (string)e["relation_type"] == "CyclistsStatistics")["properties"];
+                Assert.Equal(5, stats.Count);
+
+                // After a relaunch there is nothing more to receive, and each rider's statistics page shows the race.
+                p.Restart();
+                Assert.True(p.UntilScene("MainMenu"), p.Trouble());
+                p.Wait(3f);
+                Assert.False(Play.IsActive("MoraleItemsReceivedModal"));
+                Assert.Equal(shown, MoraleItems(p));
+                p.Do("call FENVALINScreenManager.ToTeam 1");
+                p.Wait(1f);
+                p.Tap("RidersTab");
+                string card = "RiderCards/Cards/CyclistCard(Clone)/CardActionButton#";
+                Assert.True(p.Until(() => GameHost.Pick(card + 5).Count > 0, 10f), p.Trouble());
+                for (int i = 1; i <= 5; i++)
+                {
+                    Assert.Equal("tapped " + card + i, p.Do("tap " + card + i));
+                    p.Tap("StatisticsPageButton");
+                    Assert.Contains("Races: 1", Text("CompetitionsTable/CompetitionCell(Clone)/competitionNameLabel"));
+                    Assert.False(Play.IsActive("StatisticsPage/NoData"), p.Trouble());
+                    p.Tap("CyclistDetailModal/buttonClose");
+                    Assert.True(p.Until(() => !Play.IsActive("CyclistDetailModal"), 10f), p.Trouble());
+                }
             }
         }
     }

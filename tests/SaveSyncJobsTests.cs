@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Issue 8, the last two jobs: save and sync (local and profile copies, no internet, refused session) and download all assets.</summary>
+    /// <summary>Save and sync (local and profile copies, no internet, refused session) and download all assets.</summary>
     [Collection("engine")]
     public class SaveSyncJobsTests
     {
@@ -64,7 +64,7 @@ namespace Tests
         }
 
         [Fact]
-        public void ARefusedSessionOpensTheSessionExpiredModal()
+        public void ARefusedSessionOpensTheSessionExpiredModalWhoseButtonSignsInAnew()
         {
             using (Play p = Play.NewGame("NO SESSION"))
             {
@@ -78,74 +78,12 @@ namespace Tests
                 Assert.Equal("tapped NotificationsSwitch", p.Do("tap NotificationsSwitch"));
                 Assert.True(p.UntilActive("SessionExpiredModal", 30f), p.Trouble());
                 Assert.False(Play.IsActive("NoInternetModal"));
-            }
-        }
 
-        static string Text(string name)
-        {
-            GameObject g = Play.Find(name);
-            Component c = g == null ? null : g.GetComponents<Component>().FirstOrDefault(x => x.GetType().GetProperty("text") != null);
-            return c == null ? null : (string)Host.SceneKit.Get(c, "text");
-        }
-
-        static void Tap(Play p, string name)
-        {
-            Assert.True(p.UntilActive(name, 30f), name + " not shown; " + p.Trouble());
-            Assert.Equal("tapped " + name, p.Do("tap " + name));
-        }
-
-        [Fact]
-        public void TheFirstRaceKeepsEveryRidersStatisticsAcrossARelaunch()
-        {
-            using (Play p = Play.NewGame("STAT STOATS"))
-            {
-                // A player past the tutorials races the season's first competition (one stage); nothing is saved yet.
-                Profile(p)["properties"]["TUTORIAL_STEP"] = "7";
-                p.Server.Store.Save();
-                p.Restart();
+                // Its button starts the game again from StartScene: the device signs in anew, back to its team.
+                p.Tap("SessionExpiredModal/confirmButton");
+                Assert.True(p.UntilScene("StartScene", 10f), p.Trouble());
                 Assert.True(p.UntilScene("MainMenu"), p.Trouble());
-                Tap(p, "CareerStepButton");
-                Tap(p, "EntryButton");
-                Assert.True(p.UntilActive("StageScreen", 10f), p.Trouble());
-                p.Wait(1f);
-                for (int i = 0; i < 3; i++)
-                {
-                    Tap(p, "NextButton");
-                    p.Wait(1f);
-                }
-                Tap(p, "ConfirmTeamButton");
-                p.Wait(1f);
-                Tap(p, "PlayStageButton");
-                Assert.True(p.UntilScene("Gameplay", 60f), p.Trouble());
-                Assert.True(p.Until(() => Text("GameLoaderScreen/LabelLoader") == "Start", 60f), p.Trouble());
-                Tap(p, "StartButton");
-                Tap(p, "FastForwardButton");
-                Assert.True(p.UntilActive("ContinueButton", 600f), p.Trouble());
-                Tap(p, "ContinueButton");
-                Tap(p, "EndTourButton");
-                Assert.True(p.UntilScene("MainMenu", 60f), p.Trouble());
-                p.Wait(2f);
-
-                // The server holds all five riders' statistics, and after a relaunch each rider's page shows the race.
-                JObject stats = (JObject)p.Server.Store.All("relation_elements").Single(e => (string)e["relation_type"] == "CyclistsStatistics")["properties"];
-                Assert.Equal(5, stats.Count);
-                p.Restart();
-                Assert.True(p.UntilScene("MainMenu"), p.Trouble());
-                p.Wait(1f);
-                p.Do("call FENVALINScreenManager.ToTeam 1");
-                p.Wait(1f);
-                Tap(p, "RidersTab");
-                string card = "RiderCards/Cards/CyclistCard(Clone)/CardActionButton#";
-                Assert.True(p.Until(() => Host.GameHost.Pick(card + 5).Count > 0, 10f), p.Trouble());
-                for (int i = 1; i <= 5; i++)
-                {
-                    Assert.Equal("tapped " + card + i, p.Do("tap " + card + i));
-                    Tap(p, "StatisticsPageButton");
-                    Assert.Contains("Races: 1", Text("CompetitionsTable/CompetitionCell(Clone)/competitionNameLabel"));
-                    Assert.False(Play.IsActive("StatisticsPage/NoData"), p.Trouble());
-                    Tap(p, "CyclistDetailModal/buttonClose");
-                    Assert.True(p.Until(() => !Play.IsActive("CyclistDetailModal"), 10f), p.Trouble());
-                }
+                Assert.Single(p.Server.Store.All("sessions"));
             }
         }
 

@@ -4,10 +4,11 @@ using System.Linq;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
+using static Tests.Play;
 
 namespace Tests
 {
-    /// <summary>The start chain and the first screens (issue 8 jobs): first launch, team name, later launch, main hub.</summary>
+    /// <summary>The start chain and the first screens: first launch, team name, later launch, main hub and the back key.</summary>
     [Collection("engine")]
     public class StartJobsTests
     {
@@ -16,12 +17,6 @@ namespace Tests
             "Checking files...", "Reading the manifest...", "Listing files...", "Downloading data...", "Reading game data...",
             "Signing in...", "Loading the shop...", "Loading your team...", "Loading the career...", "Loading challenges...", "Launching...",
         };
-
-        static string Text(string objectName)
-        {
-            GameObject g = Play.Find(objectName);
-            return g == null ? null : (string)Host.SceneKit.Get(g.GetComponents<Component>().First(c => c.GetType().GetProperty("text") != null), "text");
-        }
 
         [Fact]
         public void FirstLaunchLoadsInOrderMakesTheAccountAndAsksForATeamName()
@@ -118,7 +113,7 @@ namespace Tests
                 Assert.Equal("MainScreen", CurrentScreen(p));
 
                 // Past the tutorials, the hub's buttons lead to their screens and the back key back to the hub.
-                RaceJobsTests.PastTheTutorials(p, "HUB RIDERS");
+                p.PastTheTutorials("HUB RIDERS");
                 Assert.Equal("MainScreen", CurrentScreen(p));
                 foreach (string[] pair in new[]
                 {
@@ -139,6 +134,9 @@ namespace Tests
                 p.Wait(1f);
                 Assert.False(Play.IsActive("QuitModal"));
                 Assert.False(EngineHost.QuitRequested);
+                p.Do("tap BackButton");
+                p.Tap("QuitYesButton");
+                Assert.True(EngineHost.QuitRequested);
             }
         }
 
@@ -156,7 +154,7 @@ namespace Tests
                 Assert.Equal("TeamManagment", CurrentScreen(p));
 
                 // Past the tutorials, back does nothing while a modal is open (the event's time-ranking rider-card reward).
-                RaceJobsTests.PastTheTutorials(p, "BACK GUARDS");
+                p.PastTheTutorials("BACK GUARDS");
                 p.Do("tap EnterEventButton");
                 Assert.True(p.UntilActive("YellowJersey/CardRewardButton", 20f), p.Trouble());
                 Assert.Equal("tapped YellowJersey/CardRewardButton", p.Do("tap YellowJersey/CardRewardButton"));

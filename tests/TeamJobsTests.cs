@@ -5,12 +5,13 @@ using Host;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
+using static Tests.Play;
 
 namespace Tests
 {
     /// <summary>
-    /// Issue 9 jobs of j8a: the starting team, team sets (swap, unlock), rider details, the rider market (filters, buy,
-    /// replace) and the team flag and jersey.
+    /// The starting team, team sets (swap, unlock), rider details, the rider market (filters, buy, replace) and the team
+    /// flag and jersey.
     /// </summary>
     [Collection("engine")]
     public class TeamJobsTests
@@ -18,26 +19,11 @@ namespace Tests
         const string TeamCards = "TeamPanel/TeamList/CyclistCard(Clone)";
         const string MarketCards = "MarketCards/Cards/CyclistCard(Clone)";
 
-        static string Text(string objectName)
-        {
-            GameObject g = GameHost.Pick(objectName).FirstOrDefault();
-            Component c = g == null ? null : g.GetComponents<Component>().FirstOrDefault(x => x.GetType().GetProperty("text") != null);
-            return c == null ? null : (string)SceneKit.Get(c, "text");
-        }
-
         static string Sprite(string objectName)
         {
             GameObject g = GameHost.Pick(objectName).FirstOrDefault();
             UnityEngine.UI.Image image = g == null ? null : g.GetComponent<UnityEngine.UI.Image>();
             return image == null || image.sprite == null ? null : image.sprite.name;
-        }
-
-        /// <summary>The rider names shown by the active cards under cards (in screen order).</summary>
-        static List<string> Names(string cards)
-        {
-            List<string> names = new List<string>();
-            for (int i = 1; GameHost.Pick(cards + "/labelName#" + i).Count > 0; i++) names.Add(Text(cards + "/labelName#" + i));
-            return names;
         }
 
         /// <summary>Taps the card under cards that shows name.</summary>
@@ -48,12 +34,6 @@ namespace Tests
             string done = p.Do("tap " + cards + "/CardActionButton#" + (i + 1));
             Assert.StartsWith("tapped", done);
             return done;
-        }
-
-        static int Count(Play p, string label)
-        {
-            JToken n = ((JObject)p.Server.Store.All("inventories").Single()["items"])[label];
-            return n == null ? 0 : (int)n;
         }
 
         static string ProfileProperty(Play p, string name)
@@ -137,8 +117,8 @@ namespace Tests
                 Assert.True(p.UntilActive("UnlockButton"), p.Trouble());
                 Assert.Equal("50", Text("UnlockButton/HardPrice/Cash"));
                 Assert.Equal("tapped UnlockButton", p.Do("tap UnlockButton"));
-                Assert.True(p.Until(() => Count(p, "TeamSlot_2") == 1 && Play.IsActive("TeamSet2/Selected") && !Play.IsActive("UnlockPanel")), p.Trouble());
-                Assert.Equal(0, Count(p, "C_HARD"));
+                Assert.True(p.Until(() => p.Count("TeamSlot_2") == 1 && Play.IsActive("TeamSet2/Selected") && !Play.IsActive("UnlockPanel")), p.Trouble());
+                Assert.Equal(0, p.Count("C_HARD"));
                 Assert.True(p.Until(() => Names(TeamCards).Count == 5), p.Trouble());
 
                 // Set 3 costs 100: refused with the not-enough-cash modal, nothing bought.
@@ -149,7 +129,7 @@ namespace Tests
                 p.Do("tap UnlockButton");
                 Assert.True(p.UntilActive("NotEnoughCashModal"), p.Trouble());
                 Assert.Equal("Not enough coins", Text("NotEnoughCashModal/Title"));
-                Assert.Equal(0, Count(p, "TeamSlot_3"));
+                Assert.Equal(0, p.Count("TeamSlot_3"));
             }
         }
 
@@ -231,8 +211,8 @@ namespace Tests
                 Assert.Equal("1000", Text("BuyCardModal/confirmButton/Price"));
                 p.Do("tap BuyCardModal/confirmButton");
                 Assert.True(p.UntilActive("ChangeCardsModal"), p.Trouble());
-                Assert.Equal(1, Count(p, "I_Cyclist_6"));
-                Assert.Equal(0, Count(p, "C_SOFT"));
+                Assert.Equal(1, p.Count("I_Cyclist_6"));
+                Assert.Equal(0, p.Count("C_SOFT"));
                 p.Do("tap ChangeCardsModal/confirmButton");
                 Assert.True(p.Until(() => Names(TeamCards).ElementAtOrDefault(1) == "Fabio Rennet"), p.Trouble());
                 Assert.Equal("Fabio Rennet", TeamNames(0)[1]);
@@ -244,8 +224,8 @@ namespace Tests
                 Assert.True(p.UntilActive("BuyCardModal"), p.Trouble());
                 p.Do("tap BuyCardModal/confirmButton");
                 Assert.True(p.UntilActive("NotEnoughCashModal"), p.Trouble());
-                Assert.Equal(0, Count(p, "I_Cyclist_9"));
-                Assert.Equal(50, Count(p, "C_HARD"));
+                Assert.Equal(0, p.Count("I_Cyclist_9"));
+                Assert.Equal(50, p.Count("C_HARD"));
             }
         }
 
@@ -272,7 +252,7 @@ namespace Tests
                 Assert.Equal("20", Text("BuyJerseyModal/confirmButton/Price"));
                 p.Do("tap BuyJerseyModal/confirmButton");
                 Assert.True(p.Until(() => Bought(p).Contains("8") && !Play.IsActive("BuyJerseyModal")), p.Trouble());
-                Assert.Equal(30, Count(p, "C_HARD"));
+                Assert.Equal(30, p.Count("C_HARD"));
                 TapCard(p, jerseys, "Tricolour");
                 Assert.True(p.Until(() => Sprite("JerseyButton/Jersey") == "8"), p.Trouble());
 
@@ -286,7 +266,7 @@ namespace Tests
                 p.Do("tap BuyJerseyModal/confirmButton");
                 Assert.True(p.UntilActive("NotEnoughCashModal"), p.Trouble());
                 Assert.Equal("Not enough cash", Text("NotEnoughCashModal/Title"));
-                Assert.Equal(30, Count(p, "C_HARD"));
+                Assert.Equal(30, p.Count("C_HARD"));
                 Assert.DoesNotContain("7", Bought(p));
             }
         }
