@@ -1,6 +1,6 @@
 // The host's tools for putting a scene together the way the engine's scene files would: root and child objects, prefabs,
-// components of game types looked up by name in the Game assembly (so a scene fills in as the game's classes join the
-// build), inspector values set by reflection and button listeners (also the ones a prefab's copies keep).
+// components of game types looked up by name in the Game assembly, inspector values set by reflection and button
+// listeners (also the ones a prefab's copies keep).
 using System;
 using System.Collections;
 using System.Collections.Generic;

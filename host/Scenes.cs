@@ -1,6 +1,6 @@
 // The host's scene registry: for each scene of the game, the root objects with their components and inspector values, as
-// the game's code shows the scene files held them. Game classes are looked up by name,
-// so a scene fills in as the classes join the build; references left unset here get the engine's placeholders.
+// the game's code shows the scene files held them. Game classes are looked up by name; references left unset here get
+// the engine's placeholders.
 using System;
 using System.Collections;
 using System.Collections.Generic;
