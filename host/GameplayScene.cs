@@ -212,7 +212,6 @@ namespace Host
         static GameObject PodiumPrefab()
         {
             Component screen = PrefabWith("GameplayPodiumPrefab", "PodiumScreen");
-
             GameObject s = screen.gameObject;
             Component podium = AddChild(s, "Podium", "PodiumController");
             List<Component> slots = new List<Component>();

@@ -169,7 +169,7 @@ namespace Tests
                 Assert.Equal("2", Text("LevelUpModal/LevelReached"));
                 Assert.Equal(2, GameDataManager.Instance.PlayerStateData.Level);
                 Assert.True(p.Until(() => PlayerInventory.Instance.SoftCurrencyAmount == soft + 100, 10f), p.Trouble());
-                Assert.Equal(soft + 100, (int)p.Server.Store.All("inventories").Single()["items"]["C_SOFT"]);
+                Assert.Equal(soft + 100, p.Count("C_SOFT"));
             }
         }
         [Fact]
@@ -210,7 +210,7 @@ namespace Tests
                 p.Tap("NotEnoughStaminaModal/confirmButton");
                 Assert.True(p.Until(() => PlayerInventory.Instance.HardCurrencyAmount == hard - 20, 10f), p.Trouble());
                 Assert.Equal(3, Tickets);
-                Assert.Equal(hard - 20, (int)p.Server.Store.All("inventories").Single()["items"]["C_HARD"]);
+                Assert.Equal(hard - 20, p.Count("C_HARD"));
 
                 // A spent ticket comes back once its refill time (120 minutes) has passed on the server's clock.
                 p.Tap("PlayStageButton");

@@ -123,12 +123,6 @@ namespace Tests
             return rows;
         }
 
-        static long Soft(Play p)
-        {
-            JObject inventory = p.Server.Store.Find("inventories", (string)Profile(p)["properties"]["inventory_id"]);
-            return (long?)inventory["items"]?["C_SOFT"] ?? 0;
-        }
-
         [Fact]
         public void WeeklyEventRacesBothStagesThenClaimsTheParticipationReward()
         {
@@ -153,9 +147,9 @@ namespace Tests
                     p.Do("tap NextButton");
                     p.Wait(1f);
                 }
-                long soft = Soft(p);
+                int soft = p.Count("C_SOFT");
                 Assert.Equal("tapped ClaimTier1", p.Do("tap ClaimTier1"));
-                Assert.True(p.Until(() => Soft(p) == soft + 100, 20f), "participation reward not credited; " + p.Trouble());
+                Assert.True(p.Until(() => p.Count("C_SOFT") == soft + 100, 20f), "participation reward not credited; " + p.Trouble());
 
                 // Another player (another device, same server) meets this team among the opponents the server gives.
                 p.NewDevice();
@@ -195,9 +189,9 @@ namespace Tests
                 p.Do("tap NextButton");
                 p.Wait(1f);
                 Assert.Equal("1/5", Text("totalPartsLabel"));
-                long soft = Soft(p);
+                int soft = p.Count("C_SOFT");
                 Assert.Equal("tapped ClaimTier1", p.Do("tap ClaimTier1"));
-                Assert.True(p.Until(() => Soft(p) == soft + 50, 20f), "participation reward not credited; " + p.Trouble());
+                Assert.True(p.Until(() => p.Count("C_SOFT") == soft + 50, 20f), "participation reward not credited; " + p.Trouble());
             }
         }
 

@@ -62,11 +62,7 @@ namespace BelviniaServer
                 if ((string)board["name"] == "LEAGUES")
                 {
                     PayLeagueRewards((string)board["expires"]);
-                    foreach (var score in Store.All("league_scores"))
-                    {
-                        score["total"] = Total(score);
-                        score.Remove("value");
-                    }
+                    foreach (var score in Store.All("league_scores")) score.Remove("value");
                     ended.AddRange(Store.All("leaderboards").Where(b => (string)b["name"] == BestPlayersBoard).Select(b => (string)b["id"]));
                 }
                 foreach (var score in Store.All("scores").Where(s => ended.Contains((string)s["leaderboard_id"])))
@@ -140,11 +136,6 @@ namespace BelviniaServer
         /// <summary>The global board of the top league's players (the game's league screen), one a season.</summary>
         const string BestPlayersBoard = "BestPlayersLeagues";
 
-        static long Total(JObject score)
-        {
-            return (long?)score["total"] ?? (long?)score["value"] ?? 0;
-        }
-
         List<JObject> LeagueConfigs()
         {
             var config = Catalogue.Resource("LeaguesConfiguration")?["content"]?["leagues"] as JArray ?? throw NotFound("LeaguesConfiguration");
@@ -165,7 +156,7 @@ namespace BelviniaServer
         {
             RollSeasons();
             var score = LeagueScore(profileId) ?? throw NotFound("League of profile " + profileId);
-            var league = LeagueOf(Total(score)) ?? throw NotFound("League of profile " + profileId);
+            var league = LeagueOf((long)score["total"]) ?? throw NotFound("League of profile " + profileId);
             return new JObject
             {
                 ["name"] = league["name"],
@@ -177,7 +168,7 @@ namespace BelviniaServer
         /// <summary>The ranked scores of every player in the same league as the profile.</summary>
         List<JObject> LeagueGroup(string leagueName)
         {
-            return Ranked(Store.All("league_scores").Where(s => s["value"] != null && (string)LeagueOf(Total(s))?["name"] == leagueName)).ToList();
+            return Ranked(Store.All("league_scores").Where(s => s["value"] != null && (string)LeagueOf((long)s["total"])?["name"] == leagueName)).ToList();
         }
 
         Reply LeagueGroupScores(Call c, string profileId)
@@ -193,7 +184,7 @@ namespace BelviniaServer
             RollSeasons();
             long delta = (long)(c.BodyObject["value"] ?? throw new ApiError(400, "Bad request", "value is required"));
             var score = LeagueScore(profileId) ?? Store.Add("league_scores", new JObject { ["profile_id"] = profileId });
-            score["total"] = Math.Max(0, Total(score) + delta);
+            score["total"] = Math.Max(0, ((long?)score["total"] ?? 0) + delta);
             score["value"] = Math.Max(0, ((long?)score["value"] ?? 0) + delta);
             score["updated"] = Now();
             string leagueName = (string)LeagueOf((long)score["total"])?["name"];
