@@ -101,7 +101,18 @@ namespace Belvinia.Managers
 							// friends[1] is passed to callback, relying on the created elements
 							// keeping the order sent, with the owner first.
 							InitializeFriendRelation(friends,
-							                         returnedFriends => FriendRelationInitialized(returnedFriends, callback, null)
+							                         returnedFriends =>
+							                         {
+							                         	if (returnedFriends.Length > 1)
+							                         	{
+							                         		FriendRelationInitialized(returnedFriends, callback, null);
+							                         	}
+							                         	else
+							                         	{
+							                         		FriendRelationInitialized(returnedFriends, null, null);
+							                         		CallbackTools.NotifyError(new ArgumentException("friend profile id was not added", "friendProfileID"), errorCallback);
+							                         	}
+							                         }
 							                         , errorCallback
 							);
 						}
