@@ -155,7 +155,26 @@ namespace Belvinia.Managers
 			RelationsService.CreateMultiple(
 				elementsToCreate, 
 				returnedElements => _onCreateMultipleSucceeded(returnedElements, callback, errorCallback, isNewRelationCreated),	
-				errorCallback
+				exception => {
+					if (!isNewRelationCreated && exception is UndefinedObjectException)
+					{
+						// A stale relation id is recovered by creating a new relation around
+						// these elements.
+						foreach (var elementToCreate in elementsToCreate)
+						{
+							elementToCreate.relation_id = null;
+						}
+						RelationsService.CreateMultiple(
+							elementsToCreate,
+							recreatedElements => _onCreateMultipleSucceeded(recreatedElements, callback, errorCallback, true),
+							errorCallback
+						);
+					}
+					else
+					{
+						CallbackTools.NotifyError(exception, errorCallback);
+					}
+				}
 			);
 		}
 		
@@ -277,8 +296,8 @@ namespace Belvinia.Managers
 		
 		private void _onSynchronizeOperation(LinkedList<String> elementsToAdd, LinkedList<String> elementsToDelete, Action callback, Action<Exception> errorCallback)
 		{
-			// A single id goes through Add, which can recover when the relation is missing. Two or
-			// more go through AddMultiple.
+			// A single id goes through Add and two or more go through AddMultiple; both recover when
+			// the relation is missing.
 			if (elementsToAdd.Count == 1)
 			{
 				Add(elementsToAdd.Last.Value, added => {
