@@ -57,10 +57,10 @@ public class BelviniaLeaderboardValueData
 
     public static BelviniaLeaderboardValueData LoadFromString(string value)
     {
-        // Splits on Environment.NewLine, which must match what AppendLine wrote. Every line ends
+        // Splits on either "\r\n" or "\n", so text written on any platform reads back. Every line ends
         // with a newline, so the split leaves a trailing empty string at index 14 that is never
         // read.
-        string[] strArrays = value.Split(new string[] { Environment.NewLine }, StringSplitOptions.None);
+        string[] strArrays = value.Split(new string[] { "\r\n", "\n" }, StringSplitOptions.None);
         // Fewer than 14 fields throws IndexOutOfRangeException, and a non-numeric field throws
         // FormatException; nothing here catches either.
         int num = int.Parse(strArrays[0]);
