@@ -81,6 +81,11 @@ public class BelviniaLeaguesManager
 	private void LeagueStaticInfoFetchError(Exception ex)
 	{
 		UnityEngine.Debug.LogError("BelviniaLeaguesManager::LeagueInfoFetchError - exception: " + ex.ToString());
+
+		if (leaguesMainScheduledLeaderboard != null)
+		{
+			Coroutiner.StartCoroutine(RequestLeaguesStaticConfigWithWait());
+		}
 	}
 
 	private void LeaguesMainScheduledLeaderboardFetched(Leaderboard leaderboard)
