@@ -846,19 +846,28 @@ public class BelviniaManager : Singleton<BelviniaManager>
 		{
 			criteria.Offset = currentOffset;
 
+			Action<System.Exception> pageErrorCallback = (ex) =>
+			{
+				ClearResourceList();
+				if (errorCallback != null)
+				{
+					errorCallback(ex);
+				}
+			};
+
 			if (useGenericGet)
 			{
 				ResourcesService.Instance.Get<T>(criteria, (response) =>
 					{
 						GetResourcesCallback(criteria, response, callback, errorCallback);
-					}, errorCallback, false);
+					}, pageErrorCallback, false);
 			}
 			else
 			{
 				((IService)ResourcesService.Instance).Get(criteria, (string response) =>
 					{
 						GetResourcesCallback(criteria, response, callback, errorCallback);
-					}, errorCallback);
+					}, pageErrorCallback);
 			}
 		}
 		else
