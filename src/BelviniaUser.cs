@@ -142,11 +142,10 @@ public class BelviniaUser
     private void ConnectBelviniaWithFacebookCallback(Session session)
     {
         Helpers.DebugLog(string.Concat("BelviniaUser::ConnectBelviniaWithFacebookCallback - respons session: ", session.ToString()), DebugType.GENERIC);
-        // Marked logged in before the profile is loaded, so a later profile failure still leaves
-        // IsLogged true.
+        // Marked logged in only once the profile is loaded, so a profile failure leaves
+        // IsLogged false.
         this.FBUser = new FacebookUser(Singleton<FacebookManager>.Instance.GetUserName(), Singleton<FacebookManager>.Instance.GetUserId());
         this.ID = session.account_id;
-        this.isLoggedIn = true;
         ProfilesService.Instance.Get<Profile>(new Action<Profile[]>(this.GetProfileSuccess), new Action<Exception>(this.GetProfileError));
     }
 
@@ -170,12 +169,21 @@ public class BelviniaUser
     }
 
     /// <summary>
-    /// Any failure to fetch the profile is treated as a missing profile and starts creation,
-    /// whatever the cause.
+    /// A failure to fetch the profile is reported as a login error; a missing profile arrives as
+    /// an empty result and is created in GetProfileSuccess.
     /// </summary>
     private void GetProfileError(Exception error)
     {
-        this.CreateProfile();
+        string str = (object.Equals(error, null) || error.Message == null ? "Server generic error" : error.Message.ToString());
+        Helpers.DebugLog(string.Concat("BelviniaUser::GetProfileError - error exception: ", str), DebugType.GENERIC);
+        if (this.loginErrorCallback == null)
+        {
+            this.HandleError(str);
+        }
+        else
+        {
+            this.loginErrorCallback.Invoke(str);
+        }
     }
 
     private void GetProfileSuccess(Profile[] profiles)
@@ -206,6 +214,7 @@ public class BelviniaUser
                 // with no callbacks.
                 item.name = this.Name;
                 this.BelviniaProfile = item;
+                this.isLoggedIn = true;
                 ProfilesService.Instance.CurrentProfile = item;
                 this.SetFirstAccessMade();
                 // relationId stays null unless the server profile holds friend_relation_id. The
