@@ -78,6 +78,7 @@ public class BelviniaUserFBFriendsHandler
     {
         string str = (object.Equals(error, null) || error.Message == null ? "Server generic error" : error.Message.ToString());
         Helpers.DebugLog(string.Concat("BelviniaUserFBFriendsHandler::FriendsProfilesError - error: ", str), DebugType.GENERIC);
+        this.fbFriends = null;
         if (this.friendsErrorCallback != null)
         {
             this.friendsErrorCallback(str);
@@ -124,7 +125,7 @@ public class BelviniaUserFBFriendsHandler
         this.friendsCallback = callback;
         this.friendsErrorCallback = errorCallback;
         // The cached list is returned without a new Facebook request. After logout it is emptied
-        // but not null, so an empty list comes back until a new handler exists.
+        // and dropped, so the next call loads the friends again.
         if (this.fbFriends != null)
         {
             Helpers.DebugLog("BelviniaUserFBFriendsHandler::GetFriends - friends aleady loaded", DebugType.GENERIC);
@@ -145,6 +146,7 @@ public class BelviniaUserFBFriendsHandler
         {
             this.fbFriends.Clear();
         }
+        this.fbFriends = null;
         this.friendsCallback = null;
         this.friendsErrorCallback = null;
     }
@@ -190,6 +192,7 @@ public class BelviniaUserFBFriendsHandler
     {
         string str = (object.Equals(error, null) || error.Message == null ? "Server generic error" : error.Message.ToString());
         Helpers.DebugLog(string.Concat("BelviniaUserFBFriendsHandler::AddFriendRelationErrorCallback - error: ", str), DebugType.GENERIC);
+        this.fbFriends = null;
         if (this.friendsErrorCallback != null)
         {
             this.friendsErrorCallback(str);
