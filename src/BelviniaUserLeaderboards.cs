@@ -243,7 +243,7 @@ public class BelviniaUserLeaderboardsHandler
 							{
 								Helpers.AssertError(user != null, "BelviniaUserLeaderboardsHandler::GetSingleplayerLeaderboardScoresSuccess - friend is null");
 								Helpers.AssertError(user.BelviniaProfile != null, "BelviniaUserLeaderboardsHandler::GetSingleplayerLeaderboardScoresSuccess - friend.BelviniaProfile is null");
-								Helpers.AssertError(user.BelviniaProfile.id != null, "BelviniaUserLeaderboardsHandler::GetSingleplayerLeaderboardScoresSuccess - friend.BelviniaProfile.id is null");
+								Helpers.AssertError(user.BelviniaProfile == null || user.BelviniaProfile.id != null, "BelviniaUserLeaderboardsHandler::GetSingleplayerLeaderboardScoresSuccess - friend.BelviniaProfile.id is null");
 								// A friend listed twice with the same profile id yields two
 								// entries for one score.
 								if (user != null && user.BelviniaProfile != null && user.BelviniaProfile.id != null && user.BelviniaProfile.id.Equals(score.profile_id))
