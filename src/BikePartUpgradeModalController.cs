@@ -136,8 +136,11 @@ public class BikePartUpgradeModalController : AbstractModalController
         upgradedBikePart.strenght.UpdateTempBar((float)(GameDataManager.Instance.PlayerStateData.BikeData.AerodynamicsEffect + upgradePart.AerodynamicsEffectInfluence) / (float)GameDataManager.Instance.BikeStaticData.MaximumAerodynamicsEffect, 0.6f);
 
 
-        // Labels only change for stats the upgrade raises; the others keep whatever text they
-        // already had.
+        // Labels show the current value; stats the upgrade raises also show the gain.
+        upgradedBikePart.stamina.UpdateLabels((GameDataManager.Instance.PlayerStateData.BikeData.FlatEffect).ToString());
+        upgradedBikePart.speed.UpdateLabels((GameDataManager.Instance.PlayerStateData.BikeData.MountainEffect).ToString());
+        upgradedBikePart.cardio.UpdateLabels((GameDataManager.Instance.PlayerStateData.BikeData.FinishingEffect).ToString());
+        upgradedBikePart.strenght.UpdateLabels((GameDataManager.Instance.PlayerStateData.BikeData.AerodynamicsEffect).ToString());
         if (upgradePart.FlatEffectInfluence > 0)
         {
             upgradedBikePart.stamina.UpdateLabels((GameDataManager.Instance.PlayerStateData.BikeData.FlatEffect).ToString() + " <color=#39881EFF>+" + upgradePart.FlatEffectInfluence);
