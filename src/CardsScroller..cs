@@ -253,6 +253,7 @@ public class CardsScroller : MonoBehaviour, IBeginDragHandler, IEventSystemHandl
                 position.x = (this.cardWidth + this.spacing.x) * (float)j / this.aspect;
                 localPosition.y = -componentInChildren.rect.height * (float)i;
                 this.lanes[i][j].transform.position = position;
+                localPosition.x = this.lanes[i][j].transform.localPosition.x;
                 this.lanes[i][j].transform.localPosition = localPosition;
                 num++;
             }
@@ -427,9 +428,9 @@ public class CardsScroller : MonoBehaviour, IBeginDragHandler, IEventSystemHandl
     {
         float minCardPositionHorizontal = this.getMinCardPositionHorizontal(laneID);
         Vector2 position = rect.position;
-        // Placed one card width left of the current leftmost card, with spacing added rather than
-        // subtracted.
-        position.x = minCardPositionHorizontal - this.cardWidth + this.spacing.x;
+        // Placed one card width plus spacing, divided by aspect, left of the current leftmost
+        // card.
+        position.x = minCardPositionHorizontal - (this.cardWidth + this.spacing.x) / this.aspect;
         rect.position = position;
     }
 
@@ -437,7 +438,7 @@ public class CardsScroller : MonoBehaviour, IBeginDragHandler, IEventSystemHandl
     {
         float maxCardPositionHorizontal = this.getMaxCardPositionHorizontal(laneID);
         Vector2 position = rect.position;
-        position.x = maxCardPositionHorizontal + this.cardWidth + this.spacing.x;
+        position.x = maxCardPositionHorizontal + (this.cardWidth + this.spacing.x) / this.aspect;
         rect.position = position;
     }
 
