@@ -267,7 +267,7 @@ public class CyclistCardView : MonoBehaviour {
         }
         else if (isSellingEnabled)
         {
-            sellButton.SetActive(false);
+            sellButton.SetActive(true);
             actionButtonLabel.text = "isSold";
             actionButton.enabled = true;
         }
