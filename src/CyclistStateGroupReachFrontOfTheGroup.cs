@@ -28,9 +28,8 @@ public class CyclistStateGroupReachFrontOfTheGroup : CyclistState {
     /// </summary>
     public override void UpdateState()
     {
-        // This check happens before the timer would be reduced, and no code here reduces the
-        // timer. So the index is computed on the first update and whenever the timer is 0 or
-        // below.
+        // This check happens before the timer is reduced below. So the index is computed on
+        // the first update and whenever the timer is 0 or below.
         if (updatePositionInGroupIndexTimer <= 0)
         {
             updatePositionInGroupIndexTimer = 0.5f;
@@ -38,6 +37,7 @@ public class CyclistStateGroupReachFrontOfTheGroup : CyclistState {
         }
 
         float deltaTime = Time.deltaTime * GameplayController.Instance.GetFastForwardingSpeed();
+        updatePositionInGroupIndexTimer -= deltaTime;
 
         float assignedPositionInPeloton = (cyclist.Group.GroupBegining - (positionInGroup - 5) * mapTileWidthCache * 1.45f * 0.14f);
         float deltaPosition = (assignedPositionInPeloton - cyclist.Position.x);
