@@ -55,7 +55,7 @@ public class CyclistTeammateMountainWinWithTeamSupportStrategyHandler : CyclistT
             {
                 if (cyclist.State.GetActionType() != CyclistActionType.TEAM_REGROUP)
                 {
-                    CyclistState.MakeAction(cyclist.Team.StrategyExecutor, CyclistActionType.TEAM_REGROUP);
+                    CyclistState.MakeAction(cyclist, CyclistActionType.TEAM_REGROUP);
                 }
             }
         }
