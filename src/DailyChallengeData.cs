@@ -189,10 +189,12 @@ public class DailyChallengeData {
         List<WeeklyEventPlayer> opponentsList = new List<WeeklyEventPlayer>();
         int opponentsToFindCount = StaticData.OpponentCount;
 
+#if DEBUG_OPPONENT_COUNT
         {
             // Debug opponents count:
             opponentsToFindCount = UnityEngine.Random.Range(1, 6);
         }
+#endif
 
         List<Score> groupscores = Singleton<BelviniaManager>.Instance.GetPlayerLeagueGroupScores();
         if (groupscores != null)
