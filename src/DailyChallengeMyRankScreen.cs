@@ -131,9 +131,8 @@ public class DailyChallengeMyRankScreen : MonoBehaviour
             }
         }
 
-        // Reads StaticData without a null check, so this assumes the challenge data is already
-        // loaded.
-        if (challengeName == null)
+        // Waits until the challenge data and its static data are loaded.
+        if (challengeName == null && multiplayerData != null && multiplayerData.CurrentDailyChallengeData != null && multiplayerData.CurrentDailyChallengeData.StaticData != null)
         {
             challengeName = Singleton<LocalizationManager>.Instance.GetLocalizedString(multiplayerData.CurrentDailyChallengeData.StaticData.ChallengeName);
         }
@@ -161,8 +160,8 @@ public class DailyChallengeMyRankScreen : MonoBehaviour
             }
         }
 
-        // Unlike the block above, this does not check StaticData before reading ChallengeName.
-        if (multiplayerData != null && multiplayerData.CurrentDailyChallengeData != null)
+        // Like the block above, this checks StaticData before reading ChallengeName.
+        if (multiplayerData != null && multiplayerData.CurrentDailyChallengeData != null && multiplayerData.CurrentDailyChallengeData.StaticData != null)
         {
             // Set before the fetch so Update does not start another refresh each frame while it is
             // pending.
@@ -257,7 +256,7 @@ public class DailyChallengeMyRankScreen : MonoBehaviour
                 jersey = profile.properties.ContainsKey("Jersey") ? int.Parse(profile.properties["Jersey"].ToString()) : -1;
             }
             // Row numbers start at 1, separate from the server rank.
-            rankInfoList.Add(new WeeklyEventMultiplayerRanking.RankInfo(i + 1, rankings[i].rank.Value, rankings[i].profile.name, rankings[i].value.Value, jersey, nat, null));
+            rankInfoList.Add(new WeeklyEventMultiplayerRanking.RankInfo(i + 1, rankings[i].rank.Value, profile != null ? profile.name : null, rankings[i].value.Value, jersey, nat, null));
         }
 
         UpdateMaxRowValue();
@@ -304,7 +303,7 @@ public class DailyChallengeMyRankScreen : MonoBehaviour
                 }
                 // lastNumber reads the list's last entry, so each append gets the next number: 30
                 // rows after row 60 become 61 to 90.
-                rankInfoList.Add(new WeeklyEventMultiplayerRanking.RankInfo(lastNumber + 1, rankings[i].rank.Value, rankings[i].profile.name, rankings[i].value.Value, jersey, nat, null));
+                rankInfoList.Add(new WeeklyEventMultiplayerRanking.RankInfo(lastNumber + 1, rankings[i].rank.Value, profile != null ? profile.name : null, rankings[i].value.Value, jersey, nat, null));
             }
 
             if (rankInfoList.Count > RANKINGS_ROWS_MAX)
@@ -324,7 +323,7 @@ public class DailyChallengeMyRankScreen : MonoBehaviour
                     nat = profile.properties.ContainsKey("Nationality") ? profile.properties["Nationality"].ToString() : null;
                     jersey = profile.properties.ContainsKey("Jersey") ? int.Parse(profile.properties["Jersey"].ToString()) : -1;
                 }
-                rankInfoList.Insert(0, new WeeklyEventMultiplayerRanking.RankInfo(firstNumber - 1, rankings[i].rank.Value, rankings[i].profile.name, rankings[i].value.Value, jersey, nat, null));
+                rankInfoList.Insert(0, new WeeklyEventMultiplayerRanking.RankInfo(firstNumber - 1, rankings[i].rank.Value, profile != null ? profile.name : null, rankings[i].value.Value, jersey, nat, null));
             }
 
             if (rankInfoList.Count > RANKINGS_ROWS_MAX)
