@@ -145,12 +145,13 @@ public class DownloadAssetsModalController : AbstractModalController
 
     protected void Abort()
     {
-        foreach (IBelviniaDownloader dl in downloaders)
+        // The list is emptied before the aborts, whose fail callbacks may call Abort again.
+        List<IBelviniaDownloader> aborted = new List<IBelviniaDownloader>(downloaders);
+        downloaders.Clear();
+        foreach (IBelviniaDownloader dl in aborted)
         {
             dl.Abort();
         }
-
-        downloaders.Clear();
     }
 
     public override void onConfirm()
@@ -187,6 +188,11 @@ public class DownloadAssetsModalController : AbstractModalController
             {
                 // A failed full download also stops and drops any individual downloaders that are
                 // still tracked.
+                UnityEngine.Debug.LogError("DownloadAssetsModalController - downloading all assets failed: " + exc);
+                if (DownloadAllAssetsButton != null)
+                {
+                    DownloadAllAssetsButton.SetActive(true);
+                }
                 Destroy(belviniaAllBundleDownloader);
                 Abort();
             }
