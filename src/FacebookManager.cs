@@ -454,12 +454,14 @@ public class FacebookManager : Singleton<FacebookManager>
 
     private void LoadPicture(string url, LoadPictureCallback callback)
     {
-        // On a Graph error the callback is not invoked, so a picture chain waiting on it does not
-        // continue.
+        // On a Graph error the callback receives a blank texture (a null one is asked for again by
+        // the callers), so a picture chain waiting on it continues.
         FB.API(url, HttpMethod.GET, delegate (IGraphResult result)
         {
             if (result.Error != null)
             {
+                if (callback != null)
+                    callback(new Texture2D(2, 2));
                 return;
             }
             var imageUrl = DeserializePictureURLString(result.RawResult);
