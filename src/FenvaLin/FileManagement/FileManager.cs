@@ -73,8 +73,8 @@ namespace FenvaLin.FileManagement
             if (offset < fileStream.Length)
             {
                 fileStream.Close();
-                File.Delete(FilePath + fileName);
-                fileStream = File.Open(FilePath + fileName, FileMode.Append);
+                fileStream = File.Open(FilePath + fileName, FileMode.Open);
+                fileStream.SetLength(offset);
             }
 
             // When offset is beyond the file end, the write starts past the end and the gap is
