@@ -61,8 +61,8 @@ namespace FenvaLin.Loaders.Behaviours
                     // Otherwise log in with the device and load the profile before marking this
                     // step loaded.
                     AccountFlowManager.Instance.LoginDevice(() =>
-                        PlayerProfile.Instance.LoadPlayerProfile(() => isLoaded = true, null)
-                        , null);
+                        PlayerProfile.Instance.LoadPlayerProfile(() => isLoaded = true, OnProcessFailed)
+                        , OnProcessFailed);
                 }
             }
             else OnProcessFailed(ex);
