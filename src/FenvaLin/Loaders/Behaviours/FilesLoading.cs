@@ -61,7 +61,7 @@ namespace FenvaLin.Loaders.Behaviours
         /// </summary>
         public void Retry() {
             groupDownloader.StopDownloaders ();
-            groupDownloader.StartDownloaders (null, null);
+            groupDownloader.StartDownloaders (OnDownloadSuccess, OnProcessFailed);
         }
     }
 }
