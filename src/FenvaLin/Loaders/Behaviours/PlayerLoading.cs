@@ -72,6 +72,8 @@ namespace FenvaLin.Loaders.Behaviours
             {
                 // Only a successful training initialisation satisfies the wait loop.
                 isTrainingLoaded = isSuccess;
+                // A failed attempt lets the loop start dynamic data again.
+                if (!isSuccess) dynamicDataLoading = false;
             });
         }
 
