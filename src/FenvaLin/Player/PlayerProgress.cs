@@ -283,15 +283,15 @@ namespace FenvaLin.Player
 		}
 
 		/// <summary>
-		/// Add throws if the step is already cached; this is reached only after a cache miss.
+		/// Reuses an existing cached entry, so references callers already hold stay current.
 		/// </summary>
 		private void OnGetLVL2ProgressData(string data, int stepNum)
 		{
-			LVL2ProgressData progressData = new LVL2ProgressData(stepNum);
+			LVL2ProgressData progressData = LVL2ProgressData.ContainsKey(stepNum) ? LVL2ProgressData[stepNum] : new LVL2ProgressData(stepNum);
 
             BelviniaManager.Instance.OnGetProgressData(progressData, data, OnSynchronizingCallback, SynchronizationCompleteCallback);
 
-			LVL2ProgressData.Add(stepNum, progressData);
+			LVL2ProgressData[stepNum] = progressData;
 		}
 	}
 }
