@@ -258,12 +258,16 @@ namespace FenvaLin.ResourcesManagement.Loading
         }
         protected virtual string ParsePlatformResourceToFile(string platformResourceName)
         {
-            // Drops everything from the first underscore on, which undoes the "_hd"/"_sd" rewrite;
-            // this also cuts any name that has its own underscore.
-            platformResourceName = platformResourceName.Split(new char[] { '_' })[0];
+            // Turns a trailing "_hd"/"_sd" back into ".hd"/".sd", which undoes that rewrite;
+            // otherwise drops everything from the first underscore on, which also cuts any name
+            // that has its own underscore.
+            if (platformResourceName.EndsWith("_hd") || platformResourceName.EndsWith("_sd"))
+                platformResourceName = platformResourceName.Substring(0, platformResourceName.Length - 3) + "." + platformResourceName.Substring(platformResourceName.Length - 2);
+            else
+                platformResourceName = platformResourceName.Split(new char[] { '_' })[0];
             string[] parsedResourceName = platformResourceName.Split(new char[] { '.' });
             // Inverse of ParseFileToPlatformResource. For example, with platform "iOS",
-            // "maps-iOS_sd" becomes "maps-iOS" and then "maps".
+            // "maps-iOS_sd" becomes "maps-iOS.sd" and then "maps.sd".
             if (parsedResourceName[0].EndsWith(GetPlatformFileEnding()))
             {
                 platformResourceName = parsedResourceName[0].Remove(parsedResourceName[0].Length - GetPlatformFileEnding().Length);
