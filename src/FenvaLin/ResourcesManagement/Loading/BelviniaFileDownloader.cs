@@ -286,6 +286,7 @@ namespace FenvaLin.ResourcesManagement.Loading
         protected virtual void DownloadContentFail(Exception ex, Handlers.FileHandlerWithLocalContent fh)
         {
             Debug.LogError("[BelviniaFileDownloader] DownloadContentFail: " + ex.Message);
+            if (onDownloadingFail != null) onDownloadingFail(ex);
         }
         protected virtual void OnFileLoaded()
         {
