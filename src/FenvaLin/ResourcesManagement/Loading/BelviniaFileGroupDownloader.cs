@@ -22,6 +22,7 @@ namespace FenvaLin.ResourcesManagement.Loading
 
         protected Action onDownloadersDone;
         protected Action<Exception> onDownloadersFailed;
+        private bool downloadersStopped;
 
         public System.Collections.Generic.List<string> FilesToLoad
         {
@@ -79,6 +80,7 @@ namespace FenvaLin.ResourcesManagement.Loading
         public virtual void StartDownloaders(System.Action onSuccess = null, System.Action<System.Exception> onFail = null)
         {
             downloadersDoneCount = 0;
+            downloadersStopped = false;
             onDownloadersDone = onSuccess;
             onDownloadersFailed = onFail;
             foreach (BelviniaFileDownloader downloader in downloaders)
@@ -98,6 +100,8 @@ namespace FenvaLin.ResourcesManagement.Loading
 
         public virtual void StopDownloaders()
         {
+            // A stop asked for is no failure: the children's abort callbacks are not reported.
+            downloadersStopped = true;
             foreach (BelviniaFileDownloader downloader in downloaders)
             {
                 downloader.Abort();
@@ -117,9 +121,11 @@ namespace FenvaLin.ResourcesManagement.Loading
 
         protected void OnDownloaderFail(System.Exception ex)
         {
+            if (downloadersStopped) return;
             Debug.LogError("[GroupDownloader] GetResourceFail: " + ex.Message);
-            // A single failure stops every downloader; onDownloadersFailed is never called.
+            // A single failure stops every downloader and reports once through onDownloadersFailed.
             StopDownloaders();
+            if (onDownloadersFailed != null) onDownloadersFailed(ex);
         }
 
         protected virtual void PostDownloading()
