@@ -54,8 +54,18 @@ namespace FenvaLin.ResourcesManagement.Loading
                 if (bundlesLoading.Contains(bundle))
                 {
                     // Polls on this call's own loader object until another call's download has
-                    // loaded the bundle.
-                    loader.StartCoroutine(StartLoadingWhenBundleIsReady(bundle, StartLoading));
+                    // loaded the bundle or ended without loading it.
+                    loader.StartCoroutine(StartLoadingWhenBundleIsReady(bundle, () =>
+                    {
+                        if (AssetBundleManager.Instance.IsAssetBundleLoaded(bundle))
+                        {
+                            StartLoading();
+                        }
+                        else
+                        {
+                            GameObject.Destroy(loader.gameObject);
+                        }
+                    }));
                 }
                 else
                 {
@@ -95,7 +105,7 @@ namespace FenvaLin.ResourcesManagement.Loading
 
         private static IEnumerator StartLoadingWhenBundleIsReady(string bundle, Action startLoading)
         {
-            while (!AssetBundleManager.Instance.IsAssetBundleLoaded(bundle))
+            while (!AssetBundleManager.Instance.IsAssetBundleLoaded(bundle) && bundlesLoading.Contains(bundle))
             {
                 // Checks once per frame.
                 yield return new WaitForEndOfFrame();
