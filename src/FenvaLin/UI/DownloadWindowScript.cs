@@ -76,8 +76,8 @@ namespace FenvaLin.UI
         }
 
         /// <summary>
-        /// Passing wholeDownloader always shows the WholeDownloadMode buttons, whatever
-        /// buttonVisibility says.
+        /// Passing wholeDownloader shows the WholeDownloadMode buttons unless buttonVisibility
+        /// is OnlyWholeMode.
         /// </summary>
         public void ShowWindow(FenvaLin.ResourcesManagement.Loading.BelviniaFileDownloader downloader, Action onAbort, ButtonVisibility buttonVisibility = ButtonVisibility.NeededDownloadMode)
         {
@@ -89,7 +89,7 @@ namespace FenvaLin.UI
                 neededDownloader = downloader;
             }
 
-            ShowButtons(downloader != wholeDownloader ? buttonVisibility : ButtonVisibility.WholeDownloadMode);
+            ShowButtons(downloader != wholeDownloader || buttonVisibility == ButtonVisibility.OnlyWholeMode ? buttonVisibility : ButtonVisibility.WholeDownloadMode);
 
             // Sets the label immediately so it doesn't show stale text until the next Update.
             WindowLabel.text = String.Format("{0} / {1}",
