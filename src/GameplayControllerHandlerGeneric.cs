@@ -263,7 +263,7 @@ public class GameplayControllerHandlerGeneric
 		{
 			// Data is matched by reference. Active riders are searched before inactive ones, and
 			// null is returned when neither has it.
-			if (cyclistsOrderedById[i].Data == data)
+			if (cyclistsOrderedById[i] != null && cyclistsOrderedById[i].Data == data)
 			{
 				return cyclistsOrderedById[i];
 			}
@@ -271,7 +271,7 @@ public class GameplayControllerHandlerGeneric
 
 		for (int i = 0; i < cyclistsOrderedByIdInactives.Length; i++)
 		{
-			if (cyclistsOrderedByIdInactives[i].Data == data)
+			if (cyclistsOrderedByIdInactives[i] != null && cyclistsOrderedByIdInactives[i].Data == data)
 			{
 				return cyclistsOrderedByIdInactives[i];
 			}
