@@ -114,7 +114,8 @@ public class GameplayControllerHandlerTutorial : GameplayControllerHandlerNormal
         {
             // Advances once the escaping rival is more than 4 road elements ahead of the player's
             // first cyclist.
-            if(GameplayController.Instance.Cyclists.Find(c => c.State.GetActionType() == CyclistActionType.OFFENSIVE_TRY_ESCAPE).Position.x
+            Cyclist escapingRival = GameplayController.Instance.Cyclists.Find(c => c.State.GetActionType() == CyclistActionType.OFFENSIVE_TRY_ESCAPE);
+            if(escapingRival != null && escapingRival.Position.x
                 - GameplayController.Instance.Map.RoadElementWidthInSceneValues * 4 > GameplayController.Instance.PlayerCyclists[0].Position.x)
             {
                 SetNextTutorialStep();
@@ -237,7 +238,9 @@ public class GameplayControllerHandlerTutorial : GameplayControllerHandlerNormal
             case IngameTutorialStep.GROUPS_NOTIFICATION_BUBBLES_EXPLANATION:
                 Time.timeScale = 0.000001f;
                 // Puts both escapees into shared effort before collaboration resumes.
-                CyclistState.MakeAction(GameplayController.Instance.Cyclists.Find(c => c.State.GetActionType() == CyclistActionType.OFFENSIVE_TRY_ESCAPE), CyclistActionType.GROUP_SHARE_EFFORT);
+                Cyclist escapee = GameplayController.Instance.Cyclists.Find(c => c.State.GetActionType() == CyclistActionType.OFFENSIVE_TRY_ESCAPE);
+                if (escapee != null)
+                    CyclistState.MakeAction(escapee, CyclistActionType.GROUP_SHARE_EFFORT);
                 CyclistState.MakeAction(GameplayController.Instance.PlayerCyclists.OrderByDescending(c => c.Data.StaticData.Type == CyclistType.SPRINTER ? 1000 : 0).ToList()[0], CyclistActionType.GROUP_SHARE_EFFORT);
                 GameplayUI.Instance.TopUI.HideNotification();
                 break;
