@@ -76,9 +76,9 @@ public class InfinityScroller : MonoBehaviour, IDragHandler, IBeginDragHandler, 
 		{
 			print("HAVE NO SCROLL");
 		}
-		// Card width is one screen share plus spacing. For example, with a 1200 wide parent, 4
-		// cards on screen and spacing 20, this gives 320.
-		cardWidth = parentRectTransform.rect.width / cardsOnScreenHorizontal + spacing.x;
+		// Card width is one screen share minus spacing. For example, with a 1200 wide parent, 4
+		// cards on screen and spacing 20, this gives 280.
+		cardWidth = parentRectTransform.rect.width / cardsOnScreenHorizontal - spacing.x;
 		if (snap)
 		{
 			// Snap mode needs exactly three pages of cards (previous, current, next), so cols is
@@ -273,7 +273,7 @@ public class InfinityScroller : MonoBehaviour, IDragHandler, IBeginDragHandler, 
 						pos = lane [j].position;
 						lane [j].DOKill ();
 						// This is the page that gets moved to the far side ahead of the scroll.
-						pos.x += parentRectTransform.rect.width * side * 2 / aspect - spacing.x;
+						pos.x += parentRectTransform.rect.width * side * 2 / aspect;
 						lane [j].position = pos;
 					}
 				}
@@ -317,6 +317,7 @@ public class InfinityScroller : MonoBehaviour, IDragHandler, IBeginDragHandler, 
 				print(" - " + spacing.x);
 				localPos.y = -(rect.rect.height) * i;
 				lanes [i] [k].transform.position = pos;
+				localPos.x = lanes [i] [k].transform.localPosition.x;
 				lanes [i] [k].transform.localPosition = localPos;
 				j++;
 			}
@@ -435,9 +436,9 @@ public class InfinityScroller : MonoBehaviour, IDragHandler, IBeginDragHandler, 
 	{
 		float minX = getMinCardPositionHorizontal(laneID);
 		Vector2 pos = rect.position;
-		// Moves the card to one card width before the leftmost card, which wraps it to the back of
-		// the lane.
-		pos.x = minX - cardWidth + spacing.x;
+		// Moves the card to one card width plus spacing before the leftmost card, which wraps it
+		// to the back of the lane.
+		pos.x = minX - (cardWidth + spacing.x) / aspect;
 		print("TOBACK " + pos);
 		rect.position = pos;
 	}
@@ -446,7 +447,7 @@ public class InfinityScroller : MonoBehaviour, IDragHandler, IBeginDragHandler, 
 	{
 		float maxX= getMaxCardPositionHorizontal(laneID);
 		Vector2 pos = rect.position;
-		pos.x = maxX + cardWidth + spacing.x;
+		pos.x = maxX + (cardWidth + spacing.x) / aspect;
 		rect.position = pos;
 	}
 
