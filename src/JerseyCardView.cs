@@ -85,6 +85,8 @@ public class JerseyCardView : MonoBehaviour
 
 	public void Refresh(JerseyStaticData playerSelectedJersey, bool isBought)
 	{
+		if (this.jerseyData == null)
+			return;
 		this.UpdateState(playerSelectedJersey, isBought);
 	}
 
