@@ -47,7 +47,7 @@ public class JerseyStaticData
 	{
 		if (name != null && name.Length > 0)
 		{
-			return ((int)name[0] - 64) % 28 + 1;
+			return (((int)name[0] - 64) % 28 + 28) % 28 + 1;
 		}
 		else
 		{
