@@ -32,7 +32,7 @@ public class ModalManager : MonoBehaviour
         // null for reference types.
         if (index >= 0 && index < modals.Count)
         {
-            return (T)Convert.ChangeType(modals[index], typeof(T));
+            return (T)(object)modals[index];
         }
         else
         {
