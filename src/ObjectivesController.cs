@@ -87,6 +87,9 @@ public class ObjectivesController : MonoBehaviour
                 starsPerformance[i].fill();
             }
             // stars
+            clainButton.gameObject.SetActive(false);
+            ((FENVALINScreenManager)stagesScreen.screenManager).updateUI();
+            SetContinueButton();
             return;
         }
         allDoneContainer.SetActive(false);
