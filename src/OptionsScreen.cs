@@ -167,7 +167,7 @@ public class OptionsScreen : AbstractScreen {
       // log in without profile
 
       DeviceLogin.Instance.Logout(null, null);
-      // This failure callback leaves the loading overlay on and does not reload.
+      // This failure callback reloads the game, since the device session is already gone.
       AccountFlowManager.Instance.LoginFacebook(true, () => {
         PlayerProfile.Instance.LoadPlayerProfile(() => {
           ReloadGame();
@@ -176,7 +176,9 @@ public class OptionsScreen : AbstractScreen {
           Debug.LogError(string.Format("Couldn't load profile: {0}", ex.Message));
         });
       }, ex => {
-        // ignore error? can't be logged in anyway - there was error with logout.
+        // can't be logged in anyway - reload so the screen does not stay stuck.
+        Debug.LogError(string.Format("[OptionScreen] Couldn't log in to fb acc: {0}", ex.Message));
+        ReloadGame();
       });
     }
   }
