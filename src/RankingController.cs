@@ -641,12 +641,12 @@ public class RankingController : MonoBehaviour
     }
 
     /// <summary>
-    /// On the first load this instantiates a row under DetailList. After that it rebuilds the row
-    /// at index, which must already have been created by an earlier load.
+    /// On the first load, or when no row exists yet at index, this instantiates a row under
+    /// DetailList. Otherwise it rebuilds the row created at index by an earlier load.
     /// </summary>
     void FillRowWithData(int index, int rank, string name, TeamData team, string nationality, float timeOrPoints, float gap, bool displayAll, bool isPointsInsteadOfTime = false, bool isDistanceInsteadOfPoints = false)
     {
-        if (!built)
+        if (!built || index >= rankingList.Count)
         {
             // Passing false to SetParent keeps the prefab's local layout instead of its world
             // position.
