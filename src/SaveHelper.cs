@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Xml;
 using System.IO;
 using System.Linq;
+using System.Globalization;
 
 using UnityEngine;
 
@@ -268,7 +269,7 @@ public static class SaveHelper
 			cyclistStaticData.CyclistId = int.Parse(currDescription["cyclist_id"].ToString());
 			cyclistStaticData.Name = currDescription["name"].ToString();
 			cyclistStaticData.Age = int.Parse(currDescription["age"].ToString());
-			cyclistStaticData.Weight = float.Parse(currDescription["weight"].ToString());
+			cyclistStaticData.Weight = float.Parse(currDescription["weight"].ToString(), CultureInfo.InvariantCulture);
 			cyclistStaticData.Height = int.Parse(currDescription["height"].ToString());
 			cyclistStaticData.Nationality = currDescription["nationality"].ToString();
 			cyclistStaticData.Portrait = currDescription["portrait"].ToString();
@@ -430,7 +431,7 @@ public static class SaveHelper
 			
 			competitionStaticData.RecommendedBikeLevel = int.Parse(currDescription["recom_bike"].ToString());
 			// The recommended rating is parsed as a float and truncated. Example: "3.7" gives 3.
-			competitionStaticData.RecommendedTeamRating = (int)(float.Parse(currDescription["recom_team"].ToString()));
+			competitionStaticData.RecommendedTeamRating = (int)(float.Parse(currDescription["recom_team"].ToString(), CultureInfo.InvariantCulture));
 			
 			if (currDescription.ContainsKey("image"))
 			{
@@ -527,7 +528,7 @@ public static class SaveHelper
 			etapeStaticData.StartCity = currDescription["s_city"].ToString();
 			etapeStaticData.EndCity = currDescription["e_city"].ToString();
 			// Distance is parsed as a float and truncated. Example: "182.9" gives 182.
-			etapeStaticData.DistanceKM = (int)(float.Parse (currDescription["dist"].ToString()));
+			etapeStaticData.DistanceKM = (int)(float.Parse (currDescription["dist"].ToString(), CultureInfo.InvariantCulture));
 			etapeStaticData.Type = (EtapeType)int.Parse(currDescription["mode"].ToString());
 			etapeStaticData.BestTimeTrialTime = Helpers.StringToFloat(currDescription["b_tt"].ToString());
 			etapeStaticData.WorstTimeTrialTime = Helpers.StringToFloat(currDescription["w_tt"].ToString());
