@@ -40,6 +40,10 @@ public class ShowTeamScreen : AbstractScreen
 		
         TeamData Team = Singleton<GameDataManager>.Instance.PlayerStateData.TeamDataList[0];
 
+		if (ListCyclists != null)
+			foreach (CyclistCardView oldCard in ListCyclists)
+				if (oldCard != null) Destroy(oldCard.gameObject);
+
 		ListCyclists = new List<CyclistCardView>();
 		
 		// Assumes the team has at least five cyclists; fewer throws, more are not shown.
