@@ -374,6 +374,7 @@ public class StagesScreen : AbstractScreen
         
         stageContainerList= new List<StageContainerController>();
         bottomButtonsList = new List<StageButtonController>();
+        RestDays = new List<RestDaysController>();
         objectivesController.setStateData(competitionModel);
 
 
@@ -751,7 +752,7 @@ public class StagesScreen : AbstractScreen
                 if(currentTeamController.cardList[i].cyclistModel.IsBusyWithTourOrTraining()){
                     currentTeamController.cardList[i].ShowBusy();
                     currentTeamController.isBusyMode = true;
-                }else{
+                }else if(accepted.Contains(cyclistList[i].StaticData.LeagueLevel)){
                     currentTeamController.cardList[i].removeNotAllowedState();
                 }
             }
