@@ -18,9 +18,8 @@ public class TeamButtonsTabs : SliderButton
 
     public override void Enable()
     {
-        // Does nothing from NONE, so a tab that was Reset stays inactive until it is disabled
-        // first.
-        if (currentState != SliderState.NONE)
+        // Does nothing if the tab is already enabled.
+        if (currentState != SliderState.ENABLED)
         {
             activeState.gameObject.SetActive(true);
             unactiveState.gameObject.SetActive(false);
