@@ -40,8 +40,7 @@ public class TrainingManager : Singleton<TrainingManager>
         {
             SetTrainingSettings(settings);
 
-            // A failure in either static-data load only logs, so the callback is not invoked on
-            // that path.
+            // A failure in either static-data load is logged and the callback gets false.
             LoadTrainingStaticData(() =>
             {
                 LoadBenefitsStaticData(() =>
@@ -73,7 +72,19 @@ public class TrainingManager : Singleton<TrainingManager>
                             callback(false);
                         }
                     });
+                }, (Exception ex) =>
+                {
+                    if (callback != null)
+                    {
+                        callback(false);
+                    }
                 });
+            }, (Exception ex) =>
+            {
+                if (callback != null)
+                {
+                    callback(false);
+                }
             });
         }, (Exception ex) =>
         {
@@ -85,19 +96,26 @@ public class TrainingManager : Singleton<TrainingManager>
         });
     }
 
-    public void LoadTrainingStaticData(Action callback)
+    public void LoadTrainingStaticData(Action callback, Action<Exception> errorCallback = null)
     {
         BelviniaManager.Instance.LoadTrainingStaticData((string data) =>
         {
             OnLoadTrainingStaticData(data, callback);
         }, 
-        OnLoadTrainingStaticDataFail);
+        (Exception ex) =>
+        {
+            OnLoadTrainingStaticDataFail(ex);
+            if (errorCallback != null)
+            {
+                errorCallback(ex);
+            }
+        });
     }
 
     /// <summary>
     /// Drops the previous tables before reloading so a second load doesn't append duplicate levels.
     /// </summary>
-    public void LoadBenefitsStaticData(Action callback)
+    public void LoadBenefitsStaticData(Action callback, Action<Exception> errorCallback = null)
     {
         foreach (List<TrainingBenefits> pool in TrainingBenefitsStaticDataList)
         {
@@ -109,7 +127,14 @@ public class TrainingManager : Singleton<TrainingManager>
        {
            OnLoadBenefitsStaticData(response, callback);
        },
-        OnLoadTrainingStaticDataFail);
+        (Exception ex) =>
+        {
+            OnLoadTrainingStaticDataFail(ex);
+            if (errorCallback != null)
+            {
+                errorCallback(ex);
+            }
+        });
     }
 
     public void GetRunningTrainings(Action callback, Action<Exception> errorCallback = null)
