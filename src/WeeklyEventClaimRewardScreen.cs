@@ -203,6 +203,7 @@ public class WeeklyEventClaimRewardScreen : MonoBehaviour
                 {
                     SetJerseyLabels(YellowJerseyRank, YellowJerseyReward, YellowRewardIcon, yellowJerseyRank, yellowJerseyCurrencyReward, false);
                 }
+                else SetJerseyLabels(YellowJerseyRank, YellowJerseyReward, YellowRewardIcon, yellowJerseyRank, yellowJerseyCurrencyReward, true);
             }
 
             /*** NORMAL TOOURNAMENT: Previous rewards are Soft currency ***/
@@ -215,6 +216,7 @@ public class WeeklyEventClaimRewardScreen : MonoBehaviour
                 {
                     SetJerseyLabels(GreenJerseyRank, GreenJerseyReward, GreenRewardIcon, greenJerseyRank, greenJerseyCurrencyReward, false);
                 }
+                else SetJerseyLabels(GreenJerseyRank, GreenJerseyReward, GreenRewardIcon, greenJerseyRank, greenJerseyCurrencyReward, true);
             }
 
             /*** NORMAL TOOURNAMENT: Previous rewards are Soft currency ***/
@@ -227,6 +229,7 @@ public class WeeklyEventClaimRewardScreen : MonoBehaviour
                 {
                     SetJerseyLabels(PolkaJerseyRank, PolkaJerseyReward, PolkaRewardIcon, polkaJerseyRank, polkaJerseyCurrencyReward, false);
                 }
+                else SetJerseyLabels(PolkaJerseyRank, PolkaJerseyReward, PolkaRewardIcon, polkaJerseyRank, polkaJerseyCurrencyReward, true);
             }
 
             ClaimButtonText.transform.parent.GetComponent<Button>().interactable = true;
