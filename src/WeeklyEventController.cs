@@ -49,8 +49,8 @@ public class WeeklyEventController : MonoBehaviour {
         if (waiting) return;
         waiting = true;
         MultiplayerStateData multiplayerData = Singleton<GameDataManager>.Instance.MultiplayerStateData;
-        // When the player's event is outdated, nothing happens here and the waiting flag stays
-        // set.
+        // When the player's event is outdated, nothing happens here and the waiting flag is
+        // cleared.
         if (!multiplayerData.IsPlayerEventOutdated(TournamentType))
         {
             Singleton<SoundManager>.Instance.PlaySound("MENU_SELECT", false);
@@ -80,6 +80,8 @@ public class WeeklyEventController : MonoBehaviour {
                 if (openLVL2Delegate != null) openLVL2Delegate(TournamentType);
             }, null);
         }
+        else
+            waiting = false;
     }
 
     public void ClaimEventReward()
