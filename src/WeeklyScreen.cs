@@ -263,10 +263,10 @@ public class WeeklyScreen : AbstractScreen
                     currentTeamController.cardList[i].ShowBusy();
                     currentTeamController.isBusyMode = true;
                 }
-                else
+                else if( accepteds.Contains( cur[i].StaticData.LeagueLevel ) )
                 {
-                    // This branch clears the not-allowed state even for a rider just marked for
-                    // the wrong league. Only the busy branch keeps its mark.
+                    // This branch clears the not-allowed state only for a rider in an accepted
+                    // league.
                     currentTeamController.cardList[i].removeNotAllowedState();
                 }
             }
