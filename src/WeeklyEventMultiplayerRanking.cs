@@ -318,7 +318,7 @@ public class WeeklyEventMultiplayerRanking : MonoBehaviour
                 // int.Parse throws on a non-numeric "Jersey" property. A missing key gives -1.
                 jerseyId = profile.properties.ContainsKey("Jersey") ? int.Parse(profile.properties["Jersey"].ToString()) : -1;
             }
-            rankInfoList.Add(new RankInfo(i + 1, (int)rankings[i].rank.Value, rankings[i].profile.name, (int)rankings[i].value.Value, jerseyId, team, null));
+            rankInfoList.Add(new RankInfo(i + 1, (int)rankings[i].rank.Value, profile != null ? profile.name : null, (int)rankings[i].value.Value, jerseyId, team, null));
         }
 
         UpdateMaxRowValue();
@@ -358,7 +358,7 @@ public class WeeklyEventMultiplayerRanking : MonoBehaviour
                     jerseyId = profile.properties.ContainsKey("Jersey") ? int.Parse(profile.properties["Jersey"].ToString()) : -1;
                 }
                 // LastNumber grows with each Add, so appended rows are numbered one after another.
-                rankInfoList.Add(new RankInfo(LastNumber + 1, (int)rankings[i].rank.Value, rankings[i].profile.name, (int)rankings[i].value.Value, jerseyId, team, null));
+                rankInfoList.Add(new RankInfo(LastNumber + 1, (int)rankings[i].rank.Value, profile != null ? profile.name : null, (int)rankings[i].value.Value, jerseyId, team, null));
             }
             // Appending trims the oldest rows from the front to keep at most 90. Prepending,
             // below, trims from the back.
@@ -378,7 +378,7 @@ public class WeeklyEventMultiplayerRanking : MonoBehaviour
                     team = profile.properties.ContainsKey("Nationality") ? profile.properties["Nationality"].ToString() : null;
                     jerseyId = profile.properties.ContainsKey("Jersey") ? int.Parse(profile.properties["Jersey"].ToString()) : -1;
                 }
-                rankInfoList.Insert(0, new RankInfo(FirstNumber - 1, (int)rankings[i].rank.Value, rankings[i].profile.name, (int)rankings[i].value.Value, jerseyId, team, null));
+                rankInfoList.Insert(0, new RankInfo(FirstNumber - 1, (int)rankings[i].rank.Value, profile != null ? profile.name : null, (int)rankings[i].value.Value, jerseyId, team, null));
             }
             if (rankInfoList.Count > RANKINGS_ROWS_MAX) rankInfoList.RemoveRange(RANKINGS_ROWS_MAX, rankInfoList.Count - RANKINGS_ROWS_MAX);
         }
