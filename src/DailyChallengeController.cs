@@ -64,8 +64,7 @@ public class DailyChallengeController : MonoBehaviour
 
         var multiplayerData = GameDataManager.Instance.MultiplayerStateData;
 
-        // For an outdated challenge nothing happens, and waiting stays true, so later calls return
-        // early until the component is recreated.
+        // For an outdated challenge nothing happens, and waiting is cleared.
         if(!multiplayerData.IsDailyChallengeOutdated()) {
             SoundManager.Instance.PlaySound("MENU_SELECT");
             GameDataManager.Instance.CareerStateData.InitInside();
@@ -89,6 +88,8 @@ public class DailyChallengeController : MonoBehaviour
                     openLVL2Delegate();
                 }
             });
+        } else {
+            waiting = false;
         }
 
     }
