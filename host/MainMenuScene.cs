@@ -1379,8 +1379,7 @@ namespace Host
                 Set(flags, "teamController", controller);
                 Set(flags, "teamManagementScreen", team);
                 Set(controller, "flagSelectionScreenRectTransform", flags.transform);
-                // Three flags a row: every card gets a nationality of the (six-flag) sheet, as FlagSelectionScreen.updateCards
-                // refreshes every card, built or not.
+                // Three flags a row, two rows: one page holds the (six-flag) sheet.
                 Set(flags, "scroller", CardsScroller(flags.gameObject, "FlagCards", CardPrefab("FlagCard", "FlagCardView"), 2, 3, true));
                 OnClick(Child(flags.gameObject, "FlagBack"), controller, "ToTeamManagment", false);
                 Component jerseys = AddChild(tm, "JerseyShop", "JerseyShop");

@@ -73,6 +73,8 @@ public class FlagCardView : MonoBehaviour
 
 	public void Refresh(string playerSelectedNationality)
 	{
+		if (this.nationality == null)
+			return;
 		this.UpdateState(playerSelectedNationality);
 	}
 
