@@ -146,6 +146,8 @@ namespace Tests
                 Assert.Equal("tapped UpgradeButton", p.Do("tap UpgradeButton"));
                 Assert.True(p.UntilActive("BikePartUpgradeModal"), p.Trouble());
                 Assert.Equal("Level2", Text("BikePartUpgradeModal/NextLevel"));
+                // A stat the frame does not raise shows its current value in the upgraded column too.
+                Assert.Equal(Text("BikePartUpgradeModal/cardio/value"), Text("BikePartUpgradeModal/cardio/value#2"));
 
                 // Buying takes the hard currency on the server and raises the part's level on screen.
                 Assert.Equal("tapped BikePartUpgradeModal/confirmButton", p.Do("tap BikePartUpgradeModal/confirmButton"));

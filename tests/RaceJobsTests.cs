@@ -181,7 +181,7 @@ namespace Tests
                 EtapeStaticData stage = GameplayController.Instance.Map.EtapeData.StaticData;
                 Assert.Equal(EtapeSubType.NORMAL_FLAT, stage.SubType);
                 Assert.InRange(stage.DistanceKM, 2f, 5f);
-                Assert.True(RaceEventStage(p) >= 1, "an opponent expected in the list");
+                Assert.Equal(3, RaceEventStage(p)); // the challenge's opponent count
 
                 // Back on the challenge: the rank from the server's leaderboard, one race counted, the first reward claimed.
                 Assert.True(p.UntilActive("DailyChallengeScreen", 20f), p.Trouble());

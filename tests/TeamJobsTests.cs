@@ -88,6 +88,12 @@ namespace Tests
 
                 Assert.Equal("tapped StartButton", p.Do("tap StartButton"));
                 Assert.True(p.Until(() => Play.Component("StagesScreen") != null && !Play.IsActive("ShowTeamScreen")), p.Trouble());
+
+                // Back on the team screen: the same five cards, not five more.
+                Assert.StartsWith("called", p.Do("call FENVALINScreenManager.PrevScreen"));
+                Assert.True(p.UntilActive("ShowTeamScreen/StartButton"), p.Trouble());
+                p.Wait(1f);
+                Assert.Equal(5, Names("ShowTeamScreen/Cards/CyclistCard(Clone)").Count);
             }
         }
 
