@@ -9,7 +9,7 @@ using UnityEngine;
 
 public static class EgReader {
 
-	public static BasicNetworkContainer LoadNeuralNetwork(string textContents, bool forBegining, bool forPeloton) {
+	public static BasicNetworkContainer LoadNeuralNetwork(string textContents, bool forPeloton, bool forBegining) {
 
 		var morty = new StringReader (textContents);
 		if (morty == null)
