@@ -407,7 +407,7 @@ public static class Helpers
     /// </summary>
     public static JerseyType GetWearingJersey(CyclistData cyclistData, EtapeSubType etapeSubType)
     {
-        var mouvementnull = etapeSubType == EtapeSubType.NORMAL_MOUNTAIN;
+        var isNormalMountainStage = etapeSubType == EtapeSubType.NORMAL_MOUNTAIN;
 
         if (cyclistData.IsTimeRankingJerseyWearer)
         {
@@ -417,7 +417,7 @@ public static class Helpers
         {
             // On a NORMAL_MOUNTAIN stage, a rider who holds both the sprint and mountain jerseys
             // is shown in the mountain one.
-            if (mouvementnull && cyclistData.IsMountainRankingJerseyWearer)
+            if (isNormalMountainStage && cyclistData.IsMountainRankingJerseyWearer)
             {
                 return JerseyType.MOUNTAIN_RANKING_JERSEY;
             }

@@ -96,7 +96,7 @@ public class NotEnoughStaminaModalController : AbstractModalController {
 			else
 			{
 				Close();
-				OpenNotEnoughGashModal();
+				OpenNotEnoughCashModal();
 			}
 			break;
 		case EnergyModalType.STAMINA:
@@ -108,7 +108,7 @@ public class NotEnoughStaminaModalController : AbstractModalController {
 			else
 			{
 				Close();
-				OpenNotEnoughGashModal();
+				OpenNotEnoughCashModal();
 			}
 			break;
 		}
@@ -118,7 +118,7 @@ public class NotEnoughStaminaModalController : AbstractModalController {
 			confirmCallback();
 	}
 
-	void OpenNotEnoughGashModal()
+	void OpenNotEnoughCashModal()
 	{
 		Close();
 		NotEnoughCashModal.SetModalType(NotEnoughCashModalController.CashModalType.CASH);

@@ -50,8 +50,8 @@ public class StageButtonController : MonoBehaviour
 				CompetitionStateData selectedCompetition2 = Singleton<GameDataManager>.Instance.CareerStateData.GetSelectedCareerStep().GetSelectedPage().GetSelectedCompetition();
 				// A swap is offered only on the rest day just before the current stage, for
 				// example rest day 9 while stage 10 is current, with replacements left.
-				bool flag = RestDayEtapeNumber == selectedCompetition2.CurrentEtapeNumber - 1 && selectedCompetition2.CanReplaceCyclists() && selectedCompetition2.ReplacementsLeft > 0;
-				SetBackType((!flag) ? 3 : 2, 4);
+				bool canReplaceRiders = RestDayEtapeNumber == selectedCompetition2.CurrentEtapeNumber - 1 && selectedCompetition2.CanReplaceCyclists() && selectedCompetition2.ReplacementsLeft > 0;
+				SetBackType((!canReplaceRiders) ? 3 : 2, 4);
 			}
 		}
 	}
