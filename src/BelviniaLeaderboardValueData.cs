@@ -60,16 +60,16 @@ public class BelviniaLeaderboardValueData
         // Splits on either "\r\n" or "\n", so text written on any platform reads back. Every line ends
         // with a newline, so the split leaves a trailing empty string at index 14 that is never
         // read.
-        string[] strArrays = value.Split(new string[] { "\r\n", "\n" }, StringSplitOptions.None);
+        string[] lines = value.Split(new string[] { "\r\n", "\n" }, StringSplitOptions.None);
         // Fewer than 14 fields throws IndexOutOfRangeException, and a non-numeric field throws
         // FormatException; nothing here catches either.
-        int num = int.Parse(strArrays[0]);
-        float single = Helpers.StringToFloat(strArrays[1]);
-        int num1 = int.Parse(strArrays[2]);
-        int num2 = int.Parse(strArrays[3]);
-        int[] numArray = new int[] { int.Parse(strArrays[4]), int.Parse(strArrays[5]), int.Parse(strArrays[6]), int.Parse(strArrays[7]), int.Parse(strArrays[8]) };
-        int[] numArray1 = new int[] { int.Parse(strArrays[9]), int.Parse(strArrays[10]), int.Parse(strArrays[11]), int.Parse(strArrays[12]), int.Parse(strArrays[13]) };
-        return new BelviniaLeaderboardValueData(num, single, num1, num2, numArray, numArray1);
+        int score = int.Parse(lines[0]);
+        float teamValue = Helpers.StringToFloat(lines[1]);
+        int jerseyId = int.Parse(lines[2]);
+        int nationalityId = int.Parse(lines[3]);
+        int[] teamCyclistsIds = new int[] { int.Parse(lines[4]), int.Parse(lines[5]), int.Parse(lines[6]), int.Parse(lines[7]), int.Parse(lines[8]) };
+        int[] bikeLevels = new int[] { int.Parse(lines[9]), int.Parse(lines[10]), int.Parse(lines[11]), int.Parse(lines[12]), int.Parse(lines[13]) };
+        return new BelviniaLeaderboardValueData(score, teamValue, jerseyId, nationalityId, teamCyclistsIds, bikeLevels);
     }
 
     /// <summary>
