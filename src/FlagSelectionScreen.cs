@@ -45,20 +45,20 @@ public class FlagSelectionScreen : MonoBehaviour
 			this.firstEntry = false;
 			this.Build();
 			this.cardList = new List<FlagCardView>();
-			// The scroller's card list holds 2 rows laid out row by row; with 10 cards, num is 5
-			// and cardList gets the order 0,5,1,6,2,7,... so each column's top and bottom card sit
-			// next to each other. An odd count leaves the last card out.
-			int num = this.scroller.cardPrefabList.Count / 2;
-			int num2 = 0;
-			for (int i = 0; i < num; i++)
+			// The scroller's card list holds 2 rows laid out row by row; with 10 cards,
+			// cyclePerLines is 5 and cardList gets the order 0,5,1,6,2,7,... so each column's top
+			// and bottom card sit next to each other. An odd count leaves the last card out.
+			int cyclePerLines = this.scroller.cardPrefabList.Count / 2;
+			int column = 0;
+			for (int i = 0; i < cyclePerLines; i++)
 			{
 				for (int j = 0; j < 2; j++)
 				{
-					int index = num2 + num * j;
-					FlagCardView component = this.scroller.cardPrefabList[index].GetComponent<FlagCardView>();
-					this.cardList.Add(component);
+					int cardIdx = column + cyclePerLines * j;
+					FlagCardView card = this.scroller.cardPrefabList[cardIdx].GetComponent<FlagCardView>();
+					this.cardList.Add(card);
 				}
-				num2++;
+				column++;
 			}
 			this.currentPage = 0;
 			this.updateCardPage();
@@ -83,7 +83,7 @@ public class FlagSelectionScreen : MonoBehaviour
 		}
 		// Each page shows two rows of cardsOnScreenHorizontal cards; 45 nationalities at 4 per row
 		// give ceil(45/8) = 6 pages.
-		this.totalPages = (int)Mathf.Ceil((float)this.nationalityData.Count / (float)(this.scroller.cardsOnScreenHorizontal * 2));
+		this.totalPages = (int)Mathf.Ceil((float)this.nationalityData.Count / (this.scroller.cardsOnScreenHorizontal * 2));
 		foreach (var card in this.cardList)
 		{
 			card.forceHide();
@@ -96,7 +96,7 @@ public class FlagSelectionScreen : MonoBehaviour
 		{
 			this.scroller.DisableControllers();
 		}
-		int num = this.scroller.cardsOnScreenHorizontal * 2;
+		int maxCardInPage = this.scroller.cardsOnScreenHorizontal * 2;
 		// A non-zero side scroll means a next/previous press moved the page; zero means a fresh
 		// show or a reset, which goes back to page 0.
 		if (this.scroller.currentSideScroll != 0)
@@ -114,21 +114,21 @@ public class FlagSelectionScreen : MonoBehaviour
 				this.currentPage = 0;
 			}
 			// First data index of the page, e.g. page 2 with 8 cards per page starts at 16.
-			int num2 = this.currentPage * num;
+			int cardData = this.currentPage * maxCardInPage;
 			if (this.scroller.currentSideScroll > 0)
 			{
 				for (int i = 0; i < this.cardList.Count; i++)
 				{
-					this.buildCard(i, num2);
-					num2++;
+					this.buildCard(i, cardData);
+					cardData++;
 				}
 			}
 			else
 			{
 				for (int j = 0; j < this.cardList.Count; j++)
 				{
-					bool flag = this.buildCard(j, num2);
-					num2++;
+					bool hasData = this.buildCard(j, cardData);
+					cardData++;
 				}
 			}
 		}
@@ -136,15 +136,15 @@ public class FlagSelectionScreen : MonoBehaviour
 		{
 			this.currentPage = 0;
 			this.scroller.resetPositions();
-			int num3 = 0;
+			int pos = 0;
 			for (int k = 0; k < this.cardList.Count; k++)
 			{
-				num3 = k - num;
-				if (num3 < 0)
+				pos = k - maxCardInPage;
+				if (pos < 0)
 				{
-					num3 = (int)(Mathf.Ceil((float)this.nationalityData.Count / (float)this.totalPages) * this.totalPages) + num3;
+					pos = (int)(Mathf.Ceil((float)this.nationalityData.Count / this.totalPages) * this.totalPages) + pos;
 				}
-				// The reset path always fills cards from data index 0; num3 is worked out but not
+				// The reset path always fills cards from data index 0; pos is worked out but not
 				// used to pick the data.
 				this.buildCard(k, k);
 			}
@@ -162,18 +162,18 @@ public class FlagSelectionScreen : MonoBehaviour
 
 	private void VerifyEmptyPage()
 	{
-		int num = 0;
+		int shownCards = 0;
 		// Only cards whose x lies between a quarter card left of zero and 3.5 card widths count as
 		// on screen.
-		float num2 = this.cardList[0].CardRect.rect.width * 3.5f;
-		float num3 = -this.cardList[0].CardRect.rect.width / 4f;
+		float boundX = this.cardList[0].CardRect.rect.width * 3.5f;
+		float boundMinusX = -this.cardList[0].CardRect.rect.width / 4f;
 		foreach (var card in this.cardList)
 		{
-			if ((double)card.CardRect.anchoredPosition.x < (double)num2 && (double)card.CardRect.anchoredPosition.x > (double)num3)
+			if (card.CardRect.anchoredPosition.x < boundX && card.CardRect.anchoredPosition.x > boundMinusX)
 			{
 				if (card.Nationality != null && card.Shown)
 				{
-					num++;
+					shownCards++;
 					card.forceShow();
 				}
 				else
@@ -188,7 +188,7 @@ public class FlagSelectionScreen : MonoBehaviour
 		}
 		// If no visible card holds a flag, the strip is moved back to its start positions so the
 		// page is not blank.
-		if (num <= 0)
+		if (shownCards <= 0)
 		{
 			this.scroller.resetPositions();
 		}
