@@ -75,35 +75,35 @@ public class CardsScroller : MonoBehaviour, IBeginDragHandler, IEventSystemHandl
         this.test = UnityEngine.Random.Range(1f, 100f);
         // Positions are scaled to a virtual height of 1536; on a 768-pixel-high screen aspect is
         // 2, so world x steps are half the virtual spacing.
-        this.aspect = (float)this.VIRTUAL_HEIGHT / (float)Screen.height;
-        this.VIRTUAL_WIDTH = (int)((float)Screen.width * this.aspect);
+        this.aspect = (float)this.VIRTUAL_HEIGHT / Screen.height;
+        this.VIRTUAL_WIDTH = (int)(Screen.width * this.aspect);
         // Card size is the parent area split by how many cards fit on screen; width adds the
         // spacing and height takes it off.
-        this.cardWidth = this.parentRectTransform.rect.width / (float)this.cardsOnScreenHorizontal + this.spacing.x;
-        this.cardHeight = this.parentRectTransform.rect.height / (float)this.cardsOnScreenVertical - this.spacing.y;
+        this.cardWidth = this.parentRectTransform.rect.width / this.cardsOnScreenHorizontal + this.spacing.x;
+        this.cardHeight = this.parentRectTransform.rect.height / this.cardsOnScreenVertical - this.spacing.y;
         this.cardPrefabList = new List<GameObject>();
         for (int i = 0; i < this.rows; i++)
         {
-            List<RectTransform> list = new List<RectTransform>();
+            List<RectTransform> lane = new List<RectTransform>();
             for (int j = 0; j < this.cols; j++)
             {
-                GameObject gameObject = UnityEngine.Object.Instantiate(this.cardPrefab, Vector2.zero, Quaternion.identity) as GameObject;
-                this.cardPrefabList.Add(gameObject);
-                gameObject.transform.SetParent(this.parentPanel.transform, false);
-                RectTransform component = gameObject.GetComponentInChildren<RectTransform>();
-                component.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, this.cardWidth);
-                component.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, this.cardHeight);
-                Vector2 position = gameObject.transform.position;
+                GameObject go = UnityEngine.Object.Instantiate(this.cardPrefab, Vector2.zero, Quaternion.identity) as GameObject;
+                this.cardPrefabList.Add(go);
+                go.transform.SetParent(this.parentPanel.transform, false);
+                RectTransform rect = go.GetComponentInChildren<RectTransform>();
+                rect.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, this.cardWidth);
+                rect.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, this.cardHeight);
+                Vector2 position = go.transform.position;
                 // Cards in a lane are spaced one card width plus spacing apart in virtual units,
                 // divided by aspect to get screen units.
-                position.x = (this.cardWidth + this.spacing.x) * (float)j / this.aspect;
-                gameObject.transform.position = position;
-                Vector2 localPosition = gameObject.transform.localPosition;
-                localPosition.y = this.parentRectTransform.rect.height - (this.cardHeight * 1.5f + this.spacing.y) - (this.cardHeight * (float)i + this.plusPosition.y);
-                gameObject.transform.localPosition = localPosition;
-                list.Add(component);
+                position.x = (this.cardWidth + this.spacing.x) * j / this.aspect;
+                go.transform.position = position;
+                Vector2 localPosition = go.transform.localPosition;
+                localPosition.y = this.parentRectTransform.rect.height - (this.cardHeight * 1.5f + this.spacing.y) - (this.cardHeight * i + this.plusPosition.y);
+                go.transform.localPosition = localPosition;
+                lane.Add(rect);
             }
-            this.lanes.Add(list);
+            this.lanes.Add(lane);
         }
         if (this.nextButton != null)
         {
@@ -149,25 +149,25 @@ public class CardsScroller : MonoBehaviour, IBeginDragHandler, IEventSystemHandl
 
     public void centerCards()
     {
-        Vector2 vector = new Vector2();
+        Vector2 pos = new Vector2();
         // Centering is measured from the second card when more than two fit on screen, otherwise
         // from the first.
-        int num = (this.cardsOnScreenHorizontal > 2) ? 1 : 0;
-        float num2 = 0f;
-        if (this.lanes != null && this.lanes.Count > 0 && this.lanes[0] != null && this.lanes[0].Count > num)
+        int cardIndex = (this.cardsOnScreenHorizontal > 2) ? 1 : 0;
+        float offset = 0f;
+        if (this.lanes != null && this.lanes.Count > 0 && this.lanes[0] != null && this.lanes[0].Count > cardIndex)
         {
             // Stays zero when the first lane has too few cards, so centerCards then moves nothing.
-            num2 = this.lanes[0][num].position.x - this.parentPanel.transform.position.x + (this.cardWidth + this.spacing.x) * 1f / this.aspect / 2f;
+            offset = this.lanes[0][cardIndex].position.x - this.parentPanel.transform.position.x + (this.cardWidth + this.spacing.x) / this.aspect / 2f;
         }
-        vector.x = num2;
+        pos.x = offset;
         for (int i = 0; i < this.lanes.Count; i++)
         {
-            List<RectTransform> list = this.lanes[i];
-            for (int j = 0; j < list.Count; j++)
+            List<RectTransform> lane = this.lanes[i];
+            for (int j = 0; j < lane.Count; j++)
             {
-                Vector2 position = list[j].position;
-                position.x -= vector.x;
-                list[j].position = position;
+                Vector2 position = lane[j].position;
+                position.x -= pos.x;
+                lane[j].position = position;
             }
         }
     }
@@ -176,12 +176,12 @@ public class CardsScroller : MonoBehaviour, IBeginDragHandler, IEventSystemHandl
     {
         for (int i = 0; i < this.lanes.Count; i++)
         {
-            List<RectTransform> list = this.lanes[i];
-            for (int j = 0; j < list.Count; j++)
+            List<RectTransform> lane = this.lanes[i];
+            for (int j = 0; j < lane.Count; j++)
             {
-                Vector2 position = list[j].position;
+                Vector2 position = lane[j].position;
                 position += this.velocity;
-                list[j].position = position;
+                lane[j].position = position;
             }
         }
         // Free scrolling only: with snap on, velocity is not damped and cards are not recycled
@@ -212,9 +212,9 @@ public class CardsScroller : MonoBehaviour, IBeginDragHandler, IEventSystemHandl
         this.snapping = true;
         // Previous (front) moves by -1 and next by +1; currentSideScroll keeps this for the
         // callback to read.
-        int num = (!front) ? 1 : -1;
-        this.currentSideScroll = num;
-        this.page += num;
+        int side = (!front) ? 1 : -1;
+        this.currentSideScroll = side;
+        this.page += side;
         // page counts only 0 to 2 and wraps; the actual data page is tracked by the callback's
         // owner.
         if (this.page >= 3)
@@ -250,8 +250,8 @@ public class CardsScroller : MonoBehaviour, IBeginDragHandler, IEventSystemHandl
                 componentInChildren.pivot = pivot;
                 componentInChildren.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, this.cardWidth);
                 componentInChildren.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, this.cardHeight);
-                position.x = (this.cardWidth + this.spacing.x) * (float)j / this.aspect;
-                localPosition.y = -componentInChildren.rect.height * (float)i;
+                position.x = (this.cardWidth + this.spacing.x) * j / this.aspect;
+                localPosition.y = -componentInChildren.rect.height * i;
                 this.lanes[i][j].transform.position = position;
                 localPosition.x = this.lanes[i][j].transform.localPosition.x;
                 this.lanes[i][j].transform.localPosition = localPosition;
@@ -275,14 +275,14 @@ public class CardsScroller : MonoBehaviour, IBeginDragHandler, IEventSystemHandl
         {
             for (int i = 0; i < this.lanes.Count; i++)
             {
-                List<RectTransform> list = this.lanes[i];
+                List<RectTransform> lane = this.lanes[i];
                 if (this.velocity.x > 0f)
                 {
                     // Moving right, the lane is walked from its last card; the inner direction
                     // checks repeat the outer one, so only one branch of them ever runs.
-                    for (int j = list.Count - 1; j >= 0; j--)
+                    for (int j = lane.Count - 1; j >= 0; j--)
                     {
-                        Vector2 position = list[j].position;
+                        Vector2 position = lane[j].position;
                         if (this.velocity.x > 0f)
                         {
                             // A card more than two panel widths to the right is moved to the left
@@ -290,35 +290,35 @@ public class CardsScroller : MonoBehaviour, IBeginDragHandler, IEventSystemHandl
                             // to the right end.
                             if (position.x > this.parentPanel.rect.width * 2f)
                             {
-                                this.toBack(list[j], i);
+                                this.toBack(lane[j], i);
                             }
                         }
                         else if (this.velocity.x < 0f)
                         {
                             if (position.x < -this.parentPanel.rect.width / 2f)
                             {
-                                this.toFront(list[j], i);
+                                this.toFront(lane[j], i);
                             }
                         }
                     }
                 }
                 else
                 {
-                    for (int k = 0; k < list.Count; k++)
+                    for (int k = 0; k < lane.Count; k++)
                     {
-                        Vector2 position2 = list[k].position;
+                        Vector2 position2 = lane[k].position;
                         if (this.velocity.x > 0f)
                         {
                             if (position2.x > this.parentPanel.rect.width * 2f)
                             {
-                                this.toBack(list[k], i);
+                                this.toBack(lane[k], i);
                             }
                         }
                         else if (this.velocity.x < 0f)
                         {
                             if (position2.x < -this.parentPanel.rect.width / 2f)
                             {
-                                this.toFront(list[k], i);
+                                this.toFront(lane[k], i);
                             }
                         }
                     }
@@ -329,12 +329,12 @@ public class CardsScroller : MonoBehaviour, IBeginDragHandler, IEventSystemHandl
         {
             for (int l = 0; l < this.lanes.Count; l++)
             {
-                List<RectTransform> list2 = this.lanes[l];
+                List<RectTransform> lane = this.lanes[l];
                 if (this.velocity.y > 0f)
                 {
-                    for (int m = list2.Count - 1; m >= 0; m--)
+                    for (int m = lane.Count - 1; m >= 0; m--)
                     {
-                        Vector2 position3 = list2[m].position;
+                        Vector2 position3 = lane[m].position;
                         if (this.velocity.y > 0f)
                         {
                             if (position3.y > this.parentPanel.rect.height * 2f)
@@ -350,9 +350,9 @@ public class CardsScroller : MonoBehaviour, IBeginDragHandler, IEventSystemHandl
                 }
                 else
                 {
-                    for (int n = 0; n < list2.Count; n++)
+                    for (int n = 0; n < lane.Count; n++)
                     {
-                        Vector2 position4 = list2[n].position;
+                        Vector2 position4 = lane[n].position;
                         if (this.velocity.y > 0f)
                         {
                             if (position4.y > this.parentPanel.rect.height * 2f)
@@ -398,30 +398,30 @@ public class CardsScroller : MonoBehaviour, IBeginDragHandler, IEventSystemHandl
     {
         // Starts from a very large value so the first card always replaces it; an empty lane
         // returns 1E+08.
-        float num = 1E+08f;
-        List<RectTransform> list = this.lanes[laneID];
-        for (int i = 0; i < list.Count; i++)
+        float min = 1E+08f;
+        List<RectTransform> lane = this.lanes[laneID];
+        for (int i = 0; i < lane.Count; i++)
         {
-            if (list[i].position.x < num)
+            if (lane[i].position.x < min)
             {
-                num = list[i].position.x;
+                min = lane[i].position.x;
             }
         }
-        return num;
+        return min;
     }
 
     private float getMaxCardPositionHorizontal(int laneID)
     {
-        float num = -1E+08f;
-        List<RectTransform> list = this.lanes[laneID];
-        for (int i = 0; i < list.Count; i++)
+        float max = -1E+08f;
+        List<RectTransform> lane = this.lanes[laneID];
+        for (int i = 0; i < lane.Count; i++)
         {
-            if (list[i].position.x > num)
+            if (lane[i].position.x > max)
             {
-                num = list[i].position.x;
+                max = lane[i].position.x;
             }
         }
-        return num;
+        return max;
     }
 
     public void toBack(RectTransform rect, int laneID)
@@ -444,13 +444,13 @@ public class CardsScroller : MonoBehaviour, IBeginDragHandler, IEventSystemHandl
 
     public void toBottom(int laneID)
     {
-        float num = 1E+08f;
+        float min = 1E+08f;
         for (int i = 0; i < this.lanes.Count; i++)
         {
             // Each lane's height is taken from its middle card, e.g. index 5 of 10.
-            if (this.lanes[i][(int)Mathf.Floor((float)this.lanes[i].Count / 2f)].position.y < num)
+            if (this.lanes[i][(int)Mathf.Floor(this.lanes[i].Count / 2f)].position.y < min)
             {
-                num = this.lanes[i][(int)Mathf.Floor((float)this.lanes[i].Count / 2f)].position.y - this.spacing.y;
+                min = this.lanes[i][(int)Mathf.Floor(this.lanes[i].Count / 2f)].position.y - this.spacing.y;
             }
         }
         // Recycling a row moves every card in it, keeping the lane level; cardList ends up
@@ -459,26 +459,26 @@ public class CardsScroller : MonoBehaviour, IBeginDragHandler, IEventSystemHandl
         for (int j = 0; j < this.cardList.Count; j++)
         {
             Vector2 position = this.cardList[j].position;
-            position.y = num - this.cardHeight;
+            position.y = min - this.cardHeight;
             this.cardList[j].position = position;
         }
     }
 
     public void toTop(int laneID)
     {
-        float num = -1E+08f;
+        float max = -1E+08f;
         for (int i = 0; i < this.lanes.Count; i++)
         {
-            if (this.lanes[i][(int)Mathf.Floor((float)this.lanes[i].Count / 2f)].position.y > num)
+            if (this.lanes[i][(int)Mathf.Floor(this.lanes[i].Count / 2f)].position.y > max)
             {
-                num = this.lanes[i][(int)Mathf.Floor((float)this.lanes[i].Count / 2f)].position.y + this.spacing.y;
+                max = this.lanes[i][(int)Mathf.Floor(this.lanes[i].Count / 2f)].position.y + this.spacing.y;
             }
         }
         this.cardList = this.lanes[laneID];
         for (int j = 0; j < this.cardList.Count; j++)
         {
             Vector2 position = this.cardList[j].position;
-            position.y = num + this.cardHeight;
+            position.y = max + this.cardHeight;
             this.cardList[j].position = position;
         }
     }
