@@ -108,10 +108,10 @@ public class ChangeCardsModalController : AbstractModalController
         size.x = 0;
         averageFill.DOSizeDelta(size, 0.15f);
         size = averageFill.sizeDelta;
-        size.x = averageBackground.rect.width * ((float)newAverage / 100.0f);
+        size.x = averageBackground.rect.width * (newAverage / 100.0f);
         averageFill.anchorMin = new Vector2(0, 0);
         // The bar's right anchor is the average as a fraction of 100, so 82 fills 82 percent of
         // the width.
-        averageFill.anchorMax = new Vector2((float)newAverage / 100.0f, 1);
+        averageFill.anchorMax = new Vector2(newAverage / 100.0f, 1);
     }
 }

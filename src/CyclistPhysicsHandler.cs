@@ -559,7 +559,7 @@ public class CyclistPhysicsHandler
         }
         else if (GameplayController.Instance.IsTimeTrial)
         {
-            Position = new Vector2((int)7, 0);
+            Position = new Vector2(7, 0);
             SetRoadLane(4);
         }
         else if (forceBeingFirst)

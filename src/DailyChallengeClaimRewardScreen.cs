@@ -55,7 +55,7 @@ public class DailyChallengeClaimRewardScreen : MonoBehaviour
         FromStartScreen = false;
 
         ClaimButtonText.text = LocalizationManager.Instance.GetLocalizedString("ID_LOADING");
-        ((Button)ClaimButtonText.transform.parent.GetComponent<Button>()).interactable = false;
+        ClaimButtonText.transform.parent.GetComponent<Button>().interactable = false;
     }
 
     #endregion
@@ -128,7 +128,7 @@ public class DailyChallengeClaimRewardScreen : MonoBehaviour
                 myRankReward = multiplayerData.CurrentDailyChallengeData.GetMyCurrencyReward("C_HARD");
                 SetJerseyLabels(Rank, Reward, Icon, myRank, myRankReward, false);
             }
-            ((Button)ClaimButtonText.transform.parent.GetComponent<Button>()).interactable = true;
+            ClaimButtonText.transform.parent.GetComponent<Button>().interactable = true;
 
             // claim-button
             ClaimButtonText.text = LocalizationManager.Instance.GetLocalizedString(myRankReward > 0 ? "ID_CLAIM" : "ID_LOGIN_OK_BTN");

@@ -531,7 +531,7 @@ public class ReplacementController : UnityEngine.MonoBehaviour {
             {
                 for (int i = 0; i < cardList.Count; i++)
                 {
-                    bool n = buildCard(i, (int)rightPage);
+                    bool n = buildCard(i, rightPage);
                     rightPage++;
                 }
             }

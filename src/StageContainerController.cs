@@ -251,7 +251,7 @@ public class StageContainerController : MonoBehaviour {
                 // Equal anchors at (t, 0) with a zero offset put the pin at fraction t of the
                 // container's width, on its bottom edge.
                 GameObject pinObj = Instantiate(topologyPin, new Vector3(), Quaternion.identity) as GameObject;
-                var pin = pinObj.GetComponent<TopologyPinController>() as TopologyPinController;
+                var pin = pinObj.GetComponent<TopologyPinController>();
                 pin.setIcon(gate.Type, competitionType);
                 pinObj.transform.SetParent(pinsContainer.transform, false);
                 RectTransform rectTransform = pinObj.GetComponent<RectTransform>();

@@ -653,7 +653,7 @@ public class TeamController : MonoBehaviour {
 		Vector2 targetSize = averageFill.sizeDelta;
 		// Overall values are treated as a 0–100 scale. An average of 75 on a 400-wide background
 		// gives a fill 300 wide.
-		targetSize.x = averageBackground.rect.width * ((float)average / 100);
+		targetSize.x = averageBackground.rect.width * (average / 100);
 		averageFill.DOSizeDelta(targetSize, 1.0f).SetDelay(0.5f);
 		averageCanvasGroup.alpha = 0;
 		averageCanvasGroup.DOFade(1, 1).SetDelay(0.5f);
