@@ -842,7 +842,7 @@ public class CompetitionStateData
         {
 
             // 10000 is used here as the full energy value.
-            if (PlayerTeam.Cyclists[i].Energy < 10000f)
+            if (PlayerTeam.Cyclists[i].Energy < Globals.CYCLIST_MAX_ENERGY)
 
             {
 

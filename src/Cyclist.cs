@@ -337,18 +337,18 @@ public abstract class Cyclist : MonoBehaviour
 		float flat = b != null ? b.FlatEffect : GameDataManager.Instance.BikeStaticData.BasicBikeFlatEffect;
 		// Effects are scaled as percentages; for example a flat effect of 50 gives 0.5 × 6.3 =
 		// 3.15.
-		BikeFlatEffectInfluenceCache = ((flat/100)*6.3f);
+		BikeFlatEffectInfluenceCache = ((flat/100)*Globals.MAX_BIKE_FLAT_INFLUENCE);
 		
 		float mountain = b != null ? b.MountainEffect : GameDataManager.Instance.BikeStaticData.BasicBikeMountainEffect;
-		BikeMountainEffectInfluenceCache = ((mountain/100)*7.875f);
+		BikeMountainEffectInfluenceCache = ((mountain/100)*Globals.MAX_BIKE_MOUNTAIN_INFLUENCE);
 		
 		float finishing = b != null ? b.FinishingEffect : GameDataManager.Instance.BikeStaticData.BasicBikeFinishingEffect;
-		BikeFinishingEffectInfluenceCache = ((finishing/100)*9.45f);
+		BikeFinishingEffectInfluenceCache = ((finishing/100)*Globals.MAX_BIKE_FINISHING_INFLUENCE);
 		
 		float aero = b != null ? b.AerodynamicsEffect : GameDataManager.Instance.BikeStaticData.BasicBikeAerodynamicsEffect;
 		// Weight runs from 6.75 at zero aerodynamics to 10.5 at the maximum; half the maximum
 		// gives 8.625.
-		BikeWeight = 6.75f + (3.75f *  (aero/GameDataManager.Instance.BikeStaticData.MaximumAerodynamicsEffect));
+		BikeWeight = Globals.MIN_BIKE_WEIGHT + (3.75f *  (aero/GameDataManager.Instance.BikeStaticData.MaximumAerodynamicsEffect));
 	}
 
 	/// <summary>

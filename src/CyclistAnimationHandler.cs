@@ -567,7 +567,7 @@ public class CyclistAnimationHandler
 		// Effort is the applied force over 800, so 400 gives 0.5 (yellow: r=1, g=1) and 800 gives
 		// 1.0 (red: r=2 clamps to 1, g=0). Green falls as 1/effort - 1 above half, so 600 gives
 		// effort 0.75 and g of about 0.33. Zero force gives pure green.
-		float effort = cyclist.ForceCurrentlyBeingApplied / 800f;
+		float effort = cyclist.ForceCurrentlyBeingApplied / Globals.CYCLIST_MAX_FORCE;
 		float r = effort * 2f;
 		float g = (effort < 0.5f) ? 1f : 1f / effort - 1f;
 

@@ -48,11 +48,11 @@ public class CyclistConditionHandler
     if (data != null)
     {
       // Tutorial riders start full; otherwise the saved energy is carried into the stage.
-      VirtualEnergy = GameplayController.Instance.IsTutorial ? 10000f : data.Energy;
+      VirtualEnergy = GameplayController.Instance.IsTutorial ? Globals.CYCLIST_MAX_ENERGY : data.Energy;
       if (GameplayController.Instance.IsMultiplayer && Singleton<GameDataManager>.Instance.MultiplayerStateData.IsPlayingDailyChallenge)
       {
         // Daily challenge ignores saved energy and starts each rider between 1200 and 3500.
-        VirtualEnergy = 10000f * UnityEngine.Random.Range(0.12f, 0.35f);
+        VirtualEnergy = Globals.CYCLIST_MAX_ENERGY * UnityEngine.Random.Range(0.12f, 0.35f);
       }
 
       Heartbeat = 60f;
@@ -140,7 +140,7 @@ public class CyclistConditionHandler
       consumedEnergy /= 2f;
 
     // Energy stays clamped to 0..10000.
-    VirtualEnergy = Mathf.Max(0f, Mathf.Min(10000f, VirtualEnergy - consumedEnergy));
+    VirtualEnergy = Mathf.Max(0f, Mathf.Min(Globals.CYCLIST_MAX_ENERGY, VirtualEnergy - consumedEnergy));
 
     // Smoothed value that moves about five times delta toward this frame's consumption, so display
     // does not jitter.
@@ -188,7 +188,7 @@ public class CyclistConditionHandler
     for (int i = 0; i < teamData.Cyclists.Count; ++i)
     {
       // One point per started 1000 missing; energy 7300 needs ceil(2.7) = 3.
-      ret.Add(Mathf.CeilToInt((10000f - teamData.Cyclists[i].Energy) / 1000f));
+      ret.Add(Mathf.CeilToInt((Globals.CYCLIST_MAX_ENERGY - teamData.Cyclists[i].Energy) / Globals.CYCLIST_ENERGY_FOR_ONE_ENERGY_POINT));
     }
     int sumOfEnergyPointsNeeded = ret.Sum();
     int energyPointsAvailable = competition.EnergyPointsAvailable;
@@ -224,13 +224,13 @@ public class CyclistConditionHandler
   {
     // The rider the team AI would pick for the stage objective comes first while not full.
     CyclistData candidate = AIManager.SelectStrategyExecutor(AIManager.SelectObjectiveForTeam(teamData, etapeData), teamData.Cyclists);
-    if (candidate.Energy < 10000f)
+    if (candidate.Energy < Globals.CYCLIST_MAX_ENERGY)
     { // 10 bars of energy
       return candidate;
     }
     else
     {
-      List<CyclistData> cyclistsWithoutFullEnergy = teamData.Cyclists.FindAll(c => { return c.Energy < 10000f; }).ToList();
+      List<CyclistData> cyclistsWithoutFullEnergy = teamData.Cyclists.FindAll(c => { return c.Energy < Globals.CYCLIST_MAX_ENERGY; }).ToList();
 
       if (cyclistsWithoutFullEnergy != null && cyclistsWithoutFullEnergy.Count > 0)
       {
@@ -260,10 +260,10 @@ public class CyclistConditionHandler
 
   public static bool AddEnergyForCyclist(CyclistData cyclistData, CompetitionStateData competition)
   {
-    if (competition.EnergyPointsAvailable > 0 && cyclistData != null && cyclistData.Energy != 10000f)
+    if (competition.EnergyPointsAvailable > 0 && cyclistData != null && cyclistData.Energy != Globals.CYCLIST_MAX_ENERGY)
     {
       // One point gives 1000 energy, capped at 10000; a point is still spent when less is missing.
-      cyclistData.Energy = Mathf.Min(cyclistData.Energy + 1000f, 10000f);
+      cyclistData.Energy = Mathf.Min(cyclistData.Energy + Globals.CYCLIST_ENERGY_FOR_ONE_ENERGY_POINT, Globals.CYCLIST_MAX_ENERGY);
       --competition.EnergyPointsAvailable;
       return true;
     }
@@ -272,9 +272,9 @@ public class CyclistConditionHandler
 
   public static int AddEnergyForCyclist(CyclistData cyclistData, int energyPoints)
   {
-    if (energyPoints > 0 && cyclistData != null && cyclistData.Energy != 10000f)
+    if (energyPoints > 0 && cyclistData != null && cyclistData.Energy != Globals.CYCLIST_MAX_ENERGY)
     {
-      cyclistData.Energy = Mathf.Min(cyclistData.Energy + 1000f, 10000f);
+      cyclistData.Energy = Mathf.Min(cyclistData.Energy + Globals.CYCLIST_ENERGY_FOR_ONE_ENERGY_POINT, Globals.CYCLIST_MAX_ENERGY);
       --energyPoints;
     }
 

@@ -32,7 +32,7 @@ public class CyclistData
 	/// 10000 is the default energy. SaveToJson omits "ENRG" at this value, and LoadFromJson and
 	/// Reset restore it, so all three must change together.
 	/// </summary>
-	public float Energy = 10000;
+	public float Energy = Globals.CYCLIST_MAX_ENERGY;
 	public CyclistSkillsSetData EscapingSkillWithTraining;
     public CyclistSkillsSetData FollowingEscapeSkillWithTraining;
     public CyclistSkillsSetData FollowingEscapeWithTeamSkillWithTraining;
@@ -173,7 +173,7 @@ public class CyclistData
         // Only values that differ from the defaults are written, which keeps the JSON short.
         // LoadFromJson restores the default for any missing key, so a default written here and one
         // assumed there must match.
-        if(Energy != 10000)
+        if(Energy != Globals.CYCLIST_MAX_ENERGY)
 		{
 			// Every value is stored as a string, and LoadFromJson casts each entry to string
 			// before parsing.
@@ -263,7 +263,7 @@ public class CyclistData
             {
                 // Each missing key resets its field to the same default SaveToJson skips. This way
                 // a load fully replaces the state and keeps nothing from before.
-                Energy = 10000;
+                Energy = Globals.CYCLIST_MAX_ENERGY;
             }
 			if (hashtable.ContainsKey("T"))
             {
@@ -385,7 +385,7 @@ public class CyclistData
 	/// </summary>
 	public void Reset()
 	{
-        Energy = 10000;
+        Energy = Globals.CYCLIST_MAX_ENERGY;
         TotalTime = 0;
         MountainPoints = 0;
         SprintPoints = 0;

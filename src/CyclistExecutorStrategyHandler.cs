@@ -249,7 +249,7 @@ public class CyclistExecutorStrategyHandler: CyclistStrategyHandler
 		}
 
 		// Must match the 12 cases of GetActionFromOutputIndex.
-		double[] outputResults = new double[12];
+		double[] outputResults = new double[Globals.AI_NN_OUTPUT_COUNT];
 		neuralNetwork.BasicNetwork.Compute( inputValuesArray, outputResults );
 
 		for(int a_output = 0; a_output < outputResults.Length; ++a_output)
@@ -473,7 +473,7 @@ public class CyclistExecutorStrategyHandler: CyclistStrategyHandler
 			case 1:
 			{
 				// Shown as a percentage of 10000, the same scale used by GetEnergyInputValue.
-				additionalDataText += "<color=#ffff00>(" + ( ( cyclist.VirtualEnergy / 10000f ) * 100f ).ToString( "0.0" ) + "%)</color>";
+				additionalDataText += "<color=#ffff00>(" + ( ( cyclist.VirtualEnergy / Globals.CYCLIST_MAX_ENERGY ) * 100f ).ToString( "0.0" ) + "%)</color>";
 				break;
 			}
 			case 2:
@@ -576,7 +576,7 @@ public class CyclistExecutorStrategyHandler: CyclistStrategyHandler
 	float GetEnergyInputValue()
 	{
 		// 10000 energy reads as 1. Values are not clamped.
-		return cyclist.VirtualEnergy / 10000f;
+		return cyclist.VirtualEnergy / Globals.CYCLIST_MAX_ENERGY;
 	}
 
 	float GetCyclistPositionRegardingGroupsInputValue(bool peloton)

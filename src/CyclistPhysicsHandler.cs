@@ -442,7 +442,7 @@ public class CyclistPhysicsHandler
         
         // Positive sine (uphill) gives a force pointing backwards and negative sine gives a push
         // forwards. The force scales with rider plus bike weight, times 9.81 and 1.6.
-        gravityForceMultiplier = trigoSine * 9.81f * (cyclist.Data.StaticData.Weight + cyclist.BikeWeight) * 1.6f;
+        gravityForceMultiplier = trigoSine * Globals.GRAVITY * (cyclist.Data.StaticData.Weight + cyclist.BikeWeight) * 1.6f;
         Vector2 steepnessForceVector = -steepnessDirectionVector * gravityForceMultiplier;
 
 
@@ -555,7 +555,7 @@ public class CyclistPhysicsHandler
         {
             Position = new Vector2(Random.Range(5f, 9f), 0);
             // The integer Random.Range excludes its maximum, so lanes 0..8 are picked.
-            SetRoadLane(Random.Range(0, 9));
+            SetRoadLane(Random.Range(0, Globals.ROAD_LANES_NUMBER));
         }
         else if (GameplayController.Instance.IsTimeTrial)
         {
@@ -572,7 +572,7 @@ public class CyclistPhysicsHandler
         else
         {
             Position = new Vector2(Random.Range(15f, 15f + GameplayController.Instance.Map.RoadElementWidthInSceneValues * 3f), 0);
-            SetRoadLane(Random.Range(0, 9));
+            SetRoadLane(Random.Range(0, Globals.ROAD_LANES_NUMBER));
         }
     }
 
@@ -643,7 +643,7 @@ public class CyclistPhysicsHandler
     {
         // CurrentTile > 8 keeps the deepest write (CurrentTile - 5) at or above 4. The + 3 bound
         // keeps CurrentTile + 2 inside the lane row.
-        if (CurrentTile > 8 && CurrentTile + 3 < mapLengthInTilesCache && CurrentRoadLane >= 0 && CurrentRoadLane < 9)
+        if (CurrentTile > 8 && CurrentTile + 3 < mapLengthInTilesCache && CurrentRoadLane >= 0 && CurrentRoadLane < Globals.ROAD_LANES_NUMBER)
         {
             // Shelter marks left in this rider's lane: 5 on two tiles ahead and on its own tile, 1
             // just behind, then 40, 40, 30 and 20 at two to five tiles behind. Higher totals mean
@@ -719,7 +719,7 @@ public class CyclistPhysicsHandler
     private void UpdateRoadBlockageMatrix()
     {
         int ID = -1;
-        if (CurrentTile > 0 && CurrentTile < mapLengthInTilesCache && CurrentRoadLane >= 0 && CurrentRoadLane < 9)
+        if (CurrentTile > 0 && CurrentTile < mapLengthInTilesCache && CurrentRoadLane >= 0 && CurrentRoadLane < Globals.ROAD_LANES_NUMBER)
         {
             ID = CurrentTile + CurrentRoadLane * mapLengthInTilesCache;
         }
@@ -734,7 +734,7 @@ public class CyclistPhysicsHandler
     private void UpdateCyclistsOnRoadMatrix()
     {
         int ID = -1;
-        if (CurrentTile > 0 && CurrentTile < mapLengthInTilesCache && CurrentRoadLane >= 0 && CurrentRoadLane < 9)
+        if (CurrentTile > 0 && CurrentTile < mapLengthInTilesCache && CurrentRoadLane >= 0 && CurrentRoadLane < Globals.ROAD_LANES_NUMBER)
         {
             ID = CurrentTile + CurrentRoadLane * mapLengthInTilesCache;
         }
@@ -753,7 +753,7 @@ public class CyclistPhysicsHandler
         int peakValue = 48;
 
         float cyclistsResistanceDistanceBubbleElement = 0;
-        if (currentTile > 0 && currentTile < mapLengthInTilesCache - 1 && currentRoadLane >= 0 && currentRoadLane < 9)
+        if (currentTile > 0 && currentTile < mapLengthInTilesCache - 1 && currentRoadLane >= 0 && currentRoadLane < Globals.ROAD_LANES_NUMBER)
         {
             cyclistsResistanceDistanceBubbleElement = cyclistsAirResistanceBubbleArrayPointer[currentTile + currentRoadLane * mapLengthInTilesCache];
         }

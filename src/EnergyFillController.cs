@@ -90,7 +90,7 @@ public class EnergyFillController : MonoBehaviour
             cardList[i].buildCard(currentCyclistList[i]);
             // Energy is stored on a 0 to 10000 scale; dividing by 10000 gives the 0 to 1 fill,
             // e.g. 7500 becomes 0.75.
-            cardList[i].UpdateEnergy(currentCyclistList[i].Energy / 10000f, 0, 0);
+            cardList[i].UpdateEnergy(currentCyclistList[i].Energy / Globals.CYCLIST_MAX_ENERGY, 0, 0);
 
             //passa o id pra closure
             int cathcedID = i;
@@ -139,7 +139,7 @@ public class EnergyFillController : MonoBehaviour
                 for (int i = 0; i < cardList.Length && i < currentCyclistList.Count; i++)
                 {
                     cardList[i].buildCard(currentCyclistList[i]);
-                    cardList[i].UpdateEnergy(currentCyclistList[i].Energy / 10000f, 0, 0);
+                    cardList[i].UpdateEnergy(currentCyclistList[i].Energy / Globals.CYCLIST_MAX_ENERGY, 0, 0);
 
                     //passa o id pra closure
                     int cathcedID = i;
@@ -204,7 +204,7 @@ public class EnergyFillController : MonoBehaviour
 
         if (possibleFill == true)
         {
-            cardList[id].UpdateEnergy(currentCyclistList[id].Energy / 10000f, 0.3f, 0);
+            cardList[id].UpdateEnergy(currentCyclistList[id].Energy / Globals.CYCLIST_MAX_ENERGY, 0.3f, 0);
 
             updateFillButtons();
 
@@ -257,7 +257,7 @@ public class EnergyFillController : MonoBehaviour
         for (int i = 0; i < cardList.Length && i < currentCyclistList.Count; i++)
         {
             // Riders at or above 10000 energy cannot take more, so their fill button is disabled.
-            if (currentCyclistList[i].Energy >= 10000)
+            if (currentCyclistList[i].Energy >= Globals.CYCLIST_MAX_ENERGY)
                 Buttons[i].Disable();
             else
             {

@@ -819,13 +819,13 @@ public class GameplayControllerHandlerGeneric
 		}
 
 		// The player gets 12 energy points, and each AI team is given the same 12 automatically.
-		competition.EnergyPointsAvailable = 12;
+		competition.EnergyPointsAvailable = Globals.OVERNIGHT_RECOVERY_ENERGY_POINTS_FOR_WHOLE_TEAM;
 
 		foreach (TeamData team in competition.TourTeams)
 		{
 			if (team.IsPlayerTeam == false)
 			{
-				CyclistConditionHandler.AutoAssignCyclistEnergy(team, adapter.Map.EtapeData, 12);
+				CyclistConditionHandler.AutoAssignCyclistEnergy(team, adapter.Map.EtapeData, Globals.OVERNIGHT_RECOVERY_ENERGY_POINTS_FOR_WHOLE_TEAM);
 			}
 		}
 	}

@@ -154,7 +154,7 @@ public class GameplayControllerHandlerNormal : GameplayControllerHandlerGeneric
                 // 10 sits between 13 and 15.
                 cyclists[i].Position = new Vector2(17f - (this.adapter.Map.RoadElementWidthInSceneValues * i / 5f) - UnityEngine.Random.Range(0f, this.adapter.Map.RoadElementWidthInSceneValues * 2f), 0f);
                 // The int overload of Random.Range excludes the top value, so lanes run 0 to 8.
-                cyclists[i].SetRoadLane(Random.Range(0, 9));                
+                cyclists[i].SetRoadLane(Random.Range(0, Globals.ROAD_LANES_NUMBER));                
             }
         }
     }

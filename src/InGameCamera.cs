@@ -359,7 +359,7 @@ public class InGameCamera
 
     public void SetDefaultCameraZoom()
     {
-        CameraReference.orthographicSize = GameplayController.Instance.Map.SpritesReferences.DescreasedCameraZoom > 0 ? 7f : 7.68f;
+        CameraReference.orthographicSize = GameplayController.Instance.Map.SpritesReferences.DescreasedCameraZoom > 0 ? 7f : Globals.SCENE_ORTHOGRAPHIC_SIZE;
         CyclistsCameraReference.orthographicSize = CameraReference.orthographicSize;
         ForegroundsCameraReference.orthographicSize = CameraReference.orthographicSize;
     }

@@ -60,7 +60,7 @@ public class InGameCardController : MonoBehaviour
         // Cached once because the description is rebuilt every second.
         speedSuffixCache = LocalizationManager.Instance.GetLocalizedString("ID_SPEED_SUFFIX");
         // Store the width of a cyclist box:
-        cyclistBoxWidth = (1536f * Screen.width / Screen.height) * 0.9f * 0.2f; // 0.2 because the canvas is scaled; 0.9 because that's the width of a box in the hierachy.
+        cyclistBoxWidth = (Globals.VIRTUAL_HEIGHT * Screen.width / Screen.height) * 0.9f * 0.2f; // 0.2 because the canvas is scaled; 0.9 because that's the width of a box in the hierachy.
     }
 
     public void Init(Cyclist cyclist)
@@ -104,8 +104,8 @@ public class InGameCardController : MonoBehaviour
                 UpdateLabelRanking();
                 // Raw energy and force are turned into bar fractions by dividing by 10000 and 800;
                 // values above those are not clamped here.
-                UpdateEnergyBar(Cyclist.VirtualEnergy / 10000f);
-                SetConsumeBar(Cyclist.ForceCurrentlyBeingApplied / 800f);
+                UpdateEnergyBar(Cyclist.VirtualEnergy / Globals.CYCLIST_MAX_ENERGY);
+                SetConsumeBar(Cyclist.ForceCurrentlyBeingApplied / Globals.CYCLIST_MAX_FORCE);
 
                 if (currentActionIcon != Cyclist.State.GetActionType())
                 {

@@ -51,7 +51,7 @@ public class JerseyStaticData
 		}
 		else
 		{
-			return 23;
+			return Globals.PLAYER_DEFAULT_JERSEY_ID;
 		}
 	}
 }

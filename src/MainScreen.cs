@@ -355,7 +355,7 @@ public class MainScreen : AbstractScreen
         int step = Singleton<GameDataManager>.Instance.CareerStateData.FindCompetitionCareerStepStaticData(Singleton<FenvaLin.Player.PlayerProfile>.Instance.GetSeasonCurrentCompetitionId()).Order;
         // Screen width scaled to a 1536-unit reference height; e.g. 1920x1080 gives 2730.67 units
         // per page.
-        float floatWidth = (float)Screen.width * 1536f / (float)Screen.height;
+        float floatWidth = (float)Screen.width * Globals.VIRTUAL_HEIGHT / (float)Screen.height;
         float stepDistance = 1007f;
         // Offset past earlier pages plus half-step-aligned step distance; e.g. index 3, step 2,
         // width 2730.67: -8192 - 1510.5 + 82 = -9620.5.

@@ -278,7 +278,7 @@ namespace FenvaLin.Player
         public JerseyStaticData GetJersey()
         {
             // Null when no static jersey matches the stored id. The id defaults to 23 when unset.
-            return GameDataManager.Instance.JerseysStaticDataList.Find(j => { return j.JerseyDataId == GetPropertyAsInt("Jersey", 23); });
+            return GameDataManager.Instance.JerseysStaticDataList.Find(j => { return j.JerseyDataId == GetPropertyAsInt("Jersey", Globals.PLAYER_DEFAULT_JERSEY_ID); });
         }
 
         public void SetJersey(JerseyStaticData jersey)
