@@ -55,18 +55,18 @@ public class CyclistTeammateFocusOnPointsStrategyHandler : CyclistTeammateStrate
 	public override void RevalidateAction( bool actionFinished = false )
 	{
 		// Teammates already in a sprint-helper action are left alone until it ends.
-		bool doingSprinthing = false;
+		bool doingSprintHelp = false;
 		
 		switch(cyclist.State.GetActionType())
 		{
 			case CyclistActionType.SPRINTING_CREATE_TRAIN_HELPER:
 			case CyclistActionType.SPRINTING_ATTACK_WITH_TRAIN_HELPER:
 			case CyclistActionType.SPRINTING_SPRINT_FOR_SOMEONE:
-				doingSprinthing = true;
+				doingSprintHelp = true;
 				break;
 		}
 
-		if(!doingSprinthing)
+		if(!doingSprintHelp)
 		{
 			// Once the leader attacks, this teammate stops helping and only rides to the finish.
 			if(cyclist.Team.StrategyExecutor != null && 
@@ -122,18 +122,18 @@ public class CyclistTeammateWinByEscapeStrategyHandler : CyclistTeammateStrategy
 	
 	public override void RevalidateAction( bool actionFinished = false )
 	{
-		bool doingSprinthing = false;
+		bool doingSprintHelp = false;
 		
 		switch(cyclist.State.GetActionType())
 		{
 			case CyclistActionType.SPRINTING_CREATE_TRAIN_HELPER:
 			case CyclistActionType.SPRINTING_ATTACK_WITH_TRAIN_HELPER:
 			case CyclistActionType.SPRINTING_SPRINT_FOR_SOMEONE:
-				doingSprinthing = true;
+				doingSprintHelp = true;
 				break;
 		}
 		
-		if(!doingSprinthing)
+		if(!doingSprintHelp)
 		{
 			// A leader attacking from this teammate's group is supported by matching pace, not by
 			// dropping back.

@@ -15,18 +15,18 @@ public class CyclistTeammateWinByFinalSprintStrategyHandler : CyclistTeammateStr
 	public override void RevalidateAction( bool actionFinished = false )
 	{
 		// Teammates taken into the sprinter's train or lead-out are left alone until it ends.
-		bool doingSprinthing = false;
+		bool doingSprintHelp = false;
 
 		switch(cyclist.State.GetActionType())
 		{
 			case CyclistActionType.SPRINTING_CREATE_TRAIN_HELPER:
 			case CyclistActionType.SPRINTING_ATTACK_WITH_TRAIN_HELPER:
 			case CyclistActionType.SPRINTING_SPRINT_FOR_SOMEONE:
-				doingSprinthing = true;
+				doingSprintHelp = true;
 				break;
 		}
 
-		if(!doingSprinthing)
+		if(!doingSprintHelp)
 		{
 			Cyclist executor = cyclist.Team.StrategyExecutor;
 			if(executor != null && executor.Group != cyclist.Group)
