@@ -152,7 +152,7 @@ public class JerseyShop : MonoBehaviour
 
 	void VerifyEmptyPage()
 	{
-		int emptyCards = 0;
+		int shownCards = 0;
 		float boundX = cardList[0].CardRect.rect.width * 3.5f;
 		float boundMinusX = -cardList[0].CardRect.rect.width / 4;
 		foreach (JerseyCardView j in cardList)
@@ -163,7 +163,7 @@ public class JerseyShop : MonoBehaviour
 				{
 					if (j.JerseyData != null && j.Shown)
 					{
-						emptyCards++;
+						shownCards++;
 						j.forceShow();
 					}
 					else
@@ -176,7 +176,7 @@ public class JerseyShop : MonoBehaviour
 			j.forceHide();
 		}
 
-		if (emptyCards <= 0)
+		if (shownCards <= 0)
 		{
 			scroller.resetPositions();
 		}
