@@ -41,6 +41,14 @@ public class TrainingManager : Singleton<TrainingManager>
             SetTrainingSettings(settings);
 
             // A failure in either static-data load is logged and the callback gets false.
+            Action<Exception> staticDataFail = (Exception ex) =>
+            {
+                OnLoadTrainingStaticDataFail(ex);
+                if (callback != null)
+                {
+                    callback(false);
+                }
+            };
             LoadTrainingStaticData(() =>
             {
                 LoadBenefitsStaticData(() =>
@@ -72,20 +80,8 @@ public class TrainingManager : Singleton<TrainingManager>
                             callback(false);
                         }
                     });
-                }, (Exception ex) =>
-                {
-                    if (callback != null)
-                    {
-                        callback(false);
-                    }
-                });
-            }, (Exception ex) =>
-            {
-                if (callback != null)
-                {
-                    callback(false);
-                }
-            });
+                }, staticDataFail);
+            }, staticDataFail);
         }, (Exception ex) =>
         {
             Debug.LogError("[GetSettings] Exception: " + ex.Message);
@@ -102,14 +98,7 @@ public class TrainingManager : Singleton<TrainingManager>
         {
             OnLoadTrainingStaticData(data, callback);
         }, 
-        (Exception ex) =>
-        {
-            OnLoadTrainingStaticDataFail(ex);
-            if (errorCallback != null)
-            {
-                errorCallback(ex);
-            }
-        });
+        errorCallback ?? OnLoadTrainingStaticDataFail);
     }
 
     /// <summary>
@@ -127,14 +116,7 @@ public class TrainingManager : Singleton<TrainingManager>
        {
            OnLoadBenefitsStaticData(response, callback);
        },
-        (Exception ex) =>
-        {
-            OnLoadTrainingStaticDataFail(ex);
-            if (errorCallback != null)
-            {
-                errorCallback(ex);
-            }
-        });
+        errorCallback ?? OnLoadTrainingStaticDataFail);
     }
 
     public void GetRunningTrainings(Action callback, Action<Exception> errorCallback = null)
