@@ -104,7 +104,9 @@ namespace Tests
                 Assert.True(p.UntilActive("DownloadAssetsModal", 10f), p.Trouble());
                 Assert.Equal("tapped DownloadAssetsModal/confirmButton", p.Do("tap DownloadAssetsModal/confirmButton"));
                 Assert.Equal("tapped DownloadAllAssetsButton", p.Do("tap DownloadAllAssetsButton"));
-                Assert.True(p.Until(() => dropped.All(file => File.Exists(Path.Combine(cache, file))), 30f), p.Trouble());
+                // The downloader is dropped when it reports the end: by then every file is on disk.
+                Assert.True(p.Until(() => modal.GetComponent<FenvaLin.ResourcesManagement.Loading.BelviniaAllBundleDownloader>() == null, 30f), p.Trouble());
+                Assert.All(dropped, file => Assert.True(File.Exists(Path.Combine(cache, file)), file));
             }
         }
     }

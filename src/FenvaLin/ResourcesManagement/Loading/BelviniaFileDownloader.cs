@@ -31,6 +31,11 @@ namespace FenvaLin.ResourcesManagement.Loading
         protected List<FileHandlerWithLocalContent> fileHandlers = new List<FileHandlerWithLocalContent>();
 
         protected int fileLoadedCount = 0;
+        /// <summary>
+        /// Handlers of the last listed label that have not loaded yet; the label counts as loaded
+        /// when this reaches zero.
+        /// </summary>
+        private int batchFilesLeft = 0;
         protected Action onDownloadingDone;
         protected Action<Exception> onDownloadingFail;
 
@@ -189,6 +194,7 @@ namespace FenvaLin.ResourcesManagement.Loading
             // the total reaches the limit, that file and every later one in the batch that needs
             // an update are skipped.
             ulong availableSize = Helpers.GetAvailableDiskSpace();
+            batchFilesLeft = fhs.Length;
             for (int i = 0; i < fhs.Length; i++)
             {
                 var fileHandler = fhs[i];
@@ -227,8 +233,7 @@ namespace FenvaLin.ResourcesManagement.Loading
                 }
                 else
                 {
-                    // A file that is already current moves the loop on to the next file right
-                    // away.
+                    // A file that is already current counts as loaded right away.
                     OnFileLoaded();
                 }
             }
@@ -290,8 +295,9 @@ namespace FenvaLin.ResourcesManagement.Loading
         }
         protected virtual void OnFileLoaded()
         {
-            // Counts by file-list position, not by handler, so a label that returns several
-            // handlers moves the index once for each.
+            // Counts by file-list position: a label that returns several handlers moves the index
+            // once, when the last of them has loaded.
+            if (--batchFilesLeft > 0) return;
             fileLoadedCount++;
             DownloadNextFile();
         }
