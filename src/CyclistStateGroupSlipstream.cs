@@ -21,10 +21,10 @@ public class CyclistStateGroupSlipstream : CyclistState
         wantedVelocityNotDependantOnSlopes = false;
         forceFactor = 0f;
 
+        mapTileWidthCache = GameplayController.Instance.Map.RoadElementWidthInSceneValues;
+
         //find whose back to suck the wind too
         slipstreamedCyclist = FindCyclistToWheelSuck();
-
-        mapTileWidthCache = GameplayController.Instance.Map.RoadElementWidthInSceneValues;
     }
 
     public override void UpdateState()
