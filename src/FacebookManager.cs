@@ -71,7 +71,10 @@ public class FacebookManager : Singleton<FacebookManager>
 			// Busy
 			if (errorCallback != null)
 				errorCallback("FacebookManager::Login - Wrong state on FacebookManager");
-			FB.Init(SetInit, OnHideUnity);
+			// Only a pending initialization is started again; a login, logout or friends load
+			// keeps running.
+			if (state == FacebookManagerState.INITIALIZING)
+				FB.Init(SetInit, OnHideUnity);
             return;
 		}
 

@@ -242,6 +242,16 @@ namespace Tests
                 OpenOptions(p);
                 Assert.Equal("ID: " + profileId, Text("ProfileIdLabel"));
                 Assert.True(Play.IsActive("FacebookLoggedPanel"), p.Trouble());
+
+                // A second login while one is running is refused, and the running one keeps the manager busy.
+                FacebookManager.Instance.Logout(null);
+                string busy = null, friendsRefused = null;
+                FacebookManager.Instance.Login(null, null);
+                FacebookManager.Instance.Login(null, e => busy = e);
+                FacebookManager.Instance.GetFriends(f => { }, e => friendsRefused = e);
+                Assert.NotNull(busy);
+                Assert.NotNull(friendsRefused);
+                Assert.True(p.Until(() => FacebookManager.Instance.IsLoggedIn, 10f), p.Trouble());
             }
         }
     }
