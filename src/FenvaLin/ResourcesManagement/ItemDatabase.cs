@@ -157,11 +157,10 @@ namespace FenvaLin.ResourcesManagement
         {
             foreach (Item i in items)
             {
-                // This parse sits outside the try, so an unknown resource_type throws out of the
-                // whole loop instead of skipping just that one item.
-                ResourceType type = (ResourceType)Enum.Parse(typeof(ResourceType), i.resource_type);
                 try
                 {
+                    // An unknown resource_type skips just this item, as the catch logs it.
+                    ResourceType type = (ResourceType)Enum.Parse(typeof(ResourceType), i.resource_type);
                     switch (type)
                     {
                         case ResourceType.Item:
