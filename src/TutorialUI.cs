@@ -193,8 +193,12 @@ public class TutorialUI : MonoBehaviour
             case IngameTutorialStep.OTHERS_FINISHING:
                 OTHERS_FINISHING_STEP_UI.gameObject.SetActive(true);
                 break;
-            // Steps with no case here, such as FADE_OUT and END, leave every overlay hidden even
-            // though FADE_OUT_STEP_UI and END_STEP_UI exist.
+            case IngameTutorialStep.FADE_OUT:
+                FADE_OUT_STEP_UI.gameObject.SetActive(true);
+                break;
+            case IngameTutorialStep.END:
+                END_STEP_UI.gameObject.SetActive(true);
+                break;
             default:
                 break;
         }
