@@ -78,8 +78,8 @@ public class DailyChallengeMyRankScreen : MonoBehaviour
     private List<WeeklyEventMultiplayerRanking.RankInfo> rankInfoList = new List<WeeklyEventMultiplayerRanking.RankInfo>();
 
     /// <summary>
-    /// Last loaded row number once a short page shows the board has ended; int.MaxValue means more
-    /// rows may exist below.
+    /// One below the last row number once a short page shows the board has ended; int.MaxValue
+    /// means more rows may exist below.
     /// </summary>
     private int lastLeaderboardRanking = int.MaxValue;
     private string challengeName;
@@ -287,9 +287,10 @@ public class DailyChallengeMyRankScreen : MonoBehaviour
     {
         if (atTheEnd)
         {
-            // A short page means the board ends at the last row after this append.
+            // A short page means the board ends at the last row after this append, stored one
+            // below its number as BuildRanking stores it.
             if (rankings.Count < PAGE_SIZE)
-                lastLeaderboardRanking = lastNumber + rankings.Count;
+                lastLeaderboardRanking = lastNumber + rankings.Count - 1;
 
             for (int i = 0; i < rankings.Count; i++)
             {

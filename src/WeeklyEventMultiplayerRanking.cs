@@ -78,8 +78,8 @@ public class WeeklyEventMultiplayerRanking : MonoBehaviour
     int FirstNumber { get { return rankInfoList.Count > 0 ? rankInfoList[0].number : 0; } }
     int LastNumber { get { return rankInfoList.Count > 0 ? rankInfoList[rankInfoList.Count - 1].number : 0; } }
     /// <summary>
-    /// Set to the last known row once a short page shows the end of the leaderboard. int.MaxValue
-    /// means the end is not known yet.
+    /// Set to one below the last row's number once a short page shows the end of the leaderboard.
+    /// int.MaxValue means the end is not known yet.
     /// </summary>
     private int lastLeaderboardRanking = int.MaxValue;
 
@@ -343,9 +343,10 @@ public class WeeklyEventMultiplayerRanking : MonoBehaviour
     {
         if (atTheEnd)
         {
-            // A short page marks the end: for example, LastNumber 90 plus 12 rows gives 102.
+            // A short page marks the end, stored one below the last number as BuildRanking stores
+            // it: for example, LastNumber 90 plus 12 rows gives 101.
             if (rankings.Count < PAGE_SIZE)
-                lastLeaderboardRanking = LastNumber + rankings.Count;
+                lastLeaderboardRanking = LastNumber + rankings.Count - 1;
 
             for (int i = 0; i < rankings.Count; i++)
             {
@@ -401,8 +402,8 @@ public class WeeklyEventMultiplayerRanking : MonoBehaviour
         }
 
         RankInfo rankinfo = null;
-        // Rows are matched by their global number, so elementNumber must lie inside the loaded
-        // window.
+        // Rows are matched by their global number; a row outside the loaded window stays unbound
+        // until a page containing it arrives.
         for (int i = 0; i < rankInfoList.Count; i++)
         {
             if (rankInfoList[i].number == elementNumber)
@@ -411,8 +412,11 @@ public class WeeklyEventMultiplayerRanking : MonoBehaviour
                 break;
             }
         }
-        rankinfo.detail = rect.GetComponent<RankingDetailContainer>();
-        rankinfo.detail.Build(elementNumber, rankinfo.rank, rankinfo.team, rankinfo.value, rankinfo.jerseyId, rankinfo.nationality);
+        if (rankinfo != null)
+        {
+            rankinfo.detail = rect.GetComponent<RankingDetailContainer>();
+            rankinfo.detail.Build(elementNumber, rankinfo.rank, rankinfo.team, rankinfo.value, rankinfo.jerseyId, rankinfo.nationality);
+        }
     }
 
     private void UpdateMaxRowValue()
