@@ -66,6 +66,11 @@ public class BelviniaCyclistMoraleManager
 	private void DataLoadErrorCallback(Exception exception)
 	{
 		Debug.LogError("BelviniaCyclistMoraleManager::DataLoadErrorCallback - exception: " + exception.ToString());
+
+		// A 404 means the player has no relation yet, so the first save creates it.
+		Belvinia.BaseException belviniaException = exception as Belvinia.BaseException;
+		if(belviniaException != null && belviniaException.Status == 404)
+			dataLoaded = true;
 	}
 
     public void SendAllToServer()
@@ -98,6 +103,15 @@ public class BelviniaCyclistMoraleManager
 	/// </summary>
 	private void SendRelationUpdate(Dictionary<string, object> properties)
 	{
+		// Until a load has answered, or told that no relation exists, a missing reference does not
+		// mean that the server holds none: the change stays in the cache and the load is asked
+		// for again.
+		if(!dataLoaded)
+		{
+			LoadData();
+			return;
+		}
+
 		if(relationElementReference == null)
 			relationElementReference = new GenericRelationElement();
 

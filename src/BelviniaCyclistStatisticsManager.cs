@@ -84,6 +84,11 @@ public class BelviniaCyclistStatisticsManager
 	private void DataLoadErrorCallback(System.Exception exception)
 	{
 		Debug.LogError("BelviniaCyclistStatisticsManager::DataLoadErrorCallback - exception: " + exception.ToString());
+
+		// A 404 means the player has no relation yet, so the first save creates it.
+		Belvinia.BaseException belviniaException = exception as Belvinia.BaseException;
+		if(belviniaException != null && belviniaException.Status == 404)
+			dataLoaded = true;
 	}
 
 	public void SendAllToServer()
@@ -113,6 +118,15 @@ public class BelviniaCyclistStatisticsManager
 
 	private void SendRelationUpdate(Dictionary<string, object> properties)
 	{
+		// Until a load has answered, or told that no relation exists, a missing reference does not
+		// mean that the server holds none: the change stays in the cache and the load is asked
+		// for again.
+		if(!dataLoaded)
+		{
+			LoadData();
+			return;
+		}
+
 		// With no loaded relation a fresh element is built, and its null relation_type routes it
 		// to creation below.
 		if(relationElementReference == null)//create new one

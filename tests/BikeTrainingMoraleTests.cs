@@ -69,6 +69,16 @@ namespace Tests
                 p.Wait(1f);
                 Assert.Equal(2, p.Count("Morale_Spa"));
                 Assert.Equal(30, Morale(p, rider, MoraleInfluenceType.SPA));
+
+                // A morale load that finds no server leaves no second record behind at the next save.
+                p.StopServer();
+                BelviniaCyclistMoraleManager offline = new BelviniaCyclistMoraleManager();
+                offline.LoadData();
+                Assert.True(p.UntilActive("NoInternetModal", 30f), p.Trouble());
+                p.StartServer();
+                offline.UpdateCyclistMoraleData(offline.GetCyclistMoraleData(rider));
+                p.Wait(3f);
+                Assert.Single(p.Server.Store.All("relation_elements"), e => (string)e["relation_type"] == "CyclistsMorale");
             }
         }
 
