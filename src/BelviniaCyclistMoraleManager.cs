@@ -67,9 +67,8 @@ public class BelviniaCyclistMoraleManager
 	{
 		Debug.LogError("BelviniaCyclistMoraleManager::DataLoadErrorCallback - exception: " + exception.ToString());
 
-		// A 404 means the player has no relation yet, so the first save creates it.
-		Belvinia.BaseException belviniaException = exception as Belvinia.BaseException;
-		if(belviniaException != null && belviniaException.Status == 404)
+		// Not found (404) means the player has no relation yet, so the first save creates it.
+		if(exception is UndefinedObjectException)
 			dataLoaded = true;
 	}
 

@@ -85,9 +85,8 @@ public class BelviniaCyclistStatisticsManager
 	{
 		Debug.LogError("BelviniaCyclistStatisticsManager::DataLoadErrorCallback - exception: " + exception.ToString());
 
-		// A 404 means the player has no relation yet, so the first save creates it.
-		Belvinia.BaseException belviniaException = exception as Belvinia.BaseException;
-		if(belviniaException != null && belviniaException.Status == 404)
+		// Not found (404) means the player has no relation yet, so the first save creates it.
+		if(exception is Belvinia.UndefinedObjectException)
 			dataLoaded = true;
 	}
 
